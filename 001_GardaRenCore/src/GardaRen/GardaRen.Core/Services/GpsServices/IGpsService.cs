@@ -1,0 +1,7 @@
+namespace GardaRen.Core.Services
+{
+    public interface IGpsService
+    {
+        decimal[] PosicaoAtual();
+    }
+}

@@ -1,0 +1,9 @@
+using System.Threading.Tasks;
+
+namespace GardaRen.Core.Services
+{
+    public interface IUpdateService
+    {
+        Task<bool> AtualizaAplicacao(string url, IDialogService dialogService, bool isSettings = false);
+    }
+}

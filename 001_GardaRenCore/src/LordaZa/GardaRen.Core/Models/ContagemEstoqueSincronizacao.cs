@@ -1,0 +1,8 @@
+namespace GardaRen.Core
+{
+    public class ContagemEstoqueSincronizacao
+    {
+        public int cd_produto { get; set; }
+        public decimal quantidade { get; set; }
+    }
+}

@@ -1,0 +1,47 @@
+using Android.App;
+using Android.OS;
+using Android.Runtime;
+using Android.Util;
+using Android.Views;
+using Android.Widget;
+using MvvmCross.Droid.Support.V7.RecyclerView;
+using MvvmCross.Platforms.Android.Presenters.Attributes;
+using GardaRen.Core.ViewModels;
+using GardaRen.Droid;
+using GardaRen.Core.Helpers;
+using MvvmCross.Platforms.Android.Binding.Views;
+using Android.Support.V7.Widget;
+using Android.Graphics;
+using Android.Graphics.Drawables;
+
+namespace GardaRen.Droid.Fragments
+{
+    [MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.page_container, false)]
+    [Register("gardaren.droid.fragments.SubgrupoProdutoListFragment")]
+    public class SubgrupoProdutoListFragment : BaseFragment<SubgrupoProdutoListViewModel>
+    {
+        public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
+        {
+            ShowHamburgerMenu = true;
+            HasOptionsMenu = true;
+
+            ((Activity)Activity).Title = "Lista de Subgrupos de Produto";
+
+            View view = base.OnCreateView(inflater, container, savedInstanceState);
+            
+            return view;
+        }
+
+        public override void OnCreateOptionsMenu(IMenu menu, MenuInflater inflater)
+        {
+            base.OnCreateOptionsMenu(menu, inflater);
+        }
+
+        public override bool OnOptionsItemSelected(IMenuItem item)
+        {
+            return base.OnOptionsItemSelected(item);
+        }
+
+        protected override int FragmentId => Resource.Layout.subgrupoproduto_list_fragment;
+    }
+}

@@ -1,0 +1,27 @@
+using Android.OS;
+using Android.Runtime;
+using Android.Views;
+using MvvmCross.Droid.Support.V7.AppCompat;
+using MvvmCross.Platforms.Android.Binding.BindingContext;
+using MvvmCross.Platforms.Android.Presenters.Attributes;
+using GardaRen.Core.ViewModels;
+
+namespace GardaRen.Droid.Fragments
+{
+    [MvxDialogFragmentPresentation(Cancelable = true)]
+    [Register("gardaren.droid.fragments.CoposFragment")]
+    public class CoposFragment : MvxAppCompatDialogFragment<CoposViewModel>
+    {
+        public override void OnStart()
+        {
+            base.OnStart();
+            Dialog.Window.SetLayout((int)(Resources.DisplayMetrics.WidthPixels * .99), (int)(Resources.DisplayMetrics.HeightPixels * .8));
+        }
+        public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
+        {
+            base.OnCreateView(inflater, container, savedInstanceState);
+            HasOptionsMenu = true;
+            return this.BindingInflate(Resource.Layout.CoposView, container);
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using Android.OS;
+using Android.Runtime;
+using Android.Views;
+using MvvmCross.Platforms.Android.Presenters.Attributes;
+using GardaRen.Core.ViewModels;
+
+namespace GardaRen.Droid.Fragments
+{
+    [MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.nav_host_fragment)]
+    [Register("gardaren.droid.fragments.GrupoPessoaListFragment")]
+    public class GrupoPessoaListFragment : BaseFragment<GrupoPessoaListViewModel>
+    {
+        protected override int FragmentId => Resource.Layout.GrupoPessoaListFragment;
+        public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
+        {
+            ShowHamburgerMenu = true;
+
+            HasOptionsMenu = true;
+
+            Activity.Title = "Lista de Grupos de Pessoa";
+            return base.OnCreateView(inflater, container, savedInstanceState);
+        }
+
+        public override void OnCreateOptionsMenu(IMenu menu, MenuInflater inflater)
+        {
+            base.OnCreateOptionsMenu(menu, inflater);
+        }
+    }
+}
