@@ -6,7 +6,7 @@ namespace GardaRen.Droid
 	public partial class Resource
 	{
 		
-		public class Layout
+		public partial class Layout
 		{
 			
 			// aapt resource value: 0x7f040000
@@ -744,6 +744,249 @@ namespace GardaRen.Droid
 			// aapt resource value: 0x7f0400f4
 			public const int tooltip = 2130968820;
 			
+			// aapt resource value: 0x7f0400f5
+			public const int AdicionarDetalheOrdemServicoFragment = 2130968821;
+			
+			// aapt resource value: 0x7f0400f6
+			public const int ConfigurarPosView = 2130968822;
+			
+			// aapt resource value: 0x7f0400f7
+			public const int ContagemEstoqueFragment = 2130968823;
+			
+			// aapt resource value: 0x7f0400f8
+			public const int CoposView = 2130968824;
+			
+			// aapt resource value: 0x7f0400f9
+			public const int DeletarPedidoPosView = 2130968825;
+			
+			// aapt resource value: 0x7f0400fa
+			public const int EditTextPedidoView = 2130968826;
+			
+			// aapt resource value: 0x7f0400fb
+			public const int FormaPagamentoListFragment = 2130968827;
+			
+			// aapt resource value: 0x7f0400fc
+			public const int FragCondicaoList = 2130968828;
+			
+			// aapt resource value: 0x7f0400fd
+			public const int FragFuncionario = 2130968829;
+			
+			// aapt resource value: 0x7f0400fe
+			public const int FragFuncionarioList = 2130968830;
+			
+			// aapt resource value: 0x7f0400ff
+			public const int FragGrupoProdutoList = 2130968831;
+			
+			// aapt resource value: 0x7f040100
+			public const int FragImagemGrupo = 2130968832;
+			
+			// aapt resource value: 0x7f040101
+			public const int FragItensPedidoPdv = 2130968833;
+			
+			// aapt resource value: 0x7f040102
+			public const int FragLeitorBarras = 2130968834;
+			
+			// aapt resource value: 0x7f040103
+			public const int FragPedidoInternoTabs = 2130968835;
+			
+			// aapt resource value: 0x7f040104
+			public const int FragPedidoPagerPdv = 2130968836;
+			
+			// aapt resource value: 0x7f040105
+			public const int FragPedidoPdv = 2130968837;
+			
+			// aapt resource value: 0x7f040106
+			public const int FragTabelaPrecoList = 2130968838;
+			
+			// aapt resource value: 0x7f040107
+			public const int FragUltimasVendas = 2130968839;
+			
+			// aapt resource value: 0x7f040108
+			public const int GrupoPessoaListFragment = 2130968840;
+			
+			// aapt resource value: 0x7f040109
+			public const int ImagensOrdemServicoView = 2130968841;
+			
+			// aapt resource value: 0x7f04010a
+			public const int InscricaoEstadualListView = 2130968842;
+			
+			// aapt resource value: 0x7f04010b
+			public const int InutilizarFaixaFragment = 2130968843;
+			
+			// aapt resource value: 0x7f04010c
+			public const int ItensDetalheOrdemServicoView = 2130968844;
+			
+			// aapt resource value: 0x7f04010d
+			public const int ItensOrdemServicoView = 2130968845;
+			
+			// aapt resource value: 0x7f04010e
+			public const int ListaPosView = 2130968846;
+			
+			// aapt resource value: 0x7f04010f
+			public const int MovContasListFragment = 2130968847;
+			
+			// aapt resource value: 0x7f040110
+			public const int OrdemServicoListFragment = 2130968848;
+			
+			// aapt resource value: 0x7f040111
+			public const int OrdemServicoPagerFragment = 2130968849;
+			
+			// aapt resource value: 0x7f040112
+			public const int OrdemServicoSituacaoListFragment = 2130968850;
+			
+			// aapt resource value: 0x7f040113
+			public const int OrdemServicoView = 2130968851;
+			
+			// aapt resource value: 0x7f040114
+			public const int PagamentoPosView = 2130968852;
+			
+			// aapt resource value: 0x7f040115
+			public const int PosControleListView = 2130968853;
+			
+			// aapt resource value: 0x7f040116
+			public const int PosControleView = 2130968854;
+			
+			// aapt resource value: 0x7f040117
+			public const int ProdutoSugeridoView = 2130968855;
+			
+			// aapt resource value: 0x7f040118
+			public const int RefNfeView = 2130968856;
+			
+			// aapt resource value: 0x7f040119
+			public const int SettingsPage = 2130968857;
+			
+			// aapt resource value: 0x7f04011a
+			public const int SettingsView = 2130968858;
+			
+			// aapt resource value: 0x7f04011b
+			public const int UltimoPedidoView = 2130968859;
+			
+			// aapt resource value: 0x7f04011c
+			public const int cell_produto = 2130968860;
+			
+			// aapt resource value: 0x7f04011d
+			public const int cell_produtocomimagem = 2130968861;
+			
+			// aapt resource value: 0x7f04011e
+			public const int cell_produtolista = 2130968862;
+			
+			// aapt resource value: 0x7f04011f
+			public const int cell_produtolistahorizontal = 2130968863;
+			
+			// aapt resource value: 0x7f040120
+			public const int cell_produtolmagemhorizontal = 2130968864;
+			
+			// aapt resource value: 0x7f040121
+			public const int fragment_emitir_nfe = 2130968865;
+			
+			// aapt resource value: 0x7f040122
+			public const int fragment_itempedidonfe = 2130968866;
+			
+			// aapt resource value: 0x7f040123
+			public const int fragment_itens_pedidointerno = 2130968867;
+			
+			// aapt resource value: 0x7f040124
+			public const int fragment_itenspedido = 2130968868;
+			
+			// aapt resource value: 0x7f040125
+			public const int fragment_listamovimentocontasemaberto = 2130968869;
+			
+			// aapt resource value: 0x7f040126
+			public const int fragment_listanfe = 2130968870;
+			
+			// aapt resource value: 0x7f040127
+			public const int fragment_listapdv = 2130968871;
+			
+			// aapt resource value: 0x7f040128
+			public const int fragment_listaproduto_ordemservico = 2130968872;
+			
+			// aapt resource value: 0x7f040129
+			public const int fragment_listatipomovimento = 2130968873;
+			
+			// aapt resource value: 0x7f04012a
+			public const int fragment_pedido_list = 2130968874;
+			
+			// aapt resource value: 0x7f04012b
+			public const int fragment_pedido_pager = 2130968875;
+			
+			// aapt resource value: 0x7f04012c
+			public const int fragment_pedidointerno = 2130968876;
+			
+			// aapt resource value: 0x7f04012d
+			public const int fragment_pedidointerno_list = 2130968877;
+			
+			// aapt resource value: 0x7f04012e
+			public const int fragment_pedidointerno_pager = 2130968878;
+			
+			// aapt resource value: 0x7f04012f
+			public const int fragment_pedidonfe = 2130968879;
+			
+			// aapt resource value: 0x7f040130
+			public const int fragment_pessoa_list = 2130968880;
+			
+			// aapt resource value: 0x7f040131
+			public const int fragment_relprodutopedido_list = 2130968881;
+			
+			// aapt resource value: 0x7f040132
+			public const int fragment_tabelapreco_produto = 2130968882;
+			
+			// aapt resource value: 0x7f040133
+			public const int fragment_titles_pedido_interno = 2130968883;
+			
+			// aapt resource value: 0x7f040134
+			public const int fragment_veiculopessoa = 2130968884;
+			
+			// aapt resource value: 0x7f040135
+			public const int fragment_visitaobs = 2130968885;
+			
+			// aapt resource value: 0x7f040136
+			public const int fragment_volumesnfe = 2130968886;
+			
+			// aapt resource value: 0x7f040137
+			public const int item_produto_image = 2130968887;
+			
+			// aapt resource value: 0x7f040138
+			public const int item_produto_image_horizontal = 2130968888;
+			
+			// aapt resource value: 0x7f040139
+			public const int item_produto_list = 2130968889;
+			
+			// aapt resource value: 0x7f04013a
+			public const int layout_novapos = 2130968890;
+			
+			// aapt resource value: 0x7f04013b
+			public const int produto_list_adicao_pedido_interno_fragment = 2130968891;
+			
+			// aapt resource value: 0x7f04013c
+			public const int produto_list_fragment = 2130968892;
+			
+			// aapt resource value: 0x7f04013d
+			public const int spinner_categoria = 2130968893;
+			
+			// aapt resource value: 0x7f04013e
+			public const int spinner_categoria_drop = 2130968894;
+			
+			// aapt resource value: 0x7f04013f
+			public const int spinner_custom_layout = 2130968895;
+			
+			// aapt resource value: 0x7f040140
+			public const int spinner_dropdown_item = 2130968896;
+			
+			// aapt resource value: 0x7f040141
+			public const int spinner_dropdown_layout = 2130968897;
+			
+			// aapt resource value: 0x7f040142
+			public const int subgrupoproduto_list_fragment = 2130968898;
+			
+			// aapt resource value: 0x7f040143
+			public const int veiculo_fragment = 2130968899;
+			
+			// aapt resource value: 0x7f040144
+			public const int veiculo_list_fragment = 2130968900;
+			
+			// aapt resource value: 0x7f040145
+			public const int visita_list_fragment = 2130968901;
+			
 			static Layout()
 			{
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
@@ -754,11 +997,53 @@ namespace GardaRen.Droid
 			}
 		}
 		
-		public class Menu
+		public partial class Menu
 		{
 			
 			// aapt resource value: 0x7f0f0000
 			public const int navigation_drawer = 2131689472;
+			
+			// aapt resource value: 0x7f0f0001
+			public const int atualizar_menu = 2131689473;
+			
+			// aapt resource value: 0x7f0f0002
+			public const int edit_save_menu = 2131689474;
+			
+			// aapt resource value: 0x7f0f0003
+			public const int main = 2131689475;
+			
+			// aapt resource value: 0x7f0f0004
+			public const int menu_listaproduto = 2131689476;
+			
+			// aapt resource value: 0x7f0f0005
+			public const int menu_pedidonfe = 2131689477;
+			
+			// aapt resource value: 0x7f0f0006
+			public const int ordem_servico_menu = 2131689478;
+			
+			// aapt resource value: 0x7f0f0007
+			public const int pedido = 2131689479;
+			
+			// aapt resource value: 0x7f0f0008
+			public const int pedido_pager = 2131689480;
+			
+			// aapt resource value: 0x7f0f0009
+			public const int pedidointerno_list = 2131689481;
+			
+			// aapt resource value: 0x7f0f000a
+			public const int produto_adicao_pedido_interno_menu = 2131689482;
+			
+			// aapt resource value: 0x7f0f000b
+			public const int produto_list_menu = 2131689483;
+			
+			// aapt resource value: 0x7f0f000c
+			public const int relprodutopedido_menu = 2131689484;
+			
+			// aapt resource value: 0x7f0f000d
+			public const int top_navigation_menu = 2131689485;
+			
+			// aapt resource value: 0x7f0f000e
+			public const int visita_menu = 2131689486;
 			
 			static Menu()
 			{
@@ -770,7 +1055,7 @@ namespace GardaRen.Droid
 			}
 		}
 		
-		public class Mipmap
+		public partial class Mipmap
 		{
 			
 			// aapt resource value: 0x7f030000
@@ -912,7 +1197,7 @@ namespace GardaRen.Droid
 			}
 		}
 		
-		public class String
+		public partial class String
 		{
 			
 			// aapt resource value: 0x7f080012
@@ -1131,6 +1416,139 @@ namespace GardaRen.Droid
 			}
 			
 			private String()
+			{
+			}
+		}
+		
+		public partial class Drawable
+		{
+			
+			// aapt resource value: 0x7f020000
+			public const int baseline_filter_list_white_48 = 2130837504;
+			
+			// aapt resource value: 0x7f020001
+			public const int baseline_filter_none_white_48 = 2130837505;
+			
+			// aapt resource value: 0x7f020002
+			public const int baseline_view_carousel_white_48 = 2130837506;
+			
+			// aapt resource value: 0x7f020003
+			public const int baseline_view_list_white_48 = 2130837507;
+			
+			// aapt resource value: 0x7f020004
+			public const int frame_00 = 2130837508;
+			
+			// aapt resource value: 0x7f020005
+			public const int frame_01 = 2130837509;
+			
+			// aapt resource value: 0x7f020006
+			public const int frame_02 = 2130837510;
+			
+			// aapt resource value: 0x7f020007
+			public const int frame_03 = 2130837511;
+			
+			// aapt resource value: 0x7f020008
+			public const int frame_04 = 2130837512;
+			
+			// aapt resource value: 0x7f020009
+			public const int frame_05 = 2130837513;
+			
+			// aapt resource value: 0x7f02000a
+			public const int frame_06 = 2130837514;
+			
+			// aapt resource value: 0x7f02000b
+			public const int frame_07 = 2130837515;
+			
+			// aapt resource value: 0x7f02000c
+			public const int frame_08 = 2130837516;
+			
+			// aapt resource value: 0x7f02000d
+			public const int frame_09 = 2130837517;
+			
+			// aapt resource value: 0x7f02000e
+			public const int frame_10 = 2130837518;
+			
+			// aapt resource value: 0x7f02000f
+			public const int frame_11 = 2130837519;
+			
+			// aapt resource value: 0x7f020010
+			public const int frame_12 = 2130837520;
+			
+			// aapt resource value: 0x7f020011
+			public const int frame_13 = 2130837521;
+			
+			// aapt resource value: 0x7f020012
+			public const int frame_14 = 2130837522;
+			
+			// aapt resource value: 0x7f020013
+			public const int frame_15 = 2130837523;
+			
+			// aapt resource value: 0x7f020014
+			public const int frame_16 = 2130837524;
+			
+			// aapt resource value: 0x7f020015
+			public const int frame_17 = 2130837525;
+			
+			// aapt resource value: 0x7f020016
+			public const int frame_18 = 2130837526;
+			
+			// aapt resource value: 0x7f020017
+			public const int frame_19 = 2130837527;
+			
+			// aapt resource value: 0x7f020018
+			public const int frame_20 = 2130837528;
+			
+			// aapt resource value: 0x7f020019
+			public const int frame_21 = 2130837529;
+			
+			// aapt resource value: 0x7f02001a
+			public const int frame_22 = 2130837530;
+			
+			// aapt resource value: 0x7f02001b
+			public const int frame_23 = 2130837531;
+			
+			// aapt resource value: 0x7f02001c
+			public const int frame_24 = 2130837532;
+			
+			// aapt resource value: 0x7f02001d
+			public const int frame_25 = 2130837533;
+			
+			// aapt resource value: 0x7f02001e
+			public const int frame_26 = 2130837534;
+			
+			// aapt resource value: 0x7f02001f
+			public const int frame_27 = 2130837535;
+			
+			// aapt resource value: 0x7f020020
+			public const int frame_28 = 2130837536;
+			
+			// aapt resource value: 0x7f020021
+			public const int frame_29 = 2130837537;
+			
+			// aapt resource value: 0x7f020022
+			public const int gerar_xml_movimento = 2130837538;
+			
+			// aapt resource value: 0x7f020023
+			public const int ic_action_grid_view = 2130837539;
+			
+			// aapt resource value: 0x7f020024
+			public const int ic_action_list_view = 2130837540;
+			
+			// aapt resource value: 0x7f020025
+			public const int ic_action_send = 2130837541;
+			
+			// aapt resource value: 0x7f020026
+			public const int ic_action_send_warn = 2130837542;
+			
+			// aapt resource value: 0x7f020027
+			public const int ic_menu_send = 2130837543;
+			
+			static Drawable()
+			{
+				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
+			}
+			
+			private Drawable()
 			{
 			}
 		}

@@ -1822,6 +1822,261 @@ namespace GardaRen.Droid
 			
 			// aapt resource value: 0x7f0c0038
 			public const int wrap_content = 2131492920;
+			// aapt resource value: 0x7f0c025d
+			public const int acao_excluimovimento = 2131493469;
+			
+			// aapt resource value: 0x7f0c025e
+			public const int acao_finalizaemissao = 2131493470;
+			
+			// aapt resource value: 0x7f0c025f
+			public const int acao_salvamovimento = 2131493471;
+			
+			// aapt resource value: 0x7f0c0260
+			public const int action_add = 2131493472;
+			
+			// aapt resource value: 0x7f0c0261
+			public const int action_adicionar = 2131493473;
+			
+			// aapt resource value: 0x7f0c0262
+			public const int action_delete = 2131493474;
+			
+			// aapt resource value: 0x7f0c0263
+			public const int action_delete_pedido = 2131493475;
+			
+			// aapt resource value: 0x7f0c0264
+			public const int action_finalizar = 2131493476;
+			
+			// aapt resource value: 0x7f0c0265
+			public const int action_finalizar_pedido = 2131493477;
+			
+			// aapt resource value: 0x7f0c0266
+			public const int action_salvar = 2131493478;
+			
+			// aapt resource value: 0x7f0c0267
+			public const int action_save_pedido = 2131493479;
+			
+			// aapt resource value: 0x7f0c0268
+			public const int addItens = 2131493480;
+			
+			// aapt resource value: 0x7f0c0269
+			public const int alterarvisualizacao = 2131493481;
+			
+			// aapt resource value: 0x7f0c026a
+			public const int alternarfiltro = 2131493482;
+			
+			// aapt resource value: 0x7f0c026b
+			public const int btn_cancelar = 2131493483;
+			
+			// aapt resource value: 0x7f0c026c
+			public const int chkbxpedidonegativo = 2131493484;
+			
+			// aapt resource value: 0x7f0c026d
+			public const int deletarpedidospinnerPos = 2131493485;
+			
+			// aapt resource value: 0x7f0c026e
+			public const int editTextAno = 2131493486;
+			
+			// aapt resource value: 0x7f0c026f
+			public const int editTextCodigoProduto = 2131493487;
+			
+			// aapt resource value: 0x7f0c0270
+			public const int editTextDataFim = 2131493488;
+			
+			// aapt resource value: 0x7f0c0271
+			public const int editTextDataInicio = 2131493489;
+			
+			// aapt resource value: 0x7f0c0272
+			public const int editTextJustificativa = 2131493490;
+			
+			// aapt resource value: 0x7f0c0273
+			public const int editTextNrFinal = 2131493491;
+			
+			// aapt resource value: 0x7f0c0274
+			public const int editTextNrInicial = 2131493492;
+			
+			// aapt resource value: 0x7f0c0275
+			public const int editTextPessoa = 2131493493;
+			
+			// aapt resource value: 0x7f0c0276
+			public const int editTextQuantidade = 2131493494;
+			
+			// aapt resource value: 0x7f0c0277
+			public const int editTextSerie = 2131493495;
+			
+			// aapt resource value: 0x7f0c0278
+			public const int encerrar = 2131493496;
+			
+			// aapt resource value: 0x7f0c0279
+			public const int etCodigoProduto = 2131493497;
+			
+			// aapt resource value: 0x7f0c027a
+			public const int fabNovoPos = 2131493498;
+			
+			// aapt resource value: 0x7f0c027b
+			public const int fab_produto = 2131493499;
+			
+			// aapt resource value: 0x7f0c027c
+			public const int file_list = 2131493500;
+			
+			// aapt resource value: 0x7f0c027d
+			public const int flMain = 2131493501;
+			
+			// aapt resource value: 0x7f0c027e
+			public const int frame_container = 2131493502;
+			
+			// aapt resource value: 0x7f0c027f
+			public const int imageDevice = 2131493503;
+			
+			// aapt resource value: 0x7f0c0280
+			public const int imagensView = 2131493504;
+			
+			// aapt resource value: 0x7f0c0281
+			public const int item_pager_tabLayout = 2131493505;
+			
+			// aapt resource value: 0x7f0c0282
+			public const int listItens = 2131493506;
+			
+			// aapt resource value: 0x7f0c0283
+			public const int list_produtos = 2131493507;
+			
+			// aapt resource value: 0x7f0c0284
+			public const int lista_pedidointerno_comanda_editText = 2131493508;
+			
+			// aapt resource value: 0x7f0c0285
+			public const int lista_pedidointerno_mesa_editText = 2131493509;
+			
+			// aapt resource value: 0x7f0c0286
+			public const int menuAdicionar = 2131493510;
+			
+			// aapt resource value: 0x7f0c0287
+			public const int menuDelete = 2131493511;
+			
+			// aapt resource value: 0x7f0c0288
+			public const int menuSave = 2131493512;
+			
+			// aapt resource value: 0x7f0c0289
+			public const int menuSync = 2131493513;
+			
+			// aapt resource value: 0x7f0c028a
+			public const int menu_adicionaproduto = 2131493514;
+			
+			// aapt resource value: 0x7f0c028b
+			public const int menu_altera_exibicao = 2131493515;
+			
+			// aapt resource value: 0x7f0c028c
+			public const int nav_host_fragment = 2131493516;
+			
+			// aapt resource value: 0x7f0c028d
+			public const int nav_view = 2131493517;
+			
+			// aapt resource value: 0x7f0c028e
+			public const int observacoes = 2131493518;
+			
+			// aapt resource value: 0x7f0c028f
+			public const int observacoes2 = 2131493519;
+			
+			// aapt resource value: 0x7f0c0290
+			public const int page_container = 2131493520;
+			
+			// aapt resource value: 0x7f0c0291
+			public const int pager = 2131493521;
+			
+			// aapt resource value: 0x7f0c0292
+			public const int pedido_final_dt_final_lista_editText = 2131493522;
+			
+			// aapt resource value: 0x7f0c0293
+			public const int pedido_final_dt_inicio_lista_editText = 2131493523;
+			
+			// aapt resource value: 0x7f0c0294
+			public const int pedido_list_recyclerView = 2131493524;
+			
+			// aapt resource value: 0x7f0c0295
+			public const int pedido_pager = 2131493525;
+			
+			// aapt resource value: 0x7f0c0296
+			public const int pedidointerno_atendente_editText = 2131493526;
+			
+			// aapt resource value: 0x7f0c0297
+			public const int pedidointerno_comanda_editText = 2131493527;
+			
+			// aapt resource value: 0x7f0c0298
+			public const int pedidointerno_list_listView = 2131493528;
+			
+			// aapt resource value: 0x7f0c0299
+			public const int pedidointerno_mesa_editText = 2131493529;
+			
+			// aapt resource value: 0x7f0c029a
+			public const int pedidointerno_pager = 2131493530;
+			
+			// aapt resource value: 0x7f0c029b
+			public const int pedidointerno_produto_codigo_editText = 2131493531;
+			
+			// aapt resource value: 0x7f0c029c
+			public const int pedidointerno_produto_quantidade_editText = 2131493532;
+			
+			// aapt resource value: 0x7f0c029d
+			public const int pesquisar = 2131493533;
+			
+			// aapt resource value: 0x7f0c029e
+			public const int poslist = 2131493534;
+			
+			// aapt resource value: 0x7f0c029f
+			public const int produtoslist = 2131493535;
+			
+			// aapt resource value: 0x7f0c02a0
+			public const int recyclerUltimasVendas = 2131493536;
+			
+			// aapt resource value: 0x7f0c02a1
+			public const int recycler_view = 2131493537;
+			
+			// aapt resource value: 0x7f0c02a2
+			public const int salvar = 2131493538;
+			
+			// aapt resource value: 0x7f0c02a3
+			public const int spinnerSituacao = 2131493539;
+			
+			// aapt resource value: 0x7f0c02a4
+			public const int surface_view = 2131493540;
+			
+			// aapt resource value: 0x7f0c02a5
+			public const int tabLayoutPedido = 2131493541;
+			
+			// aapt resource value: 0x7f0c02a6
+			public const int tarefaslist = 2131493542;
+			
+			// aapt resource value: 0x7f0c02a7
+			public const int textViewVersao = 2131493543;
+			
+			// aapt resource value: 0x7f0c02a8
+			public const int textViewVersaoMinima = 2131493544;
+			
+			// aapt resource value: 0x7f0c02a9
+			public const int tvData1 = 2131493545;
+			
+			// aapt resource value: 0x7f0c02aa
+			public const int tvData2 = 2131493546;
+			
+			// aapt resource value: 0x7f0c02ab
+			public const int txtAnoMes = 2131493547;
+			
+			// aapt resource value: 0x7f0c02ac
+			public const int ultimospedidos_title = 2131493548;
+			
+			// aapt resource value: 0x7f0c02ad
+			public const int verpedidos = 2131493549;
+			
+			// aapt resource value: 0x7f0c02ae
+			public const int versaoapp = 2131493550;
+			
+			// aapt resource value: 0x7f0c02af
+			public const int versaorms = 2131493551;
+			
+			// aapt resource value: 0x7f0c02b0
+			public const int viewPager = 2131493552;
+			
+			// aapt resource value: 0x7f0c02b1
+			public const int view_pager = 2131493553;
+			
 			static Id()
 			{
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();

@@ -1,0 +1,187 @@
+// Stand-in for Android.Runtime, Android.Manifest, Android.OS, Android.Net, Android.Util, Android.Graphics(.Drawables),
+// Android.Provider (Xamarin.Android): plain, no XML is read; values live in plain .NET objects.
+using System;
+using System.Collections.Generic;
+
+namespace Android.Runtime
+{
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.Method | AttributeTargets.Constructor
+        | AttributeTargets.Property | AttributeTargets.Field)]
+    public sealed class RegisterAttribute : Attribute
+    {
+        public RegisterAttribute(string name)
+        {
+            Name = name;
+        }
+
+        public string Name { get; }
+    }
+
+    [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
+    public sealed class GeneratedEnumAttribute : Attribute
+    {
+    }
+
+    // The generated Resource class calls this from its static constructor; the ids here are final already.
+    public static class ResourceIdManager
+    {
+        public static void UpdateIdValues()
+        {
+        }
+    }
+}
+
+namespace Android
+{
+    public static class Manifest
+    {
+        public static class Permission
+        {
+            public const string Camera = "android.permission.CAMERA";
+            public const string AccessFineLocation = "android.permission.ACCESS_FINE_LOCATION";
+            public const string WriteExternalStorage = "android.permission.WRITE_EXTERNAL_STORAGE";
+            public const string ReadExternalStorage = "android.permission.READ_EXTERNAL_STORAGE";
+        }
+    }
+}
+
+namespace Android.OS
+{
+    public class Bundle : Java.Lang.Object
+    {
+        private readonly Dictionary<string, object> _valores = new Dictionary<string, object>();
+
+        public void PutString(string key, string value) => _valores[key] = value;
+
+        public string GetString(string key) => _valores.TryGetValue(key, out var v) ? v as string : null;
+    }
+
+    public static class Build
+    {
+        public static class VERSION
+        {
+            public static BuildVersionCodes SdkInt => BuildVersionCodes.P;
+        }
+    }
+
+    public enum BuildVersionCodes
+    {
+        Lollipop = 21,
+        M = 23,
+        N = 24,
+        O = 26,
+        P = 28
+    }
+}
+
+namespace Android.Net
+{
+    public class Uri : Java.Lang.Object
+    {
+        private readonly string _texto;
+
+        private Uri(string texto)
+        {
+            _texto = texto;
+        }
+
+        public static Uri Parse(string uriString) => new Uri(uriString);
+
+        public static Uri FromFile(Java.IO.File file) => new Uri("file://" + file.AbsolutePath);
+
+        public string Path => _texto.StartsWith("file://") ? _texto.Substring(7) : new System.Uri(_texto).AbsolutePath;
+
+        public override string ToString() => _texto;
+    }
+}
+
+namespace Android.Util
+{
+    public class DisplayMetrics : Java.Lang.Object
+    {
+        public int WidthPixels { get; set; } = 1280;
+        public int HeightPixels { get; set; } = 800;
+        public float Density { get; set; } = 1f;
+    }
+
+    public class SparseArray : Java.Lang.Object
+    {
+        private readonly SortedList<int, Java.Lang.Object> _itens = new SortedList<int, Java.Lang.Object>();
+
+        public void Put(int key, Java.Lang.Object value) => _itens[key] = value;
+
+        public int Size() => _itens.Count;
+
+        public Java.Lang.Object ValueAt(int index) => _itens.Values[index];
+    }
+
+    public interface IAttributeSet
+    {
+    }
+}
+
+namespace Android.Graphics
+{
+    public enum Format
+    {
+        Unknown = 0,
+        Rgb565 = 4
+    }
+
+    public class Canvas : Java.Lang.Object
+    {
+    }
+
+    public class Rect : Java.Lang.Object
+    {
+        public int Left, Top, Right, Bottom;
+
+        public void Set(int left, int top, int right, int bottom)
+        {
+            Left = left;
+            Top = top;
+            Right = right;
+            Bottom = bottom;
+        }
+    }
+}
+
+namespace Android.Graphics.Drawables
+{
+    public class Drawable : Java.Lang.Object
+    {
+        public int ResourceId { get; set; }
+        public int IntrinsicHeight { get; set; }
+
+        public void SetBounds(int left, int top, int right, int bottom)
+        {
+        }
+
+        public virtual void Draw(Android.Graphics.Canvas canvas)
+        {
+        }
+    }
+
+    public class AnimationDrawable : Drawable
+    {
+        public List<Drawable> Frames { get; } = new List<Drawable>();
+        public bool IsRunning { get; private set; }
+
+        public void AddFrame(Drawable frame, int duration) => Frames.Add(frame);
+
+        public void Start() => IsRunning = true;
+
+        public void Stop() => IsRunning = false;
+    }
+}
+
+namespace Android.Provider
+{
+    public static class Settings
+    {
+        public static class Secure
+        {
+            public const string AndroidId = "android_id";
+        }
+    }
+}

@@ -1,0 +1,307 @@
+// Stand-in for Android.App (Xamarin.Android): plain, no XML is read. Activities run the lifecycle the presenter calls;
+// Application holds the app's data folder, system services and what was asked of the device (intents, toasts,
+// permissions). AndroidHost starts it all: Iniciar(folder, view assemblies), then AbrirLauncher().
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Android.Content;
+using Android.Content.PM;
+using Android.Content.Res;
+using Android.OS;
+using Android.Views;
+using MvvmCross;
+using MvvmCross.Platforms.Android.Presenters;
+using MvvmCross.Views;
+
+namespace Android.App
+{
+    [AttributeUsage(AttributeTargets.Class)]
+    public sealed class ActivityAttribute : Attribute
+    {
+        public string Label { get; set; }
+        public string Theme { get; set; }
+        public string Name { get; set; }
+        public string Icon { get; set; }
+        public bool MainLauncher { get; set; }
+        public bool NoHistory { get; set; }
+        public LaunchMode LaunchMode { get; set; }
+        public ConfigChanges ConfigurationChanges { get; set; }
+        public ScreenOrientation ScreenOrientation { get; set; }
+    }
+
+    public class Activity : Context
+    {
+        private ViewGroup _conteudo;
+
+        public string Title { get; set; }
+        public Window Window { get; } = new Window();
+        public Intent Intent { get; set; }
+        public bool IsFinishing { get; private set; }
+        public View CurrentFocus => Application.Atual.Foco;
+        public LayoutInflater LayoutInflater => new LayoutInflater(this);
+        public MenuInflater MenuInflater => new MenuInflater();
+
+        // The options menu, made after the screen is shown; Menu.Itens holds the items the code looked up.
+        public Menu Menu { get; internal set; }
+
+        // The root of the screen (SetContentView); fragments are placed in its containers.
+        public ViewGroup Conteudo
+        {
+            get
+            {
+                if (_conteudo == null)
+                {
+                    SetContentView(new ViewGroup(this));
+                }
+                return _conteudo;
+            }
+        }
+
+        public T FindViewById<T>(int id) where T : View => Conteudo.FindViewById<T>(id);
+
+        public void SetContentView(int layoutResID) => SetContentView(LayoutInflater.Inflate(layoutResID, null, false));
+
+        public void SetContentView(View view)
+        {
+            _conteudo = view as ViewGroup ?? new ViewGroup(this);
+            _conteudo.Anexada = true;
+            if (!(view is ViewGroup))
+            {
+                _conteudo.AddView(view);
+            }
+        }
+
+        public void RunOnUiThread(Action action) => action();
+
+        public void Finish()
+        {
+            IsFinishing = true;
+            AndroidHost.Presenter.Fechar(this);
+        }
+
+        protected virtual void OnCreate(Bundle savedInstanceState)
+        {
+        }
+
+        protected virtual void OnStart()
+        {
+        }
+
+        protected virtual void OnResume()
+        {
+        }
+
+        protected virtual void OnPause()
+        {
+        }
+
+        protected virtual void OnStop()
+        {
+        }
+
+        protected virtual void OnDestroy()
+        {
+        }
+
+        public virtual void OnBackPressed() => Finish();
+
+        public virtual bool OnCreateOptionsMenu(IMenu menu) => true;
+
+        public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
+
+        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [Android.Runtime.GeneratedEnum] Permission[] grantResults)
+        {
+        }
+
+        // Lifecycle entry points for the presenter (Android calls the protected methods itself).
+        internal bool Retomada { get; private set; }
+
+        internal virtual void Criar(Bundle bundle)
+        {
+            OnCreate(bundle);
+            OnStart();
+            OnResume();
+            Retomada = true;
+            Conteudo.Dispor();
+            MontaMenu();
+        }
+
+        internal virtual void MontaMenu()
+        {
+            Menu = new Menu();
+            OnCreateOptionsMenu(Menu);
+        }
+
+        internal virtual void Pausar()
+        {
+            if (Retomada)
+            {
+                Retomada = false;
+                OnPause();
+                OnStop();
+            }
+        }
+
+        internal virtual void Retomar()
+        {
+            if (!Retomada)
+            {
+                Retomada = true;
+                OnStart();
+                OnResume();
+            }
+        }
+
+        internal virtual void Destruir()
+        {
+            Conteudo.Remover();
+            OnDestroy();
+        }
+
+        // The user's hand: picks an item of the options menu.
+        public virtual bool SelecionarMenu(int itemId) => OnOptionsItemSelected(Menu.FindItem(itemId));
+    }
+
+    public class Dialog : Java.Lang.Object, IDialogInterface
+    {
+        private IDialogInterfaceOnKeyListener _onKey;
+
+        internal Action AoCancelar { get; set; }
+
+        public Window Window { get; } = new Window();
+        public bool Cancelable { get; private set; } = true;
+        public bool IsShowing { get; internal set; }
+
+        public void SetCancelable(bool flag) => Cancelable = flag;
+
+        public void SetOnKeyListener(IDialogInterfaceOnKeyListener onKeyListener) => _onKey = onKeyListener;
+
+        // The user's hand: the back key. The key listener sees it first; otherwise a cancelable dialog is cancelled.
+        public bool Voltar()
+        {
+            if (_onKey != null && (_onKey.OnKey(this, Keycode.Back, new KeyEvent(KeyEventActions.Down, Keycode.Back))
+                | _onKey.OnKey(this, Keycode.Back, new KeyEvent(KeyEventActions.Up, Keycode.Back))))
+            {
+                return true;
+            }
+            if (Cancelable)
+            {
+                AoCancelar?.Invoke();
+            }
+            return Cancelable;
+        }
+    }
+
+    // The running app: data folder, system services, and the record of what was asked of the device.
+    public class Application : Context
+    {
+        private readonly Dictionary<string, Java.Lang.Object> _servicos = new Dictionary<string, Java.Lang.Object>
+        {
+            [InputMethodService] = new Android.Views.InputMethods.InputMethodManager(),
+            [ClipboardService] = new ClipboardManager(),
+            [PrintService] = new Android.Print.PrintManager()
+        };
+
+        public Application(string pastaDados)
+        {
+            PastaDados = System.IO.Path.GetFullPath(pastaDados);
+            System.IO.Directory.CreateDirectory(PastaDados);
+        }
+
+        public static Application Atual { get; internal set; }
+
+        public static new Context Context => Atual;
+
+        public string PastaDados { get; }
+        public Resources Recursos { get; } = new Resources();
+        public List<Intent> Intents { get; } = new List<Intent>();
+        public List<string> Toasts { get; } = new List<string>();
+        public List<string> PermissoesPedidas { get; } = new List<string>();
+        public HashSet<string> PermissoesNegadas { get; } = new HashSet<string>();
+
+        internal View Foco { get; set; }
+
+        public override Java.Lang.Object GetSystemService(string name) => _servicos.TryGetValue(name, out var servico) ? servico : null;
+
+        public override Resources Resources => Recursos;
+
+        internal Java.Lang.Object Servico(string name) => GetSystemService(name);
+
+        internal void Iniciar(Intent intent)
+        {
+            Intents.Add(intent);
+            if (intent.ActivityType != null)
+            {
+                AndroidHost.Presenter.AbrirActivity(intent.ActivityType, null, intent);
+            }
+        }
+    }
+
+    // Plays Android's part: the app's data folder, the presenter, the launcher activity and the back key.
+    public static class AndroidHost
+    {
+        public static List<Assembly> Assemblies { get; } = new List<Assembly>();
+        public static MvxAndroidViewPresenter Presenter { get; private set; }
+
+        // Environment.GetFolderPath(Personal) answers the data folder too (HOME points at it, as the app's home on Android).
+        public static Application Iniciar(string pastaDados, params Assembly[] assembliesDasViews)
+        {
+            Application.Atual = new Application(pastaDados);
+            Environment.SetEnvironmentVariable("HOME", Application.Atual.PastaDados);
+            Assemblies.Clear();
+            Assemblies.AddRange(assembliesDasViews);
+            Presenter = new MvxAndroidViewPresenter(assembliesDasViews);
+            Mvx.RegisterSingleton<IMvxViewPresenter>(Presenter);
+            return Application.Atual;
+        }
+
+        // Starts the activity marked [Activity(MainLauncher = true)] and runs its lifecycle.
+        public static Activity AbrirLauncher()
+        {
+            var tipo = Assemblies.SelectMany(a => a.GetTypes())
+                .FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)
+                ?? throw new InvalidOperationException("Nenhuma activity com MainLauncher = true.");
+            return Presenter.AbrirActivity(tipo, null, null);
+        }
+
+        // The user's hand: the back key on the screen on top.
+        public static void Voltar() => Presenter.Voltar();
+    }
+}
+
+namespace Android.Print
+{
+    public class PrintAttributes : Java.Lang.Object
+    {
+    }
+
+    public abstract class PrintDocumentAdapter : Java.Lang.Object
+    {
+    }
+
+    public class PrintJob : Java.Lang.Object
+    {
+        public PrintJob(string nome, PrintDocumentAdapter adapter)
+        {
+            Nome = nome;
+            Adapter = adapter;
+        }
+
+        public string Nome { get; }
+        public PrintDocumentAdapter Adapter { get; }
+    }
+
+    // The printer: records each job it was given.
+    public class PrintManager : Java.Lang.Object
+    {
+        public List<PrintJob> Impressoes { get; } = new List<PrintJob>();
+
+        public PrintJob Print(string printJobName, PrintDocumentAdapter documentAdapter, PrintAttributes attributes)
+        {
+            var job = new PrintJob(printJobName, documentAdapter);
+            Impressoes.Add(job);
+            return job;
+        }
+    }
+}
