@@ -9,25 +9,18 @@ namespace Android.Runtime
         | AttributeTargets.Property | AttributeTargets.Field)]
     public sealed class RegisterAttribute : Attribute
     {
-        public RegisterAttribute(string name)
-        {
-            Name = name;
-        }
+        public RegisterAttribute(string name) => Name = name;
 
         public string Name { get; }
     }
 
     [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
-    public sealed class GeneratedEnumAttribute : Attribute
-    {
-    }
+    public sealed class GeneratedEnumAttribute : Attribute { }
 
-    // The generated Resource class calls this from its static constructor; the ids here are final already.
+    // The generated Resource class calls this from its static constructors; the ids here are final already.
     public static class ResourceIdManager
     {
-        public static void UpdateIdValues()
-        {
-        }
+        public static void UpdateIdValues() { }
     }
 }
 
@@ -38,40 +31,21 @@ namespace Android
         public static class Permission
         {
             public const string Camera = "android.permission.CAMERA";
-            public const string AccessFineLocation = "android.permission.ACCESS_FINE_LOCATION";
-            public const string WriteExternalStorage = "android.permission.WRITE_EXTERNAL_STORAGE";
-            public const string ReadExternalStorage = "android.permission.READ_EXTERNAL_STORAGE";
+        }
+    }
+
+    public static class Resource
+    {
+        public static class Id
+        {
+            public const int Content = 0x01020002;
         }
     }
 }
 
 namespace Android.OS
 {
-    public class Bundle : Java.Lang.Object
-    {
-        private readonly Dictionary<string, object> _valores = new Dictionary<string, object>();
-
-        public void PutString(string key, string value) => _valores[key] = value;
-
-        public string GetString(string key) => _valores.TryGetValue(key, out var v) ? v as string : null;
-    }
-
-    public static class Build
-    {
-        public static class VERSION
-        {
-            public static BuildVersionCodes SdkInt => BuildVersionCodes.P;
-        }
-    }
-
-    public enum BuildVersionCodes
-    {
-        Lollipop = 21,
-        M = 23,
-        N = 24,
-        O = 26,
-        P = 28
-    }
+    public class Bundle : Java.Lang.Object { }
 }
 
 namespace Android.Net
@@ -80,17 +54,10 @@ namespace Android.Net
     {
         private readonly string _texto;
 
-        private Uri(string texto)
-        {
-            _texto = texto;
-        }
+        private Uri(string texto) => _texto = texto;
 
         public static Uri Parse(string uriString) => new Uri(uriString);
-
         public static Uri FromFile(Java.IO.File file) => new Uri("file://" + file.AbsolutePath);
-
-        public string Path => _texto.StartsWith("file://") ? _texto.Substring(7) : new System.Uri(_texto).AbsolutePath;
-
         public override string ToString() => _texto;
     }
 }
@@ -101,7 +68,6 @@ namespace Android.Util
     {
         public int WidthPixels { get; set; } = 1280;
         public int HeightPixels { get; set; } = 800;
-        public float Density { get; set; } = 1f;
     }
 
     public class SparseArray : Java.Lang.Object
@@ -109,41 +75,18 @@ namespace Android.Util
         private readonly SortedList<int, Java.Lang.Object> _itens = new SortedList<int, Java.Lang.Object>();
 
         public void Put(int key, Java.Lang.Object value) => _itens[key] = value;
-
         public int Size() => _itens.Count;
-
         public Java.Lang.Object ValueAt(int index) => _itens.Values[index];
     }
 
-    public interface IAttributeSet
-    {
-    }
+    public interface IAttributeSet { }
 }
 
 namespace Android.Graphics
 {
-    public enum Format
-    {
-        Unknown = 0,
-        Rgb565 = 4
-    }
+    public enum Format { Unknown = 0, Rgb565 = 4 }
 
-    public class Canvas : Java.Lang.Object
-    {
-    }
-
-    public class Rect : Java.Lang.Object
-    {
-        public int Left, Top, Right, Bottom;
-
-        public void Set(int left, int top, int right, int bottom)
-        {
-            Left = left;
-            Top = top;
-            Right = right;
-            Bottom = bottom;
-        }
-    }
+    public class Canvas : Java.Lang.Object { }
 }
 
 namespace Android.Graphics.Drawables
@@ -153,13 +96,8 @@ namespace Android.Graphics.Drawables
         public int ResourceId { get; set; }
         public int IntrinsicHeight { get; set; }
 
-        public void SetBounds(int left, int top, int right, int bottom)
-        {
-        }
-
-        public virtual void Draw(Android.Graphics.Canvas canvas)
-        {
-        }
+        public void SetBounds(int left, int top, int right, int bottom) { }
+        public virtual void Draw(Android.Graphics.Canvas canvas) { }
     }
 
     public class AnimationDrawable : Drawable
@@ -168,20 +106,12 @@ namespace Android.Graphics.Drawables
         public bool IsRunning { get; private set; }
 
         public void AddFrame(Drawable frame, int duration) => Frames.Add(frame);
-
         public void Start() => IsRunning = true;
-
         public void Stop() => IsRunning = false;
     }
 }
 
 namespace Android.Provider
 {
-    public static class Settings
-    {
-        public static class Secure
-        {
-            public const string AndroidId = "android_id";
-        }
-    }
+    internal class Placeholder { }
 }

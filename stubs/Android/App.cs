@@ -1,6 +1,6 @@
-// Stand-in for Android.App (Xamarin.Android): plain, no XML is read. Activities run the lifecycle the presenter calls;
-// Application holds the app's data folder, system services and what was asked of the device (intents, toasts,
-// permissions). AndroidHost starts it all: Iniciar(folder, view assemblies), then AbrirLauncher().
+// Stand-in for Android.App and Android.Print (Xamarin.Android): plain, no XML is read. Activities run the lifecycle the
+// presenter calls; Application holds the app's data folder, system services and what was asked of the device
+// (intents, toasts, permissions, print jobs). AndroidHost starts it all: Iniciar(folder, view assemblies), AbrirLauncher().
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,6 +12,7 @@ using Android.OS;
 using Android.Views;
 using MvvmCross;
 using MvvmCross.Platforms.Android.Presenters;
+using MvvmCross.ViewModels;
 using MvvmCross.Views;
 
 namespace Android.App
@@ -42,37 +43,27 @@ namespace Android.App
         public LayoutInflater LayoutInflater => new LayoutInflater(this);
         public MenuInflater MenuInflater => new MenuInflater();
 
-        // The options menu, made after the screen is shown; Menu.Itens holds the items the code looked up.
+        // The options menu, made once the screen is shown; Menu.Itens holds the items the code looked up.
         public Menu Menu { get; internal set; }
 
         // The root of the screen (SetContentView); fragments are placed in its containers.
-        public ViewGroup Conteudo
-        {
-            get
-            {
-                if (_conteudo == null)
-                {
-                    SetContentView(new ViewGroup(this));
-                }
-                return _conteudo;
-            }
-        }
+        public ViewGroup Conteudo => _conteudo ?? (ViewGroup)SetContentViewERetorna(new ViewGroup(this));
 
         public T FindViewById<T>(int id) where T : View => Conteudo.FindViewById<T>(id);
-
         public void SetContentView(int layoutResID) => SetContentView(LayoutInflater.Inflate(layoutResID, null, false));
+        public void SetContentView(View view) => SetContentViewERetorna(view);
+        public void RunOnUiThread(Action action) => action();
 
-        public void SetContentView(View view)
+        private View SetContentViewERetorna(View view)
         {
             _conteudo = view as ViewGroup ?? new ViewGroup(this);
             _conteudo.Anexada = true;
-            if (!(view is ViewGroup))
+            if (_conteudo != view)
             {
                 _conteudo.AddView(view);
             }
+            return _conteudo;
         }
-
-        public void RunOnUiThread(Action action) => action();
 
         public void Finish()
         {
@@ -80,57 +71,49 @@ namespace Android.App
             AndroidHost.Presenter.Fechar(this);
         }
 
-        protected virtual void OnCreate(Bundle savedInstanceState)
-        {
-        }
-
-        protected virtual void OnStart()
-        {
-        }
-
-        protected virtual void OnResume()
-        {
-        }
-
-        protected virtual void OnPause()
-        {
-        }
-
-        protected virtual void OnStop()
-        {
-        }
-
-        protected virtual void OnDestroy()
-        {
-        }
-
+        protected virtual void OnCreate(Bundle savedInstanceState) { }
+        protected virtual void OnStart() { }
+        protected virtual void OnResume() { }
+        protected virtual void OnPause() { }
+        protected virtual void OnStop() { }
+        protected virtual void OnDestroy() { }
         public virtual void OnBackPressed() => Finish();
-
         public virtual bool OnCreateOptionsMenu(IMenu menu) => true;
-
         public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
+        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [Android.Runtime.GeneratedEnum] Permission[] grantResults) { }
 
-        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [Android.Runtime.GeneratedEnum] Permission[] grantResults)
-        {
-        }
+        // The user's hand: picks an item of the options menu.
+        public virtual bool SelecionarMenu(int itemId) => OnOptionsItemSelected(Menu.FindItem(itemId));
 
-        // Lifecycle entry points for the presenter (Android calls the protected methods itself).
+        // Lifecycle, called by the presenter. An activity covered (or finished) while in OnCreate is not resumed then.
         internal bool Retomada { get; private set; }
+        internal bool Coberta { get; set; }
+
+        private IMvxViewModel Vm => (this as Android.Support.V4.App.IVistaMvx)?.ViewModel;
 
         internal virtual void Criar(Bundle bundle)
         {
             OnCreate(bundle);
-            OnStart();
-            OnResume();
-            Retomada = true;
-            Conteudo.Dispor();
-            MontaMenu();
+            Vm?.ViewCreated();
+            if (!IsFinishing && !Coberta)
+            {
+                Retomar();
+                Conteudo.Dispor();
+            }
         }
 
-        internal virtual void MontaMenu()
+        internal virtual void Retomar()
         {
-            Menu = new Menu();
-            OnCreateOptionsMenu(Menu);
+            Coberta = false;
+            if (!Retomada)
+            {
+                Retomada = true;
+                Vm?.ViewAppearing();
+                OnStart();
+                OnResume();
+                MontaMenu();
+                Vm?.ViewAppeared();
+            }
         }
 
         internal virtual void Pausar()
@@ -138,29 +121,22 @@ namespace Android.App
             if (Retomada)
             {
                 Retomada = false;
+                Vm?.ViewDisappearing();
                 OnPause();
                 OnStop();
-            }
-        }
-
-        internal virtual void Retomar()
-        {
-            if (!Retomada)
-            {
-                Retomada = true;
-                OnStart();
-                OnResume();
+                Vm?.ViewDisappeared();
             }
         }
 
         internal virtual void Destruir()
         {
+            Pausar();
             Conteudo.Remover();
             OnDestroy();
+            Vm?.ViewDestroy(true);
         }
 
-        // The user's hand: picks an item of the options menu.
-        public virtual bool SelecionarMenu(int itemId) => OnOptionsItemSelected(Menu.FindItem(itemId));
+        internal virtual void MontaMenu() => OnCreateOptionsMenu(Menu = new Menu());
     }
 
     public class Dialog : Java.Lang.Object, IDialogInterface
@@ -168,20 +144,16 @@ namespace Android.App
         private IDialogInterfaceOnKeyListener _onKey;
 
         internal Action AoCancelar { get; set; }
-
         public Window Window { get; } = new Window();
         public bool Cancelable { get; private set; } = true;
-        public bool IsShowing { get; internal set; }
 
         public void SetCancelable(bool flag) => Cancelable = flag;
-
         public void SetOnKeyListener(IDialogInterfaceOnKeyListener onKeyListener) => _onKey = onKeyListener;
 
         // The user's hand: the back key. The key listener sees it first; otherwise a cancelable dialog is cancelled.
         public bool Voltar()
         {
-            if (_onKey != null && (_onKey.OnKey(this, Keycode.Back, new KeyEvent(KeyEventActions.Down, Keycode.Back))
-                | _onKey.OnKey(this, Keycode.Back, new KeyEvent(KeyEventActions.Up, Keycode.Back))))
+            if (_onKey != null && (_onKey.OnKey(this, Keycode.Back, new KeyEvent(KeyEventActions.Down)) | _onKey.OnKey(this, Keycode.Back, new KeyEvent(KeyEventActions.Up))))
             {
                 return true;
             }
@@ -203,30 +175,20 @@ namespace Android.App
             [PrintService] = new Android.Print.PrintManager()
         };
 
-        public Application(string pastaDados)
-        {
-            PastaDados = System.IO.Path.GetFullPath(pastaDados);
-            System.IO.Directory.CreateDirectory(PastaDados);
-        }
+        public Application(string pastaDados) => PastaDados = System.IO.Directory.CreateDirectory(pastaDados).FullName;
 
         public static Application Atual { get; internal set; }
-
         public static new Context Context => Atual;
 
         public string PastaDados { get; }
-        public Resources Recursos { get; } = new Resources();
+        public override Resources Resources { get; } = new Resources();
         public List<Intent> Intents { get; } = new List<Intent>();
         public List<string> Toasts { get; } = new List<string>();
         public List<string> PermissoesPedidas { get; } = new List<string>();
         public HashSet<string> PermissoesNegadas { get; } = new HashSet<string>();
-
         internal View Foco { get; set; }
 
-        public override Java.Lang.Object GetSystemService(string name) => _servicos.TryGetValue(name, out var servico) ? servico : null;
-
-        public override Resources Resources => Recursos;
-
-        internal Java.Lang.Object Servico(string name) => GetSystemService(name);
+        public override Java.Lang.Object GetSystemService(string name) => _servicos.GetValueOrDefault(name);
 
         internal void Iniciar(Intent intent)
         {
@@ -244,11 +206,15 @@ namespace Android.App
         public static List<Assembly> Assemblies { get; } = new List<Assembly>();
         public static MvxAndroidViewPresenter Presenter { get; private set; }
 
-        // Environment.GetFolderPath(Personal) answers the data folder too (HOME points at it, as the app's home on Android).
+        // Registers the presenter in the Mvx container. Environment.GetFolderPath(Personal / LocalApplicationData)
+        // answers the data folder too, as on Android (HOME and the XDG folders point at it, for this process).
         public static Application Iniciar(string pastaDados, params Assembly[] assembliesDasViews)
         {
             Application.Atual = new Application(pastaDados);
-            Environment.SetEnvironmentVariable("HOME", Application.Atual.PastaDados);
+            foreach (var variavel in new[] { "HOME", "XDG_DOCUMENTS_DIR", "XDG_DATA_HOME" })
+            {
+                Environment.SetEnvironmentVariable(variavel, Application.Atual.PastaDados);
+            }
             Assemblies.Clear();
             Assemblies.AddRange(assembliesDasViews);
             Presenter = new MvxAndroidViewPresenter(assembliesDasViews);
@@ -259,8 +225,7 @@ namespace Android.App
         // Starts the activity marked [Activity(MainLauncher = true)] and runs its lifecycle.
         public static Activity AbrirLauncher()
         {
-            var tipo = Assemblies.SelectMany(a => a.GetTypes())
-                .FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)
+            var tipo = Assemblies.SelectMany(a => a.GetTypes()).FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)
                 ?? throw new InvalidOperationException("Nenhuma activity com MainLauncher = true.");
             return Presenter.AbrirActivity(tipo, null, null);
         }
@@ -272,36 +237,15 @@ namespace Android.App
 
 namespace Android.Print
 {
-    public class PrintAttributes : Java.Lang.Object
-    {
-    }
+    public class PrintAttributes : Java.Lang.Object { }
 
-    public abstract class PrintDocumentAdapter : Java.Lang.Object
-    {
-    }
+    public abstract class PrintDocumentAdapter : Java.Lang.Object { }
 
-    public class PrintJob : Java.Lang.Object
-    {
-        public PrintJob(string nome, PrintDocumentAdapter adapter)
-        {
-            Nome = nome;
-            Adapter = adapter;
-        }
-
-        public string Nome { get; }
-        public PrintDocumentAdapter Adapter { get; }
-    }
-
-    // The printer: records each job it was given.
+    // The printer: records each job (name, adapter) it was given.
     public class PrintManager : Java.Lang.Object
     {
-        public List<PrintJob> Impressoes { get; } = new List<PrintJob>();
+        public List<(string Nome, PrintDocumentAdapter Adapter)> Impressoes { get; } = new List<(string, PrintDocumentAdapter)>();
 
-        public PrintJob Print(string printJobName, PrintDocumentAdapter documentAdapter, PrintAttributes attributes)
-        {
-            var job = new PrintJob(printJobName, documentAdapter);
-            Impressoes.Add(job);
-            return job;
-        }
+        public void Print(string printJobName, PrintDocumentAdapter documentAdapter, PrintAttributes attributes) => Impressoes.Add((printJobName, documentAdapter));
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for Android.Content, Android.Content.PM, Android.Content.Res, Android.Text (Xamarin.Android): plain, no XML
-// is read. Contexts answer from the running Application (Android.App.AndroidHost): its data folder, its system services,
-// and its record of started intents.
+// is read. Contexts answer from the running Application (see AndroidHost): its data folder, its system services and
+// its record of started intents.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -18,46 +18,28 @@ namespace Android.Content
         public const string ClipboardService = "clipboard";
         public const string PrintService = "print";
 
-        public virtual Java.Lang.Object GetSystemService(string name) => Application.Atual.Servico(name);
-
-        public virtual Context ApplicationContext => Application.Atual;
-
+        public virtual Java.Lang.Object GetSystemService(string name) => Application.Atual.GetSystemService(name);
+        public Context ApplicationContext => Application.Atual;
         public string PackageName => "br.com.gardaren.droid";
-
-        public virtual Resources Resources => Application.Atual.Recursos;
-
+        public virtual Resources Resources => Application.Atual.Resources;
         public Java.IO.File FilesDir => Pasta("files");
-
         public Java.IO.File CacheDir => Pasta("cache");
-
-        public Java.IO.File GetExternalFilesDir(string type) => Pasta(type == null ? "external" : System.IO.Path.Combine("external", type));
-
+        public Java.IO.File GetExternalFilesDir(string type) => Pasta(System.IO.Path.Combine("external", type ?? ""));
         public virtual void StartActivity(Intent intent) => Application.Atual.Iniciar(intent);
 
-        private static Java.IO.File Pasta(string nome)
-        {
-            var pasta = new Java.IO.File(System.IO.Path.Combine(Application.Atual.PastaDados, nome));
-            pasta.Mkdirs();
-            return pasta;
-        }
+        private static Java.IO.File Pasta(string nome) =>
+            new Java.IO.File(System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Application.Atual.PastaDados, nome)).FullName);
     }
 
     [Flags]
-    public enum ActivityFlags
-    {
-        NewTask = 0x10000000,
-        ClearTop = 0x04000000,
-        GrantReadUriPermission = 0x1
-    }
+    public enum ActivityFlags { GrantReadUriPermission = 0x1, ClearTop = 0x04000000, NewTask = 0x10000000 }
 
-    // An intent: recorded by StartActivity; one that names an activity class also opens it.
+    // Recorded by StartActivity; one that names an activity class also opens it.
     public class Intent : Java.Lang.Object
     {
         public const string ActionView = "android.intent.action.VIEW";
         public const string ActionSend = "android.intent.action.SEND";
         public const string ExtraText = "android.intent.extra.TEXT";
-        public const string ExtraSubject = "android.intent.extra.SUBJECT";
-        public const string ExtraEmail = "android.intent.extra.EMAIL";
         public const string ExtraStream = "android.intent.extra.STREAM";
 
         public Intent(string action, Android.Net.Uri uri = null)
@@ -66,23 +48,18 @@ namespace Android.Content
             Data = uri;
         }
 
-        public Intent(Context packageContext, Type type)
-        {
-            ActivityType = type;
-        }
+        public Intent(Context packageContext, Type type) => ActivityType = type;
 
-        public string Action { get; set; }
-        public Android.Net.Uri Data { get; set; }
-        public string Type { get; set; }
+        public string Action { get; }
+        public Android.Net.Uri Data { get; private set; }
+        public string Type { get; private set; }
         public Type ActivityType { get; }
         public ActivityFlags Flags { get; private set; }
         public Dictionary<string, object> Extras { get; } = new Dictionary<string, object>();
 
-        public Intent SetType(string type)
-        {
-            Type = type;
-            return this;
-        }
+        public Intent SetType(string type) => SetDataAndType(Data, type);
+        public Intent PutExtra(string name, string value) => Guarda(name, value);
+        public Intent PutExtra(string name, Android.Net.Uri value) => Guarda(name, value);
 
         public Intent SetDataAndType(Android.Net.Uri data, string type)
         {
@@ -91,31 +68,13 @@ namespace Android.Content
             return this;
         }
 
-        public Intent PutExtra(string name, string value) => Guarda(name, value);
-
-        public Intent PutExtra(string name, string[] value) => Guarda(name, value);
-
-        public Intent PutExtra(string name, Android.Net.Uri value) => Guarda(name, value);
-
         public Intent AddFlags(ActivityFlags flags)
         {
             Flags |= flags;
             return this;
         }
 
-        public Intent SetFlags(ActivityFlags flags)
-        {
-            Flags = flags;
-            return this;
-        }
-
-        public static Intent CreateChooser(Intent target, string title)
-        {
-            var chooser = new Intent("android.intent.action.CHOOSER");
-            chooser.Extras["android.intent.extra.INTENT"] = target;
-            chooser.Extras["android.intent.extra.TITLE"] = title;
-            return chooser;
-        }
+        public static Intent CreateChooser(Intent target, string title) => new Intent("android.intent.action.CHOOSER").Guarda("android.intent.extra.INTENT", target);
 
         private Intent Guarda(string name, object value)
         {
@@ -124,9 +83,7 @@ namespace Android.Content
         }
     }
 
-    public interface IDialogInterface
-    {
-    }
+    public interface IDialogInterface { }
 
     public interface IDialogInterfaceOnKeyListener
     {
@@ -135,16 +92,9 @@ namespace Android.Content
 
     public class ClipData : Java.Lang.Object
     {
-        private ClipData(string label, string text)
-        {
-            Label = label;
-            Text = text;
-        }
+        public string Text { get; private set; }
 
-        public string Label { get; }
-        public string Text { get; }
-
-        public static ClipData NewPlainText(string label, string text) => new ClipData(label, text);
+        public static ClipData NewPlainText(string label, string text) => new ClipData { Text = text };
     }
 
     public class ClipboardManager : Java.Lang.Object
@@ -155,35 +105,14 @@ namespace Android.Content
 
 namespace Android.Content.PM
 {
-    public enum Permission
-    {
-        Denied = -1,
-        Granted = 0
-    }
+    public enum Permission { Denied = -1, Granted = 0 }
 
-    public enum LaunchMode
-    {
-        Multiple = 0,
-        SingleTop = 1,
-        SingleTask = 2,
-        SingleInstance = 3
-    }
+    public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
 
     [Flags]
-    public enum ConfigChanges
-    {
-        Orientation = 0x80,
-        KeyboardHidden = 0x20,
-        ScreenSize = 0x400
-    }
+    public enum ConfigChanges { KeyboardHidden = 0x20, Orientation = 0x80, ScreenSize = 0x400 }
 
-    public enum ScreenOrientation
-    {
-        Unspecified = -1,
-        Landscape = 0,
-        Portrait = 1,
-        Sensor = 4
-    }
+    public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1 }
 }
 
 namespace Android.Content.Res
@@ -195,52 +124,25 @@ namespace Android.Content.Res
         // Looks the name up in the app's generated Resource class (Resource.<DefType>.<name>); 0 when absent.
         public int GetIdentifier(string name, string defType, string defPackage)
         {
-            var tipo = char.ToUpperInvariant(defType[0]) + defType.Substring(1);
-            foreach (var assembly in AndroidHost.Assemblies)
-            {
-                var classe = assembly.GetTypes().FirstOrDefault(t => t.Name == tipo && t.DeclaringType?.Name == "Resource");
-                var campo = classe?.GetField(name, BindingFlags.Public | BindingFlags.Static);
-                if (campo != null)
-                {
-                    return (int)campo.GetValue(null);
-                }
-            }
-            return 0;
+            var classe = char.ToUpperInvariant(defType[0]) + defType.Substring(1);
+            var campo = AndroidHost.Assemblies.SelectMany(a => a.GetTypes()).Where(t => t.Name == classe && t.DeclaringType?.Name == "Resource")
+                .Select(t => t.GetField(name, BindingFlags.Public | BindingFlags.Static)).FirstOrDefault(f => f != null);
+            return campo == null ? 0 : (int)campo.GetValue(null);
         }
-
-        public string GetString(int id) => "@string/" + id;
     }
 }
 
 namespace Android.Text
 {
     [Flags]
-    public enum InputTypes
-    {
-        ClassText = 1,
-        ClassNumber = 2,
-        NumberFlagDecimal = 0x2000
-    }
+    public enum InputTypes { ClassText = 1, ClassNumber = 2, NumberFlagDecimal = 0x2000 }
 
     public class TextChangedEventArgs : EventArgs
     {
-        public TextChangedEventArgs(string text)
-        {
-            Text = text;
-        }
+        public TextChangedEventArgs(string text) => Text = text;
 
         // The run-time object is the string itself, so Text.ToString() gives the text.
         public IEnumerable<char> Text { get; }
-    }
-
-    public class AfterTextChangedEventArgs : EventArgs
-    {
-        public AfterTextChangedEventArgs(IEditable editable)
-        {
-            Editable = editable;
-        }
-
-        public IEditable Editable { get; }
     }
 
     public interface ITextWatcher

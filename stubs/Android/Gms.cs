@@ -1,6 +1,6 @@
-// Stand-in for Google Play Services Vision (Android.Gms.Vision, .Barcodes): plain, no camera. The codes "in front of
-// the camera" are given beforehand (CameraSource.CodigosNaFrente) or shown later (CameraSource.Mostrar); a started
-// camera hands each one to the detector's processor.
+// Stand-in for Google Play Services Vision (Android.Gms.Vision, .Barcodes): plain, no camera. The codes in front of the
+// camera are given beforehand (CameraSource.Mostrar before it starts) or while it runs; a started camera hands each
+// one to the detector's processor.
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -21,12 +21,7 @@ namespace Android.Gms.Vision
 
         public class Detections : Java.Lang.Object
         {
-            public Detections(SparseArray detectedItems)
-            {
-                DetectedItems = detectedItems;
-            }
-
-            public SparseArray DetectedItems { get; }
+            public SparseArray DetectedItems { get; } = new SparseArray();
         }
 
         public void SetProcessor(IProcessor processor) => _processor = processor;
@@ -35,59 +30,44 @@ namespace Android.Gms.Vision
 
         internal void Entrega(string conteudo)
         {
-            var itens = new SparseArray();
-            itens.Put(0, Detecta(conteudo));
-            _processor?.ReceiveDetections(new Detections(itens));
+            var deteccoes = new Detections();
+            deteccoes.DetectedItems.Put(0, Detecta(conteudo));
+            _processor?.ReceiveDetections(deteccoes);
         }
     }
 
     public class CameraSource : Java.Lang.Object
     {
-        private readonly Detector _detector;
-
-        private CameraSource(Detector detector)
-        {
-            _detector = detector;
-        }
-
-        public static Queue<string> CodigosNaFrente { get; } = new Queue<string>();
-        public static CameraSource Ligada { get; private set; }
-        public bool Ativa { get; private set; }
+        private static readonly Queue<string> _naFrente = new Queue<string>();
+        private static CameraSource _ligada;
+        private Detector _detector;
 
         public CameraSource Start(ISurfaceHolder surfaceHolder)
         {
-            if (Ativa)
+            if (_ligada == this)
             {
                 throw new InvalidOperationException("Câmera já iniciada.");
             }
-            Ativa = true;
-            Ligada = this;
-            while (Ativa && CodigosNaFrente.Count > 0)
+            _ligada = this;
+            while (_ligada == this && _naFrente.Count > 0)
             {
-                _detector.Entrega(CodigosNaFrente.Dequeue());
+                _detector.Entrega(_naFrente.Dequeue());
             }
             return this;
         }
 
-        public void Stop()
-        {
-            Ativa = false;
-            if (Ligada == this)
-            {
-                Ligada = null;
-            }
-        }
+        public void Stop() => _ligada = _ligada == this ? null : _ligada;
 
-        // The user's hand: holds a code in front of the running camera.
+        // The user's hand: holds a code in front of the camera (read now if it runs, else when it starts).
         public static void Mostrar(string codigo)
         {
-            if (Ligada == null)
+            if (_ligada == null)
             {
-                CodigosNaFrente.Enqueue(codigo);
+                _naFrente.Enqueue(codigo);
             }
             else
             {
-                Ligada._detector.Entrega(codigo);
+                _ligada._detector.Entrega(codigo);
             }
         }
 
@@ -95,16 +75,11 @@ namespace Android.Gms.Vision
         {
             private readonly Detector _detector;
 
-            public Builder(Context context, Detector detector)
-            {
-                _detector = detector;
-            }
+            public Builder(Context context, Detector detector) => _detector = detector;
 
             public Builder SetAutoFocusEnabled(bool autoFocusEnabled) => this;
-
             public Builder SetRequestedPreviewSize(int width, int height) => this;
-
-            public CameraSource Build() => new CameraSource(_detector);
+            public CameraSource Build() => new CameraSource { _detector = _detector };
         }
     }
 }
@@ -114,26 +89,13 @@ namespace Android.Gms.Vision.Barcodes
     [Flags]
     public enum BarcodeFormat
     {
-        Code128 = 1,
-        Code39 = 2,
-        Code93 = 4,
-        Codabar = 8,
-        DataMatrix = 16,
-        Ean13 = 32,
-        Ean8 = 64,
-        Itf = 128,
-        QrCode = 256,
-        UpcA = 512,
-        UpcE = 1024,
-        Pdf417 = 2048
+        Code128 = 1, Code39 = 2, Code93 = 4, Codabar = 8, DataMatrix = 16, Ean13 = 32, Ean8 = 64, Itf = 128, QrCode = 256,
+        UpcA = 512, UpcE = 1024, Pdf417 = 2048
     }
 
     public class Barcode : Java.Lang.Object
     {
-        public Barcode(string rawValue)
-        {
-            RawValue = rawValue;
-        }
+        public Barcode(string rawValue) => RawValue = rawValue;
 
         public string RawValue { get; }
     }
@@ -144,12 +106,9 @@ namespace Android.Gms.Vision.Barcodes
 
         public class Builder
         {
-            public Builder(Context context)
-            {
-            }
+            public Builder(Context context) { }
 
             public Builder SetBarcodeFormats(BarcodeFormat format) => this;
-
             public BarcodeDetector Build() => new BarcodeDetector();
         }
     }

@@ -7,40 +7,25 @@ namespace Java.Lang
 {
     public class Object : IDisposable
     {
-        public void Dispose()
-        {
-        }
+        public void Dispose() { }
     }
 
-    public interface ICharSequence : IEnumerable<char>
-    {
-    }
+    public interface ICharSequence : IEnumerable<char> { }
 
     public sealed class String : Object, ICharSequence
     {
         private readonly string _valor;
 
-        public String(string valor)
-        {
-            _valor = valor ?? "";
-        }
+        public String(string valor) => _valor = valor ?? "";
 
         public IEnumerator<char> GetEnumerator() => _valor.GetEnumerator();
-
         IEnumerator IEnumerable.GetEnumerator() => _valor.GetEnumerator();
-
         public override string ToString() => _valor;
     }
 
     public class IndexOutOfBoundsException : Exception
     {
-        public IndexOutOfBoundsException()
-        {
-        }
-
-        public IndexOutOfBoundsException(string message) : base(message)
-        {
-        }
+        public IndexOutOfBoundsException(string message = null) : base(message) { }
     }
 }
 
@@ -48,27 +33,10 @@ namespace Java.IO
 {
     public class File : Java.Lang.Object
     {
-        public File(string path)
-        {
-            AbsolutePath = System.IO.Path.GetFullPath(path);
-        }
-
-        public File(File parent, string child) : this(System.IO.Path.Combine(parent.AbsolutePath, child))
-        {
-        }
+        public File(string path) => AbsolutePath = System.IO.Path.GetFullPath(path);
 
         public string AbsolutePath { get; }
-
         public string Path => AbsolutePath;
-
-        public bool Exists() => System.IO.File.Exists(AbsolutePath) || System.IO.Directory.Exists(AbsolutePath);
-
-        public bool Mkdirs()
-        {
-            System.IO.Directory.CreateDirectory(AbsolutePath);
-            return true;
-        }
-
         public override string ToString() => AbsolutePath;
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for MvvmCross 6.2 Android parts (MvvmCross.Platforms.Android.*, MvvmCross.Droid.Support.V4/.V7.AppCompat/
-// .V7.RecyclerView): plain, no XML is read, so no binding expression runs; views carry their view model and binding
-// context, lists hold the ItemsSource given to them, pagers make their page fragments with the given view models.
+// .V7.RecyclerView), Xamarin.Essentials and Plugin.Permissions: plain, no XML is read, so no binding expression runs;
+// views carry their view model and binding context, lists hold the ItemsSource given to them, pagers and tabs make
+// their fragments with the view models they were given.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -37,56 +38,24 @@ namespace MvvmCross.Platforms.Android.Presenters.Attributes
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class MvxDialogFragmentPresentationAttribute : MvxFragmentPresentationAttribute
     {
-        public MvxDialogFragmentPresentationAttribute()
-        {
-        }
-
         public bool Cancelable { get; set; } = true;
-    }
-
-    [AttributeUsage(AttributeTargets.Class)]
-    public class MvxActivityPresentationAttribute : Attribute
-    {
-    }
-}
-
-namespace Android
-{
-    public static class Resource
-    {
-        public static class Id
-        {
-            public const int Content = 0x01020002;
-        }
     }
 }
 
 namespace MvvmCross.Platforms.Android.Binding.BindingContext
 {
-    public interface IMvxAndroidBindingContext : IMvxBindingContext
-    {
-    }
+    public interface IMvxAndroidBindingContext : IMvxBindingContext { }
 
     public class MvxAndroidBindingContext : IMvxAndroidBindingContext
     {
-        public MvxAndroidBindingContext(Context context, object dataContext = null)
-        {
-            Context = context;
-            DataContext = dataContext;
-        }
-
-        public Context Context { get; }
         public object DataContext { get; set; }
     }
 
     public static class MvxBindingContextOwnerExtensions
     {
-        // Inflates the layout (an empty root, no XML) for the owner; the caller places it.
-        public static AView BindingInflate(this IMvxBindingContextOwner owner, int resourceId, ViewGroup viewGroup)
-        {
-            var context = (owner as Fragment)?.Activity ?? owner as Context ?? (owner.BindingContext as MvxAndroidBindingContext)?.Context;
-            return new LayoutInflater(context).Inflate(resourceId, viewGroup, false);
-        }
+        // Inflates the layout (an empty root: no XML) for the owner; the caller places it.
+        public static AView BindingInflate(this IMvxBindingContextOwner owner, int resourceId, ViewGroup viewGroup) =>
+            new LayoutInflater((owner as Fragment)?.Activity ?? owner as Context).Inflate(resourceId, viewGroup, false);
     }
 }
 
@@ -94,48 +63,33 @@ namespace MvvmCross.Platforms.Android.Binding.Views
 {
     public class MvxListView : global::Android.Widget.ListView
     {
-        public MvxListView(Context context) : base(context)
-        {
-        }
+        public MvxListView(Context context) : base(context) { }
 
         public IEnumerable ItemsSource { get; set; }
         public ICommand ItemClick { get; set; }
-        public int ItemTemplateId { get; set; }
 
         protected override int Total => ItemsSource?.Cast<object>().Count() ?? 0;
 
         // The user's hand: taps the item at that position.
-        public void ClicarNoItem(int position)
-        {
-            var item = ItemsSource.Cast<object>().ElementAt(position);
-            if (ItemClick?.CanExecute(item) == true)
-            {
-                ItemClick.Execute(item);
-            }
-            ClicarItem(position);
-        }
+        public void ClicarItem(int position) => ItemClick?.Execute(ItemsSource.Cast<object>().ElementAt(position));
     }
 }
 
 namespace MvvmCross.Platforms.Android.Binding
 {
-    internal class Placeholder
-    {
-    }
+    internal class Placeholder { }
 }
 
 namespace MvvmCross.Platforms.Android.Views
 {
-    internal class Placeholder
-    {
-    }
+    internal class Placeholder { }
 }
 
 namespace MvvmCross.Droid.Support.V4
 {
     public class MvxFragment : Fragment, IMvxBindingContextOwner, IVistaMvx
     {
-        public IMvxBindingContext BindingContext { get; set; } = new MvxAndroidBindingContext(null);
+        public IMvxBindingContext BindingContext { get; set; } = new MvxAndroidBindingContext();
 
         public virtual IMvxViewModel ViewModel
         {
@@ -147,9 +101,7 @@ namespace MvvmCross.Droid.Support.V4
             }
         }
 
-        public virtual void OnViewModelSet()
-        {
-        }
+        public virtual void OnViewModelSet() { }
     }
 
     public abstract class MvxFragment<TViewModel> : MvxFragment where TViewModel : class, IMvxViewModel
@@ -173,38 +125,32 @@ namespace MvvmCross.Droid.Support.V4
         public string Title { get; }
         public Type FragmentType { get; }
         public IMvxViewModel ViewModel { get; }
+
+        internal Fragment Cria()
+        {
+            var fragmento = (Fragment)Activator.CreateInstance(FragmentType);
+            ((IVistaMvx)fragmento).ViewModel = ViewModel;
+            return fragmento;
+        }
     }
 
     // Makes each page's fragment once, with the view model its info names.
     public class MvxCachingFragmentStatePagerAdapter : global::Android.Support.V4.View.PagerAdapter
     {
-        private readonly FragmentManager _manager;
         private readonly Dictionary<int, Fragment> _paginas = new Dictionary<int, Fragment>();
 
         public MvxCachingFragmentStatePagerAdapter(Context context, FragmentManager fragmentManager, List<MvxViewPagerFragmentInfo> fragmentsInfo)
         {
-            _manager = fragmentManager;
+            Gerente = fragmentManager;
             FragmentsInfo = fragmentsInfo;
         }
 
         public List<MvxViewPagerFragmentInfo> FragmentsInfo { get; }
-
         public override int Count => FragmentsInfo.Count;
 
-        internal override Fragment Pagina(int position)
-        {
-            if (!_paginas.TryGetValue(position, out var fragmento))
-            {
-                fragmento = (Fragment)Activator.CreateInstance(FragmentsInfo[position].FragmentType);
-                ((IVistaMvx)fragmento).ViewModel = FragmentsInfo[position].ViewModel;
-                _paginas[position] = fragmento;
-            }
-            return fragmento;
-        }
-
+        internal override FragmentManager Gerente { get; }
+        internal override Fragment Pagina(int position) => _paginas.TryGetValue(position, out var f) ? f : _paginas[position] = FragmentsInfo[position].Cria();
         internal override string Titulo(int position) => FragmentsInfo[position].Title;
-
-        internal override FragmentManager Gerente => _manager;
     }
 
     // Tabs: each AddTab names a fragment and its view model; the selected one sits in the tab content container.
@@ -221,14 +167,12 @@ namespace MvvmCross.Droid.Support.V4
         }
 
         public IMvxViewModel ViewModel { get; set; }
-        public List<(string Tag, string Nome, Type Tipo, IMvxViewModel ViewModel)> Abas { get; } = new List<(string, string, Type, IMvxViewModel)>();
+        public List<MvxViewPagerFragmentInfo> Abas { get; } = new List<MvxViewPagerFragmentInfo>();
 
         protected abstract void AddTabs(Bundle args);
 
-        protected void AddTab<TFragment>(string tagAndSpecName, string tabName, Bundle args, IMvxViewModel viewModel)
-        {
-            Abas.Add((tagAndSpecName, tabName, typeof(TFragment), viewModel));
-        }
+        protected void AddTab<TFragment>(string tagAndSpecName, string tabName, Bundle args, IMvxViewModel viewModel) =>
+            Abas.Add(new MvxViewPagerFragmentInfo(tabName, typeof(TFragment), viewModel));
 
         protected override void OnCreate(Bundle bundle)
         {
@@ -241,15 +185,9 @@ namespace MvvmCross.Droid.Support.V4
         // The user's hand: taps a tab.
         public void SelecionarAba(int indice)
         {
-            var aba = Abas[indice];
-            var fragmento = (Fragment)Activator.CreateInstance(aba.Tipo);
-            ((IVistaMvx)fragmento).ViewModel = aba.ViewModel;
-            if (_atual != null)
-            {
-                SupportFragmentManager.BeginTransaction().Remove(_atual).Commit();
-            }
-            _atual = fragmento;
-            SupportFragmentManager.BeginTransaction().Add(_tabContentId, fragmento, aba.Tag).Commit();
+            _atual?.Destruir();
+            _atual = Abas[indice].Cria();
+            _atual.Criar(SupportFragmentManager, FindViewById<ViewGroup>(_tabContentId));
         }
     }
 }
@@ -258,7 +196,7 @@ namespace MvvmCross.Droid.Support.V7.AppCompat
 {
     public abstract class MvxAppCompatDialogFragment : DialogFragment, IMvxBindingContextOwner, IVistaMvx
     {
-        public IMvxBindingContext BindingContext { get; set; } = new MvxAndroidBindingContext(null);
+        public IMvxBindingContext BindingContext { get; set; } = new MvxAndroidBindingContext();
 
         public virtual IMvxViewModel ViewModel
         {
@@ -270,9 +208,7 @@ namespace MvvmCross.Droid.Support.V7.AppCompat
             }
         }
 
-        public virtual void OnViewModelSet()
-        {
-        }
+        public virtual void OnViewModelSet() { }
     }
 
     public abstract class MvxAppCompatDialogFragment<TViewModel> : MvxAppCompatDialogFragment where TViewModel : class, IMvxViewModel
@@ -286,12 +222,7 @@ namespace MvvmCross.Droid.Support.V7.AppCompat
 
     public class MvxAppCompatActivity : global::Android.Support.V7.App.AppCompatActivity, IMvxBindingContextOwner, IVistaMvx
     {
-        public MvxAppCompatActivity()
-        {
-            BindingContext = new MvxAndroidBindingContext(this);
-        }
-
-        public IMvxBindingContext BindingContext { get; set; }
+        public IMvxBindingContext BindingContext { get; set; } = new MvxAndroidBindingContext();
 
         public IMvxViewModel ViewModel
         {
@@ -303,9 +234,7 @@ namespace MvvmCross.Droid.Support.V7.AppCompat
             }
         }
 
-        protected virtual void OnViewModelSet()
-        {
-        }
+        protected virtual void OnViewModelSet() { }
     }
 
     public class MvxAppCompatActivity<TViewModel> : MvxAppCompatActivity where TViewModel : class, IMvxViewModel
@@ -321,9 +250,7 @@ namespace MvvmCross.Droid.Support.V7.AppCompat
     {
         public MvxActionBarDrawerToggle(global::Android.App.Activity activity, global::Android.Support.V4.Widget.DrawerLayout drawerLayout,
             global::Android.Support.V7.Widget.Toolbar toolbar, int openDrawerContentDescRes, int closeDrawerContentDescRes)
-            : base(activity, drawerLayout, toolbar, openDrawerContentDescRes, closeDrawerContentDescRes)
-        {
-        }
+            : base(activity, drawerLayout, toolbar, openDrawerContentDescRes, closeDrawerContentDescRes) { }
     }
 }
 
@@ -351,61 +278,45 @@ namespace MvvmCross.Droid.Support.V7.RecyclerView
 
     public class MvxRecyclerAdapter : RecyclerView.Adapter, IMvxRecyclerAdapter
     {
-        public MvxRecyclerAdapter(IMvxAndroidBindingContext bindingContext)
-        {
-            BindingContext = bindingContext;
-        }
+        public MvxRecyclerAdapter(IMvxAndroidBindingContext bindingContext) => BindingContext = bindingContext;
 
         protected IMvxAndroidBindingContext BindingContext { get; }
         public virtual IEnumerable ItemsSource { get; set; }
         public IMvxTemplateSelector ItemTemplateSelector { get; set; }
         public ICommand ItemClick { get; set; }
-
         public override int ItemCount => ItemsSource?.Cast<object>().Count() ?? 0;
 
         public virtual object GetItem(int position) => ItemsSource?.Cast<object>().ElementAtOrDefault(position);
-
         public virtual int GetItemViewType(int position) => ItemTemplateSelector?.GetItemViewType(GetItem(position)) ?? 0;
     }
 
     public class MvxRecyclerView : RecyclerView
     {
-        public MvxRecyclerView(Context context) : base(context)
-        {
-            Adapter = new MvxRecyclerAdapter(null);
-        }
+        public MvxRecyclerView(Context context) : base(context) => Adapter = new MvxRecyclerAdapter(null);
 
         public new IMvxRecyclerAdapter Adapter { get; set; }
-
         public override RecyclerView.Adapter GetAdapter() => Adapter as RecyclerView.Adapter;
 
         public IEnumerable ItemsSource
         {
-            get => Adapter?.ItemsSource;
+            get => Adapter.ItemsSource;
             set => Adapter.ItemsSource = value;
         }
 
         public IMvxTemplateSelector ItemTemplateSelector
         {
-            get => Adapter?.ItemTemplateSelector;
+            get => Adapter.ItemTemplateSelector;
             set => Adapter.ItemTemplateSelector = value;
         }
 
         public ICommand ItemClick
         {
-            get => Adapter?.ItemClick;
+            get => Adapter.ItemClick;
             set => Adapter.ItemClick = value;
         }
 
         // The user's hand: taps the item at that position.
-        public void ClicarItem(int position)
-        {
-            var item = Adapter.GetItem(position);
-            if (ItemClick?.CanExecute(item) == true)
-            {
-                ItemClick.Execute(item);
-            }
-        }
+        public void ClicarItem(int position) => ItemClick?.Execute(Adapter.GetItem(position));
     }
 }
 
@@ -425,8 +336,6 @@ namespace Plugin.Permissions
     {
         public static PermissionsImplementation Current { get; } = new PermissionsImplementation();
 
-        public List<int> Resultados { get; } = new List<int>();
-
-        public void OnRequestPermissionsResult(int requestCode, string[] permissions, global::Android.Content.PM.Permission[] grantResults) => Resultados.Add(requestCode);
+        public void OnRequestPermissionsResult(int requestCode, string[] permissions, global::Android.Content.PM.Permission[] grantResults) { }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for MvvmCross.Platforms.Android.Presenters (MvvmCross 6.2 Android view presenter): plain, no XML is read.
 // Shows each view model in the activity, fragment or dialog fragment of the view assemblies that presents it, runs the
-// Android lifecycle, and keeps the stack of screens shown.
+// Android lifecycle, and keeps the stack of screens shown (Pilha; event Mostrado).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -26,14 +26,14 @@ namespace MvvmCross.Platforms.Android.Presenters
                 .Where(t => !t.IsAbstract && (typeof(Fragment).IsAssignableFrom(t) || typeof(Activity).IsAssignableFrom(t))).ToList();
         }
 
-        // One shown screen: its view (activity or fragment), view model, and the activity's title.
+        // One shown screen: its view (activity or fragment), its view model, its host activity and that one's title.
         public class Tela
         {
             public object View { get; internal set; }
             public IMvxViewModel ViewModel { get; internal set; }
-            public FragmentActivity Activity { get; internal set; }
-            public MvxFragmentPresentationAttribute Apresentacao { get; internal set; }
+            public Activity Activity { get; internal set; }
             public string Titulo => Activity?.Title;
+            internal MvxFragmentPresentationAttribute Apresentacao { get; set; }
 
             public override string ToString() => $"{View.GetType().Name} ({ViewModel?.GetType().Name}) \"{Titulo}\"";
         }
@@ -60,39 +60,34 @@ namespace MvvmCross.Platforms.Android.Presenters
 
         public Task<bool> Close(IMvxViewModel viewModel)
         {
-            var tela = Pilha.LastOrDefault(t => t.ViewModel == viewModel);
-            if (tela == null)
-            {
-                return Task.FromResult(false);
-            }
-            if (tela.View is Activity activity)
+            var tela = Pilha.LastOrDefault(t => t.ViewModel == viewModel && viewModel != null);
+            if (tela?.View is Activity activity)
             {
                 Fechar(activity);
             }
-            else
+            else if (tela != null)
             {
                 FecharFragment(tela);
             }
-            return Task.FromResult(true);
+            return Task.FromResult(tela != null);
         }
 
-        public bool Mostra(IMvxViewModel viewModel) => Pilha.Any(t => t.ViewModel == viewModel);
-
-        // The view whose generic view model type (or, failing that, whose name: FooViewModel → FooFragment/FooActivity/FooView) matches.
+        // The view whose generic view model type matches, or else by name: FooViewModel → FooFragment / FooActivity / FooView.
         private Type ViewDe(Type viewModelType)
         {
-            var tipo = _views.FirstOrDefault(t => ViewModelDe(t) == viewModelType)
-                ?? _views.FirstOrDefault(t => new[] { "Fragment", "Activity", "View" }.Any(s => t.Name == viewModelType.Name.Replace("ViewModel", s)));
-            return tipo ?? throw new InvalidOperationException($"Nenhuma view apresenta o view model {viewModelType.FullName}.");
+            return _views.FirstOrDefault(t => ViewModelDe(t) == viewModelType)
+                ?? _views.FirstOrDefault(t => new[] { "Fragment", "Activity", "View" }.Any(s => t.Name == viewModelType.Name.Replace("ViewModel", s)))
+                ?? throw new InvalidOperationException($"Nenhuma view apresenta o view model {viewModelType.FullName}.");
         }
 
         private static Type ViewModelDe(Type view)
         {
             for (var t = view; t != null; t = t.BaseType)
             {
-                if (t.IsGenericType && t.GetGenericArguments().Length == 1 && typeof(IMvxViewModel).IsAssignableFrom(t.GetGenericArguments()[0]))
+                var argumentos = t.IsGenericType ? t.GetGenericArguments() : new Type[0];
+                if (argumentos.Length == 1 && typeof(IMvxViewModel).IsAssignableFrom(argumentos[0]))
                 {
-                    return t.GetGenericArguments()[0];
+                    return argumentos[0];
                 }
             }
             return null;
@@ -101,30 +96,25 @@ namespace MvvmCross.Platforms.Android.Presenters
         internal Activity AbrirActivity(Type tipo, IMvxViewModel viewModel, Intent intent)
         {
             var anterior = (Activity)Pilha.LastOrDefault(t => t.View is Activity)?.View;
-            if (anterior != null)
-            {
-                if (anterior.GetType().GetCustomAttribute<ActivityAttribute>()?.NoHistory == true)
-                {
-                    Fechar(anterior, false);
-                }
-                else
-                {
-                    anterior.Pausar();
-                }
-            }
             var activity = (Activity)Activator.CreateInstance(tipo);
             activity.Intent = intent;
             if (activity is IVistaMvx vista)
             {
                 vista.ViewModel = viewModel;
             }
-            var tela = new Tela { View = activity, ViewModel = viewModel, Activity = activity as FragmentActivity };
+            if (anterior != null)
+            {
+                anterior.Coberta = true;
+                if (anterior.GetType().GetCustomAttribute<ActivityAttribute>()?.NoHistory == true)
+                {
+                    Fechar(anterior, false);
+                }
+                anterior.Pausar();
+            }
+            var tela = new Tela { View = activity, ViewModel = viewModel, Activity = activity };
             Pilha.Add(tela);
             activity.Criar(null);
-            if (Pilha.Contains(tela))
-            {
-                Mostrado?.Invoke(this, tela);
-            }
+            Anuncia(tela);
             return activity;
         }
 
@@ -135,17 +125,16 @@ namespace MvvmCross.Platforms.Android.Presenters
             var fragmento = (Fragment)Activator.CreateInstance(tipo);
             ((IVistaMvx)fragmento).ViewModel = viewModel;
             var tela = new Tela { View = fragmento, ViewModel = viewModel, Activity = host, Apresentacao = apresentacao };
-            if (apresentacao is MvxDialogFragmentPresentationAttribute dialogo)
+            if (fragmento is DialogFragment dialogo)
             {
-                var dialogFragment = (DialogFragment)fragmento;
-                dialogFragment.Cancelable = dialogo.Cancelable;
+                dialogo.Cancelable = (apresentacao as MvxDialogFragmentPresentationAttribute)?.Cancelable ?? true;
                 Pilha.Add(tela);
-                dialogFragment.Show(host.SupportFragmentManager, tipo.Name);
+                dialogo.Show(host.SupportFragmentManager, tipo.Name);
             }
             else
             {
-                var container = host.FindViewById<ViewGroup>(apresentacao.FragmentContentId);
-                foreach (var antiga in NoContainer(host, apresentacao.FragmentContentId).ToList())
+                // Replaces what the container held: kept below when added to the back stack, gone otherwise.
+                foreach (var antiga in NoContainer(host, apresentacao.FragmentContentId))
                 {
                     if (apresentacao.AddToBackStack)
                     {
@@ -153,13 +142,18 @@ namespace MvvmCross.Platforms.Android.Presenters
                     }
                     else
                     {
-                        ((Fragment)antiga.View).Destruir();
                         Pilha.Remove(antiga);
+                        ((Fragment)antiga.View).Destruir();
                     }
                 }
                 Pilha.Add(tela);
-                fragmento.Criar(host.SupportFragmentManager, container);
+                fragmento.Criar(host.SupportFragmentManager, host.FindViewById<ViewGroup>(apresentacao.FragmentContentId));
             }
+            Anuncia(tela);
+        }
+
+        private void Anuncia(Tela tela)
+        {
             if (Pilha.Contains(tela))
             {
                 Mostrado?.Invoke(this, tela);
@@ -169,50 +163,40 @@ namespace MvvmCross.Platforms.Android.Presenters
         // The host activity of that view model: the one shown, or, as MvvmCross does, a new one shown first.
         private FragmentActivity Host(Type hostViewModelType)
         {
-            var tela = Pilha.LastOrDefault(t => t.View is FragmentActivity && (hostViewModelType == null || t.ViewModel?.GetType() == hostViewModelType));
-            if (tela != null)
+            FragmentActivity Achada() => (FragmentActivity)Pilha.LastOrDefault(t => t.View is FragmentActivity
+                && (hostViewModelType == null || t.ViewModel?.GetType() == hostViewModelType))?.View;
+
+            if (Achada() == null && hostViewModelType != null)
             {
-                return tela.Activity;
+                Show(new MvxViewModelRequest(hostViewModelType));
             }
-            if (hostViewModelType == null)
-            {
-                throw new InvalidOperationException("Nenhuma activity aberta para hospedar o fragment.");
-            }
-            Show(new MvxViewModelRequest(hostViewModelType));
-            return Pilha.Last(t => t.View is FragmentActivity && t.ViewModel?.GetType() == hostViewModelType).Activity;
+            return Achada() ?? throw new InvalidOperationException("Nenhuma activity aberta para hospedar o fragment.");
         }
 
-        private IEnumerable<Tela> NoContainer(FragmentActivity host, int containerId) =>
-            Pilha.Where(t => t.Activity == host && t.View is Fragment f && !(f is DialogFragment) && t.Apresentacao?.FragmentContentId == containerId);
+        private List<Tela> NoContainer(Activity host, int containerId) => Pilha.Where(t => t.Activity == host && t.View is Fragment
+            && !(t.View is DialogFragment) && t.Apresentacao.FragmentContentId == containerId).ToList();
 
         private void FecharFragment(Tela tela)
         {
-            var fragmento = (Fragment)tela.View;
             Pilha.Remove(tela);
-            fragmento.Destruir();
-            var anterior = NoContainer(tela.Activity, tela.Apresentacao.FragmentContentId).LastOrDefault();
-            if (anterior != null && !(fragmento is DialogFragment) && ((Fragment)anterior.View).View == null)
+            ((Fragment)tela.View).Destruir();
+            var anterior = (Fragment)NoContainer(tela.Activity, tela.Apresentacao.FragmentContentId).LastOrDefault()?.View;
+            if (anterior != null && anterior.View == null && !(tela.View is DialogFragment))
             {
-                ((Fragment)anterior.View).Reexibir(tela.Activity.FindViewById<ViewGroup>(tela.Apresentacao.FragmentContentId));
+                anterior.Exibir(tela.Activity.FindViewById<ViewGroup>(tela.Apresentacao.FragmentContentId));
             }
         }
 
         // Finishes the activity: its fragments and dialogs go with it; the one below comes back.
         internal void Fechar(Activity activity, bool retomarAnterior = true)
         {
-            var tela = Pilha.LastOrDefault(t => t.View == activity);
-            if (tela == null)
+            if (Pilha.RemoveAll(t => t.Activity == activity) > 0)
             {
-                return;
-            }
-            Pilha.RemoveAll(t => t.Activity == activity && t != tela);
-            Pilha.Remove(tela);
-            activity.Pausar();
-            activity.Destruir();
-            var abaixo = Pilha.LastOrDefault(t => t.View is Activity);
-            if (retomarAnterior && abaixo != null)
-            {
-                ((Activity)abaixo.View).Retomar();
+                activity.Destruir();
+                if (retomarAnterior)
+                {
+                    ((Activity)Pilha.LastOrDefault(t => t.View is Activity)?.View)?.Retomar();
+                }
             }
         }
 
@@ -232,12 +216,12 @@ namespace MvvmCross.Platforms.Android.Presenters
         internal bool VoltarFragment(FragmentActivity activity)
         {
             var topo = Pilha.LastOrDefault(t => t.Activity == activity && t.View is Fragment);
-            if (topo?.Apresentacao?.AddToBackStack != true || Pilha.Last(t => t.View is Activity).View != activity)
+            if (topo?.Apresentacao.AddToBackStack == true)
             {
-                return false;
+                FecharFragment(topo);
+                return true;
             }
-            FecharFragment(topo);
-            return true;
+            return false;
         }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for the Android Support Library (Android.Support.V4.App/.Content/.View/.Widget, Android.Support.V7.App/.Widget,
 // Android.Support.Design.Widget): plain, no XML is read. Fragments run the lifecycle in Android's order when the
-// presenter (or a pager) places them; pagers create their pages on the layout pass and on SetCurrentItem.
+// presenter (or a pager or tab host) places them; pagers make their pages on the layout pass and on SetCurrentItem.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -16,7 +16,7 @@ using ADrawable = global::Android.Graphics.Drawables.Drawable;
 
 namespace Android.Support.V4.App
 {
-    // Shared by the views that carry a view model: the lifecycle runner tells it what the screen does.
+    // The views that carry a view model (MvvmCross ones); the lifecycle tells the view model what the screen does.
     internal interface IVistaMvx
     {
         IMvxViewModel ViewModel { get; set; }
@@ -24,22 +24,11 @@ namespace Android.Support.V4.App
 
     public class FragmentActivity : global::Android.App.Activity
     {
-        public FragmentActivity()
-        {
-            SupportFragmentManager = new FragmentManager(this, null);
-        }
+        public FragmentActivity() => SupportFragmentManager = new FragmentManager(this, null);
 
         public FragmentManager SupportFragmentManager { get; }
 
-        internal override void Criar(Bundle bundle)
-        {
-            var vm = (this as IVistaMvx)?.ViewModel;
-            base.Criar(bundle);
-            vm?.ViewCreated();
-            vm?.ViewAppearing();
-            vm?.ViewAppeared();
-        }
-
+        // Back pops a back-stack fragment, or finishes.
         public override void OnBackPressed()
         {
             if (!AndroidHost.Presenter.VoltarFragment(this))
@@ -48,59 +37,33 @@ namespace Android.Support.V4.App
             }
         }
 
-        internal override void Pausar()
-        {
-            if (!Retomada)
-            {
-                return;
-            }
-            var vm = (this as IVistaMvx)?.ViewModel;
-            vm?.ViewDisappearing();
-            SupportFragmentManager.Fragments.Where(f => f.View != null).ToList().ForEach(f => f.Pausar());
-            base.Pausar();
-            vm?.ViewDisappeared();
-        }
-
         internal override void Retomar()
         {
-            if (Retomada)
-            {
-                return;
-            }
-            var vm = (this as IVistaMvx)?.ViewModel;
-            vm?.ViewAppearing();
             base.Retomar();
-            SupportFragmentManager.Fragments.Where(f => f.View != null).ToList().ForEach(f => f.Retomar());
-            vm?.ViewAppeared();
+            SupportFragmentManager.Visiveis().ForEach(f => f.Retomar());
+        }
+
+        internal override void Pausar()
+        {
+            SupportFragmentManager.Visiveis().ForEach(f => f.Pausar());
+            base.Pausar();
         }
 
         internal override void Destruir()
         {
-            foreach (var fragmento in SupportFragmentManager.Fragments.ToList())
-            {
-                fragmento.Destruir();
-            }
+            SupportFragmentManager.Fragments.ToList().ForEach(f => f.Destruir());
             base.Destruir();
-            (this as IVistaMvx)?.ViewModel?.ViewDestroy(true);
         }
 
         // The options menu holds the activity's items and those of the fragments on screen that have one.
         internal override void MontaMenu()
         {
-            var menu = new Menu();
-            Menu = menu;
-            OnCreateOptionsMenu(menu);
-            foreach (var fragmento in SupportFragmentManager.TodosComMenu())
-            {
-                fragmento.OnCreateOptionsMenu(menu, MenuInflater);
-            }
+            base.MontaMenu();
+            SupportFragmentManager.ComMenu().ForEach(f => f.OnCreateOptionsMenu(Menu, MenuInflater));
         }
 
-        public override bool SelecionarMenu(int itemId)
-        {
-            var item = Menu.FindItem(itemId);
-            return OnOptionsItemSelected(item) || SupportFragmentManager.TodosComMenu().Any(f => f.OnOptionsItemSelected(item));
-        }
+        public override bool SelecionarMenu(int itemId) =>
+            base.SelecionarMenu(itemId) || SupportFragmentManager.ComMenu().Any(f => f.OnOptionsItemSelected(Menu.FindItem(itemId)));
     }
 
     public class FragmentManager : Java.Lang.Object
@@ -111,83 +74,30 @@ namespace Android.Support.V4.App
             Dono = dono;
         }
 
-        internal FragmentActivity Activity { get; set; }
+        internal FragmentActivity Activity { get; }
         internal Fragment Dono { get; }
-
         public List<Fragment> Fragments { get; } = new List<Fragment>();
 
-        internal IEnumerable<Fragment> TodosComMenu() =>
-            Fragments.Where(f => f.View != null || f is DialogFragment).SelectMany(f => (f.HasOptionsMenu ? new[] { f } : new Fragment[0]).Concat(f.ChildFragmentManager.TodosComMenu()));
+        internal List<Fragment> Visiveis() => Fragments.Where(f => f.View != null || f is DialogFragment).ToList();
 
-        public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
-
-        public Fragment FindFragmentByTag(string tag) => Fragments.FirstOrDefault(f => f.Tag == tag);
-    }
-
-    public class FragmentTransaction : Java.Lang.Object
-    {
-        private readonly FragmentManager _manager;
-        private readonly List<Action> _passos = new List<Action>();
-
-        internal FragmentTransaction(FragmentManager manager)
-        {
-            _manager = manager;
-        }
-
-        public FragmentTransaction Replace(int containerViewId, Fragment fragment, string tag = null)
-        {
-            _passos.Add(() =>
-            {
-                foreach (var antigo in _manager.Fragments.Where(f => f.ContainerId == containerViewId).ToList())
-                {
-                    antigo.Destruir();
-                }
-            });
-            return Add(containerViewId, fragment, tag);
-        }
-
-        public FragmentTransaction Add(int containerViewId, Fragment fragment, string tag = null)
-        {
-            _passos.Add(() =>
-            {
-                fragment.Tag = tag;
-                var container = _manager.Dono?.View?.FindViewById<ViewGroup>(containerViewId) ?? _manager.Activity.FindViewById<ViewGroup>(containerViewId);
-                fragment.Criar(_manager, container);
-            });
-            return this;
-        }
-
-        public FragmentTransaction Remove(Fragment fragment)
-        {
-            _passos.Add(fragment.Destruir);
-            return this;
-        }
-
-        public FragmentTransaction AddToBackStack(string name) => this;
-
-        public int Commit()
-        {
-            _passos.ForEach(p => p());
-            return 0;
-        }
+        internal List<Fragment> ComMenu() => Visiveis().SelectMany(f => (f.HasOptionsMenu ? new[] { f } : new Fragment[0]).Concat(f.ChildFragmentManager.ComMenu())).ToList();
     }
 
     public class Fragment : Java.Lang.Object
     {
         private FragmentManager _filhos;
+        private bool _retomado;
 
-        public FragmentActivity Activity { get; internal set; }
+        public FragmentActivity Activity { get; private set; }
         public Context Context => Activity;
-        public Resources Resources => Activity?.Resources ?? Application.Atual.Resources;
+        public Resources Resources => Application.Atual.Resources;
         public bool HasOptionsMenu { get; set; }
         public FragmentManager FragmentManager { get; private set; }
         public FragmentManager ChildFragmentManager => _filhos ??= new FragmentManager(Activity, this);
-        public Fragment ParentFragment => FragmentManager?.Dono;
         public AView View { get; private set; }
         public Bundle Arguments { get; set; }
-        public string Tag { get; internal set; }
         public bool IsAdded => FragmentManager != null;
-        internal int ContainerId { get; private set; }
+        private IMvxViewModel Vm => (this as IVistaMvx)?.ViewModel;
 
         public static Fragment Instantiate(Context context, string fname, Bundle args = null)
         {
@@ -197,96 +107,35 @@ namespace Android.Support.V4.App
             return fragmento;
         }
 
-        public virtual void OnAttach(Context context)
-        {
-        }
-
-        public virtual void OnCreate(Bundle savedInstanceState)
-        {
-        }
-
+        public virtual void OnAttach(Context context) { }
+        public virtual void OnCreate(Bundle savedInstanceState) { }
         public virtual AView OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) => null;
-
-        public virtual void OnViewCreated(AView view, Bundle savedInstanceState)
-        {
-        }
-
-        public virtual void OnActivityCreated(Bundle savedInstanceState)
-        {
-        }
-
-        public virtual void OnStart()
-        {
-        }
-
-        public virtual void OnResume()
-        {
-        }
-
-        public virtual void OnPause()
-        {
-        }
-
-        public virtual void OnStop()
-        {
-        }
-
-        public virtual void OnDestroyView()
-        {
-        }
-
-        public virtual void OnDestroy()
-        {
-        }
-
-        public virtual void OnCreateOptionsMenu(IMenu menu, MenuInflater inflater)
-        {
-        }
-
+        public virtual void OnViewCreated(AView view, Bundle savedInstanceState) { }
+        public virtual void OnActivityCreated(Bundle savedInstanceState) { }
+        public virtual void OnStart() { }
+        public virtual void OnResume() { }
+        public virtual void OnPause() { }
+        public virtual void OnStop() { }
+        public virtual void OnDestroyView() { }
+        public virtual void OnDestroy() { }
+        public virtual void OnCreateOptionsMenu(IMenu menu, MenuInflater inflater) { }
         public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
+        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [global::Android.Runtime.GeneratedEnum] Permission[] grantResults) { }
 
-        public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [global::Android.Runtime.GeneratedEnum] Permission[] grantResults)
-        {
-        }
-
-        // Android's order: attach, create, create view (placed in the container), view created, activity created, start, resume.
-        internal virtual void Criar(FragmentManager manager, ViewGroup container)
+        // Android's order: attach, create, then the view (placed in the container), activity created, start, resume.
+        internal void Criar(FragmentManager manager, ViewGroup container)
         {
             FragmentManager = manager;
             Activity = manager.Activity;
-            ContainerId = container?.Id ?? 0;
             manager.Fragments.Add(this);
-            var vm = (this as IVistaMvx)?.ViewModel;
             OnAttach(Activity);
             OnCreate(null);
-            vm?.ViewCreated();
-            View = CriarView(container);
-            if (View != null)
-            {
-                container?.AddView(View);
-                OnViewCreated(View, null);
-            }
-            OnActivityCreated(null);
-            Retomar();
-            View?.Dispor();
-            Activity.MontaMenu();
+            Vm?.ViewCreated();
+            Exibir(container);
         }
 
-        // Replaced with AddToBackStack: the view (and child fragments) go, the fragment stays.
-        internal void Ocultar()
-        {
-            foreach (var filho in ChildFragmentManager.Fragments.ToList())
-            {
-                filho.Destruir();
-            }
-            Pausar();
-            OnDestroyView();
-            View?.Parent?.RemoveView(View);
-            View = null;
-        }
-
-        // Popped back: a new view in the same container.
-        internal void Reexibir(ViewGroup container)
+        // The view part, also run when a back-stack fragment comes back.
+        internal void Exibir(ViewGroup container)
         {
             View = CriarView(container);
             if (View != null)
@@ -302,64 +151,55 @@ namespace Android.Support.V4.App
 
         internal virtual AView CriarView(ViewGroup container) => OnCreateView(new LayoutInflater(Activity), container, null);
 
-        internal bool Retomado { get; private set; }
+        internal void Retomar()
+        {
+            if (!_retomado)
+            {
+                _retomado = true;
+                Vm?.ViewAppearing();
+                OnStart();
+                OnResume();
+                Vm?.ViewAppeared();
+                ChildFragmentManager.Visiveis().ForEach(f => f.Retomar());
+            }
+        }
 
         internal void Pausar()
         {
-            if (!Retomado)
+            if (_retomado)
             {
-                return;
+                _retomado = false;
+                ChildFragmentManager.Visiveis().ForEach(f => f.Pausar());
+                Vm?.ViewDisappearing();
+                OnPause();
+                OnStop();
+                Vm?.ViewDisappeared();
             }
-            Retomado = false;
-            foreach (var filho in ChildFragmentManager.Fragments.Where(f => f.View != null).ToList())
-            {
-                filho.Pausar();
-            }
-            var vm = (this as IVistaMvx)?.ViewModel;
-            vm?.ViewDisappearing();
-            OnPause();
-            OnStop();
-            vm?.ViewDisappeared();
         }
 
-        internal void Retomar()
+        // Replaced with AddToBackStack: the view (and the child fragments) go, the fragment stays.
+        internal void Ocultar()
         {
-            if (Retomado)
-            {
-                return;
-            }
-            Retomado = true;
-            var vm = (this as IVistaMvx)?.ViewModel;
-            vm?.ViewAppearing();
-            OnStart();
-            OnResume();
-            vm?.ViewAppeared();
-            foreach (var filho in ChildFragmentManager.Fragments.Where(f => f.View != null).ToList())
-            {
-                filho.Retomar();
-            }
+            ChildFragmentManager.Fragments.ToList().ForEach(f => f.Destruir());
+            Pausar();
+            OnDestroyView();
+            View?.Parent?.RemoveView(View);
+            View = null;
         }
 
         internal virtual void Destruir()
         {
-            if (FragmentManager == null)
+            if (FragmentManager != null)
             {
-                return;
+                var view = View;
+                Ocultar();
+                view?.Remover();
+                OnDestroy();
+                Vm?.ViewDestroy(true);
+                FragmentManager.Fragments.Remove(this);
+                FragmentManager = null;
+                Activity.MontaMenu();
             }
-            foreach (var filho in ChildFragmentManager.Fragments.ToList())
-            {
-                filho.Destruir();
-            }
-            Pausar();
-            OnDestroyView();
-            View?.Parent?.RemoveView(View);
-            View?.Remover();
-            View = null;
-            OnDestroy();
-            (this as IVistaMvx)?.ViewModel?.ViewDestroy(true);
-            FragmentManager.Fragments.Remove(this);
-            FragmentManager = null;
-            Activity.MontaMenu();
         }
     }
 
@@ -369,30 +209,15 @@ namespace Android.Support.V4.App
         public bool Cancelable { get; set; } = true;
 
         public virtual global::Android.App.Dialog OnCreateDialog(Bundle savedInstanceState) => new global::Android.App.Dialog();
+        public virtual void OnCancel(IDialogInterface dialog) { }
+        public virtual void OnDismiss(IDialogInterface dialog) { }
 
-        public virtual void OnCancel(IDialogInterface dialog)
-        {
-        }
+        public void Show(FragmentManager manager, string tag) => Criar(manager, null);
 
-        public virtual void OnDismiss(IDialogInterface dialog)
-        {
-        }
-
-        public void Show(FragmentManager manager, string tag)
-        {
-            Tag = tag;
-            Criar(manager, null);
-        }
-
-        // Closing the dialog closes its view model too, as MvvmCross does on dismiss.
+        // Dismissing closes the view model's screen too, as MvvmCross does.
         public void Dismiss()
         {
-            var vm = (this as IVistaMvx)?.ViewModel;
-            if (vm != null && AndroidHost.Presenter.Mostra(vm))
-            {
-                AndroidHost.Presenter.Close(vm);
-            }
-            else
+            if (!AndroidHost.Presenter.Close((this as IVistaMvx)?.ViewModel).Result)
             {
                 Destruir();
             }
@@ -412,30 +237,38 @@ namespace Android.Support.V4.App
             {
                 view.Anexada = true;
             }
-            Dialog.IsShowing = true;
             return view;
         }
 
         internal override void Destruir()
         {
-            if (Dialog != null)
-            {
-                Dialog.IsShowing = false;
-                OnDismiss(Dialog);
-            }
             base.Destruir();
+            OnDismiss(Dialog);
         }
     }
 
     public class ActivityCompat
     {
-        // Asks the user (answers from Application.PermissoesNegadas) and hands the result to the activity.
+        // Asks the user (the answers come from Application.PermissoesNegadas) and hands the result to the activity.
         public static void RequestPermissions(global::Android.App.Activity activity, string[] permissions, int requestCode)
         {
             Application.Atual.PermissoesPedidas.AddRange(permissions);
-            var resultados = permissions.Select(p => global::Android.Support.V4.Content.ContextCompat.CheckSelfPermission(activity, p)).ToArray();
-            activity.OnRequestPermissionsResult(requestCode, permissions, resultados);
+            activity.OnRequestPermissionsResult(requestCode, permissions, permissions.Select(p => Content.ContextCompat.CheckSelfPermission(activity, p)).ToArray());
         }
+    }
+
+    public abstract class FragmentPagerAdapter : global::Android.Support.V4.View.PagerAdapter
+    {
+        private readonly Dictionary<int, Fragment> _paginas = new Dictionary<int, Fragment>();
+
+        protected FragmentPagerAdapter(FragmentManager fm) => Gerente = fm;
+
+        public abstract Fragment GetItem(int position);
+        public virtual Java.Lang.ICharSequence GetPageTitleFormatted(int position) => null;
+
+        internal override FragmentManager Gerente { get; }
+        internal override Fragment Pagina(int position) => _paginas.TryGetValue(position, out var f) ? f : _paginas[position] = GetItem(position);
+        internal override string Titulo(int position) => GetPageTitleFormatted(position)?.ToString();
     }
 }
 
@@ -458,11 +291,9 @@ namespace Android.Support.V4.View
     {
         public abstract int Count { get; }
 
-        // The page's fragment, made once per position; its title.
+        // The page's fragment (made once per position), its title, and the manager the pages belong to.
         internal abstract Fragment Pagina(int position);
-
         internal abstract string Titulo(int position);
-
         internal abstract FragmentManager Gerente { get; }
     }
 
@@ -476,9 +307,7 @@ namespace Android.Support.V4.View
         private PagerAdapter _adapter;
         private bool _disposta;
 
-        public ViewPager(Context context) : base(context)
-        {
-        }
+        public ViewPager(Context context) : base(context) { }
 
         public interface IOnPageChangeListener
         {
@@ -488,8 +317,6 @@ namespace Android.Support.V4.View
         }
 
         public int CurrentItem { get; private set; }
-        public int OffscreenPageLimit { get; set; } = 1;
-
         internal event Action<int> PaginaMudou;
 
         public PagerAdapter Adapter
@@ -499,10 +326,7 @@ namespace Android.Support.V4.View
             {
                 _adapter = value;
                 CurrentItem = 0;
-                if (_disposta)
-                {
-                    Popular();
-                }
+                Popular();
             }
         }
 
@@ -510,22 +334,18 @@ namespace Android.Support.V4.View
 
         public void SetCurrentItem(int item, bool smoothScroll)
         {
-            if (_adapter == null || item < 0 || item >= _adapter.Count)
+            if (_adapter != null && item >= 0 && item < _adapter.Count)
             {
-                return;
-            }
-            var mudou = item != CurrentItem;
-            CurrentItem = item;
-            if (_disposta)
-            {
+                var mudou = item != CurrentItem;
+                CurrentItem = item;
                 Popular();
+                if (mudou)
+                {
+                    _listeners.ToList().ForEach(l => l.OnPageSelected(item));
+                    PaginaMudou?.Invoke(item);
+                }
+                _listeners.ToList().ForEach(l => l.OnPageScrollStateChanged(ScrollStateIdle));
             }
-            if (mudou)
-            {
-                _listeners.ToList().ForEach(l => l.OnPageSelected(item));
-                PaginaMudou?.Invoke(item);
-            }
-            _listeners.ToList().ForEach(l => l.OnPageScrollStateChanged(ScrollStateIdle));
         }
 
         // The user's hand: swipes to the page.
@@ -544,14 +364,10 @@ namespace Android.Support.V4.View
             base.Dispor();
         }
 
-        // Like Android: the current page and those within the offscreen limit exist.
+        // As on Android, once laid out the current page and its neighbours exist.
         private void Popular()
         {
-            if (_adapter == null)
-            {
-                return;
-            }
-            for (var i = Math.Max(0, CurrentItem - OffscreenPageLimit); i <= Math.Min(_adapter.Count - 1, CurrentItem + OffscreenPageLimit); i++)
+            for (var i = Math.Max(0, CurrentItem - 1); _disposta && _adapter != null && i <= Math.Min(_adapter.Count - 1, CurrentItem + 1); i++)
             {
                 var pagina = _adapter.Pagina(i);
                 if (!pagina.IsAdded)
@@ -561,29 +377,10 @@ namespace Android.Support.V4.View
             }
         }
     }
-}
 
-namespace Android.Support.V4.App
-{
-    public abstract class FragmentPagerAdapter : global::Android.Support.V4.View.PagerAdapter
+    public static class GravityCompat
     {
-        private readonly Dictionary<int, Fragment> _paginas = new Dictionary<int, Fragment>();
-        private readonly FragmentManager _manager;
-
-        protected FragmentPagerAdapter(FragmentManager fm)
-        {
-            _manager = fm;
-        }
-
-        public abstract Fragment GetItem(int position);
-
-        public virtual Java.Lang.ICharSequence GetPageTitleFormatted(int position) => null;
-
-        internal override Fragment Pagina(int position) => _paginas.TryGetValue(position, out var f) ? f : _paginas[position] = GetItem(position);
-
-        internal override string Titulo(int position) => GetPageTitleFormatted(position)?.ToString();
-
-        internal override FragmentManager Gerente => _manager;
+        public const int Start = 0x800003;
     }
 }
 
@@ -591,48 +388,17 @@ namespace Android.Support.V4.Widget
 {
     public class DrawerLayout : ViewGroup
     {
-        public DrawerLayout(Context context) : base(context)
-        {
-        }
+        public DrawerLayout(Context context) : base(context) { }
 
         public bool Aberta { get; private set; }
 
-        public interface IDrawerListener
-        {
-        }
+        public interface IDrawerListener { }
 
-        public void AddDrawerListener(IDrawerListener listener)
-        {
-        }
-
+        public void AddDrawerListener(IDrawerListener listener) { }
         public void OpenDrawer(int gravity) => Aberta = true;
-
         public void CloseDrawer(int gravity) => Aberta = false;
-
         public void CloseDrawers() => Aberta = false;
-
         public bool IsDrawerOpen(int gravity) => Aberta;
-    }
-}
-
-namespace Android.Support.V4.View
-{
-    public static class GravityCompat
-    {
-        public const int Start = 0x800003;
-        public const int End = 0x800005;
-    }
-}
-
-namespace Android.Support.V7.Widget
-{
-    public class Toolbar : ViewGroup
-    {
-        public Toolbar(Context context) : base(context)
-        {
-        }
-
-        public string Title { get; set; }
     }
 }
 
@@ -644,10 +410,7 @@ namespace Android.Support.V7.App
         public bool MostraVoltar { get; private set; }
 
         public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) => MostraVoltar = showHomeAsUp;
-
-        public void SetHomeButtonEnabled(bool enabled)
-        {
-        }
+        public void SetHomeButtonEnabled(bool enabled) { }
     }
 
     public class AppCompatActivity : global::Android.Support.V4.App.FragmentActivity
@@ -660,15 +423,11 @@ namespace Android.Support.V7.App
     public class ActionBarDrawerToggle : Java.Lang.Object, global::Android.Support.V4.Widget.DrawerLayout.IDrawerListener
     {
         public ActionBarDrawerToggle(global::Android.App.Activity activity, global::Android.Support.V4.Widget.DrawerLayout drawerLayout,
-            global::Android.Support.V7.Widget.Toolbar toolbar, int openDrawerContentDescRes, int closeDrawerContentDescRes)
-        {
-        }
+            global::Android.Support.V7.Widget.Toolbar toolbar, int openDrawerContentDescRes, int closeDrawerContentDescRes) { }
 
         public bool DrawerIndicatorEnabled { get; set; } = true;
 
-        public void SyncState()
-        {
-        }
+        public void SyncState() { }
     }
 }
 
@@ -676,18 +435,27 @@ namespace Android.Support.V7.Widget
 {
     using Android.Graphics;
 
+    public class Toolbar : ViewGroup
+    {
+        public Toolbar(Context context) : base(context) { }
+
+        public string Title { get; set; }
+    }
+
     public class RecyclerView : ViewGroup
     {
         private readonly List<OnScrollListener> _scrollListeners = new List<OnScrollListener>();
 
-        public RecyclerView(Context context) : base(context)
-        {
-        }
+        public RecyclerView(Context context) : base(context) { }
 
         public LayoutManager Layout { get; private set; }
         public List<ItemDecoration> Decoracoes { get; } = new List<ItemDecoration>();
         public int Posicao { get; private set; }
+
         public virtual Adapter GetAdapter() => null;
+        public void AddOnScrollListener(OnScrollListener listener) => _scrollListeners.Add(listener);
+        public void AddItemDecoration(ItemDecoration decor) => Decoracoes.Add(decor);
+        public virtual void ScrollToPosition(int position) => Posicao = position;
 
         public virtual void SetLayoutManager(LayoutManager layout)
         {
@@ -695,18 +463,13 @@ namespace Android.Support.V7.Widget
             layout.RecyclerView = this;
         }
 
-        public void AddOnScrollListener(OnScrollListener listener) => _scrollListeners.Add(listener);
-
-        public void AddItemDecoration(ItemDecoration decor) => Decoracoes.Add(decor);
-
-        public virtual void ScrollToPosition(int position) => Posicao = position;
-
-        // The user's hand: scrolls the list by dy pixels (the endless-list listeners load more from here).
+        // The user's hand: scrolls the list by dy pixels (endless lists load more from here).
         public void Rolar(int dy)
         {
-            _scrollListeners.ToList().ForEach(l => l.OnScrollStateChanged(this, 1));
-            _scrollListeners.ToList().ForEach(l => l.OnScrolled(this, 0, dy));
-            _scrollListeners.ToList().ForEach(l => l.OnScrollStateChanged(this, 0));
+            var listeners = _scrollListeners.ToList();
+            listeners.ForEach(l => l.OnScrollStateChanged(this, 1));
+            listeners.ForEach(l => l.OnScrolled(this, 0, dy));
+            listeners.ForEach(l => l.OnScrollStateChanged(this, 0));
         }
 
         public abstract class LayoutManager : Java.Lang.Object
@@ -714,52 +477,31 @@ namespace Android.Support.V7.Widget
             internal RecyclerView RecyclerView { get; set; }
 
             public virtual int ItemCount => RecyclerView?.GetAdapter()?.ItemCount ?? 0;
-
             public virtual int ChildCount => ItemCount;
-
-            public virtual void OnLayoutChildren(Recycler recycler, State state)
-            {
-            }
+            public virtual void OnLayoutChildren(Recycler recycler, State state) { }
         }
 
         public abstract class OnScrollListener : Java.Lang.Object
         {
-            public virtual void OnScrolled(RecyclerView recyclerView, int dx, int dy)
-            {
-            }
-
-            public virtual void OnScrollStateChanged(RecyclerView recyclerView, int newState)
-            {
-            }
+            public virtual void OnScrolled(RecyclerView recyclerView, int dx, int dy) { }
+            public virtual void OnScrollStateChanged(RecyclerView recyclerView, int newState) { }
         }
 
         public abstract class ItemDecoration : Java.Lang.Object
         {
-            public virtual void OnDraw(Canvas c, RecyclerView parent, State state)
-            {
-            }
-
-            public virtual void GetItemOffsets(Rect outRect, global::Android.Views.View view, RecyclerView parent, State state)
-            {
-            }
+            public virtual void OnDraw(Canvas c, RecyclerView parent, State state) { }
         }
 
         public abstract class Adapter : Java.Lang.Object
         {
             public abstract int ItemCount { get; }
 
-            public void NotifyDataSetChanged()
-            {
-            }
+            public void NotifyDataSetChanged() { }
         }
 
-        public class Recycler : Java.Lang.Object
-        {
-        }
+        public class Recycler : Java.Lang.Object { }
 
-        public class State : Java.Lang.Object
-        {
-        }
+        public class State : Java.Lang.Object { }
     }
 
     public class LinearLayoutManager : RecyclerView.LayoutManager
@@ -767,36 +509,23 @@ namespace Android.Support.V7.Widget
         public const int Horizontal = 0;
         public const int Vertical = 1;
 
-        public LinearLayoutManager(Context context, int orientation = Vertical, bool reverseLayout = false)
-        {
-            Orientation = orientation;
-        }
+        public LinearLayoutManager(Context context, int orientation = Vertical, bool reverseLayout = false) => Orientation = orientation;
 
         public virtual int Orientation { get; set; }
 
         public int FindFirstVisibleItemPosition() => RecyclerView?.Posicao ?? 0;
-
         public int FindLastVisibleItemPosition() => ItemCount - 1;
     }
 
     public abstract class SnapHelper : RecyclerView.OnScrollListener
     {
-        public RecyclerView RecyclerView { get; private set; }
-
-        public void AttachToRecyclerView(RecyclerView recyclerView)
-        {
-            RecyclerView = recyclerView;
-            recyclerView?.AddOnScrollListener(this);
-        }
+        public void AttachToRecyclerView(RecyclerView recyclerView) => recyclerView?.AddOnScrollListener(this);
 
         public virtual int FindTargetSnapPosition(RecyclerView.LayoutManager layoutManager, int velocityX, int velocityY) => -1;
-
         public virtual global::Android.Views.View FindSnapView(RecyclerView.LayoutManager layoutManager) => null;
     }
 
-    public class LinearSnapHelper : SnapHelper
-    {
-    }
+    public class LinearSnapHelper : SnapHelper { }
 }
 
 namespace Android.Support.Design.Widget
@@ -807,21 +536,19 @@ namespace Android.Support.Design.Widget
     {
         private ViewPager _pager;
 
-        public TabLayout(Context context) : base(context)
-        {
-        }
+        public TabLayout(Context context) : base(context) { }
 
         public int SelectedTabPosition { get; private set; }
 
-        public List<string> Abas => _pager?.Adapter == null ? new List<string>()
-            : Enumerable.Range(0, _pager.Adapter.Count).Select(_pager.Titulo).ToList();
+        // The tab titles, from the pager's adapter.
+        public List<string> Abas => Enumerable.Range(0, _pager?.Adapter?.Count ?? 0).Select(_pager.Titulo).ToList();
 
         public void SetupWithViewPager(ViewPager viewPager)
         {
             _pager = viewPager;
+            SelectedTabPosition = viewPager?.CurrentItem ?? 0;
             if (viewPager != null)
             {
-                SelectedTabPosition = viewPager.CurrentItem;
                 viewPager.PaginaMudou += p => SelectedTabPosition = p;
             }
         }
@@ -834,20 +561,15 @@ namespace Android.Support.Design.Widget
 
     public class FloatingActionButton : global::Android.Widget.ImageView
     {
-        public FloatingActionButton(Context context) : base(context)
-        {
-        }
+        public FloatingActionButton(Context context) : base(context) { }
 
         public void Show() => Visibility = ViewStates.Visible;
-
         public void Hide() => Visibility = ViewStates.Gone;
     }
 
     public class NavigationView : ViewGroup
     {
-        public NavigationView(Context context) : base(context)
-        {
-        }
+        public NavigationView(Context context) : base(context) { }
 
         // Inside a drawer it is shown only while the drawer is open.
         public override bool IsShown => base.IsShown && !(Parent is global::Android.Support.V4.Widget.DrawerLayout gaveta && !gaveta.Aberta);

@@ -10,74 +10,36 @@ using Android.Graphics.Drawables;
 
 namespace Android.Views
 {
-    public enum ViewStates
-    {
-        Visible = 0,
-        Invisible = 4,
-        Gone = 8
-    }
+    public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
 
     [Flags]
-    public enum SoftInput
-    {
-        StateHidden = 2,
-        StateAlwaysHidden = 3,
-        StateVisible = 4,
-        StateAlwaysVisible = 5,
-        AdjustResize = 0x10
-    }
+    public enum SoftInput { StateHidden = 2, StateAlwaysHidden = 3, StateVisible = 4, StateAlwaysVisible = 5 }
 
-    public enum MotionEventActions
-    {
-        Down = 0,
-        Up = 1,
-        Move = 2
-    }
+    public enum MotionEventActions { Down = 0, Up = 1 }
 
-    public enum KeyEventActions
-    {
-        Down = 0,
-        Up = 1
-    }
+    public enum KeyEventActions { Down = 0, Up = 1 }
 
-    public enum Keycode
-    {
-        Back = 4,
-        Enter = 66
-    }
+    public enum Keycode { Back = 4, Enter = 66 }
 
     public class MotionEvent : Java.Lang.Object
     {
-        public MotionEvent(MotionEventActions action)
-        {
-            Action = action;
-        }
+        public MotionEvent(MotionEventActions action) => Action = action;
 
         public MotionEventActions Action { get; }
     }
 
     public class KeyEvent : Java.Lang.Object
     {
-        public KeyEvent(KeyEventActions action, Keycode code)
-        {
-            Action = action;
-            KeyCode = code;
-        }
+        public KeyEvent(KeyEventActions action) => Action = action;
 
         public KeyEventActions Action { get; }
-        public Keycode KeyCode { get; }
     }
 
     public class View : Java.Lang.Object
     {
-        public View(Context context)
-        {
-            Context = context ?? Application.Atual;
-        }
+        public View(Context context) => Context = context ?? Application.Atual;
 
-        public View(Context context, Android.Util.IAttributeSet attrs) : this(context)
-        {
-        }
+        public View(Context context, Android.Util.IAttributeSet attrs) : this(context) { }
 
         public Context Context { get; }
         public int Id { get; set; }
@@ -85,44 +47,29 @@ namespace Android.Views
         public bool Enabled { get; set; } = true;
         public ViewStates Visibility { get; set; }
         public object Tag { get; set; }
-        public Drawable Background { get; set; }
         public bool IsFocused => Application.Atual.Foco == this;
-        public bool HasFocus => IsFocused;
         public Java.Lang.Object WindowToken { get; } = new Java.Lang.Object();
 
-        // Shown when it and its parents are visible, up to a root that is attached to a shown screen.
-        public virtual bool IsShown => Visibility == ViewStates.Visible && (Parent != null ? Parent.IsShown : Anexada);
-
+        // Shown when it and its parents are visible, up to a root that is on a shown screen.
+        public virtual bool IsShown => Visibility == ViewStates.Visible && (Parent?.IsShown ?? Anexada);
         internal bool Anexada { get; set; }
 
         public event EventHandler Click;
-        public event EventHandler<LongClickEventArgs> LongClick;
         public event EventHandler<FocusChangeEventArgs> FocusChange;
         public event EventHandler<TouchEventArgs> Touch;
 
         public class FocusChangeEventArgs : EventArgs
         {
-            public FocusChangeEventArgs(bool hasFocus)
-            {
-                HasFocus = hasFocus;
-            }
+            public FocusChangeEventArgs(bool hasFocus) => HasFocus = hasFocus;
 
             public bool HasFocus { get; }
         }
 
         public class TouchEventArgs : EventArgs
         {
-            public TouchEventArgs(MotionEvent e)
-            {
-                Event = e;
-            }
+            public TouchEventArgs(MotionEvent e) => Event = e;
 
             public MotionEvent Event { get; }
-            public bool Handled { get; set; } = true;
-        }
-
-        public class LongClickEventArgs : EventArgs
-        {
             public bool Handled { get; set; } = true;
         }
 
@@ -133,35 +80,22 @@ namespace Android.Views
             {
                 return pronta;
             }
-            var nova = Cria<T>(Context);
+            var nova = typeof(T).GetConstructor(new[] { typeof(Context) }) != null ? (T)Activator.CreateInstance(typeof(T), Context)
+                : typeof(T).GetConstructor(new[] { typeof(Context), typeof(Android.Util.IAttributeSet) }) != null ? (T)Activator.CreateInstance(typeof(T), Context, null)
+                : Activator.CreateInstance<T>();
             nova.Id = id;
-            var pai = achada?.Parent ?? this as ViewGroup ?? Parent;
             if (achada != null)
             {
-                pai.Troca(achada, nova);
+                achada.Parent.Troca(achada, nova);
             }
             else
             {
-                pai?.AddView(nova);
+                (this as ViewGroup ?? Parent)?.AddView(nova);
             }
             return nova;
         }
 
         internal virtual View Procura(int id) => Id == id ? this : null;
-
-        internal static T Cria<T>(Context context) where T : View
-        {
-            var tipo = typeof(T);
-            if (tipo.GetConstructor(new[] { typeof(Context) }) != null)
-            {
-                return (T)Activator.CreateInstance(tipo, context);
-            }
-            if (tipo.GetConstructor(new[] { typeof(Context), typeof(Android.Util.IAttributeSet) }) != null)
-            {
-                return (T)Activator.CreateInstance(tipo, context, null);
-            }
-            return (T)Activator.CreateInstance(tipo);
-        }
 
         public bool PerformClick()
         {
@@ -173,17 +107,7 @@ namespace Android.Views
             return true;
         }
 
-        public bool PerformLongClick()
-        {
-            if (!Enabled || LongClick == null)
-            {
-                return false;
-            }
-            LongClick(this, new LongClickEventArgs());
-            return true;
-        }
-
-        // The user's hand: taps the view (focusing it first, as a touch does).
+        // The user's hand: a tap (touch down and up, then the click).
         public void Clicar()
         {
             Tocar(MotionEventActions.Down);
@@ -196,13 +120,12 @@ namespace Android.Views
         public bool RequestFocus()
         {
             var anterior = Application.Atual.Foco;
-            if (anterior == this)
+            if (anterior != this)
             {
-                return true;
+                Application.Atual.Foco = this;
+                anterior?.FocusChange?.Invoke(anterior, new FocusChangeEventArgs(false));
+                FocusChange?.Invoke(this, new FocusChangeEventArgs(true));
             }
-            Application.Atual.Foco = this;
-            anterior?.FocusChange?.Invoke(anterior, new FocusChangeEventArgs(false));
-            FocusChange?.Invoke(this, new FocusChangeEventArgs(true));
             return true;
         }
 
@@ -216,12 +139,8 @@ namespace Android.Views
             }
         }
 
-        public void ClearFocus() => PerderFoco();
-
-        // Layout pass, run by the presenter after a screen is shown: views that act once laid out do it here.
-        internal virtual void Dispor()
-        {
-        }
+        // Layout pass, run after a screen is shown: views that act once laid out do it here.
+        internal virtual void Dispor() { }
 
         // The view leaves the screen.
         internal virtual void Remover()
@@ -237,42 +156,28 @@ namespace Android.Views
     {
         private readonly List<View> _filhos = new List<View>();
 
-        public ViewGroup(Context context) : base(context)
-        {
-        }
-
-        public ViewGroup(Context context, Android.Util.IAttributeSet attrs) : base(context)
-        {
-        }
+        public ViewGroup(Context context) : base(context) { }
+        public ViewGroup(Context context, Android.Util.IAttributeSet attrs) : base(context) { }
 
         // The resource id the view was inflated from (0 when made in code).
         public int LayoutId { get; internal set; }
-
         public int ChildCount => _filhos.Count;
 
-        public View GetChildAt(int index) => index >= 0 && index < _filhos.Count ? _filhos[index] : null;
+        public View GetChildAt(int index) => _filhos.ElementAtOrDefault(index);
 
-        public virtual void AddView(View child)
+        public void AddView(View child)
         {
             child.Parent?.RemoveView(child);
             child.Parent = this;
             _filhos.Add(child);
         }
 
-        public virtual void RemoveView(View child)
+        public void RemoveView(View child)
         {
             if (_filhos.Remove(child))
             {
                 child.Parent = null;
                 child.Remover();
-            }
-        }
-
-        public void RemoveAllViews()
-        {
-            foreach (var filho in _filhos.ToList())
-            {
-                RemoveView(filho);
             }
         }
 
@@ -284,31 +189,18 @@ namespace Android.Views
         }
 
         internal override View Procura(int id) => base.Procura(id) ?? _filhos.Select(f => f.Procura(id)).FirstOrDefault(v => v != null);
-
-        internal override void Dispor()
-        {
-            foreach (var filho in _filhos.ToList())
-            {
-                filho.Dispor();
-            }
-        }
+        internal override void Dispor() => _filhos.ToList().ForEach(f => f.Dispor());
 
         internal override void Remover()
         {
             base.Remover();
-            foreach (var filho in _filhos.ToList())
-            {
-                filho.Remover();
-            }
+            _filhos.ToList().ForEach(f => f.Remover());
         }
     }
 
     public class LayoutInflater : Java.Lang.Object
     {
-        public LayoutInflater(Context context)
-        {
-            Context = context;
-        }
+        public LayoutInflater(Context context) => Context = context;
 
         public Context Context { get; }
 
@@ -325,8 +217,6 @@ namespace Android.Views
             }
             return view;
         }
-
-        public View Inflate(int resource, ViewGroup root) => Inflate(resource, root, root != null);
     }
 
     public interface IMenu
@@ -337,13 +227,12 @@ namespace Android.Views
     public interface IMenuItem
     {
         int ItemId { get; }
-        bool IsVisible { get; }
         IMenuItem SetVisible(bool visible);
         IMenuItem SetIcon(int iconRes);
         IMenuItem SetIcon(Drawable icon);
     }
 
-    // A menu: its items are made when looked up (no menu XML is read).
+    // A menu: its items are made when looked up (no menu XML is read); Recursos holds the menus inflated into it.
     public class Menu : Java.Lang.Object, IMenu
     {
         public List<int> Recursos { get; } = new List<int>();
@@ -354,8 +243,7 @@ namespace Android.Views
             var item = Itens.FirstOrDefault(i => i.ItemId == id);
             if (item == null)
             {
-                item = new MenuItem(id);
-                Itens.Add(item);
+                Itens.Add(item = new MenuItem(id));
             }
             return item;
         }
@@ -363,31 +251,20 @@ namespace Android.Views
 
     public class MenuItem : Java.Lang.Object, IMenuItem
     {
-        public MenuItem(int id)
-        {
-            ItemId = id;
-        }
+        public MenuItem(int id) => ItemId = id;
 
         public int ItemId { get; }
         public bool IsVisible { get; private set; } = true;
         public int IconeId { get; private set; }
         public Drawable Icone { get; private set; }
 
-        public IMenuItem SetVisible(bool visible)
-        {
-            IsVisible = visible;
-            return this;
-        }
+        public IMenuItem SetVisible(bool visible) => Muda(() => IsVisible = visible);
+        public IMenuItem SetIcon(int iconRes) => Muda(() => IconeId = iconRes);
+        public IMenuItem SetIcon(Drawable icon) => Muda(() => Icone = icon);
 
-        public IMenuItem SetIcon(int iconRes)
+        private IMenuItem Muda(Action mudanca)
         {
-            IconeId = iconRes;
-            return this;
-        }
-
-        public IMenuItem SetIcon(Drawable icon)
-        {
-            Icone = icon;
+            mudanca();
             return this;
         }
     }
@@ -403,13 +280,13 @@ namespace Android.Views
         public int Altura { get; private set; }
         public SoftInput SoftInputMode { get; private set; }
 
+        public void SetSoftInputMode(SoftInput mode) => SoftInputMode = mode;
+
         public void SetLayout(int width, int height)
         {
             Largura = width;
             Altura = height;
         }
-
-        public void SetSoftInputMode(SoftInput mode) => SoftInputMode = mode;
     }
 
     public interface ISurfaceHolder
@@ -430,9 +307,7 @@ namespace Android.Views
         private readonly List<ISurfaceHolderCallback> _callbacks = new List<ISurfaceHolderCallback>();
         private bool _criada;
 
-        public SurfaceView(Context context) : base(context)
-        {
-        }
+        public SurfaceView(Context context) : base(context) { }
 
         public ISurfaceHolder Holder => this;
 
@@ -443,11 +318,7 @@ namespace Android.Views
             if (!_criada)
             {
                 _criada = true;
-                foreach (var callback in _callbacks.ToList())
-                {
-                    callback.SurfaceCreated(this);
-                    callback.SurfaceChanged(this, Android.Graphics.Format.Rgb565, 640, 480);
-                }
+                _callbacks.ToList().ForEach(c => c.SurfaceCreated(this));
             }
         }
 
@@ -466,19 +337,10 @@ namespace Android.Views
 namespace Android.Views.InputMethods
 {
     [Flags]
-    public enum ShowFlags
-    {
-        Implicit = 1,
-        Forced = 2
-    }
+    public enum ShowFlags { Implicit = 1, Forced = 2 }
 
     [Flags]
-    public enum HideSoftInputFlags
-    {
-        None = 0,
-        ImplicitOnly = 1,
-        NotAlways = 2
-    }
+    public enum HideSoftInputFlags { None = 0, ImplicitOnly = 1, NotAlways = 2 }
 
     // The soft keyboard: records what it was asked and whether it is up.
     public sealed class InputMethodManager : Java.Lang.Object
@@ -486,23 +348,14 @@ namespace Android.Views.InputMethods
         public List<string> Pedidos { get; } = new List<string>();
         public bool TecladoVisivel { get; private set; }
 
-        public bool ShowSoftInput(View view, ShowFlags flags)
-        {
-            Pedidos.Add("ShowSoftInput " + view.Id);
-            TecladoVisivel = true;
-            return true;
-        }
+        public bool ShowSoftInput(View view, ShowFlags flags) => Pede("ShowSoftInput " + view.Id, true);
+        public void ToggleSoftInput(ShowFlags showFlags, HideSoftInputFlags hideFlags) => Pede("ToggleSoftInput", !TecladoVisivel);
+        public bool HideSoftInputFromWindow(Java.Lang.Object windowToken, HideSoftInputFlags flags) => Pede("HideSoftInputFromWindow", false);
 
-        public void ToggleSoftInput(ShowFlags showFlags, HideSoftInputFlags hideFlags)
+        private bool Pede(string pedido, bool visivel)
         {
-            Pedidos.Add("ToggleSoftInput");
-            TecladoVisivel = !TecladoVisivel;
-        }
-
-        public bool HideSoftInputFromWindow(Java.Lang.Object windowToken, HideSoftInputFlags flags)
-        {
-            Pedidos.Add("HideSoftInputFromWindow");
-            TecladoVisivel = false;
+            Pedidos.Add(pedido);
+            TecladoVisivel = visivel;
             return true;
         }
     }

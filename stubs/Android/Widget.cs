@@ -1,5 +1,5 @@
-// Stand-in for Android.Widget (Xamarin.Android): plain, no XML is read. Views keep their text, checks and adapters;
-// Digitar / SelecionarItem play the user's hand and raise the events Android raises.
+// Stand-in for Android.Widget (Xamarin.Android): plain, no XML is read. Views keep their text and adapters;
+// Digitar / SelecionarItem / Rolar play the user's hand and raise the events Android raises.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -17,56 +17,36 @@ namespace Android.Widget
         private string _text = "";
         private readonly List<ITextWatcher> _watchers = new List<ITextWatcher>();
 
-        public TextView(Context context) : base(context)
-        {
-        }
-
-        public TextView(Context context, Android.Util.IAttributeSet attrs) : base(context)
-        {
-        }
+        public TextView(Context context) : base(context) { }
+        public TextView(Context context, Android.Util.IAttributeSet attrs) : base(context) { }
 
         public InputTypes InputType { get; set; } = InputTypes.ClassText;
-        public string Hint { get; set; }
         public bool SelectAllOnFocus { get; private set; }
-        public int SelectionStart { get; private set; }
-        public int SelectionEnd { get; private set; }
+        public int SelectionStart { get; protected set; }
+        public int SelectionEnd { get; protected set; }
 
         public event EventHandler<TextChangedEventArgs> TextChanged;
-        public event EventHandler<AfterTextChangedEventArgs> AfterTextChanged;
 
-        // Setting the text raises the change events, as on Android.
+        // Setting the text raises the change events (watchers and TextChanged), as on Android.
         public string Text
         {
             get => _text;
             set
             {
                 var antes = _text;
-                var novo = value ?? "";
-                var texto = new Java.Lang.String(novo);
-                _watchers.ToList().ForEach(w => w.BeforeTextChanged(new Java.Lang.String(antes), 0, antes.Length, novo.Length));
-                _text = novo;
-                SelectionStart = SelectionEnd = novo.Length;
-                _watchers.ToList().ForEach(w => w.OnTextChanged(texto, 0, antes.Length, novo.Length));
-                TextChanged?.Invoke(this, new TextChangedEventArgs(novo));
-                var editavel = new Editavel(_text);
-                _watchers.ToList().ForEach(w => w.AfterTextChanged(editavel));
-                AfterTextChanged?.Invoke(this, new AfterTextChangedEventArgs(editavel));
+                _text = value ?? "";
+                SelectionStart = SelectionEnd = _text.Length;
+                var watchers = _watchers.ToList();
+                watchers.ForEach(w => w.BeforeTextChanged(new Java.Lang.String(antes), 0, antes.Length, _text.Length));
+                watchers.ForEach(w => w.OnTextChanged(new Java.Lang.String(_text), 0, antes.Length, _text.Length));
+                TextChanged?.Invoke(this, new TextChangedEventArgs(_text));
+                watchers.ForEach(w => w.AfterTextChanged(new Editavel(_text)));
             }
         }
 
         public void AddTextChangedListener(ITextWatcher watcher) => _watchers.Add(watcher);
-
         public void RemoveTextChangedListener(ITextWatcher watcher) => _watchers.Remove(watcher);
-
         public void SetSelectAllOnFocus(bool selectAllOnFocus) => SelectAllOnFocus = selectAllOnFocus;
-
-        public void SetText(string text) => Text = text;
-
-        internal void Seleciona(int inicio, int fim)
-        {
-            SelectionStart = inicio;
-            SelectionEnd = fim;
-        }
 
         // The user's hand: focuses the field and types the text over what it held.
         public void Digitar(string texto)
@@ -79,110 +59,38 @@ namespace Android.Widget
         {
             private readonly string _texto;
 
-            public Editavel(string texto)
-            {
-                _texto = texto;
-            }
+            public Editavel(string texto) => _texto = texto;
 
             public int Length() => _texto.Length;
-
             public IEnumerator<char> GetEnumerator() => _texto.GetEnumerator();
-
             IEnumerator IEnumerable.GetEnumerator() => _texto.GetEnumerator();
-
             public override string ToString() => _texto;
         }
     }
 
     public class EditText : TextView
     {
-        public EditText(Context context) : base(context)
-        {
-        }
+        public EditText(Context context) : base(context) { }
+        public EditText(Context context, Android.Util.IAttributeSet attrs) : base(context) { }
 
-        public EditText(Context context, Android.Util.IAttributeSet attrs) : base(context)
-        {
-        }
-
-        public void SelectAll() => Seleciona(0, Text.Length);
-
-        public void SetSelection(int index) => Seleciona(index, index);
+        public void SelectAll() => SelectionStart = 0;
+        public void SetSelection(int index) => SelectionStart = SelectionEnd = index;
     }
 
     public class Button : TextView
     {
-        public Button(Context context) : base(context)
-        {
-        }
-    }
-
-    public class CheckBox : Button
-    {
-        private bool _checked;
-
-        public CheckBox(Context context) : base(context)
-        {
-        }
-
-        public event EventHandler<CompoundButton.CheckedChangeEventArgs> CheckedChange;
-
-        public bool Checked
-        {
-            get => _checked;
-            set
-            {
-                if (_checked != value)
-                {
-                    _checked = value;
-                    CheckedChange?.Invoke(this, new CompoundButton.CheckedChangeEventArgs(value));
-                }
-            }
-        }
-    }
-
-    public static class CompoundButton
-    {
-        public class CheckedChangeEventArgs : EventArgs
-        {
-            public CheckedChangeEventArgs(bool isChecked)
-            {
-                IsChecked = isChecked;
-            }
-
-            public bool IsChecked { get; }
-        }
+        public Button(Context context) : base(context) { }
     }
 
     public class ImageView : View
     {
-        public ImageView(Context context) : base(context)
-        {
-        }
+        public ImageView(Context context) : base(context) { }
 
         public int ImagemId { get; private set; }
         public Drawable Imagem { get; private set; }
 
-        public void SetImageResource(int resId)
-        {
-            ImagemId = resId;
-            Imagem = null;
-        }
-
+        public void SetImageResource(int resId) => ImagemId = resId;
         public void SetImageDrawable(Drawable drawable) => Imagem = drawable;
-    }
-
-    public class LinearLayout : ViewGroup
-    {
-        public LinearLayout(Context context) : base(context)
-        {
-        }
-    }
-
-    public class FrameLayout : ViewGroup
-    {
-        public FrameLayout(Context context) : base(context)
-        {
-        }
     }
 
     public interface ISpinnerAdapter
@@ -191,14 +99,11 @@ namespace Android.Widget
         Java.Lang.Object GetItem(int position);
     }
 
-    public interface IListAdapter
-    {
-    }
+    public interface IListAdapter : ISpinnerAdapter { }
 
-    public abstract class BaseAdapter : Java.Lang.Object, ISpinnerAdapter, IListAdapter
+    public abstract class BaseAdapter : Java.Lang.Object, IListAdapter
     {
         public abstract int Count { get; }
-
         public abstract Java.Lang.Object GetItem(int position);
     }
 
@@ -206,47 +111,26 @@ namespace Android.Widget
     {
         private readonly IList _itens;
 
-        public ArrayAdapter(Context context, int textViewResourceId, IList objects)
-        {
-            _itens = objects;
-        }
+        public ArrayAdapter(Context context, int textViewResourceId, IList objects) => _itens = objects;
 
         public int DropDownResource { get; private set; }
-
         public override int Count => _itens.Count;
 
         public override Java.Lang.Object GetItem(int position) => _itens[position] as Java.Lang.Object ?? new Java.Lang.String(_itens[position]?.ToString());
-
         public void SetDropDownViewResource(int resource) => DropDownResource = resource;
     }
 
     public abstract class AdapterView : ViewGroup
     {
-        protected AdapterView(Context context) : base(context)
-        {
-        }
+        protected AdapterView(Context context) : base(context) { }
 
         public int SelectedItemPosition { get; private set; } = -1;
 
         public event EventHandler<ItemSelectedEventArgs> ItemSelected;
-        public event EventHandler<ItemClickEventArgs> ItemClick;
 
         public class ItemSelectedEventArgs : EventArgs
         {
-            public ItemSelectedEventArgs(int position)
-            {
-                Position = position;
-            }
-
-            public int Position { get; }
-        }
-
-        public class ItemClickEventArgs : EventArgs
-        {
-            public ItemClickEventArgs(int position)
-            {
-                Position = position;
-            }
+            public ItemSelectedEventArgs(int position) => Position = position;
 
             public int Position { get; }
         }
@@ -261,54 +145,39 @@ namespace Android.Widget
             SelectedItemPosition = position;
             ItemSelected?.Invoke(this, new ItemSelectedEventArgs(position));
         }
+    }
 
-        public void ClicarItem(int position) => ItemClick?.Invoke(this, new ItemClickEventArgs(position));
+    public abstract class AbsSpinner : AdapterView
+    {
+        protected AbsSpinner(Context context) : base(context) { }
+
+        public ISpinnerAdapter Adapter { get; set; }
+        protected override ISpinnerAdapter Itens => Adapter;
 
         // As on Android, the first layout with items selects the first one.
         internal override void Dispor()
         {
-            base.Dispor();
-            if (SelectedItemPosition < 0 && Itens?.Count > 0 && this is AbsSpinner)
+            if (SelectedItemPosition < 0 && Adapter?.Count > 0)
             {
                 SelecionarItem(0);
             }
         }
     }
 
-    public abstract class AbsSpinner : AdapterView
-    {
-        protected AbsSpinner(Context context) : base(context)
-        {
-        }
-
-        public ISpinnerAdapter Adapter { get; set; }
-
-        protected override ISpinnerAdapter Itens => Adapter;
-    }
-
     public class Spinner : AbsSpinner
     {
-        public Spinner(Context context) : base(context)
-        {
-        }
+        public Spinner(Context context) : base(context) { }
 
         public string Prompt { get; set; }
     }
 
-    public enum ScrollState
-    {
-        Idle = 0,
-        TouchScroll = 1,
-        Fling = 2
-    }
+    public enum ScrollState { Idle = 0, TouchScroll = 1, Fling = 2 }
 
     public abstract class AbsListView : AdapterView
     {
-        protected AbsListView(Context context) : base(context)
-        {
-        }
+        private IOnScrollListener _scroll;
 
-        public IOnScrollListener ScrollListener { get; private set; }
+        protected AbsListView(Context context) : base(context) { }
 
         public interface IOnScrollListener
         {
@@ -316,47 +185,35 @@ namespace Android.Widget
             void OnScrollStateChanged(AbsListView view, [Android.Runtime.GeneratedEnum] ScrollState scrollState);
         }
 
-        public void SetOnScrollListener(IOnScrollListener listener) => ScrollListener = listener;
-
-        // The user's hand: scrolls so that the items from `primeiro` on are visible.
-        public void Rolar(int primeiro, int visiveis)
-        {
-            ScrollListener?.OnScrollStateChanged(this, ScrollState.TouchScroll);
-            ScrollListener?.OnScroll(this, primeiro, visiveis, Total);
-            ScrollListener?.OnScrollStateChanged(this, ScrollState.Idle);
-        }
+        public void SetOnScrollListener(IOnScrollListener listener) => _scroll = listener;
 
         protected virtual int Total => Itens?.Count ?? 0;
+
+        // The user's hand: scrolls so that `visiveis` items from `primeiro` on are on screen.
+        public void Rolar(int primeiro, int visiveis)
+        {
+            _scroll?.OnScrollStateChanged(this, ScrollState.TouchScroll);
+            _scroll?.OnScroll(this, primeiro, visiveis, Total);
+            _scroll?.OnScrollStateChanged(this, ScrollState.Idle);
+        }
     }
 
     public class ListView : AbsListView
     {
-        public ListView(Context context) : base(context)
-        {
-        }
+        public ListView(Context context) : base(context) { }
 
         public IListAdapter Adapter { get; set; }
-
-        protected override ISpinnerAdapter Itens => Adapter as ISpinnerAdapter;
+        protected override ISpinnerAdapter Itens => Adapter;
     }
 
-    public enum ToastLength
-    {
-        Short = 0,
-        Long = 1
-    }
+    public enum ToastLength { Short = 0, Long = 1 }
 
-    // A toast: recorded on the application when shown.
+    // Recorded on the application (Application.Toasts) when shown.
     public class Toast : Java.Lang.Object
     {
-        private readonly string _texto;
+        private string _texto;
 
-        private Toast(string texto)
-        {
-            _texto = texto;
-        }
-
-        public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast(text);
+        public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast { _texto = text };
 
         public void Show() => Application.Atual.Toasts.Add(_texto);
     }
