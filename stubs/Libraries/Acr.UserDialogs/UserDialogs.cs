@@ -14,12 +14,6 @@ namespace Acr.UserDialogs
         Number
     }
 
-    public enum MaskType
-    {
-        Black,
-        Clear
-    }
-
     public class ConfirmConfig
     {
         public string Title { get; set; }
@@ -55,41 +49,11 @@ namespace Acr.UserDialogs
         public bool IsCancellable { get; set; } = true;
     }
 
-    public class PromptResult
-    {
-        public PromptResult(bool ok, string text)
-        {
-            Ok = ok;
-            Text = text;
-        }
+    public record PromptResult(bool Ok, string Text);
 
-        public bool Ok { get; }
-        public string Text { get; }
-    }
+    public record DatePromptResult(bool Ok, DateTime SelectedDate);
 
-    public class DatePromptResult
-    {
-        public DatePromptResult(bool ok, DateTime selectedDate)
-        {
-            Ok = ok;
-            SelectedDate = selectedDate;
-        }
-
-        public bool Ok { get; }
-        public DateTime SelectedDate { get; }
-    }
-
-    public class TimePromptResult
-    {
-        public TimePromptResult(bool ok, TimeSpan selectedTime)
-        {
-            Ok = ok;
-            SelectedTime = selectedTime;
-        }
-
-        public bool Ok { get; }
-        public TimeSpan SelectedTime { get; }
-    }
+    public record TimePromptResult(bool Ok, TimeSpan SelectedTime);
 
     public interface IProgressDialog : IDisposable
     {
@@ -109,8 +73,8 @@ namespace Acr.UserDialogs
             string placeholder = "", InputType inputType = InputType.Default, CancellationToken? cancelToken = null);
         Task<DatePromptResult> DatePromptAsync(DatePromptConfig config, CancellationToken? cancelToken = null);
         Task<TimePromptResult> TimePromptAsync(TimePromptConfig config, CancellationToken? cancelToken = null);
-        IProgressDialog Loading(string title = null, Action onCancel = null, string cancelText = null, bool show = true, MaskType? maskType = null);
-        IProgressDialog Progress(string title = null, Action onCancel = null, string cancelText = null, bool show = true, MaskType? maskType = null);
+        IProgressDialog Loading(string title = null, Action onCancel = null, string cancelText = null, bool show = true);
+        IProgressDialog Progress(string title = null, Action onCancel = null, string cancelText = null, bool show = true);
     }
 
     // One answer of the user: Ok (false = cancel) and, for prompts, the value typed or picked (null = keep the default).
@@ -136,25 +100,13 @@ namespace Acr.UserDialogs
         // The loading/progress dialog on screen now (Android shows one at a time), or null.
         public static IProgressDialog Aberto { get; internal set; }
 
-        public static void Responder(bool ok)
-        {
-            Enfileirar(new Resposta { Ok = ok });
-        }
+        public static void Responder(bool ok) => Enfileirar(new Resposta { Ok = ok });
 
-        public static void ResponderTexto(string texto)
-        {
-            Enfileirar(new Resposta { Texto = texto });
-        }
+        public static void ResponderTexto(string texto) => Enfileirar(new Resposta { Texto = texto });
 
-        public static void ResponderData(DateTime data)
-        {
-            Enfileirar(new Resposta { Data = data });
-        }
+        public static void ResponderData(DateTime data) => Enfileirar(new Resposta { Data = data });
 
-        public static void ResponderHora(TimeSpan hora)
-        {
-            Enfileirar(new Resposta { Hora = hora });
-        }
+        public static void ResponderHora(TimeSpan hora) => Enfileirar(new Resposta { Hora = hora });
 
         public static void Enfileirar(Resposta resposta)
         {
@@ -261,12 +213,12 @@ namespace Acr.UserDialogs
             return Task.FromResult(new TimePromptResult(resposta.Ok, hora));
         }
 
-        public IProgressDialog Loading(string title = null, Action onCancel = null, string cancelText = null, bool show = true, MaskType? maskType = null)
+        public IProgressDialog Loading(string title = null, Action onCancel = null, string cancelText = null, bool show = true)
         {
             return Criar("Carregando", title, show);
         }
 
-        public IProgressDialog Progress(string title = null, Action onCancel = null, string cancelText = null, bool show = true, MaskType? maskType = null)
+        public IProgressDialog Progress(string title = null, Action onCancel = null, string cancelText = null, bool show = true)
         {
             return Criar("Progresso", title, show);
         }

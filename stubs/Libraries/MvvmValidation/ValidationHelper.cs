@@ -18,20 +18,11 @@ namespace MvvmValidation
         public bool IsValid { get; }
         public string ErrorText { get; }
 
-        public static RuleResult Valid()
-        {
-            return new RuleResult(true, null);
-        }
+        public static RuleResult Valid() => new RuleResult(true, null);
 
-        public static RuleResult Invalid(string error)
-        {
-            return new RuleResult(false, error);
-        }
+        public static RuleResult Invalid(string error) => new RuleResult(false, error);
 
-        public static RuleResult Assert(bool condition, string errorMessage)
-        {
-            return condition ? Valid() : Invalid(errorMessage);
-        }
+        public static RuleResult Assert(bool condition, string errorMessage) => condition ? Valid() : Invalid(errorMessage);
     }
 
     public interface IValidationRule
@@ -40,21 +31,9 @@ namespace MvvmValidation
         RuleResult Evaluate();
     }
 
-    public class ValidationError
+    public record ValidationError(object Target, string ErrorText)
     {
-        public ValidationError(object target, string errorText)
-        {
-            Target = target;
-            ErrorText = errorText;
-        }
-
-        public object Target { get; }
-        public string ErrorText { get; }
-
-        public override string ToString()
-        {
-            return ErrorText;
-        }
+        public override string ToString() => ErrorText;
     }
 
     public class ValidationResult
@@ -66,15 +45,9 @@ namespace MvvmValidation
 
         public List<ValidationError> ErrorList { get; }
 
-        public bool IsValid
-        {
-            get { return ErrorList.Count == 0; }
-        }
+        public bool IsValid => ErrorList.Count == 0;
 
-        public override string ToString()
-        {
-            return string.Join(Environment.NewLine, ErrorList.Select(e => e.ErrorText));
-        }
+        public override string ToString() => string.Join(Environment.NewLine, ErrorList.Select(e => e.ErrorText));
     }
 
     public class ValidationHelper
@@ -93,10 +66,7 @@ namespace MvvmValidation
             return regra;
         }
 
-        public IValidationRule AddRule(Func<RuleResult> validateDelegate)
-        {
-            return AddRule((object)null, validateDelegate);
-        }
+        public IValidationRule AddRule(Func<RuleResult> validateDelegate) => AddRule((object)null, validateDelegate);
 
         // Fails when the value is null, or an empty or blank string.
         public IValidationRule AddRequiredRule(Expression<Func<object>> target, string errorMessage)
@@ -141,10 +111,7 @@ namespace MvvmValidation
 
             public object Target { get; }
 
-            public RuleResult Evaluate()
-            {
-                return _validar() ?? RuleResult.Valid();
-            }
+            public RuleResult Evaluate() => _validar() ?? RuleResult.Valid();
         }
     }
 }

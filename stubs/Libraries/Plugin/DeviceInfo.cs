@@ -27,19 +27,10 @@ namespace Plugin.DeviceInfo
 
     public class DeviceInfoImplementation : IDeviceInfo
     {
-        public string Model
-        {
-            get { return Environment.MachineName; }
-        }
+        public string Model => Environment.MachineName;
 
-        public Platform Platform
-        {
-            get { return Platform.Android; }
-        }
+        public Platform Platform => Platform.Android;
 
-        public string Version
-        {
-            get { return Environment.OSVersion.Version.ToString(); }
-        }
+        public string Version => Environment.OSVersion.Version.ToString();
     }
 }

@@ -15,10 +15,7 @@ namespace Plugin.FilePicker.Abstractions
 
         public string FilePath { get; }
 
-        public string FileName
-        {
-            get { return Path.GetFileName(FilePath); }
-        }
+        public string FileName => Path.GetFileName(FilePath);
     }
 
     public interface IFilePicker

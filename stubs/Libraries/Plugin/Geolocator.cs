@@ -43,10 +43,7 @@ namespace Plugin.Geolocator
 
     public class GeolocatorImplementation : IGeolocator
     {
-        public bool IsGeolocationEnabled
-        {
-            get { return CrossGeolocator.GpsLigado; }
-        }
+        public bool IsGeolocationEnabled => CrossGeolocator.GpsLigado;
 
         public Task<Position> GetPositionAsync(TimeSpan? timeout = null, CancellationToken? token = null, bool includeHeading = false)
         {

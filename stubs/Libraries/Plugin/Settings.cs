@@ -32,35 +32,17 @@ namespace Plugin.Settings
     {
         private static readonly object _trava = new object();
 
-        public string GetValueOrDefault(string key, string defaultValue)
-        {
-            return Ler(key, defaultValue);
-        }
+        public string GetValueOrDefault(string key, string defaultValue) => Ler(key, defaultValue);
 
-        public int GetValueOrDefault(string key, int defaultValue)
-        {
-            return Ler(key, defaultValue);
-        }
+        public int GetValueOrDefault(string key, int defaultValue) => Ler(key, defaultValue);
 
-        public bool GetValueOrDefault(string key, bool defaultValue)
-        {
-            return Ler(key, defaultValue);
-        }
+        public bool GetValueOrDefault(string key, bool defaultValue) => Ler(key, defaultValue);
 
-        public bool AddOrUpdateValue(string key, string value)
-        {
-            return Gravar(key, value);
-        }
+        public bool AddOrUpdateValue(string key, string value) => Gravar(key, value);
 
-        public bool AddOrUpdateValue(string key, int value)
-        {
-            return Gravar(key, value);
-        }
+        public bool AddOrUpdateValue(string key, int value) => Gravar(key, value);
 
-        public bool AddOrUpdateValue(string key, bool value)
-        {
-            return Gravar(key, value);
-        }
+        public bool AddOrUpdateValue(string key, bool value) => Gravar(key, value);
 
         private static T Ler<T>(string key, T padrao)
         {

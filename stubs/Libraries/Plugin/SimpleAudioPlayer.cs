@@ -13,10 +13,7 @@ namespace Plugin.SimpleAudioPlayer
     {
         public static int Tocadas { get; internal set; }
 
-        public static ISimpleAudioPlayer CreateSimpleAudioPlayer()
-        {
-            return new SimpleAudioPlayerImplementation();
-        }
+        public static ISimpleAudioPlayer CreateSimpleAudioPlayer() => new SimpleAudioPlayerImplementation();
     }
 
     public class SimpleAudioPlayerImplementation : ISimpleAudioPlayer
