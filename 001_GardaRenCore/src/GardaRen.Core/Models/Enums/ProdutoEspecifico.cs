@@ -1,0 +1,7 @@
+namespace GardaRen.Core.Models.Enums
+{
+    public enum ProdutoEspecifico
+    {
+        Delivery = 1
+    }
+}

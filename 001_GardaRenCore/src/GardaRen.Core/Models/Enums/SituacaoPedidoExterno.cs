@@ -1,0 +1,9 @@
+namespace GardaRen.Core.Models.Enums
+{
+    // Mesmos códigos de SituacaoPedido
+    public enum SituacaoPedidoExterno
+    {
+        Pendente = 0,
+        Faturar = 3
+    }
+}

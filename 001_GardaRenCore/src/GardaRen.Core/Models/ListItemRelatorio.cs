@@ -1,0 +1,6 @@
+namespace GardaRen.Core.Models
+{
+    public class ListItemRelatorio
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace GardaRen.Core.Models
+{
+    public class ProdutoSugeridoVendaDTO
+    {
+        public int CdProdutoComparacao { get; set; }
+        public int Ocorrencias { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace GardaRen.Core.Services
+{
+    public interface IAbreUrlService
+    {
+        void AbreUrl(string url);
+    }
+}
