@@ -1,15 +1,15 @@
 namespace GardaRen.Core.Models
 {
-    // Códigos de Pedido.Situacao (os mesmos que o servidor devolve)
+    // Códigos de Pedido.Situacao no envio ao servidor; 5 é o pedido ainda em digitação (EnumPedidoSituacao.Aberto)
     public enum SituacaoPedido
     {
         Pendente = 0,
-        Faturado = 1,
+        Finalizado = 1,
         Enviado = 2,
         Faturar = 3,
         Cancelado = 4,
-        Aberto = 5,
-        Finalizado = 6,
-        FinalizadoComPedidoVendaNecessario = 11
+        Aberto = 6,
+        Faturado = 11,
+        FinalizadoComPedidoVendaNecessario = 12
     }
 }

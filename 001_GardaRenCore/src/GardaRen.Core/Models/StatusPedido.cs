@@ -3,8 +3,8 @@ namespace GardaRen.Core.Models
     // Situação da comanda no servidor; volta em Pedido.Situacao
     public enum StatusPedido
     {
-        AbertoTablet = 5,
-        AbertoAndroid = 12,
-        Imprimindo = 13
+        AbertoTablet = 6,
+        AbertoAndroid = 13,
+        Imprimindo = 14
     }
 }
