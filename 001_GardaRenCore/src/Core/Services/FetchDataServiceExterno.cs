@@ -227,7 +227,7 @@ namespace GardaRen.Core.Services
                     }
                     else
                     {
-                        if (visita[0].Sincronizado || visita[0].Situacao == (int)Modelos.Enums.Situacao.Agendado) // visita[0].Situacao é o estado atual do app(banco de dados) e registro.Situacao é vindo do server
+                        if (visita[0].Sincronizado || visita[0].Situacao == (int)Models.Enums.Situacao.Agendado) // visita[0].Situacao é o estado atual do app(banco de dados) e registro.Situacao é vindo do server
                         {
                             registro.CdVisitaInterno = visita[0].CdVisitaInterno;
                             await dsVisita.Update(registro);
@@ -365,7 +365,7 @@ namespace GardaRen.Core.Services
                 var registro = listaProduto[pos];
 
                 // Na Tipo de pedido de delivery veio adicionado os produtos do tipo 5, parece ser de delivery, com esse tipo trazendo milhares de items  pode prejudicar a performance                
-                if (Global.TipoPedido != TipoPedido.OrdemServico && registro.ProdutoEspecifico == (int)Modelos.Enums.ProdutoEspecifico.Delivery)
+                if (Global.TipoPedido != TipoPedido.OrdemServico && registro.ProdutoEspecifico == (int)Models.Enums.ProdutoEspecifico.Delivery)
                 {
                     continue;
                 }

@@ -29,7 +29,7 @@ namespace GardaRen.Core.Services
             //2° Verificar Comandas Duplicadas
             await BuscarComandaDuplicada(url, listaPedidos, dsPedido, dsItensPedido);
             //3º Buscar pedidos que tem alguma alteração no servidor
-            await BuscarPedidosServidor(url, dhUltimaSincronizacao, listaPedidos, dsPedido, dsItensPedido, dsItemAcompanhamento, config, idUnico);
+            await SynchronizeData(url, listaPedidos, dsPedido, dsItensPedido, dsItemAcompanhamento, null, config, idUnico);
             //4º Buscar Pedidos do servidor referente ao tablet, retorna pedidos com situação diferente de 1 e 2
             await BuscarPedidosServidorPorComanda(url, dhUltimaSincronizacao, listaPedidos, dsPedido, dsItensPedido, dsItemAcompanhamento, config);
             //5º Atualizar Pedidos do servidor que estão locais

@@ -61,7 +61,7 @@ namespace GardaRen.Core.Services
 
                     var itemPedido = pedLocal.Itens.FirstOrDefault(w => w.CdItemPedidoExterno == itemServidor.cd_itens_pedido);
 
-                    var itensLocaisAcp = itemPedido.ItensAcompanhamento;
+                    var itensLocaisAcp = itemPedido.ItemAcompanhamentos;
                     var idsAcpServidor = from i in itensAcompanhamento
                                          select i.cd_comanda_acompanhamento;
 

@@ -275,9 +275,9 @@ namespace GardaRen.Core.ViewModels
 		{
 			_dialogService.Alert(message: "Deseja realmente sair e voltar para a tela principal?",
 								 title: "Voltar para a tela principal?",
-								 okText: "Sim",
-								 cancelText: "Não",
-								 callback: VoltarParaHome);
+								 okbtnText: "Sim",
+								 cancelBtnText: "Não",
+								 eventoOk: VoltarParaHome);
 		}
 
 		public void VoltarParaHome(object obj)

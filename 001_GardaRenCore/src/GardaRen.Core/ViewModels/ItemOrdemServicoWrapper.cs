@@ -42,7 +42,7 @@ namespace GardaRen.Core.ViewModels
                     return;
                 }
             }
-            if (e.PropertyName == nameof(ItemOrdemServico.PercDesconto) || e.PropertyName == nameof(ItemOrdemServico.VlDescItemPed))
+            if (e.PropertyName == nameof(ItemOrdemServico.PercDesconto) || e.PropertyName == nameof(ItemOrdemServico.VlDescItemOS))
             {
                 if (Global.Vendedor != null && ItemOrdemServico.PercDesconto > Global.Vendedor.LimiteDesconto)
                 {

@@ -86,7 +86,7 @@ namespace GardaRen.Core.ViewModels
             {
                 if (GardaRen.Core.Helpers.Global.CdVendedor == 0)
                 {
-                    _dialogService.Alert("É necessário estar logado com um usuário diferente de 0.", "Vendedor inválido", "OK",
+                    _dialogService.Alert("É necessário estar logado com um usuário diferente de 0.", "Vendedor inválido", "OK", null,
                     new Action<object>(async (o) =>
                     {
                         await NavigationService.Navigate<PedidoListViewModel, Pedido>(

@@ -37,7 +37,7 @@ namespace GardaRen.Core
                 }
 
                 var valorProduto = _parent.Pedido.ValorProdutos;
-                var vlDescTotal = _parent.Pedido.ValorDesconto, vlDescTmp = Global.ItensPedido.Where(w => w.CdProduto != ItemPedido.Produto.CdProdutoExterno).Sum(s => s.ValorDesconto), vlJaDescontado = vlDescTotal + vlDescTmp;
+                decimal vlDescTotal = _parent.Pedido.ValorDesconto, vlDescTmp = Global.ItensPedido.Where(w => w.CdProduto != ItemPedido.Produto.CdProdutoExterno).Sum(s => s.ValorDesconto), vlJaDescontado = vlDescTotal + vlDescTmp;
                 var limiteDisponivel = valorProduto * (Global.Vendedor.LimiteDesconto / 100) - vlJaDescontado;
 
                 if (limiteDisponivel < ItemPedido.ValorDesconto)

@@ -26,7 +26,7 @@ namespace GardaRen.Core.Services
 {
     public partial class FetchDataServiceExterno : IFetchDataService
     {
-        public async Task<string> FetchDataGlobal(IDataServiceFactory dataServiceFactory, IFileService fileService, bool completo = false, int idUnico = 0, IProgressDialog pDialog = null)
+        public async Task<string> SincronizarTudo(IDataServiceFactory dataServiceFactory, IProgressDialog pDialog, IFileService fileService, bool completo = false, int idUnico = 0)
         {
             if (Global.Sincronizando || _sincronizando)
                 return "Já existe uma sincronização em andamento";
@@ -280,7 +280,7 @@ namespace GardaRen.Core.Services
                     return "Foi identificado que o sistema do tablet não está na versão mínima requerida. Atualize para realizar a sincronização.";
 
                 #region Tablets
-                var tablet = tablets?.FirstOrDefault(w => Convert.ToDecimal(UniqueKeyExtension.GenerateKey(config.SerialTablet)) == w.sn_tablet);
+                var tablet = tablets?.FirstOrDefault(w => w.serial_tablet == config.SerialTablet);
 
                 var deviceInfo = CrossDeviceInfo.Current;
                 var tabletsAutorizados = tablets.Where(w => !w.inativo);
@@ -383,8 +383,8 @@ namespace GardaRen.Core.Services
                 var horariosFunc = await FetchData<Models.HorarioFuncionamento>($"{url}horario_funcionamento_tablet");
                 var idsHorBase = await _factoryHorarioFuncionamento.GetIds();
 
-                var insertHorarioFunc = horariosFunc.Where(X => !idsHorBase.Any(z => X.cd_horario_funcionamento == z)).ToList();
-                var updateHorarioFunc = horariosFunc.Where(X => idsHorBase.Any(z => X.cd_horario_funcionamento == z)).ToList();
+                var insertHorarioFunc = horariosFunc.Where(X => !idsHorBase.Any(z => X.CdHorarioFuncionamento == z)).ToList();
+                var updateHorarioFunc = horariosFunc.Where(X => idsHorBase.Any(z => X.CdHorarioFuncionamento == z)).ToList();
 
                 await _factoryHorarioFuncionamento.InsertAll(insertHorarioFunc);
                 await _factoryHorarioFuncionamento.UpdateAll(updateHorarioFunc);
@@ -617,7 +617,7 @@ namespace GardaRen.Core.Services
                     {
                         if (Global.TipoPedido == TipoPedido.PedidoInterno)
                         {
-                            await SincronizarPedidoInterno(url, dhUltimaSincronizacao, dhAtual, config, _factoryPedido, _factoryItemPedido, _factoryAcompanhamento, _factoryItemAcompanhamento, percentTotal, percent, percentAux,
+                            await SincronizarPedidoInterno(url, dhUltimaSincronizacao, dhAtual, config, _factoryPedido, _factoryItemPedido, _factoryItemAcompanhamento, _factoryAcompanhamento, percentTotal, percent, percentAux,
                                 percentInicio, percentAte, pDialog, idUnico);
                         }
                         else

@@ -324,7 +324,7 @@ namespace GardaRen.Core.ViewModels
 
             if (Global.ValidaComandaAtiva)
             {
-                var comandaAtiva = await _dataServiceComanda.Get(w => w.NrComanda == Pedido.NumeroComanda);
+                var comandaAtiva = await _dataServiceComanda.Get<Comandas>(w => w.NrComanda == Pedido.NumeroComanda);
 
                 if (comandaAtiva == null || comandaAtiva.Count == 0)
                 {
@@ -346,7 +346,7 @@ namespace GardaRen.Core.ViewModels
                     return;
                 }
 
-                var pAberto = await _dataService.Get(w => w.NumeroComanda == Pedido.NumeroComanda && w.Excluir == false && w.NumeroComanda != _numeroComandaOriginal && w.Situacao != (int)SituacaoPedido.Finalizado && w.Situacao != (int)SituacaoPedido.Cancelado && w.Situacao != (int)SituacaoPedido.Faturado);
+                var pAberto = await _dataService.Get<Pedido>(w => w.NumeroComanda == Pedido.NumeroComanda && w.Excluir == false && w.NumeroComanda != _numeroComandaOriginal && w.Situacao != (int)SituacaoPedido.Finalizado && w.Situacao != (int)SituacaoPedido.Cancelado && w.Situacao != (int)SituacaoPedido.Faturado);
                 if (pAberto != null && pAberto.Count > 0)
                 {
                     _pedidoAberto = pAberto.First();
@@ -389,7 +389,7 @@ namespace GardaRen.Core.ViewModels
             {
                 if (Pedido.ProdutoSelecionado == null)
                 {
-                    var produtos = await _dataServiceProduto.Get(w => w.Codigo.Equals(CodigoProduto));
+                    var produtos = await _dataServiceProduto.Get<Produto>(w => w.Codigo.Equals(CodigoProduto));
 
                     if (produtos == null || produtos.Count == 0)
                     {
@@ -644,7 +644,7 @@ namespace GardaRen.Core.ViewModels
 
             if (Global.ValidaComandaAtiva)
             {
-                var comandaAtiva = await _dataServiceComanda.Get(w => w.NrComanda == Pedido.NumeroComanda);
+                var comandaAtiva = await _dataServiceComanda.Get<Comandas>(w => w.NrComanda == Pedido.NumeroComanda);
 
                 if (comandaAtiva == null || comandaAtiva.Count == 0)
                 {
@@ -655,7 +655,7 @@ namespace GardaRen.Core.ViewModels
                 }
             }
 
-            var pAberto = await _dataService.Get(w => w.NumeroComanda == Pedido.NumeroComanda && w.Excluir == false && w.NumeroComanda != _numeroComandaOriginal && w.Situacao != (int)SituacaoPedido.Finalizado && w.Situacao != (int)SituacaoPedido.Cancelado && w.Situacao != (int)SituacaoPedido.Faturado);
+            var pAberto = await _dataService.Get<Pedido>(w => w.NumeroComanda == Pedido.NumeroComanda && w.Excluir == false && w.NumeroComanda != _numeroComandaOriginal && w.Situacao != (int)SituacaoPedido.Finalizado && w.Situacao != (int)SituacaoPedido.Cancelado && w.Situacao != (int)SituacaoPedido.Faturado);
             if (pAberto != null && pAberto.Count > 0)
             {
                 _pedidoAberto = pAberto.First();
@@ -939,7 +939,7 @@ namespace GardaRen.Core.ViewModels
 
             if (Global.ValidaComandaAtiva)
             {
-                var comandaAtiva = await _dataServiceComanda.Get(w => w.NrComanda == Pedido.NumeroComanda);
+                var comandaAtiva = await _dataServiceComanda.Get<Comandas>(w => w.NrComanda == Pedido.NumeroComanda);
 
                 if (comandaAtiva == null || comandaAtiva.Count == 0)
                 {
@@ -965,7 +965,7 @@ namespace GardaRen.Core.ViewModels
                     return;
                 }
 
-                var pAberto = await _dataService.Get(w => w.NumeroComanda == Pedido.NumeroComanda && w.Excluir == false && w.NumeroComanda != _numeroComandaOriginal && w.Situacao != (int)SituacaoPedido.Finalizado && w.Situacao != (int)SituacaoPedido.Cancelado && w.Situacao != (int)SituacaoPedido.Faturado);
+                var pAberto = await _dataService.Get<Pedido>(w => w.NumeroComanda == Pedido.NumeroComanda && w.Excluir == false && w.NumeroComanda != _numeroComandaOriginal && w.Situacao != (int)SituacaoPedido.Finalizado && w.Situacao != (int)SituacaoPedido.Cancelado && w.Situacao != (int)SituacaoPedido.Faturado);
                 if (pAberto != null && pAberto.Count > 0)
                 {
                     _pedidoAberto = pAberto.First();
@@ -1036,7 +1036,7 @@ namespace GardaRen.Core.ViewModels
         {
             try
             {
-                var pAberto = await _dataService.Get(w => w.NumeroComanda == Pedido.NumeroComanda && w.Excluir == false && w.NumeroComanda != _numeroComandaOriginal && w.Situacao != (int)SituacaoPedido.Finalizado && w.Situacao != (int)SituacaoPedido.Cancelado && w.Situacao != (int)SituacaoPedido.Faturado);
+                var pAberto = await _dataService.Get<Pedido>(w => w.NumeroComanda == Pedido.NumeroComanda && w.Excluir == false && w.NumeroComanda != _numeroComandaOriginal && w.Situacao != (int)SituacaoPedido.Finalizado && w.Situacao != (int)SituacaoPedido.Cancelado && w.Situacao != (int)SituacaoPedido.Faturado);
                 if (pAberto != null && pAberto.Count > 0)
                 {
                     _pedidoAberto = pAberto.First();

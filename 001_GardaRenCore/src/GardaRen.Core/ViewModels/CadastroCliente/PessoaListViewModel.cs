@@ -186,7 +186,7 @@ namespace GardaRen.Core.ViewModels
                 ModoPesquisaNfe = _pedido.ModoPesquisaNfe,
                 ModoPesquisaVeiculo = _pedido.ModoPesquisaVeiculo,
                 ModoPesquisaOrdemServico = _pedido.ModoPesquisaOrdemServico,
-                ModoPesquisaForncedorOC = _pedido.ModoPesquisaFornecedorOC,
+                ModoPesquisaFornecedorOC = _pedido.ModoPesquisaFornecedorOC,
                 Pedido = _pedido,
                 Visita = _pedido.Visita,
             };

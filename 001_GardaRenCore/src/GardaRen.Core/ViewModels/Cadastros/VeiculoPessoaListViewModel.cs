@@ -22,6 +22,7 @@ namespace GardaRen.Core.ViewModels
 
         private IDialogService _dialogService;
         private IAbreUrlService _abreUrlService;
+        private IMvxNavigationService NavigationService { get; }
 
         private CancellationTokenSource _taskCancellationToken;
         private Task _taskPesquisa;
@@ -45,6 +46,7 @@ namespace GardaRen.Core.ViewModels
             _dataService = dataServiceFactory.CreateFactory<Veiculo>();
             _dialogService = dialogService;
             _abreUrlService = abreUrlService;
+            NavigationService = navigationService;
 
             PropertyChanged += VeiculoListViewModel_PropertyChanged;
         }

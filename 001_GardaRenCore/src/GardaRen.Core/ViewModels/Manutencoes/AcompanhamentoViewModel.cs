@@ -20,6 +20,7 @@ namespace GardaRen.Core.ViewModels
         private readonly IDataService<Produto> _dataServiceProduto;
         private readonly IDialogService _dialogService;
         private readonly IUserDialogs _userDialogs;
+        private IMvxNavigationService NavigationService { get; }
 
         private Acompanhamento _acompanhamento;
         private MvxObservableCollection<Acompanhamento> _acompanhamentoList;
@@ -104,6 +105,7 @@ namespace GardaRen.Core.ViewModels
             _dataServiceProduto = dataServiceFactory.CreateFactory<Produto>();
             _dialogService = dialogService;
             _userDialogs = userDialogs;
+            NavigationService = navigationService;
         }
 
         public override async void Prepare(Acompanhamento acompanhamento)

@@ -39,13 +39,13 @@ namespace GardaRen.Core.Services
             return (await db.QueryAsync<Scalar>(col))?.Select(s => s.Col).ToList();
         }
 
-        public async Task<List<T>> Get<TValue>(Expression<Func<T, bool>> predicate = null, Expression<Func<T, TValue>> orderBy = null, int? limit = null, int? offset = null, bool orderAsc = true)
+        public async Task<List<T>> Get<TValue>(Expression<Func<T, bool>> predicate = null, Expression<Func<T, TValue>> orderBy = null, int? limit = null, int? offset = null, bool orderAsc = true, bool useLike = false)
         {
             AsyncTableQuery<T> consulta = db.Table<T>();
 
             if (predicate != null)
             {
-                consulta = consulta.Where(predicate);
+                consulta = consulta.Where(useLike ? (Expression<Func<T, bool>>)new ComparacaoLike().Visit(predicate) : predicate);
             }
 
             if (limit != null)
@@ -155,6 +155,27 @@ namespace GardaRen.Core.Services
         public async Task<int> Execute(string sql, params object[] args)
         {
             return await db.ExecuteAsync(sql, args);
+        }
+
+        public async Task<List<T>> Query(string sql, params object[] args)
+        {
+            return await db.QueryAsync<T>(sql, args);
+        }
+
+        // Troca "texto == valor" por "texto LIKE valor" (sqlite-net traduz um método estático Like(a, b) em "a like b")
+        private class ComparacaoLike : ExpressionVisitor
+        {
+            protected override Expression VisitBinary(BinaryExpression node)
+            {
+                if (node.NodeType == ExpressionType.Equal && node.Left.Type == typeof(string) && !(node.Right is ConstantExpression c && c.Value == null))
+                    return Expression.Call(typeof(ComparacaoLike).GetMethod(nameof(Like), BindingFlags.Static | BindingFlags.NonPublic), node.Left, node.Right);
+                return base.VisitBinary(node);
+            }
+
+            private static bool Like(string valor, string padrao)
+            {
+                return valor != null && padrao != null && string.Equals(valor, padrao, StringComparison.OrdinalIgnoreCase);
+            }
         }
     }
 }

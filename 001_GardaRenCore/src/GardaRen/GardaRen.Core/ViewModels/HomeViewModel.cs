@@ -225,7 +225,7 @@ namespace GardaRen.Core.ViewModels
         private async void NovaOrdemServicoExecuted()
         {
             var ordemNova = new OrdemServico();
-            var situacoes = await _dataServiceSituacaoOs.Get(g => g.Padrao);
+            var situacoes = await _dataServiceSituacaoOs.Get<SituacaoOrdemServico>(g => g.Padrao);
             if (situacoes != null && situacoes.Count == 1)
             {
                 ordemNova.CdSituacaoOrdemServico = situacoes.First().CdSituacaoOrdemServico;

@@ -52,7 +52,7 @@ namespace GardaRen.Core.Services
         private async Task BuscarComandaDuplicada(string url, List<Models.Pedido> listaPedidos, IDataService<Models.Pedido> dsPedido, IDataService<Models.ItemPedido> dsItensPedido)
         {
             var param = "?situacao=in." + Convert.ToInt32(ComandaSituacao.Atendida) + "," + Convert.ToInt32(ComandaSituacao.Cancelada) + "," + (int)ComandaSituacao.Aberta + "&nr_comanda=gt.0&select=*,itens_pedido(*)";
-            var listaPedidosServidor = await this.FetchData<Helpers.PedidoRetornoSincronizacao>(url + "pedido" + param);
+            var listaPedidosServidor = await this.FetchData<PedidoRetornoSincronizacao>(url + "pedido" + param);
 
             foreach (var pedidoServidor in listaPedidosServidor)
             {
@@ -68,7 +68,7 @@ namespace GardaRen.Core.Services
             DateTime dtAtual = DateTime.Today.AddDays(-5);
             string data = dtAtual.ToString("yyyy-MM-ddTHH:mm:ss.fff");
             var param2 = "?situacao=in." + Convert.ToInt32(ComandaSituacao.Fechada) + "&dt_emissao=gt." + data + "&nr_comanda=gt.0&select=cd_pedido, situacao, vl_pedido";
-            var listaPedidosFechados = await this.FetchData<Helpers.PedidoRetornoSincronizacao>(url + "pedido" + param2);
+            var listaPedidosFechados = await this.FetchData<PedidoRetornoSincronizacao>(url + "pedido" + param2);
             //busca na lista de pedidos no banco de dados os pedidos com a situação diferente de fechado ou cancelado (atendida / aberta)
             var listaPedidosAbertos = await dsPedido.Get<Models.Pedido>(p => p.Situacao == (int)ComandaSituacao.Atendida
                                                                            || p.Situacao == (int)ComandaSituacao.Aberta);
@@ -91,7 +91,7 @@ namespace GardaRen.Core.Services
 
             //verifica se existe pedidos no servidor que não estão no local (pode acontecer caso o aplicativo de o reset geral do tablet)
             var listaPedidosServidorAgrupado = listaPedidosServidor.GroupBy(g => new { nr_comanda = g.nr_comanda, nr_pedido = g.nr_pedido, vl_pedido = g.vl_pedido, vl_produtos = g.vl_produtos, dt_emissao = g.dt_emissao, observacao = g.observacao }).Select(s => s.FirstOrDefault().cd_pedido).ToList();
-            var listaPedidosServidorNaoLocal = new List<Helpers.PedidoRetornoSincronizacao>();
+            var listaPedidosServidorNaoLocal = new List<PedidoRetornoSincronizacao>();
 
             if (listaPedidosServidorAgrupado != null && listaPedidosServidorAgrupado.Count > 0)
             {
@@ -132,7 +132,7 @@ namespace GardaRen.Core.Services
         private async Task<bool> BuscarPedidosServidorPorComanda(string url, DateTime dhUltimaSincronizacao, List<Models.Pedido> listaPedidos, IDataService<Models.Pedido> dsPedido, IDataService<Models.ItemPedido> dsItensPedido, IDataService<Models.ItemAcompanhamento> dsItemAcompanhamento, Models.Configuracao config)
         {
             var param = "?situacao=in." + Convert.ToInt32(ComandaSituacao.Atendida) + "," + Convert.ToInt32(ComandaSituacao.Cancelada) + "," + (int)ComandaSituacao.Aberta + "&nr_comanda=gt.0&select=*,itens_pedido(*)";
-            var listaPedidosServidor = await this.FetchData<Helpers.PedidoRetornoSincronizacao>(url + "pedido" + param);
+            var listaPedidosServidor = await this.FetchData<PedidoRetornoSincronizacao>(url + "pedido" + param);
 
             foreach (var pedidoServidor in listaPedidosServidor)
             {
@@ -172,14 +172,14 @@ namespace GardaRen.Core.Services
                         };
                         pedidoLocal.ItemPedidoList = new MvxObservableCollection<Models.ItemPedido>();
 
-                        List<Helpers.ItemPedidoRetornoSincronizacao> itensAlteradosServidor = pedidoServidor.itens_pedido;
+                        List<ItemPedidoRetornoSincronizacao> itensAlteradosServidor = pedidoServidor.itens_pedido;
 
-                        List<Helpers.ItemAcompanhamentoRetornoSincronizacao> itensAcompanhamentoServidor = null;
+                        List<ItemAcompanhamentoRetornoSincronizacao> itensAcompanhamentoServidor = null;
                         if (itensAlteradosServidor.Count > 0)
                         {
                             String filtroItensPedido = String.Join(",", itensAlteradosServidor.Select(s => s.cd_itens_pedido));
                             var parametroAcompanhamento = "?cd_itens_pedido=in." + filtroItensPedido;
-                            itensAcompanhamentoServidor = await this.FetchData<Helpers.ItemAcompanhamentoRetornoSincronizacao>(url + "itens_pedido_acompanhamento" + parametroAcompanhamento);
+                            itensAcompanhamentoServidor = await this.FetchData<ItemAcompanhamentoRetornoSincronizacao>(url + "itens_pedido_acompanhamento" + parametroAcompanhamento);
                         }
 
                         foreach (var itemServidor in itensAlteradosServidor)

@@ -44,7 +44,8 @@ namespace GardaRen.Core.Services
             Expression<Func<T, TValue>> orderBy = null,
             int? limit = null,
             int? offset = null,
-            bool orderAsc = true
+            bool orderAsc = true,
+            bool useLike = false
         );
 
         Task<List<T>> Get<TValue, XValue>(
@@ -127,6 +128,7 @@ namespace GardaRen.Core.Services
         /// <param name="args">Optional. Args for the sql filters.</param>
         /// <returns>The list with the result of your query</returns>
         Task<List<X>> Query<X>(string sql, params object[] args) where X : new();
+        Task<List<T>> Query(string sql, params object[] args);
 
         /// <summary>
         /// Execute the sql query asyncronously.

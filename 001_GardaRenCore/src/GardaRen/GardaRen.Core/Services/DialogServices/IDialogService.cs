@@ -4,7 +4,7 @@ namespace GardaRen.Core.Services
 {
     public interface IDialogService
     {
-        void Alert(string message, string title, string okbtnText, string cancelBtnText = null, Action<object> eventoOk = null, Action<object> eventoCancel = null, string neutralBtnText = null, bool isLogin = false, bool isSettings = false);
+        void Alert(string message, string title, string okbtnText = null, string cancelBtnText = null, Action<object> eventoOk = null, Action<object> eventoCancel = null, string neutralBtnText = null, bool isLogin = false, bool isSettings = false);
         bool Notification(string message, string title, int notificationId, long[] padraoVibracao = null);
         void CancelNotification(int notificationId);
         void AlertImagem(string urlImagem);

@@ -2,6 +2,6 @@ namespace GardaRen.Core.Services
 {
     public interface ITaskService
     {
-        void StartTask(int intervalo, IFetchDataService fetchDataService, IDataServiceFactory dataServiceFactory, IDialogService dialogService, IFileService fileService, bool restart);
+        void StartTask(int intervalo, IFetchDataService fetchDataService, IDataServiceFactory dataServiceFactory, IDialogService dialogService, IFileService fileService, bool restart = false);
     }
 }
