@@ -6,7 +6,6 @@ using MvvmCross.Navigation;
 using GardaRen.Core.Helpers;
 using GardaRen.Core.Models;
 using GardaRen.Core.Services;
-using GardaRen.Core.ViewModels.Integracao;
 
 namespace GardaRen.Core.ViewModels
 {

@@ -1,7 +1,6 @@
 using Acr.UserDialogs;
 using GardaRen.Core.Helpers;
 using GardaRen.Core.Models;
-using GardaRen.Core.Services.Rest;
 using Sender.ApiPos;
 using SQLite;
 using System;

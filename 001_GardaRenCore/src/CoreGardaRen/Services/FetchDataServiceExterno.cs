@@ -1,9 +1,7 @@
 using Plugin.FilePicker;
 using Plugin.FilePicker.Abstractions;
-using Plugin.Media;
 using Plugin.Settings;
 using GardaRen.Core.Helpers;
-using GardaRen.Core.Messages;
 using GardaRen.Core.Models;
 using System;
 using System.Collections.Generic;

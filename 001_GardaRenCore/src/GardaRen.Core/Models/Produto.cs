@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel.DataAnnotations;
 using System.Globalization;
 using System.IO;
 using Newtonsoft.Json;

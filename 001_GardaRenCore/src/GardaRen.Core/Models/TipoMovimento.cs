@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel.DataAnnotations;
 using Newtonsoft.Json;
 using GardaRen.Core.Helpers;
 using SQLite;

@@ -1,8 +1,6 @@
 using MvvmValidation;
-using Plugin.Media.Abstractions;
 using Plugin.Settings;
 using GardaRen.Core.Models;
-using GardaRen.Core.Resx;
 using GardaRen.Core.Utils;
 using Sender.ApiPos;
 using System;

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using GardaRen.Core.Models;
-using GardaRen.Core.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -4,7 +4,6 @@ using System.Linq;
 using Acr.UserDialogs;
 using Plugin.DeviceInfo;
 using GardaRen.Core.Models;
-using GardaRen.Core.Services.Cache;
 using System.Threading.Tasks;
 using System.Net.Http;
 using System.Net.Http.Headers;

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
-using GardaRen.Core.Extensions;
 using GardaRen.Core.Helpers;
 using GardaRen.Core.Models;
 using GardaRen.Core.Services;

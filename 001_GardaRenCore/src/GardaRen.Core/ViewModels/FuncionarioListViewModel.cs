@@ -7,9 +7,6 @@ using MvvmCross.ViewModels;
 using GardaRen.Core.Helpers;
 using GardaRen.Core.Models;
 using GardaRen.Core.Services;
-using GardaRen.Core.Validation;
-using GardaRen.Core.Validation.Rules.Produto;
-using GardaRen.Core.Validation.Validation;
 
 namespace GardaRen.Core.ViewModels
 {

@@ -3,7 +3,6 @@ using MvvmCross.Navigation;
 using GardaRen.Core.Helpers;
 using GardaRen.Core.Models;
 using GardaRen.Core.Services;
-using GardaRen.Core.Validation;
 using System;
 using MvvmCross.Logging;
 using Plugin.SimpleAudioPlayer;

@@ -1,7 +1,6 @@
 using Acr.UserDialogs;
 using MvvmCross.ViewModels;
 using Newtonsoft.Json;
-using GardaRen.Core.Services.Interfaces;
 using SQLite;
 using System;
 using System.Globalization;

@@ -1,14 +1,11 @@
 using MvvmCross.Plugin.Messenger;
 using Newtonsoft.Json;
 using GardaRen.Core.Models;
-using GardaRen.Core.Messages;
-using GardaRen.Core.Util;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using GardaRen.Core.ViewModels;
-using GardaRen.Core.Interfaces;
 using MvvmCross;
 using MvvmCross.ViewModels;
 using System;

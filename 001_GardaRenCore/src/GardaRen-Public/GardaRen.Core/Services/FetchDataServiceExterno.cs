@@ -8,9 +8,6 @@ using Plugin.DeviceInfo.Abstractions;
 using System.Net.Sockets;
 using System.Linq;
 using System.Linq.Expressions;
-using Amazon.Runtime;
-using Amazon.S3;
-using Amazon.S3.Transfer;
 using MvvmCross;
 using Acr.UserDialogs;
 using GardaRen.Core.Helpers;
@@ -18,9 +15,6 @@ using GardaRen.Core.Models;
 using MvvmCross.Logging;
 using System.Security.Cryptography.X509Certificates;
 using Plugin.FilePicker;
-using Plugin.Media;
-using Plugin.Media.Abstractions;
-using Sender;
 
 namespace GardaRen.Core.Services
 {

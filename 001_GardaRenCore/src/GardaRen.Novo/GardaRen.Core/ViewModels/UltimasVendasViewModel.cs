@@ -4,7 +4,6 @@ using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
 using GardaRen.Core.Helpers;
 using GardaRen.Core.Models;
-using GardaRen.Core.Resources;
 using GardaRen.Core.Services;
 using System;
 using System.Collections.Generic;

@@ -4,7 +4,6 @@ using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
 using MvvmValidation;
-using GardaRen.Core.CustomException;
 using GardaRen.Core.Database;
 using GardaRen.Core.Helpers;
 using GardaRen.Core.Models;

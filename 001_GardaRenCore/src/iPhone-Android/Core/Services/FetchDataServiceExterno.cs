@@ -12,10 +12,8 @@ using Newtonsoft.Json;
 using MvvmCross.IoC;
 using MvvmCross;
 using MvvmValidation;
-using MvvmCross.Core;
 using MvvmCross.Plugin;
 using Acr.UserDialogs;
-using Plugin.Media.Abstractions;
 
 namespace GardaRen.Core.Services
 {

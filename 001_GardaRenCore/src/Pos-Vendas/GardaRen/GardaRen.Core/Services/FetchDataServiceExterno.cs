@@ -1,4 +1,3 @@
-using GardaRen.Core.Base;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -6,7 +5,6 @@ using System.Threading.Tasks;
 
 using Newtonsoft.Json;
 using GardaRen.Core.Models;
-using GardaRen.Core.Models.Base;
 using Sender.ApiPos;
 using Acr.UserDialogs;
 using GardaRen.Core;
