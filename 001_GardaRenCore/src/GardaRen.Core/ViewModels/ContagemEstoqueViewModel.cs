@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
-using GardaRen.Core.Extensions;
 using GardaRen.Core.Helpers;
 using GardaRen.Core.Models;
 using GardaRen.Core.Services;
@@ -275,9 +274,9 @@ namespace GardaRen.Core.ViewModels
 		{
 			_dialogService.Alert(message: "Deseja realmente sair e voltar para a tela principal?",
 								 title: "Voltar para a tela principal?",
-								 okText: "Sim",
-								 cancelText: "Não",
-								 callback: VoltarParaHome);
+								 okbtnText: "Sim",
+								 cancelBtnText: "Não",
+								 eventoOk: VoltarParaHome);
 		}
 
 		public void VoltarParaHome(object obj)
