@@ -92,7 +92,7 @@ namespace GardaRen.Core.Models
         [Ignore, JsonIgnore]
         public bool ModoPesquisaNfe { get; set; }
         [Ignore, JsonIgnore]
-        public bool ModoPesquisaForncedorOC { get; set; }
+        public bool ModoPesquisaFornecedorOC { get; set; }
         [Ignore, JsonIgnore]
         public bool ModoPesquisaOrdemServico { get; set; }
         [Ignore, JsonIgnore]
