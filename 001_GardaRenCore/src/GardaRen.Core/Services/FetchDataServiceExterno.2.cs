@@ -1,7 +1,6 @@
 using MvvmValidation;
 using Plugin.Settings;
 using GardaRen.Core.Models;
-using GardaRen.Core.Utils;
 using Sender.ApiPos;
 using System;
 using System.Collections.Generic;

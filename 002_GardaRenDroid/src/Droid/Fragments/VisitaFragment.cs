@@ -12,7 +12,6 @@ using GardaRen.Droid;
 using GardaRen.Core.Helpers;
 using MvvmCross.Platforms.Android.Binding.Views;
 using Android.Support.V7.Widget;
-using GardaRen.Core.Utils;
 
 namespace GardaRen.Droid.Fragments
 {
