@@ -1,0 +1,203 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Acr.UserDialogs;
+using MvvmCross.Commands;
+using MvvmCross.Navigation;
+using MvvmCross.ViewModels;
+using GardaRen.Core.Helpers;
+using GardaRen.Core.Models;
+using GardaRen.Core.Services;
+
+namespace GardaRen.Core.ViewModels
+{
+    public class PedidoListViewModel : BaseViewModel<Pedido>, IBuscaLista
+    {
+        private readonly IDataService<Pedido> _dataService;
+        private readonly IDataService<Pessoa> _dataServicePessoa;
+        private readonly IUserDialogs _userDialogs;
+        private DateTime _dataInicio;
+        private DateTime _dataFim;
+        private string _textoPesquisa;
+        private bool _iniciado;
+        private MvxObservableCollection<Pedido> _pedidoList;
+
+        public bool Troca { get; private set; }
+        public bool OrdemCompra { get; private set; }
+        public bool PermiteNovo => !Global.ModuloConsulta;
+
+        public string DataInicioString => _dataInicio.ToString("dd/MM/yyyy");
+        public string DataFimString => _dataFim.ToString("dd/MM/yyyy");
+
+        public string TextoPesquisa
+        {
+            get => _textoPesquisa;
+            set
+            {
+                RaiseAndSetIfChanged(ref _textoPesquisa, value);
+                Task.Run(async () => await BuscarDados(0));
+            }
+        }
+
+        public MvxObservableCollection<Pedido> PedidoList
+        {
+            get => _pedidoList;
+            set => RaiseAndSetIfChanged(ref _pedidoList, value);
+        }
+
+        public PedidoListViewModel(IDataServiceFactory dataServiceFactory, IUserDialogs userDialogs, IMvxNavigationService navigationService)
+            : base(navigationService)
+        {
+            _dataService = dataServiceFactory.CreateFactory<Pedido>();
+            _dataServicePessoa = dataServiceFactory.CreateFactory<Pessoa>();
+            _userDialogs = userDialogs;
+        }
+
+        public override async void Prepare(Pedido pedido)
+        {
+            Troca = pedido.TrocaAtiva;
+            OrdemCompra = pedido.OrdemCompraAtiva;
+            _dataInicio = LerData(pedido.DataInicioString, new DateTime(DateTime.Today.Year, DateTime.Today.Month, 1));
+            _dataFim = LerData(pedido.DataFimString, DateTime.Today);
+            _textoPesquisa = pedido.DescricaoPesquisaPessoa;
+            _iniciado = true;
+            await BuscarDados(0);
+            base.Prepare(pedido);
+        }
+
+        private static DateTime LerData(string texto, DateTime padrao)
+        {
+            return DateTime.TryParseExact(texto, "dd/MM/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out var data) ? data : padrao;
+        }
+
+        public async Task<bool> BuscarDados(int offset = 0, CancellationToken cancellationToken = default)
+        {
+            try
+            {
+                if (!_iniciado)
+                {
+                    return false;
+                }
+
+                var troca = Troca;
+                var ordemCompra = OrdemCompra;
+                var inicio = _dataInicio.Date;
+                var fim = _dataFim.Date.AddDays(1);
+                List<int> pessoas = null;
+
+                if (!string.IsNullOrWhiteSpace(TextoPesquisa))
+                {
+                    var texto = TextoPesquisa.Trim();
+                    pessoas = (await _dataServicePessoa.Get<string>(p => p.Nome.Contains(texto) || p.NomeFantasia.Contains(texto)))
+                        .Select(p => p.CdPessoaInterno).ToList();
+                }
+
+                var lista = pessoas == null
+                    ? await _dataService.Get<DateTime>(p => p.Troca == troca && p.OrdemCompra == ordemCompra && !p.Nfe && !p.Excluir && p.DtPedido >= inicio && p.DtPedido < fim,
+                                                        p => p.DtPedido, 50, offset, false)
+                    : await _dataService.Get<DateTime>(p => p.Troca == troca && p.OrdemCompra == ordemCompra && !p.Nfe && !p.Excluir && p.DtPedido >= inicio && p.DtPedido < fim && pessoas.Contains(p.CdPessoa),
+                                                        p => p.DtPedido, 50, offset, false);
+
+                foreach (var pedido in lista)
+                {
+                    if (pedido.CdPessoa > 0)
+                    {
+                        pedido.Pessoa = await _dataServicePessoa.Get(pedido.CdPessoa);
+                    }
+                }
+
+                if (offset == 0 || PedidoList == null)
+                {
+                    PedidoList = new MvxObservableCollection<Pedido>(lista);
+                }
+                else
+                {
+                    PedidoList.AddRange(lista);
+                }
+
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        public IMvxCommand SelecionaDataInicio => new MvxCommand(async () => await DoSelecionaData(true));
+
+        public IMvxCommand SelecionaDataFim => new MvxCommand(async () => await DoSelecionaData(false));
+
+        private async Task DoSelecionaData(bool inicio)
+        {
+            var resultado = await _userDialogs.DatePromptAsync(new DatePromptConfig
+            {
+                Title = inicio ? "Data Início" : "Data Fim",
+                CancelText = "Cancelar",
+                SelectedDate = inicio ? _dataInicio : _dataFim
+            });
+
+            if (!resultado.Ok)
+            {
+                return;
+            }
+
+            if (inicio)
+            {
+                _dataInicio = resultado.SelectedDate.Date;
+                RaisePropertyChanged(() => DataInicioString);
+            }
+            else
+            {
+                _dataFim = resultado.SelectedDate.Date;
+                RaisePropertyChanged(() => DataFimString);
+            }
+
+            await BuscarDados(0);
+        }
+
+        public IMvxCommand LimpaPessoa => new MvxCommand(() => TextoPesquisa = string.Empty);
+
+        public MvxCommand<Pedido> SelecionaPedido => new MvxCommand<Pedido>(DoSelecionaPedido);
+
+        private void DoSelecionaPedido(Pedido pedido)
+        {
+            NavigationService.Navigate<PedidoPagerViewModel, Pedido>(new Pedido
+            {
+                CdPedidoInterno = pedido.CdPedidoInterno,
+                TrocaAtiva = Troca,
+                OrdemCompraAtiva = OrdemCompra,
+                DataInicioString = DataInicioString,
+                DataFimString = DataFimString,
+                DescricaoPesquisaPessoa = TextoPesquisa
+            });
+        }
+
+        public IMvxCommand NovoPedido => new MvxCommand(DoNovoPedido);
+
+        private void DoNovoPedido()
+        {
+            if (!PermiteNovo)
+            {
+                return;
+            }
+
+            Global.ItensPedido = null;
+            NavigationService.Navigate<PedidoPagerViewModel, Pedido>(new Pedido
+            {
+                TrocaAtiva = Troca,
+                OrdemCompraAtiva = OrdemCompra,
+                DataInicioString = DataInicioString,
+                DataFimString = DataFimString,
+                DescricaoPesquisaPessoa = TextoPesquisa
+            });
+        }
+
+        public override void VoltarPressionado()
+        {
+            NavigationService.Navigate<HomeViewModel>();
+        }
+    }
+}
