@@ -2,9 +2,9 @@ namespace GardaRen.Core.Models.Enums
 {
     public enum PessoaTipoVenda
     {
+        Bloqueada = 0,
         PermiteMasMostraMensagem = 1,
-        Bloqueada = 2,
-        PrecoEspecial = 3,
-        ParticipaTablePromocao = 4
+        PrecoEspecial = 2,
+        ParticipaTablePromocao = 5
     }
 }
