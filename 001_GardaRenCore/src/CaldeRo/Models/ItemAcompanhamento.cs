@@ -12,11 +12,18 @@ namespace GardaRen.Core.Models
         public int CdItemPedidoExterno { get; set; }
         public string Descricao { get; set; }
         public decimal Valor { get; set; }
+        public decimal QuantidadeProduto { get; set; }
+        public bool Obrigatorio { get; set; }
+        public decimal QuantidadeMaxima { get; set; }
+        public decimal QuantidadeMinima { get; set; }
+        public string Observacao { get; set; }
 
         [Ignore]
         public ItemPedido ItemPedido { get; set; }
         [Ignore]
         public Acompanhamento Acompanhamento { get; set; }
+        [Ignore]
+        public Produto Produto { get; set; }
 
     }
 }

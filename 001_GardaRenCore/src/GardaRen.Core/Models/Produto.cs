@@ -14,6 +14,18 @@ namespace GardaRen.Core.Models
         public const int Ativo = 1;
         public const int Promocional = 2;
 
+        public Produto()
+        {
+        }
+
+        public Produto(int cdProduto, string descricao, decimal prUnitario, decimal percDesconto)
+        {
+            CdProdutoExterno = cdProduto;
+            Descricao = descricao;
+            PrVenda = prUnitario;
+            PercDescPedido = percDesconto;
+        }
+
         private decimal _quantidadePedido;
         private decimal _quantidadePedidoItensIguais;
         private decimal _percDescPedido;

@@ -4,6 +4,7 @@ using Newtonsoft.Json;
 using SQLite;
 using System;
 using System.Globalization;
+using System.Threading.Tasks;
 
 namespace GardaRen.Core.Models
 {
@@ -23,6 +24,9 @@ namespace GardaRen.Core.Models
         public Produto Produto { get; set; }
         public int CdPedido { get; set; }
         public int CdPedidoExterno { get; set; }
+        // Cópia de CdPedidoExterno gravada como coluna, para as consultas; lida, não altera nada
+        [JsonIgnore]
+        public int IdPedido { get => CdPedidoExterno; set { } }
         [Ignore, JsonIgnore]
         public Pedido Pedido { get; set; }
         private decimal _quantidade;
@@ -205,6 +209,27 @@ namespace GardaRen.Core.Models
             {
                 return !string.IsNullOrEmpty(ValorQtdCaixa);
             }
+        }
+
+        public Task AdicionarAcompanhamento(Produto produto, decimal qtdProduto, bool obrigatorio, decimal quantidadeMaxima, decimal quantidadeMinima, string observacao, int cdAcompanhamento)
+        {
+            ItemAcompanhamentos = ItemAcompanhamentos ?? new MvxObservableCollection<ItemAcompanhamento>();
+            ItemAcompanhamentos.Add(new ItemAcompanhamento
+            {
+                CdAcompanhamento = cdAcompanhamento,
+                CdItemPedidoInterno = CdItemPedidoInterno,
+                CdItemPedidoExterno = CdItemPedidoExterno,
+                Descricao = produto?.Descricao,
+                Valor = produto?.PrVenda ?? 0,
+                Produto = produto,
+                QuantidadeProduto = qtdProduto,
+                Obrigatorio = obrigatorio,
+                QuantidadeMaxima = quantidadeMaxima,
+                QuantidadeMinima = quantidadeMinima,
+                Observacao = observacao,
+                ItemPedido = this
+            });
+            return Task.CompletedTask;
         }
     }
 }

@@ -122,6 +122,11 @@ namespace GardaRen.Core.Services
             return await db.FindAsync(predicate);
         }
 
+        public async Task<List<T>> GetList(Expression<Func<T, bool>> predicate, Expression<Func<T, object>> orderBy, Configuracao config)
+        {
+            return await Get(predicate, orderBy);
+        }
+
         public async Task<int> Insert(T entity)
         {
             return await db.InsertAsync(entity);

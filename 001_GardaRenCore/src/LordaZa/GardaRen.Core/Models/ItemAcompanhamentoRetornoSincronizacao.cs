@@ -12,5 +12,13 @@ namespace GardaRen.Core
         
         public string descricao { get; set; }
         public decimal valor { get; set; }
+        public int cd_produto { get; set; }
+        public string ds_produto { get; set; }
+        public decimal vl_unitario { get; set; }
+        public decimal qt_produto { get; set; }
+        public bool ln_obrigatorio { get; set; }
+        public decimal qt_maxima { get; set; }
+        public decimal qt_minima { get; set; }
+        public string ds_observacao { get; set; }
     }
 }

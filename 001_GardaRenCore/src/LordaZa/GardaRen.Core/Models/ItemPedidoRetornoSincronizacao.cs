@@ -35,6 +35,22 @@ namespace GardaRen.Core
         public int? cd_funcionario { get; set; }
         public int? cd_funcionario_exclusao { get; set; }
 
+        // Só leitura: fora do PATCH de itens_pedido quando vazios
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public string ds_motivo_cancelamento { get; set; }
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public string ds_produto { get; set; }
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public decimal vl_unitario { get; set; }
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public bool ln_especial { get; set; }
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public decimal qt_produto { get; set; }
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public string ds_observacao { get; set; }
+        [JsonProperty(DefaultValueHandling = DefaultValueHandling.Ignore)]
+        public int tx_forma_envio_producao { get; set; }
+
         [JsonIgnore]
         public bool Alocado { get; set; }
 

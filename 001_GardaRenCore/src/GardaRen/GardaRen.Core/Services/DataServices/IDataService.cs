@@ -1,3 +1,4 @@
+using GardaRen.Core.Models;
 using SQLite;
 using System;
 using System.Collections.Generic;
@@ -72,6 +73,8 @@ namespace GardaRen.Core.Services
         /// <param name="predicate">The query expected to return one element</param>
         /// <returns>List of one element of type T</returns>
         Task<T> Get(Expression<Func<T, bool>> predicate);
+
+        Task<List<T>> GetList(Expression<Func<T, bool>> predicate, Expression<Func<T, object>> orderBy, Configuracao config);
 
 
         /// <summary>
