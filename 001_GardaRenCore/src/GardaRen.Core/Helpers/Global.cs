@@ -24,6 +24,7 @@ namespace GardaRen.Core.Helpers
         public static string CaminhoBase { get; set; }
         public static string VersaoSoftware { get; set; }
         public static string VersaoRms { get; set; }
+        public static string UrlAtualizacao { get; set; } = "https://updates.example/PedidoApp.apk";
 
         // Módulos da empresa atual
         public static bool ModuloNfe => EmpresaAtual?.ModuloNfe ?? false;

@@ -20,7 +20,7 @@ namespace GardaRen.Core.Services
         private string _erros;
         private bool _sincronizando;
 
-        public const string UrlWeb = "https://back.example/api/";
+        public static string UrlWeb = "https://back.example/api/";
 
         private int _timeout = 120;
 

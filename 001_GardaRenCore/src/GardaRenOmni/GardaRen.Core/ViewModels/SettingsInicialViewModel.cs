@@ -910,7 +910,7 @@ namespace GardaRen.Core.ViewModels
 
             IProgressDialog p = _userDialogs.Loading("Atualizando");
             p.Show();
-            bool result = await _updateService.AtualizaAplicacao("https://updates.example/PedidoApp.apk", _dialogService, _isSettings);
+            bool result = await _updateService.AtualizaAplicacao(Global.UrlAtualizacao, _dialogService, _isSettings);
             p.Hide();
             if (!result)
             {

@@ -1,0 +1,77 @@
+using System;
+using System.Threading.Tasks;
+using Acr.UserDialogs;
+using Android.App;
+using Android.Content;
+using Android.Widget;
+using GardaRen.Core.Services;
+
+namespace GardaRen.Droid.Services
+{
+    public class DialogService : IDialogService
+    {
+        private readonly IUserDialogs _userDialogs;
+
+        public DialogService()
+        {
+            _userDialogs = UserDialogs.Instance;
+        }
+
+        public async void Alert(string message, string title, string okbtnText = null, string cancelBtnText = null, Action<object> eventoOk = null, Action<object> eventoCancel = null, string neutralBtnText = null, bool isLogin = false, bool isSettings = false)
+        {
+            if (cancelBtnText == null)
+            {
+                _userDialogs.Alert(message, title, okbtnText ?? "Ok");
+                eventoOk?.Invoke(null);
+                return;
+            }
+            bool ok = await _userDialogs.ConfirmAsync(new ConfirmConfig { Title = title, Message = message, OkText = okbtnText ?? "Ok", CancelText = cancelBtnText });
+            (ok ? eventoOk : eventoCancel)?.Invoke(null);
+        }
+
+        public bool Notification(string message, string title, int notificationId, long[] padraoVibracao = null)
+        {
+            // ANDROID: notification manager
+            return true;
+        }
+
+        public void CancelNotification(int notificationId)
+        {
+            // ANDROID: notification manager
+        }
+
+        public void AlertImagem(string urlImagem)
+        {
+            _userDialogs.Alert(urlImagem, "Imagem", "Ok");
+        }
+
+        public async void AlertEmail(string destinatario, Action<string, string, string> okAction)
+        {
+            var para = await _userDialogs.PromptAsync(new PromptConfig { Title = "Enviar e-mail", Message = "Destinatário", Text = destinatario, OkText = "Enviar" });
+            if (!para.Ok)
+            {
+                return;
+            }
+            var assunto = await _userDialogs.PromptAsync(new PromptConfig { Title = "Enviar e-mail", Message = "Assunto", OkText = "Enviar" });
+            if (!assunto.Ok)
+            {
+                return;
+            }
+            var corpo = await _userDialogs.PromptAsync(new PromptConfig { Title = "Enviar e-mail", Message = "Mensagem", OkText = "Enviar" });
+            if (corpo.Ok)
+            {
+                okAction?.Invoke(para.Text, assunto.Text, corpo.Text);
+            }
+        }
+
+        public void LongToastAlert(string message)
+        {
+            Toast.MakeText(Application.Context, message, ToastLength.Long).Show();
+        }
+
+        public void ShortToastAlert(string message)
+        {
+            Toast.MakeText(Application.Context, message, ToastLength.Short).Show();
+        }
+    }
+}
