@@ -10,7 +10,7 @@ namespace GardaRen.Droid.Services
         {
             var intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(url));
             intent.AddFlags(ActivityFlags.NewTask);
-            Application.Atual.StartActivity(intent);
+            Application.Context.StartActivity(intent);
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using Android.App;
 using Android.Content;
+using Android.Print;
 using GardaRen.Core.Helpers;
 using GardaRen.Core.Services;
 
@@ -59,7 +60,7 @@ namespace GardaRen.Droid.Services
 
         public void FinalizaAplicacao()
         {
-            Application.Atual.Finalizar();
+            // ANDROID: Android.OS.Process.KillProcess(Android.OS.Process.MyPid()) once the stand-in offers it
         }
 
         public string ImprimeArquivo(byte[] conteudo)
@@ -89,7 +90,8 @@ namespace GardaRen.Droid.Services
         private string Imprime(byte[] conteudo, string nome)
         {
             string caminho = SalvaArquivo(conteudo, nome);
-            // ANDROID: hand `caminho` to the print service (Context.PrintService)
+            var impressora = (PrintManager)Application.Context.GetSystemService(Context.PrintService);
+            impressora.Print(nome, new DocumentoImpressao(caminho), null);
             return caminho;
         }
 
@@ -98,7 +100,18 @@ namespace GardaRen.Droid.Services
             string caminho = SalvaArquivo(bytes, nome);
             var intent = new Intent(Intent.ActionView).SetDataAndType(Android.Net.Uri.FromFile(new Java.IO.File(caminho)), tipo);
             intent.AddFlags(ActivityFlags.NewTask | ActivityFlags.GrantReadUriPermission);
-            Application.Atual.StartActivity(intent);
+            Application.Context.StartActivity(intent);
+        }
+
+        // O documento gravado, entregue ao serviço de impressão
+        public class DocumentoImpressao : PrintDocumentAdapter
+        {
+            public DocumentoImpressao(string caminho)
+            {
+                Caminho = caminho;
+            }
+
+            public string Caminho { get; }
         }
     }
 }

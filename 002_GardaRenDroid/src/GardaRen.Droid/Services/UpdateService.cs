@@ -22,7 +22,7 @@ namespace GardaRen.Droid.Services
                 }
                 var intent = new Intent(Intent.ActionView).SetDataAndType(Android.Net.Uri.FromFile(new Java.IO.File(caminho)), "application/vnd.android.package-archive");
                 intent.AddFlags(ActivityFlags.NewTask | ActivityFlags.GrantReadUriPermission);
-                Application.Atual.StartActivity(intent);
+                Application.Context.StartActivity(intent);
                 return true;
             }
             catch (Exception)
