@@ -26,7 +26,7 @@ namespace GardaRen.Stubs.Server
         // --smtp <port> (mail receiver on 127.0.0.1).
         public static WebApplication Criar(string[] args)
         {
-            string Arg(string nome) => args.SkipWhile(a => a != nome).Skip(1).FirstOrDefault(a => !a.StartsWith("--"));
+            string Arg(string nome) => args.SkipWhile(a => a != nome).Skip(1).Take(1).FirstOrDefault(a => !a.StartsWith("--"));
             var pasta = Path.GetFullPath(Arg("--dados") ?? "dados-servidor");
             var urls = Arg("--urls") ?? (Arg("--porta") != null ? "http://127.0.0.1:" + Arg("--porta") : "http://127.0.0.1:5080");
 
@@ -59,9 +59,9 @@ namespace GardaRen.Stubs.Server
             return app;
         }
 
-        public static async Task<WebApplication> Iniciar(string pasta, int porta, bool seed)
+        public static async Task<WebApplication> Iniciar(string pasta, int porta, bool seed, int portaSmtp = 0)
         {
-            var args = new List<string> { "--dados", pasta, "--porta", porta.ToString() };
+            var args = new List<string> { "--dados", pasta, "--porta", porta.ToString(), "--smtp", portaSmtp.ToString() };
             if (seed)
                 args.Add("--seed");
             var app = Criar(args.ToArray());
