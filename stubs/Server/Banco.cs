@@ -335,11 +335,6 @@ namespace GardaRen.Stubs.Server
                     var lista = arg.Trim('(', ')').Split(',', StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim().Trim('"'));
                     var dentro = lista.Any(x => Compara(valor, x) == 0);
                     return op == "in" ? dentro : !dentro;
-                case "like":
-                case "ilike":
-                    if (valor == null) return false;
-                    var re = "^" + Regex.Escape(arg).Replace("\\*", ".*").Replace("%", ".*") + "$";
-                    return Regex.IsMatch(valor, re, op == "ilike" ? RegexOptions.IgnoreCase : RegexOptions.None);
             }
             throw new ErroServidor(400, $"operador desconhecido: {op}");
         }
@@ -473,6 +468,8 @@ namespace GardaRen.Stubs.Server
                 linha[t.Carimbo] = agora;
             if (recurso == "pedido")
                 linha["dt_alteracao_situacao"] = agora;
+            if (recurso == "itens_pedido")
+                AjustaEstoque(linha, 0m);
             Base(recurso).Add(linha);
             return linha;
         }
@@ -488,6 +485,7 @@ namespace GardaRen.Stubs.Server
                 if (recurso == "tablet_autorizado" && Texto(dados["inativo"]) == "false" && Texto(l["inativo"]) == "true")
                     VerificaLimite(Texto(l["cd_empresa"]), l);
                 var situacao = Texto(l["situacao"]);
+                var quantidade = QuantidadeVendida(l);
                 foreach (var p in dados)
                 {
                     if (p.Key != t.Chave)
@@ -497,6 +495,8 @@ namespace GardaRen.Stubs.Server
                     l[t.Carimbo] = agora;
                 if (recurso == "pedido" && Texto(l["situacao"]) != situacao)
                     l["dt_alteracao_situacao"] = agora;
+                if (recurso == "itens_pedido")
+                    AjustaEstoque(l, quantidade);
             }
             return linhas;
         }
@@ -507,6 +507,22 @@ namespace GardaRen.Stubs.Server
             var linhas = Filtra(Base(recurso), filtros);
             Base(recurso).RemoveAll(l => linhas.Contains(l));
             return linhas.Count;
+        }
+
+        private static decimal QuantidadeVendida(JsonObject item)
+        {
+            return Texto(item["exclusao_tablet"]) == "true" || !decimal.TryParse(Texto(item["quantidade"]), NumberStyles.Float, CultureInfo.InvariantCulture, out var q) ? 0m : q;
+        }
+
+        // Stock seen by "AtualizaSaldoProdutos": an item sent (or changed, or excluded) moves the product's stock.
+        private void AjustaEstoque(JsonObject item, decimal anterior)
+        {
+            var diferenca = QuantidadeVendida(item) - anterior;
+            var produto = Buscar("produto", "CdProdutoExterno", item["cd_produto"]);
+            if (produto == null || diferenca == 0m || !decimal.TryParse(Texto(produto["QuantidadeEstoque"]) ?? "0", NumberStyles.Float, CultureInfo.InvariantCulture, out var estoque))
+                return;
+            produto["QuantidadeEstoque"] = estoque - diferenca;
+            produto["DhAlteracao"] = Agora();
         }
 
         // The seat limit of the contract (LimiteTablets of the company's configuration).

@@ -1,5 +1,5 @@
 // Stands in for the outside services the app reaches: the POS Controle terminal cloud (/pos/..., plus the route that
-// plays the customer paying on the terminal), the Amazon S3 object store for backups (path-style /{bucket}/{key}),
+// plays the customer paying on the terminal), the Amazon S3 object store for backups (path-style PUT/GET /{bucket}/{key}),
 // an SMTP receiver on a loopback port (each message kept raw in <dados>/emails) and the app update file (/atualizacao/...).
 using System;
 using System.Collections.Concurrent;
@@ -222,12 +222,6 @@ namespace GardaRen.Stubs.Server
                 ctx.Response.Headers.ETag = Etag(dados);
                 ctx.Response.Headers.LastModified = File.GetLastWriteTimeUtc(arquivo).ToString("R");
                 return Results.Bytes(dados, "application/octet-stream");
-            });
-
-            app.MapDelete("/{bucket}/{**chave}", (string bucket, string chave) =>
-            {
-                File.Delete(Caminho(bucket, chave));
-                return Results.NoContent();
             });
         }
 
