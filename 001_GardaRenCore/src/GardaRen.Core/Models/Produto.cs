@@ -1,5 +1,4 @@
 using System;
-using System.ComponentModel.DataAnnotations;
 using System.Globalization;
 using System.IO;
 using Newtonsoft.Json;
@@ -14,6 +13,18 @@ namespace GardaRen.Core.Models
         public const int Inativo = 0;
         public const int Ativo = 1;
         public const int Promocional = 2;
+
+        public Produto()
+        {
+        }
+
+        public Produto(int cdProduto, string descricao, decimal prUnitario, decimal percDesconto)
+        {
+            CdProdutoExterno = cdProduto;
+            Descricao = descricao;
+            PrVenda = prUnitario;
+            PercDescPedido = percDesconto;
+        }
 
         private decimal _quantidadePedido;
         private decimal _quantidadePedidoItensIguais;

@@ -4,7 +4,6 @@ using System.Linq;
 using Acr.UserDialogs;
 using Plugin.DeviceInfo;
 using GardaRen.Core.Models;
-using GardaRen.Core.Services.Cache;
 using System.Threading.Tasks;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -61,7 +60,7 @@ namespace GardaRen.Core.Services
 
                     var itemPedido = pedLocal.Itens.FirstOrDefault(w => w.CdItemPedidoExterno == itemServidor.cd_itens_pedido);
 
-                    var itensLocaisAcp = itemPedido.ItensAcompanhamento;
+                    var itensLocaisAcp = itemPedido.ItemAcompanhamentos;
                     var idsAcpServidor = from i in itensAcompanhamento
                                          select i.cd_comanda_acompanhamento;
 

@@ -1,3 +1,4 @@
+using GardaRen.Core.Models;
 using SQLite;
 using System;
 using System.Collections.Generic;
@@ -44,7 +45,8 @@ namespace GardaRen.Core.Services
             Expression<Func<T, TValue>> orderBy = null,
             int? limit = null,
             int? offset = null,
-            bool orderAsc = true
+            bool orderAsc = true,
+            bool useLike = false
         );
 
         Task<List<T>> Get<TValue, XValue>(
@@ -71,6 +73,8 @@ namespace GardaRen.Core.Services
         /// <param name="predicate">The query expected to return one element</param>
         /// <returns>List of one element of type T</returns>
         Task<T> Get(Expression<Func<T, bool>> predicate);
+
+        Task<List<T>> GetList(Expression<Func<T, bool>> predicate, Expression<Func<T, object>> orderBy, Configuracao config);
 
 
         /// <summary>
@@ -127,6 +131,7 @@ namespace GardaRen.Core.Services
         /// <param name="args">Optional. Args for the sql filters.</param>
         /// <returns>The list with the result of your query</returns>
         Task<List<X>> Query<X>(string sql, params object[] args) where X : new();
+        Task<List<T>> Query(string sql, params object[] args);
 
         /// <summary>
         /// Execute the sql query asyncronously.
