@@ -46,6 +46,14 @@ namespace Android
 namespace Android.OS
 {
     public class Bundle : Java.Lang.Object { }
+
+    public static class Process
+    {
+        public static int MyPid() => Environment.ProcessId;
+
+        // The app's process ends: every screen closes (the host's own process goes on).
+        public static void KillProcess(int pid) => Android.App.AndroidHost.Encerrar();
+    }
 }
 
 namespace Android.Net

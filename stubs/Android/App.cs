@@ -172,7 +172,8 @@ namespace Android.App
         {
             [InputMethodService] = new Android.Views.InputMethods.InputMethodManager(),
             [ClipboardService] = new ClipboardManager(),
-            [PrintService] = new Android.Print.PrintManager()
+            [PrintService] = new Android.Print.PrintManager(),
+            [NotificationService] = new NotificationManager()
         };
 
         public Application(string pastaDados) => PastaDados = System.IO.Directory.CreateDirectory(pastaDados).FullName;
@@ -186,6 +187,7 @@ namespace Android.App
         public List<string> Toasts { get; } = new List<string>();
         public List<string> PermissoesPedidas { get; } = new List<string>();
         public HashSet<string> PermissoesNegadas { get; } = new HashSet<string>();
+        public bool Encerrada { get; internal set; }
         internal View Foco { get; set; }
 
         public override Java.Lang.Object GetSystemService(string name) => _servicos.GetValueOrDefault(name);
@@ -232,6 +234,51 @@ namespace Android.App
 
         // The user's hand: the back key on the screen on top.
         public static void Voltar() => Presenter.Voltar();
+
+        internal static void Encerrar()
+        {
+            while (Presenter.Pilha.LastOrDefault(t => t.View is Activity)?.View is Activity activity)
+            {
+                Presenter.Fechar(activity, false);
+            }
+            Application.Atual.Encerrada = true;
+        }
+    }
+
+    // Shown notifications, by id (Mostradas); cancelling removes one.
+    public class NotificationManager : Java.Lang.Object
+    {
+        public Dictionary<int, Notification> Mostradas { get; } = new Dictionary<int, Notification>();
+
+        public void Notify(int id, Notification notification) => Mostradas[id] = notification;
+        public void Cancel(int id) => Mostradas.Remove(id);
+    }
+
+    public class Notification : Java.Lang.Object
+    {
+        public string Titulo { get; private set; }
+        public string Texto { get; private set; }
+        public long[] Vibracao { get; private set; }
+
+        public class Builder
+        {
+            private readonly Notification _notificacao = new Notification();
+
+            public Builder(Context context) { }
+
+            public Builder SetContentTitle(string title) => Muda(() => _notificacao.Titulo = title);
+            public Builder SetContentText(string text) => Muda(() => _notificacao.Texto = text);
+            public Builder SetVibrate(long[] pattern) => Muda(() => _notificacao.Vibracao = pattern);
+            public Builder SetSmallIcon(int icon) => this;
+            public Builder SetAutoCancel(bool autoCancel) => this;
+            public Notification Build() => _notificacao;
+
+            private Builder Muda(Action mudanca)
+            {
+                mudanca();
+                return this;
+            }
+        }
     }
 }
 

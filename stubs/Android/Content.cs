@@ -17,6 +17,7 @@ namespace Android.Content
         public const string InputMethodService = "input_method";
         public const string ClipboardService = "clipboard";
         public const string PrintService = "print";
+        public const string NotificationService = "notification";
 
         public virtual Java.Lang.Object GetSystemService(string name) => Application.Atual.GetSystemService(name);
         public Context ApplicationContext => Application.Atual;
