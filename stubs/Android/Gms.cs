@@ -1,6 +1,6 @@
-// Stand-in for Google Play Services Vision (Android.Gms.Vision, .Barcodes): plain, no camera. The codes in front of the
-// camera are given beforehand (CameraSource.Mostrar before it starts) or while it runs; a started camera hands each
-// one to the detector's processor.
+// Stand-in for Google Play Services Vision (Android.Gms.Vision, .Barcodes): plain, no XML is read and no camera.
+// The codes in front of the camera are given beforehand (CameraSource.Mostrar before it starts) or while it runs;
+// a started camera hands each one to the detector's processor.
 using System;
 using System.Collections.Generic;
 using Android.Content;
