@@ -1,0 +1,22 @@
+using Android.OS;
+using Android.Runtime;
+using Android.Views;
+using MvvmCross.Platforms.Android.Presenters.Attributes;
+using GardaRen.Core.ViewModels;
+
+namespace GardaRen.Droid.Fragments
+{
+    [MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.content_frame, false)]
+    [Register("gardaren.droid.fragments.PedidoFragment")]
+    public class PedidoFragment : BaseFragment<PedidoViewModel>
+    {
+        protected override int FragmentId => Resource.Layout.fragment_pedido;
+
+        public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
+        {
+            ShowHamburgerMenu = true;
+
+            return base.OnCreateView(inflater, container, savedInstanceState);
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using Android.OS;
+using Android.Runtime;
+using Android.Views;
+using MvvmCross.Platforms.Android.Presenters.Attributes;
+using GardaRen.Core.ViewModels;
+
+namespace GardaRen.Droid.Fragments
+{
+    [MvxFragmentPresentation(typeof(MainViewModel), Resource.Id.page_container, false)]
+    [Register("gardaren.droid.fragments.ProdutoListaAdicaoFragment")]
+    public class ProdutoListaAdicaoFragment : BaseFragment<ProdutoListaAdicaoViewModel>
+    {
+        protected override int FragmentId => Resource.Layout.fragment_lista_produtos_adicao;
+
+        public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
+        {
+            ShowHamburgerMenu = true;
+
+            Activity.Title = "Adição de Produtos";
+
+            return base.OnCreateView(inflater, container, savedInstanceState);
+        }
+    }
+}
