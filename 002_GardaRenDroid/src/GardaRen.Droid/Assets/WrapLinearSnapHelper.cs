@@ -9,7 +9,7 @@ namespace GardaRen.Droid.Assets
 
         public override int FindTargetSnapPosition(RecyclerView.LayoutManager layoutManager, int velocityX, int velocityY)
         {
-            return AplicarSnap ? base.FindTargetSnapPosition(layoutManager, velocityX, velocityY) : RecyclerView.NoPosition;
+            return AplicarSnap ? base.FindTargetSnapPosition(layoutManager, velocityX, velocityY) : -1; // RecyclerView.NoPosition
         }
     }
 }
