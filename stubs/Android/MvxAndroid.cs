@@ -237,6 +237,23 @@ namespace MvvmCross.Droid.Support.V7.AppCompat
         protected virtual void OnViewModelSet() { }
     }
 
+    // The splash-screen activity: shows its layout; the app's own OnCreate runs its setup and start.
+    public class MvxSplashScreenAppCompatActivity : MvxAppCompatActivity
+    {
+        private readonly int _resourceId;
+
+        public MvxSplashScreenAppCompatActivity(int resourceId)
+        {
+            _resourceId = resourceId;
+        }
+
+        protected override void OnCreate(global::Android.OS.Bundle bundle)
+        {
+            base.OnCreate(bundle);
+            SetContentView(_resourceId);
+        }
+    }
+
     public class MvxAppCompatActivity<TViewModel> : MvxAppCompatActivity where TViewModel : class, IMvxViewModel
     {
         public new TViewModel ViewModel

@@ -573,5 +573,22 @@ namespace Android.Support.Design.Widget
 
         // Inside a drawer it is shown only while the drawer is open.
         public override bool IsShown => base.IsShown && !(Parent is global::Android.Support.V4.Widget.DrawerLayout gaveta && !gaveta.Aberta);
+
+        public event EventHandler<NavigationItemSelectedEventArgs> NavigationItemSelected;
+
+        public class NavigationItemSelectedEventArgs : EventArgs
+        {
+            public NavigationItemSelectedEventArgs(bool handled, IMenuItem menuItem)
+            {
+                Handled = handled;
+                MenuItem = menuItem;
+            }
+
+            public bool Handled { get; set; }
+            public IMenuItem MenuItem { get; }
+        }
+
+        // The user's hand: picks the menu item with that id.
+        public void SelecionarItem(int itemId) => NavigationItemSelected?.Invoke(this, new NavigationItemSelectedEventArgs(true, new MenuItem(itemId)));
     }
 }

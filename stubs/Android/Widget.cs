@@ -120,6 +120,11 @@ namespace Android.Widget
         public void SetDropDownViewResource(int resource) => DropDownResource = resource;
     }
 
+    public class FrameLayout : ViewGroup
+    {
+        public FrameLayout(Context context) : base(context) { }
+    }
+
     public abstract class AdapterView : ViewGroup
     {
         protected AdapterView(Context context) : base(context) { }

@@ -8,6 +8,7 @@ using Android.Views;
 using MvvmCross.Droid.Support.V4;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 using GardaRen.Core.Helpers;
+using GardaRen.Core.Models;
 using GardaRen.Core.ViewModels;
 using System.Collections.Generic;
 

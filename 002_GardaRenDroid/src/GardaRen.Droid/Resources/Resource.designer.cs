@@ -2077,6 +2077,9 @@ namespace GardaRen.Droid
 			// aapt resource value: 0x7f0c02b1
 			public const int view_pager = 2131493553;
 			
+			// aapt resource value: 0x7f0c02b2
+			public const int nav_sair = 2131493554;
+			
 			static Id()
 			{
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();

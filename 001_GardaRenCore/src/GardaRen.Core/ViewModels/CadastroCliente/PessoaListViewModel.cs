@@ -361,7 +361,7 @@ namespace GardaRen.Core.ViewModels
         /// <summary>
         /// Busca os dados no banco de dados
         /// </summary>
-        public async Task<bool> BuscarDados(int offset, CancellationToken cancellationToken = new CancellationToken())
+        public async Task<bool> BuscarDados(int offset = 0, CancellationToken cancellationToken = new CancellationToken())
         {
             try
             {

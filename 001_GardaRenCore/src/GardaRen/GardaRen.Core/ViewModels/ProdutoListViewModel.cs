@@ -156,7 +156,7 @@ namespace GardaRen.Core.ViewModels
             _taskPesquisa.Start();
         }
 
-        public async Task<bool> BuscarDados(int offset, CancellationToken cancellationToken = default(CancellationToken))
+        public async Task<bool> BuscarDados(int offset = 0, CancellationToken cancellationToken = default(CancellationToken))
         {
             if (!_iniciado)
             {
