@@ -1,0 +1,149 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using Acr.UserDialogs;
+using Android.Widget;
+using GardaRen.Core.Helpers;
+using GardaRen.Core.Models;
+using GardaRen.Core.ViewModels;
+using GardaRen.Droid;
+using SQLite;
+using Xunit;
+using EventArgs = GardaRen.Core.EventArgs;
+
+namespace GardaRen.Tests
+{
+    public class CadastroTests
+    {
+        // Empresa, configuração, vendedora Ana (região 3), cidades, grupos e clientes, como a sincronização deixaria.
+        public static async Task Cadastro(SQLiteAsyncConnection db, Action<Configuracao> config = null, Action<Funcionario> vendedor = null)
+        {
+            var configuracao = new Configuracao { CdConfiguracao = 1, CdEmpresa = 1 };
+            config?.Invoke(configuracao);
+            var ana = new Funcionario { CdFuncionario = 1, Nome = "Ana", Senha = "ABC1", CdRegiao = 3 };
+            vendedor?.Invoke(ana);
+            await db.InsertAsync(new Empresa { CdEmpresa = 1, Nome = "Garda Distribuidora" });
+            await db.InsertAsync(configuracao);
+            await db.InsertAsync(ana);
+            await db.InsertAllAsync(new[]
+            {
+                new Cidade { CdCidade = 10, Descricao = "Campinas", DescricaoSemAcento = "CAMPINAS", Uf = "SP" },
+                new Cidade { CdCidade = 11, Descricao = "Jundiaí", DescricaoSemAcento = "JUNDIAI", Uf = "SP" }
+            });
+            await db.InsertAllAsync(new[]
+            {
+                new GrupoPessoa { CdGrupoPessoaExterno = 5, Descricao = "Atacado" },
+                new GrupoPessoa { CdGrupoPessoaExterno = 6, Descricao = "Varejo" }
+            });
+            await db.InsertAllAsync(new[]
+            {
+                new Pessoa { CdPessoaExterno = 1, Nome = "Consumidor", Cliente = true, CdCidade = 10, Sincronizado = true },
+                new Pessoa { CdPessoaExterno = 20, Nome = "Mercado Bom Preço", NomeFantasia = "Bom Preço", Bairro = "Centro", Cliente = true, CdCidade = 10, CdVendedor = 1, CdRegiao = 3, TipoPessoa = 1, Cnpj = "11222333000181", Sincronizado = true },
+                new Pessoa { CdPessoaExterno = 21, Nome = "Padaria Central", Bairro = "Centro", Cliente = true, CdCidade = 11, CdVendedor = 2, CdRegiao = 3, Sincronizado = true },
+                new Pessoa { CdPessoaExterno = 22, Nome = "Açougue do Zé", Bairro = "Taquaral", Cliente = true, CdCidade = 10, CdVendedor = 1, CdRegiao = 4, Sincronizado = true },
+                new Pessoa { CdPessoaExterno = 23, Nome = "Mercado Fechado", Cliente = true, CdCidade = 10, CdVendedor = 1, Inativo = true },
+                new Pessoa { CdPessoaExterno = 24, Nome = "Fornecedor Só", Fornecedor = true, CdCidade = 10 }
+            });
+        }
+
+        // Abre o app no banco preparado e entra como a vendedora 1 pela tela de login.
+        public static async Task<Aplicativo> Entrar(Func<SQLiteAsyncConnection, Task> dados)
+        {
+            var app = await Aplicativo.Iniciar(dados);
+            var tela = (Android.App.Activity)app.Topo.View;
+            tela.FindViewById<EditText>(Resource.Id.TbxUsername).Digitar("1");
+            tela.FindViewById<EditText>(Resource.Id.TbxPassword).Digitar("abc1");
+            tela.FindViewById<Button>(Resource.Id.BtnLogin).Clicar();
+            await app.Esperar<HomeViewModel>();
+            return app;
+        }
+
+        // Espera a tela T aparecer por cima (nova instância, diferente da anterior).
+        public static async Task<T> Nova<T>(Aplicativo app, T anterior = null) where T : class, MvvmCross.ViewModels.IMvxViewModel
+        {
+            await app.Esperar(() => app.Tela<T>() != null && !ReferenceEquals(app.Tela<T>(), anterior));
+            return app.Tela<T>();
+        }
+
+        private static string[] Nomes(PessoaListViewModel lista) => lista.PessoaList.Select(p => p.Nome).ToArray();
+
+        private static async Task Buscar(Aplicativo app, PessoaListViewModel lista, Action filtro, params string[] esperado)
+        {
+            filtro();
+            await app.Esperar(() => lista.PessoaList != null && Nomes(lista).SequenceEqual(esperado));
+        }
+
+        [Fact]
+        public async Task EncontraClientePorTextoBairroECidade()
+        {
+            var app = await Entrar(db => Cadastro(db));
+            app.Tela<MenuViewModel>().ShowPessoaCommand.Execute();
+            var lista = await app.Esperar<PessoaListViewModel>();
+            await app.Esperar(() => lista.PessoaList != null);
+            Assert.Equal(new[] { "Açougue do Zé", "Consumidor", "Mercado Bom Preço", "Padaria Central" }, Nomes(lista));
+
+            await Buscar(app, lista, () => lista.TextoPesquisa = "bom", "Mercado Bom Preço");
+            await Buscar(app, lista, () => lista.TextoPesquisa = "21", "Padaria Central");
+            await Buscar(app, lista, () => lista.DoLimpaDescricaoPessoa(null), "Açougue do Zé", "Consumidor", "Mercado Bom Preço", "Padaria Central");
+            await Buscar(app, lista, () => lista.TextoPesquisaBairro = "centro", "Mercado Bom Preço", "Padaria Central");
+
+            lista.DoBuscaCidade(new EventArgs { TouchDown = true });
+            var cidades = await app.Esperar<CidadeListViewModel>();
+            cidades.TextoPesquisa = "jundiai";
+            await app.Esperar(() => cidades.CidadeList?.Count == 1);
+            cidades.SelecionaCidade.Execute(cidades.CidadeList[0]);
+            lista = await Nova(app, lista);
+            await app.Esperar(() => lista.Cidade?.CdCidade == 11 && lista.PessoaList != null);
+            Assert.Equal(new[] { "Padaria Central" }, Nomes(lista));
+            await Buscar(app, lista, () => lista.DoLimpaCidade(null), "Açougue do Zé", "Consumidor", "Mercado Bom Preço", "Padaria Central");
+        }
+
+        [Fact]
+        public async Task CadastraClienteNovoPelaHomeEEditaComCnpjRepetido()
+        {
+            var app = await Entrar(db => Cadastro(db));
+            app.Tela<HomeViewModel>().NovaPessoaCommand.Execute();
+            var tela = await app.Esperar<PessoaViewModel>();
+            tela.Pessoa.Nome = "Loja Nova";
+            tela.SelectedItem = new ItemRadio(1, "Jurídica");
+            tela.Pessoa.Cnpj = "11222333000182";
+            tela.Salvar.Execute();
+            await app.Esperar(() => tela.Errors != null);
+            Assert.Contains("CNPJ inválido.", tela.Errors.Select(e => e.Value));
+            Assert.Contains("Cidade é obrigatória.", tela.Errors.Select(e => e.Value));
+
+            tela.Pessoa.Cnpj = "11.444.777/0001-61";
+            tela.ExibeAdicaoCidade();
+            var cidades = await app.Esperar<CidadeListViewModel>();
+            await app.Esperar(() => cidades.CidadeList?.Count == 2);
+            cidades.SelecionaCidade.Execute(cidades.CidadeList.First(c => c.CdCidade == 10));
+            tela = await Nova(app, tela);
+            tela.ExibeAdicaoGrupoPessoa();
+            var grupos = await app.Esperar<GrupoPessoaListViewModel>();
+            await app.Esperar(() => grupos.GrupoPessoaList?.Count == 2);
+            grupos.SelecionaGrupoPessoa.Execute(grupos.GrupoPessoaList.First(g => g.Descricao == "Varejo"));
+            tela = await Nova(app, tela);
+            Assert.Equal("Campinas", tela.Pessoa.Cidade.Descricao);
+            tela.Salvar.Execute();
+            var lista = await app.Esperar<PessoaListViewModel>();
+
+            var nova = await app.Banco.Table<Pessoa>().FirstAsync(p => p.Nome == "Loja Nova");
+            Assert.Equal((1, "11.444.777/0001-61", 10, 6, 1, false, true), (nova.TipoPessoa, nova.Cnpj, nova.CdCidade, nova.CdGrupoPessoa, nova.CdVendedor, nova.Sincronizado, nova.Cliente));
+
+            // Edição: o CNPJ de outro cliente pede confirmação; "Não" mantém, "Sim" grava.
+            await app.Esperar(() => lista.PessoaList?.Any(p => p.Nome == "Loja Nova") == true);
+            lista.AbreInclusaoPessoaSelecionada.Execute(lista.PessoaList.First(p => p.Nome == "Mercado Bom Preço"));
+            tela = await Nova(app, tela);
+            tela.Pessoa.Cnpj = "11.444.777/0001-61";
+            UserDialogs.Responder(false);
+            tela.Salvar.Execute();
+            await app.Esperar(() => UserDialogs.Mostrados.Any(m => m.Titulo == "CNPJ repetido, deseja salvar assim mesmo?"));
+            Assert.Equal("11222333000181", (await app.Banco.Table<Pessoa>().FirstAsync(p => p.CdPessoaExterno == 20)).Cnpj);
+            UserDialogs.Responder(true);
+            tela.Salvar.Execute();
+            await Nova(app, lista);
+            var editada = await app.Banco.Table<Pessoa>().FirstAsync(p => p.CdPessoaExterno == 20);
+            Assert.Equal(("11.444.777/0001-61", false), (editada.Cnpj, editada.Sincronizado));
+        }
+    }
+}
