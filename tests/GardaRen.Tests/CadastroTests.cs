@@ -145,5 +145,49 @@ namespace GardaRen.Tests
             var editada = await app.Banco.Table<Pessoa>().FirstAsync(p => p.CdPessoaExterno == 20);
             Assert.Equal(("11.444.777/0001-61", false), (editada.Cnpj, editada.Sincronizado));
         }
+
+        [Fact]
+        public async Task CadastraVeiculoComDonoEEncontraPorModeloEPlaca()
+        {
+            var app = await Entrar(async db =>
+            {
+                await Cadastro(db);
+                await db.InsertAsync(new Veiculo { Modelo = "Strada", Placa = "ABC1D23", Sincronizado = true });
+            });
+            app.Tela<MenuViewModel>().ShowVeiculoCommand.Execute();
+            var lista = await app.Esperar<VeiculoListViewModel>();
+            await app.Esperar(() => lista.VeiculoList?.Count == 1);
+            lista.AbreInclusaoVeiculo.Execute();
+            var tela = await app.Esperar<VeiculoViewModel>();
+            tela.Salvar.Execute();
+            await app.Esperar(() => tela.Errors != null);
+            Assert.Contains("O modelo é obrigatório.", tela.Errors.Select(e => e.Value));
+
+            tela.Veiculo.Modelo = "Gol";
+            tela.Veiculo.Placa = "XYZ9A87";
+            tela.BuscarUsuario.Execute(new EventArgs());
+            var pessoas = await app.Esperar<PessoaListViewModel>();
+            await app.Esperar(() => pessoas.PessoaList?.Count > 0);
+            pessoas.AbreInclusaoPessoaSelecionada.Execute(pessoas.PessoaList.First(p => p.Nome == "Padaria Central"));
+            tela = await Nova(app, tela);
+            Assert.Equal(("Gol", "Padaria Central"), (tela.Veiculo.Modelo, tela.Veiculo.Usuario));
+            tela.Salvar.Execute();
+            lista = await Nova(app, lista);
+            await app.Esperar(() => lista.VeiculoList?.Count == 2);
+            var gol = await app.Banco.Table<Veiculo>().FirstAsync(v => v.Modelo == "Gol");
+            Assert.Equal(("XYZ9A87", 21, false), (gol.Placa, gol.CdPessoaExterno, gol.Sincronizado));
+
+            lista.TextoPesquisa = "str";
+            await app.Esperar(() => lista.VeiculoList.Count == 1 && lista.VeiculoList[0].Modelo == "Strada");
+            lista.DoLimpaDescricaoVeiculo(null);
+            lista.TextoPesquisaPlaca = "xyz";
+            await app.Esperar(() => lista.VeiculoList.Count == 1 && lista.VeiculoList[0].Modelo == "Gol");
+            lista.AbreInclusaoVeiculoSelecionado.Execute(lista.VeiculoList[0]);
+            tela = await Nova(app, tela);
+            tela.Veiculo.Cor = "Prata";
+            tela.Salvar.Execute();
+            await Nova(app, lista);
+            Assert.Equal("Prata", (await app.Banco.Table<Veiculo>().FirstAsync(v => v.Modelo == "Gol")).Cor);
+        }
     }
 }
