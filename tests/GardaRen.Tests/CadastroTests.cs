@@ -7,6 +7,8 @@ using GardaRen.Core.Helpers;
 using GardaRen.Core.Models;
 using GardaRen.Core.ViewModels;
 using GardaRen.Droid;
+using Plugin.Geolocator;
+using Plugin.Geolocator.Abstractions;
 using SQLite;
 using Xunit;
 using EventArgs = GardaRen.Core.EventArgs;
@@ -188,6 +190,99 @@ namespace GardaRen.Tests
             tela.Salvar.Execute();
             await Nova(app, lista);
             Assert.Equal("Prata", (await app.Banco.Table<Veiculo>().FirstAsync(v => v.Modelo == "Gol")).Cor);
+        }
+
+        private static async Task<Aplicativo> AbrirVisitas(bool semGps = false)
+        {
+            CrossGeolocator.GpsLigado = true;
+            CrossGeolocator.Posicao = null;
+            var app = await Entrar(async db =>
+            {
+                await Cadastro(db, c => { c.HabilitarVisitasTablet = true; c.VisitasNaoObrigarGps = semGps; });
+                var pessoas = await db.Table<Pessoa>().ToListAsync();
+                await db.InsertAllAsync(new[]
+                {
+                    new Visita { CdFuncionario = 1, CdPessoa = pessoas.First(p => p.CdPessoaExterno == 22).CdPessoaInterno, CdCidade = 10, DataHoraProgramada = DateTime.Today.AddHours(9), ObservacaoPreVisita = "Levar catálogo novo", Sincronizado = true },
+                    new Visita { CdFuncionario = 1, NomePessoa = "Bar do Lago", CdCidade = 11, DataHoraProgramada = DateTime.Today.AddHours(15), Sincronizado = true },
+                    new Visita { CdFuncionario = 2, NomePessoa = "De outro vendedor", CdCidade = 11, DataHoraProgramada = DateTime.Today }
+                });
+            });
+            app.Tela<MenuViewModel>().ShowVisitaCommand.Execute();
+            var lista = await app.Esperar<VisitaListViewModel>();
+            await app.Esperar(() => lista.VisitaList != null);
+            return app;
+        }
+
+        private static async Task<VisitaViewModel> AbrirVisita(Aplicativo app, string nome)
+        {
+            var lista = app.Tela<VisitaListViewModel>();
+            await app.Esperar(() => lista.VisitaList?.Any(v => (v.Pessoa?.Nome ?? v.NomePessoa) == nome) == true);
+            var anterior = app.Tela<VisitaViewModel>();
+            lista.SelecionaVisita.Execute(lista.VisitaList.First(v => (v.Pessoa?.Nome ?? v.NomePessoa) == nome));
+            return await Nova(app, anterior);
+        }
+
+        [Fact]
+        public async Task AgendaRegistraComGpsECancelaVisitas()
+        {
+            var app = await AbrirVisitas();
+            var lista = app.Tela<VisitaListViewModel>();
+            Assert.Equal(new[] { "Açougue do Zé", "Bar do Lago" }, lista.VisitaList.Select(v => v.Pessoa?.Nome ?? v.NomePessoa));
+
+            // Agenda: cliente escolhido na lista de pessoas (copia o endereço), data e hora marcadas.
+            lista.NovaVisita.Execute();
+            var tela = await app.Esperar<VisitaViewModel>();
+            tela.DoSelecionarPessoa(new EventArgs());
+            var pessoas = await app.Esperar<PessoaListViewModel>();
+            await app.Esperar(() => pessoas.PessoaList?.Count > 0);
+            pessoas.AbreInclusaoPessoaSelecionada.Execute(pessoas.PessoaList.First(p => p.Nome == "Mercado Bom Preço"));
+            tela = await Nova(app, tela);
+            await app.Esperar(() => tela.Visita.Bairro == "Centro" && tela.Visita.CdCidade == 10);
+            UserDialogs.ResponderData(DateTime.Today.AddDays(1));
+            UserDialogs.ResponderHora(new TimeSpan(10, 30, 0));
+            tela.SelecionarDataHoraMarcada.Execute(new EventArgs { TouchDown = true });
+            await app.Esperar(() => tela.Visita.DataHoraProgramada == DateTime.Today.AddDays(1).AddHours(10.5));
+            tela.Visita.ObservacaoPreVisita = "Apresentar promoção";
+            tela.Salvar.Execute();
+            lista = await Nova(app, lista);
+            var agendada = await app.Banco.Table<Visita>().FirstAsync(v => v.ObservacaoPreVisita == "Apresentar promoção");
+            Assert.Equal((0, false, "Centro"), (agendada.Situacao, agendada.Sincronizado, agendada.Bairro));
+
+            // Salvar com data de visita é recusado; registrar exige a posição do GPS.
+            tela = await AbrirVisita(app, "Açougue do Zé");
+            tela.ExibeObservacaoPreVisita.Execute(new EventArgs());
+            var obs = await app.Esperar<VisitaObsViewModel>();
+            Assert.Equal("Levar catálogo novo", obs.Texto);
+            obs.Fechar.Execute();
+            await app.Esperar(() => app.Tela<VisitaObsViewModel>() == null);
+            UserDialogs.ResponderData(DateTime.Today);
+            UserDialogs.ResponderHora(new TimeSpan(9, 15, 0));
+            tela.SelecionarDataHoraVisita.Execute(new EventArgs { TouchDown = true });
+            await app.Esperar(() => tela.Visita.DataHoraVisita == DateTime.Today.AddHours(9.25));
+            tela.Salvar.Execute();
+            await app.Esperar(() => UserDialogs.Mostrados.Any(m => m.Titulo == "Não permitido"));
+            CrossGeolocator.GpsLigado = false;
+            tela.RegistrarVisita.Execute();
+            await app.Esperar(() => UserDialogs.Mostrados.Any(m => m.Titulo == "Ative a Geolocalização"));
+            CrossGeolocator.GpsLigado = true;
+            CrossGeolocator.Posicao = new Position(-22.8923, -47.0612);
+            tela.RegistrarVisita.Execute();
+            lista = await Nova(app, lista);
+            var feita = await app.Banco.GetAsync<Visita>(tela.Visita.CdVisitaInterno);
+            Assert.Equal((1, -22.8923m, -47.0612m, DateTime.Today.AddHours(9.25)), (feita.Situacao, feita.Latitude, feita.Longitude, feita.DataHoraVisita));
+
+            // Cancelar exige observação e confirmação.
+            tela = await AbrirVisita(app, "Bar do Lago");
+            tela.Cancelar.Execute();
+            await app.Esperar(() => tela.Errors != null);
+            Assert.Contains("Observação é obrigatória no cancelamento.", tela.Errors.Select(e => e.Value));
+            tela.Visita.Observacao = "Cliente fechou as portas";
+            UserDialogs.Responder(true);
+            tela.Cancelar.Execute();
+            await Nova(app, lista);
+            var cancelada = await app.Banco.GetAsync<Visita>(tela.Visita.CdVisitaInterno);
+            Assert.Equal((2, "Cliente fechou as portas", -22.8923m), (cancelada.Situacao, cancelada.Observacao, cancelada.Latitude));
+            CrossGeolocator.Posicao = null;
         }
     }
 }
