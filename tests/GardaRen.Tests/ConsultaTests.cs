@@ -69,5 +69,65 @@ namespace GardaRen.Tests
             await app.Esperar(() => app.Banco.Table<ItemContagemEstoque>().CountAsync().Result == 1);
             Assert.Equal(100, (await app.Banco.Table<ItemContagemEstoque>().FirstAsync()).CdProduto);
         }
+
+        private static async Task Financeiro(SQLiteAsyncConnection db)
+        {
+            await CadastroTests.Cadastro(db, c => { c.ExibeComissaoTablet = true; c.ConsultaMovCprTablet = true; });
+            var inicioMes = new DateTime(Hoje.Year, Hoje.Month, 1);
+            await db.InsertAllAsync(new[]
+            {
+                new MovComissao { CdMovComissao = 1, CdFuncionario = 1, DtMovto = Hoje, NumDoc = 501, Serie = "1", VlDocumento = 1000m, PercComissao = 5m, CdPessoa = 20 },
+                new MovComissao { CdMovComissao = 2, CdFuncionario = 1, DtMovto = Hoje, NumDoc = 502, Serie = "1", VlDocumento = 200m, PercComissao = 10m, CdPessoa = 21 },
+                new MovComissao { CdMovComissao = 3, CdFuncionario = 1, DtMovto = inicioMes.AddMonths(-1), NumDoc = 480, Serie = "1", VlDocumento = 300m, PercComissao = 5m, CdPessoa = 20 }
+            });
+            await db.InsertAllAsync(new[]
+            {
+                new MovCpr { CdMovCpr = 1, CdPessoa = 20, DtVcto = inicioMes.AddDays(1), NrDocto = 501, SerieDocto = "1", NrParcela = 2, TotalParcelas = 2, Valor = 500m, Tipo = "R" },
+                new MovCpr { CdMovCpr = 2, CdPessoa = 20, DtVcto = inicioMes, NrDocto = 501, SerieDocto = "1", NrParcela = 1, TotalParcelas = 2, Valor = 500m, Tipo = "R" },
+                new MovCpr { CdMovCpr = 3, CdPessoa = 21, DtVcto = inicioMes.AddDays(2), NrDocto = 502, SerieDocto = "1", NrParcela = 1, TotalParcelas = 1, Valor = 200m, Tipo = "R" },
+                new MovCpr { CdMovCpr = 4, CdPessoa = 21, DtVcto = inicioMes.AddMonths(1), NrDocto = 503, SerieDocto = "1", NrParcela = 1, TotalParcelas = 1, Valor = 90m, Tipo = "R" }
+            });
+        }
+
+        private static async Task EscolherCliente(Aplicativo app, Action abrir, string nome)
+        {
+            var anterior = app.Tela<PessoaListViewModel>();
+            abrir();
+            var pessoas = await CadastroTests.Nova(app, anterior);
+            await app.Esperar(() => pessoas.PessoaList?.Count > 0);
+            pessoas.AbreInclusaoPessoaSelecionada.Execute(pessoas.PessoaList.First(p => p.Nome == nome));
+        }
+
+        [Fact]
+        public async Task ListaComissoesEContasAReceberPorPeriodoECliente()
+        {
+            var app = await CadastroTests.Entrar(Financeiro);
+            app.Tela<MenuViewModel>().ShowComissaoCommand.Execute();
+            var comissoes = await app.Esperar<ComissaoListViewModel>();
+            await app.Esperar(() => comissoes.ComissaoList != null);
+            Assert.Equal((2, 1200m, 70m), (comissoes.ComissaoList.Count, comissoes.TotalDocumentos, comissoes.TotalComissao));
+            await EscolherCliente(app, () => comissoes.BuscaPessoa.Execute(), "Mercado Bom Preço");
+            comissoes = await CadastroTests.Nova(app, comissoes);
+            await app.Esperar(() => comissoes.PessoaFiltro != null && comissoes.ComissaoList?.Count == 1);
+            UserDialogs.ResponderData(new DateTime(Hoje.Year, Hoje.Month, 1).AddMonths(-1));
+            comissoes.SelecionaDataInicio.Execute();
+            await app.Esperar(() => comissoes.ComissaoList.Count == 2);
+            Assert.Equal((1300m, 65m), (comissoes.TotalDocumentos, comissoes.TotalComissao));
+
+            app.Tela<MenuViewModel>().ShowMovContasCommand.Execute();
+            var contas = await app.Esperar<MovContasListViewModel>();
+            await app.Esperar(() => contas.MovCprList != null);
+            Assert.Equal(new int?[] { 501, 501, 502 }, contas.MovCprList.Select(m => m.NrDocto));
+            Assert.Equal(new[] { 1, 2, 1 }, contas.MovCprList.Select(m => m.NrParcela));
+            Assert.Equal(1200m, contas.ValorTotal);
+            await EscolherCliente(app, () => contas.BuscaPessoa.Execute(), "Padaria Central");
+            contas = await CadastroTests.Nova(app, contas);
+            await app.Esperar(() => contas.PessoaFiltro != null && contas.MovCprList?.Count == 1);
+            UserDialogs.ResponderData(new DateTime(Hoje.Year, Hoje.Month, 1).AddMonths(2));
+            contas.SelecionaDataFim.Execute();
+            await app.Esperar(() => contas.MovCprList.Count == 2 && contas.ValorTotal == 290m);
+            contas.LimpaPessoa.Execute();
+            await app.Esperar(() => contas.MovCprList.Count == 4 && contas.ValorTotal == 1290m);
+        }
     }
 }
