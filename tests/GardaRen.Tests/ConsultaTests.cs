@@ -129,5 +129,56 @@ namespace GardaRen.Tests
             contas.LimpaPessoa.Execute();
             await app.Esperar(() => contas.MovCprList.Count == 4 && contas.ValorTotal == 1290m);
         }
+
+        private static string Linha(ListItemRelatorio item)
+        {
+            if (item is HeaderItemRelatorio cabecalho)
+            {
+                return "C:" + cabecalho.Pessoa.NomeFantasiaOuRazao;
+            }
+            var linha = (LinhaItemRelatorio)item;
+            return linha.Cabecalho ? "-" : linha.NumeroPedido == 0 ? "P:" + linha.Produto.Descricao : "#" + linha.NumeroPedido + " " + linha.Quantidade;
+        }
+
+        [Fact]
+        public async Task RelatorioProdutosEmPedidosAgrupaPorClienteOuProduto()
+        {
+            var app = await CadastroTests.Entrar(async db =>
+            {
+                await CadastroTests.Cadastro(db, c => c.HabilitarProdutosEmPedidoTablet = true);
+                await Produtos(db);
+                await db.InsertAllAsync(new[]
+                {
+                    new RelatorioProdutoPedido { CdRelatorioProdutoPedido = 1, NumeroPedido = 7, DataMovimento = Hoje, CdPessoa = 20, CdFuncionario = 1, CdProduto = 100, Quantidade = 2 },
+                    new RelatorioProdutoPedido { CdRelatorioProdutoPedido = 2, NumeroPedido = 9, DataMovimento = Hoje, CdPessoa = 20, CdFuncionario = 1, CdProduto = 100, Quantidade = 5 },
+                    new RelatorioProdutoPedido { CdRelatorioProdutoPedido = 3, NumeroPedido = 9, DataMovimento = Hoje, CdPessoa = 20, CdFuncionario = 1, CdProduto = 101, Quantidade = 1 },
+                    new RelatorioProdutoPedido { CdRelatorioProdutoPedido = 4, NumeroPedido = 8, DataMovimento = Hoje, CdPessoa = 21, CdFuncionario = 1, CdProduto = 100, Quantidade = 3 },
+                    new RelatorioProdutoPedido { CdRelatorioProdutoPedido = 5, NumeroPedido = 6, DataMovimento = Hoje, CdPessoa = 21, CdFuncionario = 2, CdProduto = 100, Quantidade = 4 }
+                });
+            });
+            app.Tela<MenuViewModel>().ShowRelatorioProdutosPedidoCommand.Execute();
+            var rel = await app.Esperar<RelatorioProdutoPedidoViewModel>();
+            await app.Esperar(() => rel.ProdutoPedidoList != null);
+            Assert.Equal(new[] { "C:Bom Preço", "P:Arroz 5kg", "-", "#9 5", "#7 2", "P:Feijão 1kg", "-", "#9 1", "C:Padaria Central", "P:Arroz 5kg", "-", "#8 3" },
+                rel.ProdutoPedidoList.Select(Linha));
+            Assert.True(rel.FiltroVisivel);
+            rel.AlternaFiltro.Execute();
+            Assert.False(rel.FiltroVisivel);
+
+            rel.TipoAgrupamento = RelatorioProdutoPedidoViewModel.AgrupamentoProduto;
+            await app.Esperar(() => Linha(rel.ProdutoPedidoList[0]) == "P:Arroz 5kg");
+            Assert.Equal(new[] { "P:Arroz 5kg", "C:Bom Preço", "-", "#9 5", "#7 2", "C:Padaria Central", "-", "#8 3", "P:Feijão 1kg", "C:Bom Preço", "-", "#9 1" },
+                rel.ProdutoPedidoList.Select(Linha));
+
+            var anterior = app.Tela<PessoaListViewModel>();
+            rel.BuscaPessoa.Execute();
+            var pessoas = await CadastroTests.Nova(app, anterior);
+            await app.Esperar(() => pessoas.PessoaList?.Count > 0);
+            pessoas.AbreInclusaoPessoaSelecionada.Execute(pessoas.PessoaList.First(p => p.Nome == "Padaria Central"));
+            rel = await CadastroTests.Nova(app, rel);
+            await app.Esperar(() => rel.PessoaFiltro != null && rel.ProdutoPedidoList?.Count == 4);
+            Assert.Equal(new[] { "P:Arroz 5kg", "C:Padaria Central", "-", "#8 3" }, rel.ProdutoPedidoList.Select(Linha));
+            Assert.False(rel.FiltroVisivel);
+        }
     }
 }
