@@ -180,5 +180,69 @@ namespace GardaRen.Tests
             Assert.Equal(new[] { "P:Arroz 5kg", "C:Padaria Central", "-", "#8 3" }, rel.ProdutoPedidoList.Select(Linha));
             Assert.False(rel.FiltroVisivel);
         }
+
+        [Fact]
+        public async Task CadastraEditaEExcluiTerminaisPos()
+        {
+            var app = await CadastroTests.Entrar(async db =>
+            {
+                await CadastroTests.Cadastro(db);
+                var empresa = await db.GetAsync<Empresa>(1);
+                empresa.ModuloPos = true;
+                await db.UpdateAsync(empresa);
+            });
+            app.Tela<MenuViewModel>().ShowSettingCommand.Execute();
+            var config = await app.Esperar<SettingsViewModel>();
+            await app.Esperar(() => config.ExibePos);
+            config.ConfigurarPos.Execute();
+            var lista = await app.Esperar<PosControleListViewModel>();
+            await app.Esperar(() => lista.PosControleList?.Count == 0);
+
+            lista.NovoPos.Execute();
+            var pos = await app.Esperar<ConfigurarPosViewModel>();
+            pos.Pos.Descricao = "Caixa 2";
+            pos.Pos.UsuarioPos = "loja";
+            pos.Salvar.Execute();
+            await app.Esperar(() => Titulos("Alerta").Contains("POS não configurado"));
+            pos.Pos.SenhaPos = "segredo";
+            pos.Pos.SerialPos = "SN-0002";
+            pos.Pos.ChaveAssinatura = "chave";
+            pos.Pos.IdCobranca = "12a";
+            pos.Salvar.Execute();
+            await app.Esperar(() => UserDialogs.Mostrados.Count(m => m.Mensagem == "O ID de cobrança deve conter apenas números.") == 1);
+            pos.Pos.IdCobranca = "12";
+            pos.Pos.EmiteNfcePos = true;
+            pos.Salvar.Execute();
+            await app.Esperar(() => lista.PosControleList.Count == 1);
+            var anterior = pos;
+            lista.NovoPos.Execute();
+            pos = await CadastroTests.Nova(app, anterior);
+            pos.Pos.Descricao = "Caixa 1";
+            pos.Pos.UsuarioPos = "loja";
+            pos.Pos.SenhaPos = "segredo";
+            pos.Pos.SerialPos = "SN-0001";
+            pos.Pos.ChaveAssinatura = "chave";
+            pos.Salvar.Execute();
+            await app.Esperar(() => lista.PosControleList.Count == 2);
+            Assert.Equal(new[] { "Caixa 1", "Caixa 2" }, lista.PosControleList.Select(p => p.Descricao));
+
+            anterior = pos;
+            lista.SelecionaPos.Execute(lista.PosControleList[1]);
+            pos = await CadastroTests.Nova(app, anterior);
+            Assert.True(pos.PermiteExcluir);
+            pos.Pos.SerialPos = "SN-0003";
+            pos.Salvar.Execute();
+            await app.Esperar(() => app.Banco.Table<PosCadastrados>().Where(p => p.SerialPos == "SN-0003").CountAsync().Result == 1);
+            var salvo = await app.Banco.Table<PosCadastrados>().FirstAsync(p => p.SerialPos == "SN-0003");
+            Assert.Equal(("Caixa 2", "12", true), (salvo.Descricao, salvo.IdCobranca, salvo.EmiteNfcePos));
+
+            anterior = pos;
+            lista.SelecionaPos.Execute(lista.PosControleList.First(p => p.Descricao == "Caixa 1"));
+            pos = await CadastroTests.Nova(app, anterior);
+            UserDialogs.Responder(true);
+            pos.Excluir.Execute();
+            await app.Esperar(() => lista.PosControleList.Count == 1);
+            Assert.Equal(new[] { "Caixa 2" }, (await app.Banco.Table<PosCadastrados>().ToListAsync()).Select(p => p.Descricao));
+        }
     }
 }
