@@ -284,5 +284,83 @@ namespace GardaRen.Tests
             Assert.Equal((2, "Cliente fechou as portas", -22.8923m), (cancelada.Situacao, cancelada.Observacao, cancelada.Latitude));
             CrossGeolocator.Posicao = null;
         }
+
+        [Fact]
+        public async Task ListaRestritaAoVendedorERegiaoEmPaginas()
+        {
+            var app = await Entrar(async db =>
+            {
+                await Cadastro(db, vendedor: f => { f.ConsultaRestritaVendedor = true; f.ConsultaRestritaRegiao = true; });
+                await db.InsertAllAsync(Enumerable.Range(1, 55).Select(i => new Pessoa { CdPessoaExterno = 100 + i, Nome = $"Cliente {i:00}", Cliente = true, CdVendedor = 1, CdRegiao = 3 }));
+            });
+            app.Tela<MenuViewModel>().ShowPessoaCommand.Execute();
+            var lista = await app.Esperar<PessoaListViewModel>();
+            await app.Esperar(() => lista.PessoaList != null);
+            Assert.Equal(50, lista.PessoaList.Count);
+
+            // A ligação do layout e a mão do usuário rolando até o fim da lista.
+            var listaView = ((Android.Support.V4.App.Fragment)app.Topo.View).View.FindViewById<MvvmCross.Droid.Support.V7.RecyclerView.MvxRecyclerView>(Resource.Id.tarefaslist);
+            listaView.ItemsSource = lista.PessoaList;
+            listaView.Rolar(500);
+            await app.Esperar(() => lista.PessoaList.Count == 57);
+            Assert.Equal(new[] { "Cliente 55", "Consumidor", "Mercado Bom Preço" }, Nomes(lista).Skip(54));
+        }
+
+        [Fact]
+        public async Task RecusasDoCadastroDePessoa()
+        {
+            var app = await Entrar(db => Cadastro(db, c => c.ControlaDadosPessoa = true, f => f.BloqueiaEdicaoPessoa = true));
+            app.Tela<HomeViewModel>().NovaPessoaCommand.Execute();
+            var tela = await app.Esperar<PessoaViewModel>();
+
+            async Task<string[]> Salvar(PessoaViewModel vm)
+            {
+                vm.Errors = null;
+                vm.Salvar.Execute();
+                await app.Esperar(() => vm.Errors != null);
+                return vm.Errors.Select(e => e.Value).ToArray();
+            }
+
+            Assert.Equal(new[] { "Nome é obrigatório.", "Cidade é obrigatória.", "CPF é obrigatório.", "Telefone é obrigatório.", "Logradouro é obrigatório.", "Bairro é obrigatório.", "CEP é obrigatório." },
+                await Salvar(tela));
+            tela.Pessoa.Nome = "Padaria Central";
+            tela.Pessoa.Cpf = "12345678900";
+            var erros = await Salvar(tela);
+            Assert.Contains("Não é permitido cadastrar clientes com nome repetido.", erros);
+            Assert.Contains("CPF inválido.", erros);
+
+            void Preencher(Pessoa p)
+            {
+                p.Cidade = new Cidade { CdCidade = 10 };
+                p.CdCidade = 10;
+                p.Telefone = "1932320000";
+                p.Logradouro = "Rua A";
+                p.Bairro = "Centro";
+                p.Cep = "13000000";
+            }
+
+            tela.Pessoa.Nome = "Maria Souza";
+            tela.Pessoa.Cpf = "52998224725";
+            Preencher(tela.Pessoa);
+            Assert.Empty(await Salvar(tela));
+            var lista = await app.Esperar<PessoaListViewModel>();
+            Assert.Equal("52998224725", (await app.Banco.Table<Pessoa>().FirstAsync(p => p.Nome == "Maria Souza")).Cpf);
+
+            // Consumidor (código 1) e cadastro existente com o vendedor bloqueado: recusados, nada gravado.
+            await app.Esperar(() => lista.PessoaList?.Count == 5);
+            foreach (var nome in new[] { "Consumidor", "Mercado Bom Preço" })
+            {
+                lista.AbreInclusaoPessoaSelecionada.Execute(lista.PessoaList.First(p => p.Nome == nome));
+                tela = await Nova(app, tela);
+                tela.Pessoa.Nome = nome + " alterado";
+                tela.Pessoa.Cpf = "11144477735";
+                Preencher(tela.Pessoa);
+                Assert.Empty(await Salvar(tela));
+            }
+            await app.Esperar(() => UserDialogs.Mostrados.Count(m => m.Tipo == "Alerta") == 2);
+            Assert.Equal(new[] { "Não é permitido alterar o cadastro de 'Consumidor'.", "Você não tem permissao de editar cadastros existentes, você pode criar uma pessoa nova se desejar." },
+                UserDialogs.Mostrados.Where(m => m.Tipo == "Alerta").Select(m => m.Mensagem));
+            Assert.Equal(0, await app.Banco.Table<Pessoa>().CountAsync(p => p.Nome.EndsWith(" alterado")));
+        }
     }
 }
