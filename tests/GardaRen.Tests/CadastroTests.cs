@@ -91,6 +91,7 @@ namespace GardaRen.Tests
 
             lista.DoBuscaCidade(new EventArgs { TouchDown = true });
             var cidades = await app.Esperar<CidadeListViewModel>();
+            await app.Esperar(() => cidades.CidadeList?.Count == 2);
             cidades.TextoPesquisa = "jundiai";
             await app.Esperar(() => cidades.CidadeList?.Count == 1);
             cidades.SelecionaCidade.Execute(cidades.CidadeList[0]);

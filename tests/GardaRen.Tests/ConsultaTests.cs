@@ -34,12 +34,13 @@ namespace GardaRen.Tests
             {
                 await CadastroTests.Cadastro(db, c => { c.ContEstoqueTablet = true; c.LiberaCodigoBarras = true; });
                 await Produtos(db);
+                await db.InsertAsync(new ItemContagemEstoque { CdProduto = 101, CdFuncionario = 1, Quantidade = 1 });
             });
             var home = app.Tela<HomeViewModel>();
             Assert.True(home.ExibeContagemEstoque);
             home.ContagemEstoqueCommand.Execute();
             var tela = await app.Esperar<ContagemEstoqueViewModel>();
-            await app.Esperar(() => tela.ContagemEstoqueList != null && tela.Quantidade == 1);
+            await app.Esperar(() => tela.ContagemEstoqueList?.Count == 1);
             // A ligação do layout (ItemsSource da lista de itens contados).
             var fragmento = (Android.Support.V4.App.Fragment)app.Topo.View;
             fragmento.View.FindViewById<MvxRecyclerView>(Resource.Id.listItens).ItemsSource = tela.ContagemEstoqueList;
@@ -58,10 +59,10 @@ namespace GardaRen.Tests
             await Contar("999", 1);
             await Contar("101", 0);
             Assert.Equal(new[] { "Produto inativo", "Produto não encontrado", "Informe a quantidade" }, Titulos("Alerta"));
-            Assert.Equal(new[] { ("Arroz 5kg", 7m), ("Feijão 1kg", 2m) },
+            Assert.Equal(new[] { ("Arroz 5kg", 7m), ("Feijão 1kg", 3m) },
                 tela.ContagemEstoqueList.Select(i => (i.ItemContagemEstoque.Produto.Descricao, i.ItemContagemEstoque.Quantidade)));
             var contados = await app.Banco.Table<ItemContagemEstoque>().OrderBy(i => i.CdProduto).ToListAsync();
-            Assert.Equal(new[] { (100, 7m, (int?)1), (101, 2m, (int?)1) }, contados.Select(i => (i.CdProduto, i.Quantidade, i.CdFuncionario)));
+            Assert.Equal(new[] { (100, 7m, (int?)1), (101, 3m, (int?)1) }, contados.Select(i => (i.CdProduto, i.Quantidade, i.CdFuncionario)));
 
             UserDialogs.Responder(true);
             tela.ContagemEstoqueList.First(i => i.ItemContagemEstoque.CdProduto == 101).ExcluiItem.Execute();
