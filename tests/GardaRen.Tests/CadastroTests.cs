@@ -220,7 +220,11 @@ namespace GardaRen.Tests
             await app.Esperar(() => lista.VisitaList?.Any(v => (v.Pessoa?.Nome ?? v.NomePessoa) == nome) == true);
             var anterior = app.Tela<VisitaViewModel>();
             lista.SelecionaVisita.Execute(lista.VisitaList.First(v => (v.Pessoa?.Nome ?? v.NomePessoa) == nome));
-            return await Nova(app, anterior);
+            var tela = await Nova(app, anterior);
+            // A tela mostra a cidade e logo lê a configuração.
+            await app.Esperar(() => tela.Visita.Cidade != null);
+            await Task.Delay(200);
+            return tela;
         }
 
         [Fact]
@@ -362,6 +366,62 @@ namespace GardaRen.Tests
             Assert.Equal(new[] { "Não é permitido alterar o cadastro de 'Consumidor'.", "Você não tem permissao de editar cadastros existentes, você pode criar uma pessoa nova se desejar." },
                 UserDialogs.Mostrados.Where(m => m.Tipo == "Alerta").Select(m => m.Mensagem));
             Assert.Equal(0, await app.Banco.Table<Pessoa>().CountAsync(p => p.Nome.EndsWith(" alterado")));
+        }
+
+        [Fact]
+        public async Task RegrasDaVisitaObrigatoriosGpsEFiltroPorCliente()
+        {
+            var app = await AbrirVisitas();
+            var lista = app.Tela<VisitaListViewModel>();
+            lista.NovaVisita.Execute();
+            var tela = await app.Esperar<VisitaViewModel>();
+            tela.Salvar.Execute();
+            await app.Esperar(() => tela.Errors != null);
+            Assert.Equal(new[] { "Pessoa é obrigatória.", "Cidade é obrigatória." }, tela.Errors.Select(e => e.Value));
+
+            // Nome livre e cidade escolhida na lista de cidades.
+            tela.Visita.NomePessoa = "Bar Novo";
+            tela.DoSelecionarCidade(new EventArgs { TouchDown = true });
+            var cidades = await app.Esperar<CidadeListViewModel>();
+            await app.Esperar(() => cidades.CidadeList?.Count == 2);
+            cidades.SelecionaCidade.Execute(cidades.CidadeList.First(c => c.CdCidade == 11));
+            tela = await Nova(app, tela);
+            tela.Salvar.Execute();
+            lista = await Nova(app, lista);
+            var nova = await app.Banco.Table<Visita>().FirstAsync(v => v.NomePessoa == "Bar Novo");
+            Assert.Equal((11, 1, 0), (nova.CdCidade, nova.CdFuncionario, nova.Situacao));
+
+            // Sem posição do GPS a visita não é registrada, a não ser com VisitasNaoObrigarGps.
+            tela = await AbrirVisita(app, "Bar do Lago");
+            var pedidos = CrossGeolocator.Pedidos;
+            tela.RegistrarVisita.Execute();
+            await app.Esperar(() => CrossGeolocator.Pedidos > pedidos && UserDialogs.Aberto == null);
+            Assert.Equal(0, (await app.Banco.GetAsync<Visita>(tela.Visita.CdVisitaInterno)).Situacao);
+            var config = await app.Banco.GetAsync<Configuracao>(1);
+            config.VisitasNaoObrigarGps = true;
+            await app.Banco.UpdateAsync(config);
+            CrossGeolocator.GpsLigado = false;
+            UserDialogs.Responder(true);
+            tela.VoltarPressionado();
+            lista = await Nova(app, lista);
+            tela = await AbrirVisita(app, "Bar do Lago");
+            tela.RegistrarVisita.Execute();
+            lista = await Nova(app, lista);
+            var feita = await app.Banco.GetAsync<Visita>(tela.Visita.CdVisitaInterno);
+            Assert.Equal((1, 0m), (feita.Situacao, feita.Latitude));
+            CrossGeolocator.GpsLigado = true;
+
+            // Filtro da lista por cliente.
+            await app.Esperar(() => lista.VisitaList?.Count == 3);
+            var anterior = app.Tela<PessoaListViewModel>();
+            lista.BuscaPessoa.Execute();
+            var pessoas = await Nova(app, anterior);
+            await app.Esperar(() => pessoas.PessoaList?.Count > 0);
+            pessoas.AbreInclusaoPessoaSelecionada.Execute(pessoas.PessoaList.First(p => p.Nome == "Açougue do Zé"));
+            lista = await Nova(app, lista);
+            await app.Esperar(() => lista.PessoaFiltro != null && lista.VisitaList?.Count == 1);
+            lista.LimpaPessoa.Execute();
+            await app.Esperar(() => lista.VisitaList.Count == 3);
         }
     }
 }
