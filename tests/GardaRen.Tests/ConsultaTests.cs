@@ -64,6 +64,13 @@ namespace GardaRen.Tests
             var contados = await app.Banco.Table<ItemContagemEstoque>().OrderBy(i => i.CdProduto).ToListAsync();
             Assert.Equal(new[] { (100, 7m, (int?)1), (101, 3m, (int?)1) }, contados.Select(i => (i.CdProduto, i.Quantidade, i.CdFuncionario)));
 
+            // Leitor de código de barras de hardware (termina em "\n") no modo "adicionar direto".
+            tela.AdicionarDireto = true;
+            tela.Quantidade = 1;
+            fragmento.View.FindViewById<Android.Widget.EditText>(Resource.Id.editTextCodigoProduto).Digitar("101\n");
+            await app.Esperar(() => tela.ContagemEstoqueList[0].ItemContagemEstoque.Quantidade == 4m);
+            Assert.Equal("Feijão 1kg", tela.ContagemEstoqueList[0].ItemContagemEstoque.Produto.Descricao);
+
             UserDialogs.Responder(true);
             tela.ContagemEstoqueList.First(i => i.ItemContagemEstoque.CdProduto == 101).ExcluiItem.Execute();
             await app.Esperar(() => tela.ContagemEstoqueList.Count == 1);
@@ -244,6 +251,17 @@ namespace GardaRen.Tests
             pos.Excluir.Execute();
             await app.Esperar(() => lista.PosControleList.Count == 1);
             Assert.Equal(new[] { "Caixa 2" }, (await app.Banco.Table<PosCadastrados>().ToListAsync()).Select(p => p.Descricao));
+        }
+
+        [Fact]
+        public async Task BotoesOcultosSemModuloPosESemContagem()
+        {
+            var app = await CadastroTests.Entrar(db => CadastroTests.Cadastro(db, c => c.ContEstoqueTablet = true, f => f.OcultaContagemEstoque = true));
+            Assert.False(app.Tela<HomeViewModel>().ExibeContagemEstoque);
+            app.Tela<MenuViewModel>().ShowSettingCommand.Execute();
+            var config = await app.Esperar<SettingsViewModel>();
+            await app.Esperar(() => config.SerialTablet != null || config.DhUltimaSincronizacao != null);
+            Assert.False(config.ExibePos);
         }
     }
 }
