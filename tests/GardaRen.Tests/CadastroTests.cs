@@ -39,12 +39,12 @@ namespace GardaRen.Tests
             });
             await db.InsertAllAsync(new[]
             {
-                new Pessoa { CdPessoaExterno = 1, Nome = "Consumidor", Cliente = true, CdCidade = 10, Sincronizado = true },
-                new Pessoa { CdPessoaExterno = 20, Nome = "Mercado Bom Preço", NomeFantasia = "Bom Preço", Bairro = "Centro", Cliente = true, CdCidade = 10, CdVendedor = 1, CdRegiao = 3, TipoPessoa = 1, Cnpj = "11222333000181", Sincronizado = true },
-                new Pessoa { CdPessoaExterno = 21, Nome = "Padaria Central", Bairro = "Centro", Cliente = true, CdCidade = 11, CdVendedor = 2, CdRegiao = 3, Sincronizado = true },
-                new Pessoa { CdPessoaExterno = 22, Nome = "Açougue do Zé", Bairro = "Taquaral", Cliente = true, CdCidade = 10, CdVendedor = 1, CdRegiao = 4, Sincronizado = true },
-                new Pessoa { CdPessoaExterno = 23, Nome = "Mercado Fechado", Cliente = true, CdCidade = 10, CdVendedor = 1, Inativo = true },
-                new Pessoa { CdPessoaExterno = 24, Nome = "Fornecedor Só", Fornecedor = true, CdCidade = 10 }
+                new Pessoa { CdPessoaExterno = 1, Nome = "Consumidor", CategoriaEmpresa = 3, Cliente = true, CdCidade = 10, Sincronizado = true },
+                new Pessoa { CdPessoaExterno = 20, CategoriaEmpresa = 1, Nome = "Mercado Bom Preço", NomeFantasia = "Bom Preço", Bairro = "Centro", Cliente = true, CdCidade = 10, CdVendedor = 1, CdRegiao = 3, TipoPessoa = 1, Cnpj = "11222333000181", Sincronizado = true },
+                new Pessoa { CdPessoaExterno = 21, CategoriaEmpresa = 1, Nome = "Padaria Central", Bairro = "Centro", Cliente = true, CdCidade = 11, CdVendedor = 2, CdRegiao = 3, Sincronizado = true },
+                new Pessoa { CdPessoaExterno = 22, CategoriaEmpresa = 1, Nome = "Açougue do Zé", Bairro = "Taquaral", Cliente = true, CdCidade = 10, CdVendedor = 1, CdRegiao = 4, Sincronizado = true },
+                new Pessoa { CdPessoaExterno = 23, CategoriaEmpresa = 1, Nome = "Mercado Fechado", Cliente = true, CdCidade = 10, CdVendedor = 1, Inativo = true },
+                new Pessoa { CdPessoaExterno = 24, CategoriaEmpresa = 1, Nome = "Fornecedor Só", Fornecedor = true, CdCidade = 10 }
             });
         }
 
@@ -56,6 +56,8 @@ namespace GardaRen.Tests
             tela.FindViewById<EditText>(Resource.Id.TbxUsername).Digitar("1");
             tela.FindViewById<EditText>(Resource.Id.TbxPassword).Digitar("abc1");
             tela.FindViewById<Button>(Resource.Id.BtnLogin).Clicar();
+            await app.Esperar(() => app.Tela<HomeViewModel>() != null || UserDialogs.Mostrados.Any());
+            Assert.Empty(UserDialogs.Mostrados.Where(m => m.Tipo == "Alerta").Select(m => m.Titulo + ": " + m.Mensagem));
             await app.Esperar<HomeViewModel>();
             return app;
         }
@@ -65,6 +67,14 @@ namespace GardaRen.Tests
         {
             await app.Esperar(() => app.Tela<T>() != null && !ReferenceEquals(app.Tela<T>(), anterior));
             return app.Tela<T>();
+        }
+
+        // A tela de pessoa termina de se preparar ao mostrar o campo de grupo (há grupos no banco).
+        private static async Task<PessoaViewModel> TelaPessoa(Aplicativo app, PessoaViewModel anterior)
+        {
+            var tela = await Nova(app, anterior);
+            await app.Esperar(() => tela.ExibirGrupoPessoa);
+            return tela;
         }
 
         private static string[] Nomes(PessoaListViewModel lista) => lista.PessoaList.Select(p => p.Nome).ToArray();
@@ -106,7 +116,7 @@ namespace GardaRen.Tests
         {
             var app = await Entrar(db => Cadastro(db));
             app.Tela<HomeViewModel>().NovaPessoaCommand.Execute();
-            var tela = await app.Esperar<PessoaViewModel>();
+            var tela = await TelaPessoa(app, null);
             tela.Pessoa.Nome = "Loja Nova";
             tela.SelectedItem = new ItemRadio(1, "Jurídica");
             tela.Pessoa.Cnpj = "11222333000182";
@@ -120,12 +130,12 @@ namespace GardaRen.Tests
             var cidades = await app.Esperar<CidadeListViewModel>();
             await app.Esperar(() => cidades.CidadeList?.Count == 2);
             cidades.SelecionaCidade.Execute(cidades.CidadeList.First(c => c.CdCidade == 10));
-            tela = await Nova(app, tela);
+            tela = await TelaPessoa(app, tela);
             tela.ExibeAdicaoGrupoPessoa();
             var grupos = await app.Esperar<GrupoPessoaListViewModel>();
             await app.Esperar(() => grupos.GrupoPessoaList?.Count == 2);
             grupos.SelecionaGrupoPessoa.Execute(grupos.GrupoPessoaList.First(g => g.Descricao == "Varejo"));
-            tela = await Nova(app, tela);
+            tela = await TelaPessoa(app, tela);
             Assert.Equal("Campinas", tela.Pessoa.Cidade.Descricao);
             tela.Salvar.Execute();
             var lista = await app.Esperar<PessoaListViewModel>();
@@ -136,7 +146,7 @@ namespace GardaRen.Tests
             // Edição: o CNPJ de outro cliente pede confirmação; "Não" mantém, "Sim" grava.
             await app.Esperar(() => lista.PessoaList?.Any(p => p.Nome == "Loja Nova") == true);
             lista.AbreInclusaoPessoaSelecionada.Execute(lista.PessoaList.First(p => p.Nome == "Mercado Bom Preço"));
-            tela = await Nova(app, tela);
+            tela = await TelaPessoa(app, tela);
             tela.Pessoa.Cnpj = "11.444.777/0001-61";
             UserDialogs.Responder(false);
             tela.Salvar.Execute();
@@ -316,7 +326,7 @@ namespace GardaRen.Tests
         {
             var app = await Entrar(db => Cadastro(db, c => c.ControlaDadosPessoa = true, f => f.BloqueiaEdicaoPessoa = true));
             app.Tela<HomeViewModel>().NovaPessoaCommand.Execute();
-            var tela = await app.Esperar<PessoaViewModel>();
+            var tela = await TelaPessoa(app, null);
 
             async Task<string[]> Salvar(PessoaViewModel vm)
             {
@@ -356,7 +366,7 @@ namespace GardaRen.Tests
             foreach (var nome in new[] { "Consumidor", "Mercado Bom Preço" })
             {
                 lista.AbreInclusaoPessoaSelecionada.Execute(lista.PessoaList.First(p => p.Nome == nome));
-                tela = await Nova(app, tela);
+                tela = await TelaPessoa(app, tela);
                 tela.Pessoa.Nome = nome + " alterado";
                 tela.Pessoa.Cpf = "11144477735";
                 Preencher(tela.Pessoa);
