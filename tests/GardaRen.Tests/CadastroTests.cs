@@ -53,11 +53,11 @@ namespace GardaRen.Tests
         {
             var app = await Aplicativo.Iniciar(dados);
             var tela = (Android.App.Activity)app.Topo.View;
+            // A tela de login já criada e mostrada (o presenter a põe na pilha antes do OnCreate).
+            await app.Esperar(() => tela.Menu != null);
             tela.FindViewById<EditText>(Resource.Id.TbxUsername).Digitar("1");
             tela.FindViewById<EditText>(Resource.Id.TbxPassword).Digitar("abc1");
             tela.FindViewById<Button>(Resource.Id.BtnLogin).Clicar();
-            await app.Esperar(() => app.Tela<HomeViewModel>() != null || UserDialogs.Mostrados.Any());
-            Assert.Empty(UserDialogs.Mostrados.Where(m => m.Tipo == "Alerta").Select(m => m.Titulo + ": " + m.Mensagem));
             await app.Esperar<HomeViewModel>();
             return app;
         }

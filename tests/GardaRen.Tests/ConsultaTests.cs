@@ -112,22 +112,21 @@ namespace GardaRen.Tests
             var app = await CadastroTests.Entrar(Financeiro);
             app.Tela<MenuViewModel>().ShowComissaoCommand.Execute();
             var comissoes = await app.Esperar<ComissaoListViewModel>();
-            await app.Esperar(() => comissoes.ComissaoList != null);
-            Assert.Equal((2, 1200m, 70m), (comissoes.ComissaoList.Count, comissoes.TotalDocumentos, comissoes.TotalComissao));
+            await app.Esperar(() => comissoes.ComissaoList?.Count == 2 && comissoes.TotalComissao == 70m);
+            Assert.Equal(1200m, comissoes.TotalDocumentos);
             await EscolherCliente(app, () => comissoes.BuscaPessoa.Execute(), "Mercado Bom Preço");
             comissoes = await CadastroTests.Nova(app, comissoes);
             await app.Esperar(() => comissoes.PessoaFiltro != null && comissoes.ComissaoList?.Count == 1);
             UserDialogs.ResponderData(new DateTime(Hoje.Year, Hoje.Month, 1).AddMonths(-1));
             comissoes.SelecionaDataInicio.Execute();
-            await app.Esperar(() => comissoes.ComissaoList.Count == 2);
-            Assert.Equal((1300m, 65m), (comissoes.TotalDocumentos, comissoes.TotalComissao));
+            await app.Esperar(() => comissoes.ComissaoList.Count == 2 && comissoes.TotalComissao == 65m);
+            Assert.Equal(1300m, comissoes.TotalDocumentos);
 
             app.Tela<MenuViewModel>().ShowMovContasCommand.Execute();
             var contas = await app.Esperar<MovContasListViewModel>();
-            await app.Esperar(() => contas.MovCprList != null);
+            await app.Esperar(() => contas.MovCprList != null && contas.ValorTotal == 1200m);
             Assert.Equal(new int?[] { 501, 501, 502 }, contas.MovCprList.Select(m => m.NrDocto));
             Assert.Equal(new[] { 1, 2, 1 }, contas.MovCprList.Select(m => m.NrParcela));
-            Assert.Equal(1200m, contas.ValorTotal);
             await EscolherCliente(app, () => contas.BuscaPessoa.Execute(), "Padaria Central");
             contas = await CadastroTests.Nova(app, contas);
             await app.Esperar(() => contas.PessoaFiltro != null && contas.MovCprList?.Count == 1);
