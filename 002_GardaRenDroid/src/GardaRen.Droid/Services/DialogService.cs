@@ -31,14 +31,18 @@ namespace GardaRen.Droid.Services
 
         public bool Notification(string message, string title, int notificationId, long[] padraoVibracao = null)
         {
-            // ANDROID: notification manager
+            var notificacao = new Notification.Builder(Application.Context).SetContentTitle(title).SetContentText(message)
+                .SetVibrate(padraoVibracao).SetAutoCancel(true).Build();
+            Gerenciador.Notify(notificationId, notificacao);
             return true;
         }
 
         public void CancelNotification(int notificationId)
         {
-            // ANDROID: notification manager
+            Gerenciador.Cancel(notificationId);
         }
+
+        private static NotificationManager Gerenciador => (NotificationManager)Application.Context.GetSystemService(Context.NotificationService);
 
         public void AlertImagem(string urlImagem)
         {
