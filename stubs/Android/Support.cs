@@ -571,6 +571,8 @@ namespace Android.Support.Design.Widget
     {
         public NavigationView(Context context) : base(context) { }
 
+        public IMenu Menu { get; } = new global::Android.Views.Menu();
+
         // Inside a drawer it is shown only while the drawer is open.
         public override bool IsShown => base.IsShown && !(Parent is global::Android.Support.V4.Widget.DrawerLayout gaveta && !gaveta.Aberta);
 
@@ -588,7 +590,15 @@ namespace Android.Support.Design.Widget
             public IMenuItem MenuItem { get; }
         }
 
-        // The user's hand: picks the menu item with that id.
-        public void SelecionarItem(int itemId) => NavigationItemSelected?.Invoke(this, new NavigationItemSelectedEventArgs(true, new MenuItem(itemId)));
+        // The user's hand: picks the menu item with that id (a hidden item can't be picked).
+        public void SelecionarItem(int itemId)
+        {
+            var item = Menu.FindItem(itemId);
+            if (!((global::Android.Views.MenuItem)item).IsVisible)
+            {
+                throw new InvalidOperationException("Item de menu oculto: " + itemId);
+            }
+            NavigationItemSelected?.Invoke(this, new NavigationItemSelectedEventArgs(true, item));
+        }
     }
 }

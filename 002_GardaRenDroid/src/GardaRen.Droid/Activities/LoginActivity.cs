@@ -26,6 +26,7 @@ namespace GardaRen.Droid.Activities
             senha.TextChanged += (s, e) => ViewModel.Password = senha.Text;
 
             FindViewById<Button>(Resource.Id.BtnLogin).Click += (s, e) => ViewModel.LoginCommand.Execute();
+            FindViewById<Button>(Resource.Id.BtnConfiguracao).Click += (s, e) => ViewModel.ExibeConfiguracao.Execute();
         }
     }
 }

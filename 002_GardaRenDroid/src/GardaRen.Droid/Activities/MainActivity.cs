@@ -16,6 +16,8 @@ namespace GardaRen.Droid.Activities
     {
         public DrawerLayout DrawerLayout { get; private set; }
 
+        public Fragments.MenuFragment MenuFragment { get; set; }
+
         protected override void OnCreate(Bundle bundle)
         {
             base.OnCreate(bundle);

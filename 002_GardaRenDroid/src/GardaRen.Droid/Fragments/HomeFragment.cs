@@ -3,6 +3,7 @@ using Android.Runtime;
 using Android.Views;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 using GardaRen.Core.ViewModels;
+using GardaRen.Droid.Activities;
 
 namespace GardaRen.Droid.Fragments
 {
@@ -19,6 +20,7 @@ namespace GardaRen.Droid.Fragments
             Activity.Title = "RMS Mobile";
 
             ViewModel.FinalizaAtividadeAction = Activity.Finish;
+            ViewModel.AlterarNomeBotoesAction = () => ((MainActivity)Activity).MenuFragment?.AtualizaItens();
 
             return base.OnCreateView(inflater, container, savedInstanceState);
         }

@@ -5,6 +5,8 @@ using Android.Views;
 using MvvmCross.Droid.Support.V4;
 using MvvmCross.Platforms.Android.Binding.BindingContext;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
+using GardaRen.Core.Helpers;
+using GardaRen.Core;
 using GardaRen.Core.ViewModels;
 using GardaRen.Droid.Activities;
 
@@ -23,7 +25,44 @@ namespace GardaRen.Droid.Fragments
 
             view.FindViewById<NavigationView>(Resource.Id.navigation_view).NavigationItemSelected += (s, e) => Seleciona(e.MenuItem);
 
+            ((MainActivity)Activity).MenuFragment = this;
+
             return view;
+        }
+
+        public override void OnResume()
+        {
+            base.OnResume();
+
+            AtualizaItens();
+        }
+
+        // Exibe só os itens que o modo e as opções da configuração permitem
+        public void AtualizaItens()
+        {
+            var menu = View?.FindViewById<NavigationView>(Resource.Id.navigation_view).Menu;
+            if (menu == null)
+            {
+                return;
+            }
+            var web = Global.IsWeb;
+            var tipo = Global.TipoPedido;
+            var os = tipo == TipoPedido.OrdemServico;
+            menu.FindItem(Resource.Id.nav_movimento).SetVisible(web && Global.ModuloNfce);
+            menu.FindItem(Resource.Id.nav_nfe).SetVisible(web && Global.ModuloNfe);
+            menu.FindItem(Resource.Id.nav_inutilizar_faixa).SetVisible(web && (Global.ModuloNfe || Global.ModuloNfce));
+            menu.FindItem(Resource.Id.nav_deletar_pedido_pos).SetVisible(Global.ModuloPos);
+            menu.FindItem(Resource.Id.nav_pedido).SetVisible(!os && tipo != TipoPedido.Nenhum);
+            menu.FindItem(Resource.Id.nav_troca).SetVisible(Global.ExibeTroca);
+            menu.FindItem(Resource.Id.nav_ordem_compra).SetVisible(Global.ExibeOrdemCompra);
+            menu.FindItem(Resource.Id.nav_ordem_servico).SetVisible(os);
+            menu.FindItem(Resource.Id.nav_veiculo).SetVisible(os && !Global.SemVeiculoOs);
+            menu.FindItem(Resource.Id.nav_pessoa).SetVisible(tipo != TipoPedido.PedidoInterno);
+            menu.FindItem(Resource.Id.nav_contagem_estoque).SetVisible(Global.ModuloContagemEstoque && Global.Vendedor?.OcultaContagemEstoque != true);
+            menu.FindItem(Resource.Id.nav_visita).SetVisible(Global.HabilitarVisitasTablet);
+            menu.FindItem(Resource.Id.nav_comissao).SetVisible(Global.ExibeComissaoTablet);
+            menu.FindItem(Resource.Id.nav_mov_contas).SetVisible(Global.ConsultaMovCprTablet);
+            menu.FindItem(Resource.Id.nav_rel1).SetVisible(Global.HabilitarProdutosEmPedidoTablet);
         }
 
         private void Seleciona(IMenuItem item)

@@ -2080,6 +2080,9 @@ namespace GardaRen.Droid
 			// aapt resource value: 0x7f0c02b2
 			public const int nav_sair = 2131493554;
 			
+			// aapt resource value: 0x7f0c02b3
+			public const int BtnConfiguracao = 2131493555;
+			
 			static Id()
 			{
 				global::Android.Runtime.ResourceIdManager.UpdateIdValues();
