@@ -343,8 +343,8 @@ namespace Android.Support.V4.View
                 {
                     _listeners.ToList().ForEach(l => l.OnPageSelected(item));
                     PaginaMudou?.Invoke(item);
+                    _listeners.ToList().ForEach(l => l.OnPageScrollStateChanged(ScrollStateIdle));
                 }
-                _listeners.ToList().ForEach(l => l.OnPageScrollStateChanged(ScrollStateIdle));
             }
         }
 

@@ -41,7 +41,7 @@ namespace GardaRen.Droid.Fragments
                 }
             }
 
-            if (ViewModel.Pedido.Troca && Global.ExibeOrcamento)
+            if ((ViewModel.Pedido?.Troca ?? false) && Global.ExibeOrcamento)
             {
                 var textView = view.FindViewById<TextView>(Resource.Id.ultimospedidos_title);
 
