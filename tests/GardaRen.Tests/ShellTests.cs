@@ -184,9 +184,10 @@ namespace GardaRen.Tests
         public async Task ConfiguraPeloLoginESincronizaSozinhoNoIntervalo()
         {
             var servidor = await GardaRen.Stubs.Server.ServidorRetaguarda.Iniciar(Directory.CreateTempSubdirectory("servidor").FullName, 0, seed: true);
+            Aplicativo app = null;
             try
             {
-                var app = await Aplicativo.Iniciar();
+                app = await Aplicativo.Iniciar();
                 ((Android.App.Activity)app.Topo.View).FindViewById<Button>(Resource.Id.BtnConfiguracao).Clicar();
                 var tela = await app.Esperar<SettingsInicialViewModel>();
                 await app.Esperar(() => tela.PortaBase == 3000);
@@ -209,6 +210,7 @@ namespace GardaRen.Tests
             finally
             {
                 Mvx.Resolve<ITaskService>().StartTask(0, null, null, null, null, true);
+                await app.Esperar(() => !Global.Sincronizando && !Mvx.Resolve<IFetchDataService>().Sincronizando);
                 await servidor.StopAsync();
             }
         }
