@@ -2,7 +2,13 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Net.Http;
+using System.Text;
+using System.Text.Json.Nodes;
 using Acr.UserDialogs;
+using Android.Widget;
+using GardaRen.Droid;
+using Android.App;
 using GardaRen.Core.Helpers;
 using GardaRen.Core.Models;
 using GardaRen.Core.ViewModels;
@@ -42,6 +48,110 @@ namespace GardaRen.Tests
             }
             await app.Esperar(() => UserDialogs.Mostrados.Skip(antes).Any(m => m.Titulo == "Sincronizado com sucesso" || m.Titulo == "Erro ao sincronizar"));
             return tela;
+        }
+
+        private static async Task Entrar(Aplicativo app, string usuario, string senha)
+        {
+            var tela = (Android.App.Activity)app.Topo.View;
+            tela.FindViewById<EditText>(Resource.Id.TbxUsername).Digitar(usuario);
+            tela.FindViewById<EditText>(Resource.Id.TbxPassword).Digitar(senha);
+            tela.FindViewById<Button>(Resource.Id.BtnLogin).Clicar();
+            await app.Esperar<HomeViewModel>();
+        }
+
+        // Sincroniza pelo botão da tela inicial e devolve a mensagem mostrada.
+        private static async Task<string> SincronizarPelaHome(Aplicativo app)
+        {
+            var antes = UserDialogs.Mostrados.Count;
+            app.Tela<HomeViewModel>().SincronizarCommand.Execute();
+            await app.Esperar(() => UserDialogs.Mostrados.Skip(antes).Any(m => m.Titulo == "Sincronizado com sucesso" || m.Titulo == "Erro ao sincronizar"));
+            var m = UserDialogs.Mostrados.Skip(antes).First(m => m.Titulo == "Sincronizado com sucesso" || m.Titulo == "Erro ao sincronizar");
+            return m.Titulo + ": " + m.Mensagem;
+        }
+
+        private static async Task<JsonArray> Consultar(WebApplication servidor, string consulta)
+        {
+            using (var http = new HttpClient())
+            {
+                return JsonNode.Parse(await http.GetStringAsync(servidor.Urls.First() + "/" + consulta)).AsArray();
+            }
+        }
+
+        private static async Task Alterar(WebApplication servidor, string recurso, string corpo)
+        {
+            using (var http = new HttpClient())
+            {
+                var r = await http.PatchAsync(servidor.Urls.First() + "/" + recurso, new StringContent(corpo, Encoding.UTF8, "application/json"));
+                r.EnsureSuccessStatusCode();
+            }
+        }
+
+        private static async Task Inserir(WebApplication servidor, string recurso, string corpo)
+        {
+            using (var http = new HttpClient())
+            {
+                var r = await http.PostAsync(servidor.Urls.First() + "/" + recurso, new StringContent(corpo, Encoding.UTF8, "application/json"));
+                r.EnsureSuccessStatusCode();
+            }
+        }
+
+        [Fact]
+        public async Task SincronizacaoIncrementalEnviaClienteVisitaEPedidoERecebeSituacao()
+        {
+            var servidor = await Servidor();
+            try
+            {
+                var app = await Aplicativo.Iniciar();
+                await Configurar(app, servidor, false);
+                AndroidHost.Voltar();
+                await app.Esperar<LoginViewModel>();
+                await Entrar(app, "1", "1234");
+                var db = app.Banco;
+
+                // O que o vendedor deixou no tablet: um cliente novo, uma visita a ele e um pedido finalizado com dois itens.
+                var pessoa = new Pessoa { Nome = "Padaria Nova", NomeFantasia = "Nova", TipoPessoa = 1, Cnpj = "11444777000161", CdCidade = 2, CdVendedor = 1, DataCadastro = DateTime.Today, DhAlteracaoInterna = DateTime.Now };
+                await db.InsertAsync(pessoa);
+                await db.InsertAsync(new Visita { CdPessoa = pessoa.CdPessoaInterno, CdFuncionario = 1, Logradouro = "Rua C", Numero = 7, Observacao = "Apresentar catálogo", DataHoraProgramada = DateTime.Today.AddHours(10), Situacao = 1 });
+                var pedido = new Pedido { CdPessoa = pessoa.CdPessoaInterno, CdVendedor = 1, CdCondicaoPagamento = 2, CdFormaPagamento = 2, DtPedido = DateTime.Now, Situacao = (int)SituacaoPedido.Aberto, ValorProdutos = 47.27m, ValorPedido = 47.27m, IdPedidoExterno = "A1B2C3D4E5F6G7H8I9J0" };
+                await db.InsertAsync(pedido);
+                await db.InsertAllAsync(new[]
+                {
+                    new ItemPedido { CdPedido = pedido.CdPedidoInterno, CdProduto = 1, Quantidade = 2, PrUnitario = 18.90m, ValorTotal = 37.80m, CdFuncionario = 1 },
+                    new ItemPedido { CdPedido = pedido.CdPedidoInterno, CdProduto = 3, Quantidade = 0.223m, PrUnitario = 42.50m, ValorTotal = 9.47m, CdFuncionario = 1 }
+                });
+                // No escritório: um produto novo e um preço alterado.
+                await Inserir(servidor, "produto", "{\"CdProdutoExterno\":5,\"Codigo\":\"1003\",\"Descricao\":\"Feijão 1kg\",\"Situacao\":1,\"CdEmpresa\":1,\"PrVenda\":8.75}");
+                await Alterar(servidor, "produto?CdProdutoExterno=eq.2", "{\"PrVenda\":5.49}");
+
+                Assert.Equal("Sincronizado com sucesso: Os dados foram sincronizados", await SincronizarPelaHome(app));
+
+                Assert.Equal(8.75m, (await db.Table<Produto>().FirstAsync(p => p.CdProdutoExterno == 5)).PrVenda);
+                Assert.Equal(5.49m, (await db.Table<Produto>().FirstAsync(p => p.CdProdutoExterno == 2)).PrVenda);
+                pessoa = await db.GetAsync<Pessoa>(pessoa.CdPessoaInterno);
+                Assert.True(pessoa.CdPessoaExterno > 3);
+                Assert.Equal("Padaria Nova", (string)(await Consultar(servidor, "pessoa?cd_pessoa=eq." + pessoa.CdPessoaExterno))[0]["nome"]);
+                var visita = await db.Table<Visita>().FirstAsync();
+                Assert.True(visita.Sincronizado);
+                var visitaServidor = (await Consultar(servidor, "visita_tablet?CdVisitaExterno=eq." + visita.CdVisitaExterno))[0];
+                Assert.Equal("Padaria Nova", (string)visitaServidor["NomePessoa"]);
+                pedido = await db.GetAsync<Pedido>(pedido.CdPedidoInterno);
+                Assert.True(pedido.CdPedidoExterno > 0 && pedido.NumeroPedido > 0);
+                var pedidoServidor = (await Consultar(servidor, "pedido?cd_pedido=eq." + pedido.CdPedidoExterno + "&select=*,itens_pedido(*)"))[0];
+                Assert.Equal(pessoa.CdPessoaExterno, (int)pedidoServidor["cd_pessoa"]);
+                Assert.Equal(47.27m, (decimal)pedidoServidor["vl_pedido"]);
+                Assert.Equal(new[] { 2m, 0.223m }, pedidoServidor["itens_pedido"].AsArray().Select(i => (decimal)i["quantidade"]));
+                Assert.Equal(pedido.Situacao, (int)pedidoServidor["situacao"]);
+
+                // O escritório fatura o pedido: a situação volta ao tablet na próxima sincronização.
+                await Alterar(servidor, "pedido?cd_pedido=eq." + pedido.CdPedidoExterno, "{\"situacao\":11}");
+                Assert.Equal("Sincronizado com sucesso: Os dados foram sincronizados", await SincronizarPelaHome(app));
+                Assert.Equal((int)SituacaoPedido.Faturado, (await db.GetAsync<Pedido>(pedido.CdPedidoInterno)).Situacao);
+                Assert.Single(await Consultar(servidor, "pedido"));
+            }
+            finally
+            {
+                await servidor.StopAsync();
+            }
         }
 
         [Fact]

@@ -255,11 +255,11 @@ namespace GardaRen.Core.Services
 
                     if (visitaPendente.CdVisitaExterno == 0)
                     {
-                        SincronizarVisitaNova(visitaPendente, url, dsVisita, dsPessoa);
+                        await SincronizarVisitaNova(visitaPendente, url, dsVisita, dsPessoa);
                     }
                     else
                     {
-                        SincronizarVisitaExistente(visitaPendente, url, dsVisita, dsPessoa);
+                        await SincronizarVisitaExistente(visitaPendente, url, dsVisita, dsPessoa);
                     }
 
                     var newPos = outputStart + ((outputEnd - outputStart) / (inputEnd - inputStart)) * (i - inputStart);

@@ -561,11 +561,11 @@ namespace GardaRen.Core.Services
                         var pessoa = pessoasAtualizaFone[i];
                         if (pessoa.CdPessoaExterno == 0)
                         {
-                            SincronizarPessoaNova(pessoa, url, _factoryPessoa);
+                            await SincronizarPessoaNova(pessoa, url, _factoryPessoa);
                         }
                         else
                         {
-                            SincronizarPessoaExistente(pessoa, url, _factoryPessoa);
+                            await SincronizarPessoaExistente(pessoa, url, _factoryPessoa);
                         }
 
                         percentTotal = percentInicio + ((percentAte - percentInicio) / (percentAux - percent) * (i - percent));

@@ -170,7 +170,7 @@ namespace GardaRen.Core.Services
             await dsVeiculo.Execute(sqlVeiculo);
         }
 
-        private async void SincronizarPessoaNova(Models.Pessoa pessoa, string url, IDataService<Models.Pessoa> dsPessoa)
+        private async Task SincronizarPessoaNova(Models.Pessoa pessoa, string url, IDataService<Models.Pessoa> dsPessoa)
         {
             int cdRegiao = Global.Vendedor?.CdRegiao ?? 0;
 
@@ -209,7 +209,7 @@ namespace GardaRen.Core.Services
             await dsPessoa.Update(pessoa);
         }
 
-        private async void SincronizarPessoaExistente(Models.Pessoa pessoa, string url, IDataService<Models.Pessoa> dsPessoa)
+        private async Task SincronizarPessoaExistente(Models.Pessoa pessoa, string url, IDataService<Models.Pessoa> dsPessoa)
         {
             PessoaSincronizacao pes = new PessoaSincronizacao
             {
@@ -237,7 +237,7 @@ namespace GardaRen.Core.Services
             await UpdateData<PessoaSincronizacao, PessoaRetornoSincronizacao>(pes, $"{url}pessoa?cd_pessoa=eq.{pessoa.CdPessoaExterno}");
         }
 
-        private async void SincronizarVeiculoNovo(Veiculo veiculo, string url, IDataService<Veiculo> dsVeiculo)
+        private async Task SincronizarVeiculoNovo(Veiculo veiculo, string url, IDataService<Veiculo> dsVeiculo)
         {
             VeiculoSincronizacao vei = new VeiculoSincronizacao
             {
@@ -268,7 +268,7 @@ namespace GardaRen.Core.Services
             await dsVeiculo.Update(veiculo);
         }
 
-        private async void SincronizarVeiculoExistente(Veiculo veiculo, string url, IDataService<Veiculo> dsVeiculo)
+        private async Task SincronizarVeiculoExistente(Veiculo veiculo, string url, IDataService<Veiculo> dsVeiculo)
         {
             VeiculoSincronizacao vei = new VeiculoSincronizacao
             {
@@ -292,7 +292,7 @@ namespace GardaRen.Core.Services
             await UpdateData<VeiculoSincronizacao, VeiculoRetornoSincronizacao>(vei, $"{url}veiculo?cd_veiculo=eq.{veiculo.CdVeiculoExterno}");
         }
 
-        private async void SincronizarVisitaNova(Visita visita, string url, IDataService<Visita> dsVisita, IDataService<Models.Pessoa> dsPessoa)
+        private async Task SincronizarVisitaNova(Visita visita, string url, IDataService<Visita> dsVisita, IDataService<Models.Pessoa> dsPessoa)
         {
             var pessoa = await dsPessoa.Get(visita.CdPessoa);
 
@@ -328,7 +328,7 @@ namespace GardaRen.Core.Services
             await dsVisita.Update(visita);
         }
 
-        private async void SincronizarVisitaExistente(Visita visita, string url, IDataService<Visita> dsVisita, IDataService<Models.Pessoa> dsPessoa)
+        private async Task SincronizarVisitaExistente(Visita visita, string url, IDataService<Visita> dsVisita, IDataService<Models.Pessoa> dsPessoa)
         {
             var pessoa = await dsPessoa.Get(visita.CdPessoa);
 

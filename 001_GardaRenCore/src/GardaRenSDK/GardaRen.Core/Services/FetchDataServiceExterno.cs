@@ -271,11 +271,11 @@ namespace GardaRen.Core.Services
                     Veiculo veiculo = listaVeiculos[i];
                     if (veiculo.CdVeiculoExterno == 0)
                     {
-                        SincronizarVeiculoNovo(veiculo, url, dsVeiculo);
+                        await SincronizarVeiculoNovo(veiculo, url, dsVeiculo);
                     }
                     else
                     {
-                        SincronizarVeiculoExistente(veiculo, url, dsVeiculo);
+                        await SincronizarVeiculoExistente(veiculo, url, dsVeiculo);
                     }
 
                     float result = (outputStart + ((outputEnd - outputStart) / (inputEnd - inputStart) * (i - inputStart)));
