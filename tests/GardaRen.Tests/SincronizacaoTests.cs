@@ -155,6 +155,78 @@ namespace GardaRen.Tests
         }
 
         [Fact]
+        public async Task VendedorInativadoNoEscritorioSaiAposSincronizar()
+        {
+            var servidor = await Servidor();
+            try
+            {
+                var app = await Aplicativo.Iniciar();
+                await Configurar(app, servidor, false);
+                AndroidHost.Voltar();
+                await app.Esperar<LoginViewModel>();
+                await Entrar(app, "1", "1234");
+
+                await Alterar(servidor, "funcionario?CdFuncionario=eq.1", "{\"Inativo\":true}");
+                await SincronizarPelaHome(app);
+
+                await app.Esperar(() => app.Topo?.ViewModel is LoginViewModel);
+                Assert.True((await app.Banco.Table<Funcionario>().FirstAsync(f => f.CdFuncionario == 1)).Inativo);
+                app = await app.Reiniciar();
+                Assert.IsType<LoginViewModel>(app.Topo.ViewModel);
+            }
+            finally
+            {
+                await servidor.StopAsync();
+            }
+        }
+
+        [Fact]
+        public async Task RecusaVersaoAbaixoDaMinimaTabletAlemDoLimiteEServidorForaDoAr()
+        {
+            var servidor = await Servidor();
+            try
+            {
+                var app = await Aplicativo.Iniciar();
+                await Alterar(servidor, "configuracao?CdConfiguracao=eq.1", "{\"VersaoMinimaTablet\":\"99.0.0\"}");
+                var tela = await Configurar(app, servidor, false);
+                Assert.Contains("Erro ao sincronizar: Foi identificado que o sistema do tablet não está na versão mínima requerida.", Alertas());
+                Assert.Empty(await Consultar(servidor, "tablet_autorizado"));
+
+                // Dois outros tablets já ocupam o contrato (LimiteTablets 2): este é recusado e não entra.
+                await Alterar(servidor, "configuracao?CdConfiguracao=eq.1", "{\"VersaoMinimaTablet\":\"1.0.0\"}");
+                await Inserir(servidor, "tablet_autorizado", "[{\"cd_empresa\":1,\"serial_tablet\":\"OUTRO-1\",\"inativo\":false},{\"cd_empresa\":1,\"serial_tablet\":\"OUTRO-2\",\"inativo\":false}]");
+                var antes = UserDialogs.Mostrados.Count;
+                tela.Sincronizar.Execute();
+                await app.Esperar(() => UserDialogs.Mostrados.Skip(antes).Any(m => m.Titulo == "Erro ao sincronizar"));
+                Assert.Equal("Limite de tablets permitidos atingido. Atualmente seu contrato prevê 2 tablet(s).", UserDialogs.Mostrados.Last(m => m.Titulo == "Erro ao sincronizar").Mensagem);
+                Assert.Equal(2, (await Consultar(servidor, "tablet_autorizado")).Count);
+
+                // Um tablet liberado no escritório: o endereço principal errado dá lugar ao secundário.
+                await Alterar(servidor, "tablet_autorizado?serial_tablet=eq.OUTRO-2", "{\"inativo\":true}");
+                tela.CaminhoBase = "http://";
+                tela.CaminhoBaseSecundario = "http://127.0.0.1";
+                antes = UserDialogs.Mostrados.Count;
+                tela.Sincronizar.Execute();
+                await app.Esperar(() => UserDialogs.Mostrados.Skip(antes).Any(m => m.Titulo == "Sincronizado com sucesso" || m.Titulo == "Erro ao sincronizar"));
+                Assert.Equal("Sincronizado com sucesso", UserDialogs.Mostrados.Last(m => m.Titulo.StartsWith("Sincronizado") || m.Titulo == "Erro ao sincronizar").Titulo);
+                var config = await app.Banco.Table<Configuracao>().FirstAsync();
+                Assert.Equal("http://127.0.0.1:" + Porta(servidor) + "/", config.UltimoEnderecoSincSucesso);
+                Assert.Equal(3, (await Consultar(servidor, "tablet_autorizado")).Count);
+
+                // Servidor fora do ar: os dois endereços falham e aparece o texto de erro.
+                await servidor.StopAsync();
+                antes = UserDialogs.Mostrados.Count;
+                tela.Sincronizar.Execute();
+                await app.Esperar(() => UserDialogs.Mostrados.Skip(antes).Any(m => m.Titulo == "Erro ao sincronizar"));
+                Assert.StartsWith("Possíveis Causas:\n • Endereço (URL) do servidor incorreto", UserDialogs.Mostrados.Last().Mensagem);
+            }
+            finally
+            {
+                await servidor.StopAsync();
+            }
+        }
+
+        [Fact]
         public async Task SincronizacaoCompletaPelaConfiguracaoBaixaOCadastro()
         {
             var servidor = await Servidor();
