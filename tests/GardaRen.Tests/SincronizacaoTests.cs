@@ -119,6 +119,17 @@ namespace GardaRen.Tests
                     new ItemPedido { CdPedido = pedido.CdPedidoInterno, CdProduto = 1, Quantidade = 2, PrUnitario = 18.90m, ValorTotal = 37.80m, CdFuncionario = 1 },
                     new ItemPedido { CdPedido = pedido.CdPedidoInterno, CdProduto = 3, Quantidade = 0.223m, PrUnitario = 42.50m, ValorTotal = 9.47m, CdFuncionario = 1 }
                 });
+                // Uma troca para o cliente 2 e uma ordem de compra ao fornecedor 3, finalizadas.
+                var cliente = await db.Table<Pessoa>().FirstAsync(p => p.CdPessoaExterno == 2);
+                var fornecedor = await db.Table<Pessoa>().FirstAsync(p => p.CdPessoaExterno == 3);
+                var troca = new Pedido { CdPessoa = cliente.CdPessoaInterno, CdVendedor = 1, CdCondicaoPagamento = 1, DtPedido = DateTime.Now, Situacao = 6, Troca = true, ValorProdutos = 9.98m, ValorPedido = 9.98m };
+                var compra = new Pedido { CdPessoa = fornecedor.CdPessoaInterno, CdVendedor = 1, CdCondicaoPagamento = 2, DtPedido = DateTime.Now, DtEntrega = DateTime.Today.AddDays(7), Situacao = 6, OrdemCompra = true, ValorProdutos = 262.50m, ValorPedido = 262.50m };
+                await db.InsertAllAsync(new[] { troca, compra });
+                await db.InsertAllAsync(new[]
+                {
+                    new ItemPedido { CdPedido = troca.CdPedidoInterno, CdProduto = 2, Quantidade = 2, PrUnitario = 4.99m, ValorTotal = 9.98m },
+                    new ItemPedido { CdPedido = compra.CdPedidoInterno, CdProduto = 1, Quantidade = 25, PrUnitario = 10.50m, ValorTotal = 262.50m }
+                });
                 // No escritório: um produto novo e um preço alterado.
                 await Inserir(servidor, "produto", "{\"CdProdutoExterno\":5,\"Codigo\":\"1003\",\"Descricao\":\"Feijão 1kg\",\"Situacao\":1,\"CdEmpresa\":1,\"PrVenda\":8.75}");
                 await Alterar(servidor, "produto?CdProdutoExterno=eq.2", "{\"PrVenda\":5.49}");
@@ -141,6 +152,18 @@ namespace GardaRen.Tests
                 Assert.Equal(47.27m, (decimal)pedidoServidor["vl_pedido"]);
                 Assert.Equal(new[] { 2m, 0.223m }, pedidoServidor["itens_pedido"].AsArray().Select(i => (decimal)i["quantidade"]));
                 Assert.Equal(pedido.Situacao, (int)pedidoServidor["situacao"]);
+                var orcamento = (await Consultar(servidor, "orcamento?select=*,itens_orc(*)")).Single();
+                Assert.Equal(2, (int)orcamento["cd_pessoa"]);
+                Assert.Equal(4.99m, (decimal)orcamento["itens_orc"][0]["pr_unitario"]);
+                var ordem = (await Consultar(servidor, "ordem_de_compra?select=*,itens_oc(*)")).Single();
+                Assert.Equal(3, (int)ordem["cd_fornecedor"]);
+                Assert.Equal(25m, (decimal)ordem["itens_oc"][0]["quantidade"]);
+                Assert.Equal(2, (await db.GetAsync<Pedido>(troca.CdPedidoInterno)).Situacao);
+                compra = await db.GetAsync<Pedido>(compra.CdPedidoInterno);
+                Assert.Equal(2, compra.Situacao);
+                Assert.Equal((int)ordem["nr_ordem_de_compra"], compra.NumeroPedido);
+                // Os dados do relatório de produtos em pedidos descem do servidor (os dois itens do pedido enviado).
+                Assert.Equal(new[] { 1, 3 }, (await db.Table<RelatorioProdutoPedido>().ToListAsync()).Select(r => r.CdProduto).OrderBy(c => c));
 
                 // O escritório fatura o pedido: a situação volta ao tablet na próxima sincronização.
                 await Alterar(servidor, "pedido?cd_pedido=eq." + pedido.CdPedidoExterno, "{\"situacao\":11}");
