@@ -9,6 +9,7 @@ using Acr.UserDialogs;
 using Android.Widget;
 using GardaRen.Droid;
 using Android.App;
+using GardaRen.Core;
 using GardaRen.Core.Helpers;
 using GardaRen.Core.Models;
 using GardaRen.Core.ViewModels;
@@ -242,6 +243,63 @@ namespace GardaRen.Tests
                 tela.Sincronizar.Execute();
                 await app.Esperar(() => UserDialogs.Mostrados.Skip(antes).Any(m => m.Titulo == "Erro ao sincronizar"));
                 Assert.StartsWith("Possíveis Causas:\n • Endereço (URL) do servidor incorreto", UserDialogs.Mostrados.Last().Mensagem);
+            }
+            finally
+            {
+                await servidor.StopAsync();
+            }
+        }
+
+        // Servidor no modo dado, app configurado, sincronizado e com o vendedor 1 na tela inicial.
+        private static async Task<Aplicativo> EntrarNoModo(WebApplication servidor, TipoPedido tipo)
+        {
+            await Alterar(servidor, "configuracao?CdConfiguracao=eq.1", "{\"TipoPedido\":" + (int)tipo + "}");
+            var app = await Aplicativo.Iniciar();
+            await Configurar(app, servidor, false);
+            Assert.DoesNotContain("Erro", Alertas());
+            AndroidHost.Voltar();
+            await app.Esperar<LoginViewModel>();
+            await Entrar(app, "1", "1234");
+            return app;
+        }
+
+        [Fact]
+        public async Task ComandaEnviadaAoSalvarEExcluidaNoServidor()
+        {
+            var servidor = await Servidor();
+            try
+            {
+                var app = await EntrarNoModo(servidor, TipoPedido.PedidoInterno);
+                app.Tela<HomeViewModel>().NovoPedidoCommand.Execute(null);
+                var tela = (await app.Esperar<PedidoInternoPagerViewModel>()).First;
+                await app.Esperar(() => tela.Pedido?.ItemPedidoList != null);
+                tela.Pedido.NumeroComanda = 12;
+                foreach (var (codigo, quantidade) in new[] { ("1001", 2m), ("2001", 0.5m) })
+                {
+                    tela.CodigoProduto = codigo;
+                    tela.Pedido.QuantidadeProduto = quantidade;
+                    await tela.DoExibeAdicaoProduto();
+                }
+                Assert.Equal(2, tela.Pedido.ItemPedidoList.Count);
+                tela.Save.Execute();
+                await app.Esperar<PedidoInternoListViewModel>();
+
+                var local = await app.Banco.Table<Pedido>().FirstAsync();
+                await app.Esperar(() => app.Banco.GetAsync<Pedido>(local.CdPedidoInterno).Result.CdPedidoExterno > 0);
+                local = await app.Banco.GetAsync<Pedido>(local.CdPedidoInterno);
+                var noServidor = (await Consultar(servidor, "pedido?cd_pedido=eq." + local.CdPedidoExterno + "&select=*,itens_pedido(*)")).Single();
+                Assert.Equal(12, (int)noServidor["nr_comanda"]);
+                Assert.Equal(new[] { 1, 3 }, noServidor["itens_pedido"].AsArray().Select(i => (int)i["cd_produto"]));
+
+                // Excluída no tablet: marcada para exclusão e enviada; some do servidor e do tablet.
+                app.Tela<PedidoInternoListViewModel>().SelecionaPedido.Execute(local);
+                tela = (await app.Esperar<PedidoInternoPagerViewModel>()).First;
+                await app.Esperar(() => tela.Pedido?.CdPedidoInterno > 0);
+                UserDialogs.Responder(true);
+                tela.Delete.Execute();
+                await app.Esperar(() => Consultar(servidor, "pedido").Result.Count == 0);
+                await app.Esperar<PedidoInternoListViewModel>();
+                Assert.Empty(await app.Banco.Table<Pedido>().ToListAsync());
             }
             finally
             {
