@@ -308,6 +308,55 @@ namespace GardaRen.Tests
         }
 
         [Fact]
+        public async Task OrdemDeServicoComVeiculoItensDetalhesEImagemEnviadaEExcluida()
+        {
+            var servidor = await Servidor();
+            try
+            {
+                var app = await EntrarNoModo(servidor, TipoPedido.OrdemServico);
+                var db = app.Banco;
+                var cliente = await db.Table<Pessoa>().FirstAsync(p => p.CdPessoaExterno == 3);
+                var veiculo = new Veiculo { Modelo = "Gol 1.0", Placa = "ABC1D23", AnoFabricacao = "2015", AnoModelo = "2016", CdPessoaExterno = 3, Cor = "Prata", DhAlteracaoInterna = DateTime.Now };
+                await db.InsertAsync(veiculo);
+                var os = new OrdemServico { CdPessoa = cliente.CdPessoaInterno, CdPessoaExterno = 3, CdVeiculo = veiculo.CdVeiculoInterno, CdVendedor = 1, CdCondicaoPagamento = 1, CdSituacaoOrdemServico = 1, DtOrdemServico = DateTime.Now, Km = "85000", IdOrdemServicoExterno = "OS0000000000000000A1" };
+                await db.InsertAsync(os);
+                await db.InsertAllAsync(new object[]
+                {
+                    new ItemOrdemServico { CdOrdemServico = os.CdOrdemServicoInterno, CdProduto = 4, Quantidade = 1, PrUnitario = 80m, ValorTotal = 80m, CdFuncionario = 1 },
+                    new ItemOrdemServico { CdOrdemServico = os.CdOrdemServicoInterno, CdProduto = 1, Quantidade = 1.5m, PrUnitario = 18.90m, ValorTotal = 28.35m, CdFuncionario = 1 },
+                    new ItemDetalheOrdemServico { CdOrdemServico = os.CdOrdemServicoInterno, Descricao = "Barulho na suspensão dianteira" },
+                    new ImagemOrdemServico { CdOrdemServico = os.CdOrdemServicoInterno, NomeArquivo = "os1.jpg", DescricaoImagem = "Painel" }
+                });
+                File.WriteAllBytes(Path.Combine(Path.GetDirectoryName(Global.CaminhoBase), "os1.jpg"), new byte[] { 0xFF, 0xD8, 0xFF, 0xD9 });
+
+                Assert.Equal("Sincronizado com sucesso: Os dados foram sincronizados", await SincronizarPelaHome(app));
+
+                veiculo = await db.GetAsync<Veiculo>(veiculo.CdVeiculoInterno);
+                Assert.True(veiculo.CdVeiculoExterno > 0);
+                Assert.Equal("ABC1D23", (string)(await Consultar(servidor, "veiculo_tablet?CdVeiculoExterno=eq." + veiculo.CdVeiculoExterno))[0]["Placa"]);
+                os = await db.GetAsync<OrdemServico>(os.CdOrdemServicoInterno);
+                Assert.True(os.CdOrdemServicoExterno > 0 && os.NumeroOrdemServico > 0);
+                var noServidor = (await Consultar(servidor, "os?cd_os=eq." + os.CdOrdemServicoExterno + "&select=*,itens_os(*),itens_os_servicos(*),imagem_os(*)")).Single();
+                Assert.Equal(veiculo.CdVeiculoExterno, (int)noServidor["cd_veiculo"]);
+                Assert.Equal(new[] { 80m, 18.90m }, noServidor["itens_os"].AsArray().Select(i => (decimal)i["vl_unitario"]));
+                Assert.Equal("Barulho na suspensão dianteira", (string)noServidor["itens_os_servicos"][0]["descricao"]);
+                Assert.Equal("Painel", (string)noServidor["imagem_os"][0]["descricao_imagem"]);
+
+                // Excluída no tablet (marcada, como a tela faz): some do servidor e do tablet.
+                os.Excluir = true;
+                os.CdFuncionarioExclusao = 1;
+                await db.UpdateAsync(os);
+                Assert.Equal("Sincronizado com sucesso: Os dados foram sincronizados", await SincronizarPelaHome(app));
+                Assert.Empty(await Consultar(servidor, "os"));
+                Assert.Empty(await db.Table<OrdemServico>().ToListAsync());
+            }
+            finally
+            {
+                await servidor.StopAsync();
+            }
+        }
+
+        [Fact]
         public async Task SincronizacaoCompletaPelaConfiguracaoBaixaOCadastro()
         {
             var servidor = await Servidor();
