@@ -357,6 +357,57 @@ namespace GardaRen.Tests
         }
 
         [Fact]
+        public async Task ContagemDeEstoqueEnviadaELimpaETabletRecusado()
+        {
+            var servidor = await Servidor();
+            try
+            {
+                var app = await EntrarNoModo(servidor, TipoPedido.PedidoExterno);
+                app.Tela<MenuViewModel>().ShowContagemEstoqueCommand.Execute(null);
+                var tela = await app.Esperar<ContagemEstoqueViewModel>();
+                // A lista da tela, ligada à do view model como o layout faz (MvxBind ItemsSource).
+                var fragmento = (Android.Support.V4.App.Fragment)app.Presenter.Pilha.Last(t => t.ViewModel == tela).View;
+                fragmento.View.FindViewById<MvvmCross.Droid.Support.V7.RecyclerView.MvxRecyclerView>(Resource.Id.listItens).ItemsSource = tela.ContagemEstoqueList;
+                async Task Contar(string codigo, decimal quantidade)
+                {
+                    tela.CodigoProduto = codigo;
+                    tela.Quantidade = quantidade;
+                    await tela.DoAdicionarProduto();
+                }
+                async Task<Mostrado> Sincronizar()
+                {
+                    var antes = UserDialogs.Mostrados.Count;
+                    UserDialogs.Responder(true);
+                    tela.Sincroniza.Execute();
+                    await app.Esperar(() => UserDialogs.Mostrados.Skip(antes).Any(m => m.Titulo == "Sincronização finalizada" || m.Titulo == "Problemas na sincronização"));
+                    return UserDialogs.Mostrados.Last(m => m.Titulo == "Sincronização finalizada" || m.Titulo == "Problemas na sincronização");
+                }
+                await Contar("1001", 118);
+                await Contar("2001", 15.25m);
+                Assert.Equal(2, tela.ContagemEstoqueList.Count);
+
+                Assert.Equal("Todos os produtos foram sincronizados", (await Sincronizar()).Mensagem);
+                var contagens = await Consultar(servidor, "contagem_estoque");
+                Assert.Equal(new[] { 118m, 15.25m }, contagens.Select(c => (decimal)c["quantidade"]));
+                Assert.Empty(await app.Banco.Table<ItemContagemEstoque>().ToListAsync());
+                await app.Esperar(() => tela.ContagemEstoqueList.Count == 0);
+
+                // O escritório inativa este tablet e libera as duas vagas a outros: a contagem é recusada e fica no tablet.
+                var serial = (await app.Banco.Table<Configuracao>().FirstAsync()).SerialTablet;
+                await Alterar(servidor, "tablet_autorizado?serial_tablet=eq." + serial, "{\"inativo\":true}");
+                await Inserir(servidor, "tablet_autorizado", "[{\"cd_empresa\":1,\"serial_tablet\":\"OUTRO-1\",\"inativo\":false},{\"cd_empresa\":1,\"serial_tablet\":\"OUTRO-2\",\"inativo\":false}]");
+                await Contar("1002", 300);
+                Assert.Equal("Limite de tablets permitidos atingido. Atualmente seu contrato prevê 2 tablet(s).", (await Sincronizar()).Mensagem);
+                Assert.Equal(2, (await Consultar(servidor, "contagem_estoque")).Count);
+                Assert.Single(await app.Banco.Table<ItemContagemEstoque>().ToListAsync());
+            }
+            finally
+            {
+                await servidor.StopAsync();
+            }
+        }
+
+        [Fact]
         public async Task SincronizacaoCompletaPelaConfiguracaoBaixaOCadastro()
         {
             var servidor = await Servidor();
