@@ -316,8 +316,23 @@ namespace GardaRen.Tests
                 var app = await EntrarNoModo(servidor, TipoPedido.OrdemServico);
                 var db = app.Banco;
                 var cliente = await db.Table<Pessoa>().FirstAsync(p => p.CdPessoaExterno == 3);
-                var veiculo = new Veiculo { Modelo = "Gol 1.0", Placa = "ABC1D23", AnoFabricacao = "2015", AnoModelo = "2016", CdPessoaExterno = 3, Cor = "Prata", DhAlteracaoInterna = DateTime.Now };
-                await db.InsertAsync(veiculo);
+                // O veículo do cliente, cadastrado pela tela inicial (o dono vem da busca de pessoa).
+                app.Tela<HomeViewModel>().NovoVeiculoCommand.Execute(null);
+                var telaVeiculo = await app.Esperar<VeiculoViewModel>();
+                await app.Esperar(() => telaVeiculo.Veiculo != null);
+                telaVeiculo.Veiculo.Placa = "ABC1D23";
+                telaVeiculo.Salvar.Execute();
+                Assert.Contains("O modelo é obrigatório.", telaVeiculo.Errors.Select(e => e.Value));
+                telaVeiculo.Veiculo.Modelo = "Gol 1.0";
+                telaVeiculo.Veiculo.AnoFabricacao = "2015";
+                telaVeiculo.Veiculo.Cor = "Prata";
+                telaVeiculo.Veiculo.CdPessoaInterno = cliente.CdPessoaInterno;
+                telaVeiculo.Salvar.Execute();
+                await app.Esperar(() => app.Topo?.ViewModel is VeiculoListViewModel);
+                var veiculo = await db.Table<Veiculo>().FirstAsync();
+                Assert.Equal(3, veiculo.CdPessoaExterno);
+                app.Tela<MenuViewModel>().ShowHomeCommand.Execute(null);
+                await app.Esperar(() => app.Topo?.ViewModel is HomeViewModel);
                 var os = new OrdemServico { CdPessoa = cliente.CdPessoaInterno, CdPessoaExterno = 3, CdVeiculo = veiculo.CdVeiculoInterno, CdVendedor = 1, CdCondicaoPagamento = 1, CdSituacaoOrdemServico = 1, DtOrdemServico = DateTime.Now, Km = "85000", IdOrdemServicoExterno = "OS0000000000000000A1" };
                 await db.InsertAsync(os);
                 await db.InsertAllAsync(new object[]
@@ -342,11 +357,16 @@ namespace GardaRen.Tests
                 Assert.Equal("Barulho na suspensão dianteira", (string)noServidor["itens_os_servicos"][0]["descricao"]);
                 Assert.Equal("Painel", (string)noServidor["imagem_os"][0]["descricao_imagem"]);
 
-                // Excluída no tablet (marcada, como a tela faz): some do servidor e do tablet.
-                os.Excluir = true;
-                os.CdFuncionarioExclusao = 1;
-                await db.UpdateAsync(os);
-                Assert.Equal("Sincronizado com sucesso: Os dados foram sincronizados", await SincronizarPelaHome(app));
+                // Excluída na tela da O.S. (aberta pela lista): marcada, sincronizada, some do servidor e do tablet.
+                app.Tela<MenuViewModel>().ShowOrdemServicoCommand.Execute(null);
+                var lista = await app.Esperar<OrdemServicoListViewModel>();
+                lista.SelecionaOrdemServico.Execute(os);
+                var telaOs = (await app.Esperar<OrdemServicoPagerViewModel>()).First;
+                await app.Esperar(() => telaOs.OrdemServico?.SituacaoOrdemServico != null);
+                UserDialogs.Responder(true);
+                telaOs.Delete.Execute();
+                await app.Esperar(() => Consultar(servidor, "os").Result.Count == 0);
+                await app.Esperar(() => app.Topo?.ViewModel is OrdemServicoListViewModel);
                 Assert.Empty(await Consultar(servidor, "os"));
                 Assert.Empty(await db.Table<OrdemServico>().ToListAsync());
             }
