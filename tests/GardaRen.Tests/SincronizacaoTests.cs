@@ -67,6 +67,8 @@ namespace GardaRen.Tests
             app.Tela<HomeViewModel>().SincronizarCommand.Execute();
             await app.Esperar(() => UserDialogs.Mostrados.Skip(antes).Any(m => m.Titulo == "Sincronizado com sucesso" || m.Titulo == "Erro ao sincronizar"));
             var m = UserDialogs.Mostrados.Skip(antes).First(m => m.Titulo == "Sincronizado com sucesso" || m.Titulo == "Erro ao sincronizar");
+            // Depois do aviso a tela ainda relê a configuração e o vendedor (sem sinal visível do fim).
+            await Task.Delay(200);
             return m.Titulo + ": " + m.Mensagem;
         }
 
@@ -297,8 +299,8 @@ namespace GardaRen.Tests
                 await app.Esperar(() => tela.Pedido?.CdPedidoInterno > 0);
                 UserDialogs.Responder(true);
                 tela.Delete.Execute();
-                await app.Esperar(() => Consultar(servidor, "pedido").Result.Count == 0);
-                await app.Esperar<PedidoInternoListViewModel>();
+                await app.Esperar(() => app.Topo?.ViewModel is PedidoInternoListViewModel && UserDialogs.Aberto == null, 20);
+                Assert.Empty(await Consultar(servidor, "pedido"));
                 Assert.Empty(await app.Banco.Table<Pedido>().ToListAsync());
             }
             finally
@@ -417,7 +419,9 @@ namespace GardaRen.Tests
                 await Alterar(servidor, "tablet_autorizado?serial_tablet=eq." + serial, "{\"inativo\":true}");
                 await Inserir(servidor, "tablet_autorizado", "[{\"cd_empresa\":1,\"serial_tablet\":\"OUTRO-1\",\"inativo\":false},{\"cd_empresa\":1,\"serial_tablet\":\"OUTRO-2\",\"inativo\":false}]");
                 await Contar("1002", 300);
+                var listaAntes = tela.ContagemEstoqueList;
                 Assert.Equal("Limite de tablets permitidos atingido. Atualmente seu contrato prevê 2 tablet(s).", (await Sincronizar()).Mensagem);
+                await app.Esperar(() => tela.ContagemEstoqueList != listaAntes && tela.ContagemEstoqueList.Count == 1);
                 Assert.Equal(2, (await Consultar(servidor, "contagem_estoque")).Count);
                 Assert.Single(await app.Banco.Table<ItemContagemEstoque>().ToListAsync());
             }
