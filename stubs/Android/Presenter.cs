@@ -38,7 +38,19 @@ namespace MvvmCross.Platforms.Android.Presenters
             public override string ToString() => $"{View.GetType().Name} ({ViewModel?.GetType().Name}) \"{Titulo}\"";
         }
 
-        public List<Tela> Pilha { get; } = new List<Tela>();
+        // Copy-on-write: a reader on another thread never sees the stack change under it.
+        public List<Tela> Pilha { get; private set; } = new List<Tela>();
+
+        private T Mudar<T>(Func<List<Tela>, T> mudanca)
+        {
+            lock (_views)
+            {
+                var nova = new List<Tela>(Pilha);
+                var resultado = mudanca(nova);
+                Pilha = nova;
+                return resultado;
+            }
+        }
         public Tela Topo => Pilha.LastOrDefault();
 
         public event EventHandler<Tela> Mostrado;
@@ -112,7 +124,7 @@ namespace MvvmCross.Platforms.Android.Presenters
                 anterior.Pausar();
             }
             var tela = new Tela { View = activity, ViewModel = viewModel, Activity = activity };
-            Pilha.Add(tela);
+            Mudar(p => { p.Add(tela); return 0; });
             activity.Criar(null);
             Anuncia(tela);
             return activity;
@@ -128,7 +140,7 @@ namespace MvvmCross.Platforms.Android.Presenters
             if (fragmento is DialogFragment dialogo)
             {
                 dialogo.Cancelable = (apresentacao as MvxDialogFragmentPresentationAttribute)?.Cancelable ?? true;
-                Pilha.Add(tela);
+                Mudar(p => { p.Add(tela); return 0; });
                 dialogo.Show(host.SupportFragmentManager, tipo.Name);
             }
             else
@@ -142,11 +154,11 @@ namespace MvvmCross.Platforms.Android.Presenters
                     }
                     else
                     {
-                        Pilha.Remove(antiga);
+                        Mudar(p => p.Remove(antiga));
                         ((Fragment)antiga.View).Destruir();
                     }
                 }
-                Pilha.Add(tela);
+                Mudar(p => { p.Add(tela); return 0; });
                 fragmento.Criar(host.SupportFragmentManager, host.FindViewById<ViewGroup>(apresentacao.FragmentContentId));
             }
             Anuncia(tela);
@@ -178,7 +190,7 @@ namespace MvvmCross.Platforms.Android.Presenters
 
         private void FecharFragment(Tela tela)
         {
-            Pilha.Remove(tela);
+            Mudar(p => p.Remove(tela));
             ((Fragment)tela.View).Destruir();
             var anterior = (Fragment)NoContainer(tela.Activity, tela.Apresentacao.FragmentContentId).LastOrDefault()?.View;
             if (anterior != null && anterior.View == null && !(tela.View is DialogFragment))
@@ -190,7 +202,7 @@ namespace MvvmCross.Platforms.Android.Presenters
         // Finishes the activity: its fragments and dialogs go with it; the one below comes back.
         internal void Fechar(Activity activity, bool retomarAnterior = true)
         {
-            if (Pilha.RemoveAll(t => t.Activity == activity) > 0)
+            if (Mudar(p => p.RemoveAll(t => t.Activity == activity)) > 0)
             {
                 activity.Destruir();
                 if (retomarAnterior)

@@ -1,12 +1,15 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Android.App;
 using GardaRen.Core.Helpers;
+using GardaRen.Core.Services;
 using GardaRen.Droid.Activities;
 using MvvmCross;
 using MvvmCross.Platforms.Android.Presenters;
@@ -32,8 +35,18 @@ namespace GardaRen.Tests
 
         public MvxAndroidViewPresenter.Tela Topo => Presenter.Topo;
 
-        public static async Task<Aplicativo> Iniciar(Func<SQLiteAsyncConnection, Task> dados = null, string pasta = null)
+        // Não é async: o contexto do novo app fica valendo para quem chamou, e as continuações do teste rodam nele.
+        public static Task<Aplicativo> Iniciar(Func<SQLiteAsyncConnection, Task> dados = null, string pasta = null)
         {
+            Encerrar();
+            Contexto.Atual = new Contexto();
+            SynchronizationContext.SetSynchronizationContext(Contexto.Atual);
+            return IniciarNoContexto(dados, pasta);
+        }
+
+        private static async Task<Aplicativo> IniciarNoContexto(Func<SQLiteAsyncConnection, Task> dados, string pasta)
+        {
+            await Task.Yield();
             var app = new Aplicativo { Pasta = pasta ?? Directory.CreateTempSubdirectory("gardaren").FullName };
             Mvx.ClearAll();
             UserDialogs.Limpar();
@@ -55,7 +68,7 @@ namespace GardaRen.Tests
         // Reinicia o app na mesma pasta, como ao abrir de novo.
         public Task<Aplicativo> Reiniciar() => Iniciar(null, Pasta);
 
-        public T Tela<T>() where T : class, IMvxViewModel => Presenter.Pilha.Select(t => t.ViewModel).OfType<T>().LastOrDefault();
+        public T Tela<T>() where T : class, IMvxViewModel => Presenter.Pilha.ToArray().Select(t => t.ViewModel).OfType<T>().LastOrDefault();
 
         public async Task<T> Esperar<T>() where T : class, IMvxViewModel
         {
@@ -75,6 +88,20 @@ namespace GardaRen.Tests
 
         public SQLiteAsyncConnection Banco => Mvx.Resolve<SQLiteAsyncConnection>();
 
+        // O app anterior para: a sincronização em segundo plano e o que ainda ia continuar nele.
+        private static void Encerrar()
+        {
+            if (Contexto.Atual == null)
+            {
+                return;
+            }
+            Contexto.Atual.Encerrado = true;
+            if (Mvx.TryResolve<ITaskService>(out var tarefa))
+            {
+                tarefa.StartTask(0, null, null, null, null, true);
+            }
+        }
+
         private static IEnumerable<MemberInfo> Estaticos(Type tipo) =>
             tipo.GetProperties(BindingFlags.Public | BindingFlags.Static).Where(p => p.CanWrite).Cast<MemberInfo>()
                 .Concat(tipo.GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => !f.IsLiteral && !f.IsInitOnly));
@@ -90,6 +117,92 @@ namespace GardaRen.Tests
             else
             {
                 ((FieldInfo)m).SetValue(null, valor);
+            }
+        }
+
+        // A linha principal do app, como a do Android: as continuações rodam uma de cada vez numa só thread; as de um
+        // app encerrado não rodam mais, e uma exceção não tratada fica registrada em vez de derrubar o processo.
+        private sealed class Contexto : SynchronizationContext
+        {
+            public static Contexto Atual;
+
+            private readonly BlockingCollection<(SendOrPostCallback, object)> _fila = new BlockingCollection<(SendOrPostCallback, object)>();
+            private readonly Thread _thread;
+            private volatile bool _encerrado;
+
+            public Contexto()
+            {
+                _thread = new Thread(Laco) { IsBackground = true, Name = "principal" };
+                _thread.Start();
+            }
+
+            public bool Encerrado
+            {
+                set
+                {
+                    _encerrado = value;
+                    _fila.CompleteAdding();
+                }
+            }
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                if (!_encerrado)
+                {
+                    try
+                    {
+                        _fila.Add((d, state));
+                    }
+                    catch (InvalidOperationException)
+                    {
+                    }
+                }
+            }
+
+            public override void Send(SendOrPostCallback d, object state)
+            {
+                if (Thread.CurrentThread == _thread)
+                {
+                    d(state);
+                    return;
+                }
+                using (var feito = new ManualResetEventSlim())
+                {
+                    Post(_ =>
+                    {
+                        try
+                        {
+                            d(state);
+                        }
+                        finally
+                        {
+                            feito.Set();
+                        }
+                    }, null);
+                    feito.Wait();
+                }
+            }
+
+            public override SynchronizationContext CreateCopy() => this;
+
+            private void Laco()
+            {
+                SetSynchronizationContext(this);
+                foreach (var (d, state) in _fila.GetConsumingEnumerable())
+                {
+                    if (_encerrado)
+                    {
+                        return;
+                    }
+                    try
+                    {
+                        d(state);
+                    }
+                    catch (Exception e)
+                    {
+                        Console.Error.WriteLine("exceção não tratada no app: " + e);
+                    }
+                }
             }
         }
     }
