@@ -12,7 +12,7 @@ namespace GardaRen.Core.Models
     [Table("Pedido")]
     public class Pedido : MvxNotifyPropertyChanged
     {
-        private int _situacao;
+        private int _situacao = (int)EnumPedidoSituacao.Aberto;
         private decimal _valorDesconto;
         private decimal _valorAcrescimo;
         private decimal _valorFrete;

@@ -1,0 +1,168 @@
+using System;
+using EventArgs = GardaRen.Core.EventArgs;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Acr.UserDialogs;
+using GardaRen.Core;
+using GardaRen.Core.Helpers;
+using GardaRen.Core.Models;
+using GardaRen.Core.ViewModels;
+using Plugin.Settings;
+using SQLite;
+using Xunit;
+
+namespace GardaRen.Tests
+{
+    public class PedidoTests
+    {
+        // Empresa, configuração PedidoExterno, vendedora Ana (limite de desconto 10%) já logada, clientes, produtos,
+        // tabelas de preço, condições e formas de pagamento, como a sincronização os deixaria.
+        public static async Task<Aplicativo> Abrir(Action<Configuracao> config = null, Func<SQLiteAsyncConnection, Task> extra = null, int vendedor = 1)
+        {
+            var pasta = Directory.CreateTempSubdirectory("gardaren").FullName;
+            CrossSettings.Arquivo = Path.Combine(pasta, "files", "settings.json");
+            Settings.CodigoUsuario = vendedor.ToString();
+            Settings.SenhaUsuario = "ABC1";
+            var app = await Aplicativo.Iniciar(async db =>
+            {
+                var cfg = new Configuracao { CdConfiguracao = 1, CdEmpresa = 1, TipoPedido = TipoPedido.PedidoExterno };
+                config?.Invoke(cfg);
+                await db.InsertAsync(new Empresa { CdEmpresa = 1, Nome = "Garda Distribuidora" });
+                await db.InsertAsync(cfg);
+                await db.InsertAllAsync(new[]
+                {
+                    new Funcionario { CdFuncionario = 1, Nome = "Ana", Senha = "ABC1", LimiteDesconto = 10 },
+                    new Funcionario { CdFuncionario = 0, Nome = "Sistema", Senha = "ABC1" }
+                });
+                await db.InsertAllAsync(new[]
+                {
+                    new Pessoa { CdPessoaExterno = 10, Nome = "Mercado Bom Preço", Cliente = true, TipoVenda = 1, CdCondicao = 1, Email = "compras@bompreco.example" },
+                    new Pessoa { CdPessoaExterno = 11, Nome = "Bar Fechado", Cliente = true, TipoVenda = 0 },
+                    new Pessoa { CdPessoaExterno = 12, Nome = "Atacado Fornece", Fornecedor = true, TipoVenda = 1 }
+                });
+                await db.InsertAllAsync(new[]
+                {
+                    new Produto { CdProdutoExterno = 100, Situacao = 1, Codigo = "100", Descricao = "ARROZ TIPO 1 5KG", CodigoBarras = "7890000000100", EanTrib = "17890000000100", PrVenda = 25m, PrCusto = 18m, PrCompra = 19m, QuantidadeEstoque = 10, CdGrupo = 1, DescricaoGrupo = "MERCEARIA", CdSubGrupo = 1, DescricaoSubGrupo = "GRAOS", SimboloUnidade = "UN" },
+                    new Produto { CdProdutoExterno = 101, Situacao = 1, Codigo = "101", Descricao = "FEIJAO CARIOCA 1KG", CodigoBarras = "7890000000101", PrVenda = 8m, PrCusto = 5m, PrCompra = 6m, QuantidadeEstoque = 2, CdGrupo = 1, DescricaoGrupo = "MERCEARIA", CdSubGrupo = 1, DescricaoSubGrupo = "GRAOS", SimboloUnidade = "UN" },
+                    new Produto { CdProdutoExterno = 102, Situacao = 1, Codigo = "102", Descricao = "DETERGENTE 500ML", CodigoBarras = "7890000000102", PrVenda = 3m, PrCusto = 1m, PrCompra = 1.5m, QuantidadeEstoque = 50, CdGrupo = 2, DescricaoGrupo = "LIMPEZA", CdSubGrupo = 2, DescricaoSubGrupo = "LOUCA", SimboloUnidade = "UN" },
+                    new Produto { CdProdutoExterno = 103, Situacao = 1, Codigo = "103", Descricao = "BRINDE SEM PRECO", PrVenda = 0m, QuantidadeEstoque = 5, CdGrupo = 2, DescricaoGrupo = "LIMPEZA", SimboloUnidade = "UN" }
+                });
+                await db.InsertAllAsync(new object[]
+                {
+                    new CondicaoPagamento { CdCondicaoPagamentoExterno = 1, Descricao = "A VISTA", Indice = 1 },
+                    new CondicaoPagamento { CdCondicaoPagamentoExterno = 2, Descricao = "30 DIAS", Indice = 1.05m },
+                    new FormaPagamento { CdFormaPagtoExterno = 1, Descricao = "BOLETO" },
+                    new TabelaPreco { CdTabelaPreco = 1, Descricao = "ATACADO", IndicePrecoProduto = 0.9m },
+                    new TabelaPrecoProduto { CdTabelaPrecoProduto = 1, CdProdutoExterno = 100, Descricao = "CAIXA FECHADA", Tipo = "I", Indice = 0.88m },
+                    new TabelaPrecoProduto { CdTabelaPrecoProduto = 2, CdProdutoExterno = 100, Descricao = "VAREJO", Tipo = "P", PrecoVenda = 25m }
+                });
+                if (extra != null)
+                {
+                    await extra(db);
+                }
+            }, pasta);
+            await app.Esperar<HomeViewModel>();
+            return app;
+        }
+
+        public static async Task<PedidoPagerViewModel> NovoPedido(Aplicativo app)
+        {
+            app.Tela<HomeViewModel>().NovoPedidoCommand.Execute(null);
+            var pager = await app.Esperar<PedidoPagerViewModel>();
+            await app.Esperar(() => pager.First.Pedido != null);
+            return pager;
+        }
+
+        public static async Task<PedidoPagerViewModel> EscolherCliente(Aplicativo app, PedidoPagerViewModel pager, string nome)
+        {
+            pager.First.ExibeAdicaoPessoa.Execute(new EventArgs());
+            var lista = await app.Esperar<PessoaListViewModel>();
+            await app.Esperar(() => lista.PessoaList?.Any(p => p.Nome == nome) == true);
+            lista.AbreInclusaoPessoaSelecionada.Execute(lista.PessoaList.First(p => p.Nome == nome));
+            await app.Esperar(() => app.Topo.ViewModel is PedidoPagerViewModel p && p.First.SelectedPessoa?.Nome == nome);
+            return (PedidoPagerViewModel)app.Topo.ViewModel;
+        }
+
+        public static async Task<T> Escolher<T>(Aplicativo app, Action<EventArgs> abrir) where T : class, MvvmCross.ViewModels.IMvxViewModel
+        {
+            abrir(new EventArgs());
+            return await app.Esperar<T>();
+        }
+
+        public static async Task<PedidoPagerViewModel> Voltou(Aplicativo app, Func<PedidoPagerViewModel, bool> condicao)
+        {
+            await app.Esperar(() => app.Topo.ViewModel is PedidoPagerViewModel p && condicao(p));
+            return (PedidoPagerViewModel)app.Topo.ViewModel;
+        }
+
+        public static async Task<ProdutoListaAdicaoViewModel> Catalogo(Aplicativo app, PedidoPagerViewModel pager)
+        {
+            pager.ExibeAdicaoProduto.Execute(null);
+            var lista = await app.Esperar<ProdutoListaAdicaoViewModel>();
+            await app.Esperar(() => lista.ProdutoList?.Count > 0);
+            return lista;
+        }
+
+        public static ProdutoWrapper Produto(ProdutoListaAdicaoViewModel lista, string codigo) => lista.ProdutoList.First(p => p.Produto.Codigo == codigo);
+
+        // Jobs 24, 25, 21, 23: novo pedido pela Home, cliente, condição, forma, tabela, data de entrega, itens do catálogo → salvo "Aberto", lista.
+        [Fact]
+        public async Task CriaPedidoComClienteCondicaoFormaTabelaEItensESalvaAberto()
+        {
+            var app = await Abrir(c => { c.ExibirFormaPagtoPedAndroid = true; c.DataEntregaPedAndroid = true; });
+            var pager = await NovoPedido(app);
+            pager = await EscolherCliente(app, pager, "Mercado Bom Preço");
+            await app.Esperar(() => pager.First.SelectedCondicao?.Descricao == "A VISTA");
+
+            var condicoes = await Escolher<CondicaoListViewModel>(app, e => pager.First.ExibeSelecaoCondicao.Execute(e));
+            await app.Esperar(() => condicoes.CondicaoList?.Count == 2);
+            condicoes.SelecionaCondicao.Execute(condicoes.CondicaoList.First(c => c.Descricao == "30 DIAS"));
+            pager = await Voltou(app, p => p.First.SelectedCondicao?.Descricao == "30 DIAS");
+
+            var formas = await Escolher<FormaPagamentoListViewModel>(app, e => pager.First.ExibeSelecaoFormaPagto.Execute(e));
+            await app.Esperar(() => formas.FormaPagtoList?.Count == 1);
+            formas.SelecionaFormaPagto.Execute(formas.FormaPagtoList[0]);
+            pager = await Voltou(app, p => p.First.SelectedFormaPagto?.Descricao == "BOLETO");
+
+            var tabelas = await Escolher<TabelaPrecoListViewModel>(app, e => pager.First.ExibeSelecaoTabelaPreco.Execute(e));
+            await app.Esperar(() => tabelas.TabelaPrecoList?.Count == 1);
+            tabelas.SelecionaTabelaPreco.Execute(tabelas.TabelaPrecoList[0]);
+            pager = await Voltou(app, p => p.First.SelectedTabelaPreco?.Descricao == "ATACADO");
+
+            UserDialogs.ResponderData(new DateTime(2030, 5, 20));
+            pager.First.SelecionaDtEntrega.Execute(new EventArgs { TouchDown = true });
+            await app.Esperar(() => pager.First.Pedido.DtEntrega == new DateTime(2030, 5, 20));
+
+            var catalogo = await Catalogo(app, pager);
+            var arroz = Produto(catalogo, "100");
+            arroz.SomaClick.Execute(arroz);
+            arroz.SomaClick.Execute(arroz);
+            arroz.ExibeSelecaoTabelaPreco.Execute(new EventArgs { TouchDown = true });
+            arroz.ExibeSelecaoTabelaPreco.Execute(new EventArgs { TouchUp = true });
+            var precos = await app.Esperar<TabelaPrecoProdutoViewModel>();
+            await app.Esperar(() => precos.TabelaPrecoList?.Count == 2);
+            precos.SelecionaTabelaPreco.Execute(precos.TabelaPrecoList.First(t => t.Descricao == "CAIXA FECHADA"));
+            Assert.Equal(22m, arroz.Produto.PrVendaPedidoAdicao);
+            var detergente = Produto(catalogo, "102");
+            for (var i = 0; i < 3; i++)
+            {
+                detergente.SomaClick.Execute(detergente);
+            }
+            catalogo.AdicionaItens.Execute();
+            pager = await Voltou(app, p => p.First.ItemPedidoList?.Count == 2);
+            Assert.Equal(22m, pager.First.ItemPedidoList.First(i => i.CdProduto == 100).PrUnitario);
+
+            pager.First.Save.Execute();
+            var lista = await app.Esperar<PedidoListViewModel>();
+            await app.Esperar(() => lista.PedidoList?.Count == 1);
+            var salvo = (await app.Banco.Table<Pedido>().ToListAsync()).Single();
+            Assert.Equal((int)EnumPedidoSituacao.Aberto, salvo.Situacao);
+            Assert.Equal(new[] { 2, 1, 1, 1 }, new[] { salvo.CdCondicaoPagamento, salvo.CdFormaPagamento, salvo.CdTabelaPreco, salvo.CdVendedor });
+            Assert.Equal(new DateTime(2030, 5, 20), salvo.DtEntrega);
+            var itens = await app.Banco.Table<ItemPedido>().Where(i => i.CdPedido == salvo.CdPedidoInterno).ToListAsync();
+            Assert.Equal(new[] { (100, 2m, 22m), (102, 3m, 3m * 0.9m) }, itens.OrderBy(i => i.CdProduto).Select(i => (i.CdProduto, i.Quantidade, i.PrUnitario)));
+            Assert.Equal("Aberto", lista.PedidoList[0].SituacaoExtenso);
+        }
+    }
+}
