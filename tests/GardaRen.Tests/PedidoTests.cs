@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
+using Android.App;
 using GardaRen.Core;
 using GardaRen.Core.Helpers;
 using GardaRen.Core.Models;
@@ -92,7 +93,7 @@ namespace GardaRen.Tests
 
         public static async Task<PedidoPagerViewModel> Voltou(Aplicativo app, Func<PedidoPagerViewModel, bool> condicao)
         {
-            await app.Esperar(() => app.Topo.ViewModel is PedidoPagerViewModel p && condicao(p));
+            await app.Esperar(() => app.Topo.ViewModel is PedidoPagerViewModel p && condicao(p) && UserDialogs.Aberto == null);
             return (PedidoPagerViewModel)app.Topo.ViewModel;
         }
 
@@ -150,7 +151,7 @@ namespace GardaRen.Tests
                 detergente.SomaClick.Execute(detergente);
             }
             catalogo.AdicionaItens.Execute();
-            pager = await Voltou(app, p => p.First.ItemPedidoList?.Count == 2);
+            pager = await Voltou(app, p => p.First.ItemPedidoList?.Count == 2 && p.First.ItemPedidoList.All(i => i.CdItemPedidoInterno > 0));
             Assert.Equal(22m, pager.First.ItemPedidoList.First(i => i.CdProduto == 100).PrUnitario);
 
             pager.First.Save.Execute();
@@ -163,6 +164,89 @@ namespace GardaRen.Tests
             var itens = await app.Banco.Table<ItemPedido>().Where(i => i.CdPedido == salvo.CdPedidoInterno).ToListAsync();
             Assert.Equal(new[] { (100, 2m, 22m), (102, 3m, 3m * 0.9m) }, itens.OrderBy(i => i.CdProduto).Select(i => (i.CdProduto, i.Quantidade, i.PrUnitario)));
             Assert.Equal("Aberto", lista.PedidoList[0].SituacaoExtenso);
+        }
+
+        private static Task Pedidos(SQLiteAsyncConnection db) => db.InsertAllAsync(new object[]
+        {
+            new Pedido { CdPedidoInterno = 1, CdPessoa = 1, CdCondicaoPagamento = 1, CdVendedor = 1, DtPedido = DateTime.Today },
+            new ItemPedido { CdPedido = 1, CdProduto = 102, Quantidade = 2, PrUnitario = 3, Saldo = 2 },
+            new Pedido { CdPedidoInterno = 2, CdPessoa = 1, CdVendedor = 1, DtPedido = DateTime.Today },
+            new Pedido { CdPedidoInterno = 3, CdPessoa = 1, CdCondicaoPagamento = 1, CdVendedor = 1, DtPedido = DateTime.Today },
+            new Pedido { CdPedidoInterno = 4, CdPessoa = 2, CdCondicaoPagamento = 1, CdVendedor = 1, DtPedido = DateTime.Today.AddMonths(-2), Situacao = 6 },
+            new ItemPedido { CdPedido = 4, CdProduto = 100, Quantidade = 1, PrUnitario = 25, Saldo = 1 }
+        });
+
+        private static async Task<PedidoPagerViewModel> AbrirDaLista(Aplicativo app, int cdPedido)
+        {
+            var lista = await app.Esperar<PedidoListViewModel>();
+            await app.Esperar(() => lista.PedidoList?.Any(p => p.CdPedidoInterno == cdPedido) == true);
+            lista.SelecionaPedido.Execute(lista.PedidoList.First(p => p.CdPedidoInterno == cdPedido));
+            return await Voltou(app, p => p.First.Pedido?.CdPedidoInterno == cdPedido);
+        }
+
+        private static async Task<PedidoListViewModel> NaLista(Aplicativo app, int quantos)
+        {
+            await app.Esperar(() => app.Topo.ViewModel is PedidoListViewModel l && l.PedidoList?.Count == quantos);
+            return (PedidoListViewModel)app.Topo.ViewModel;
+        }
+
+        // Jobs 23, 33, 35: lista por período e cliente, abrir, finalizar ("A Enviar") com recusas, excluir.
+        [Fact]
+        public async Task ListaPorPeriodoEClienteFinalizaEExclui()
+        {
+            var app = await Abrir(extra: Pedidos);
+            app.Tela<HomeViewModel>().ListarPedidosCommand.Execute(null);
+            var lista = await NaLista(app, 3);
+            UserDialogs.ResponderData(DateTime.Today.AddMonths(-3));
+            lista.SelecionaDataInicio.Execute(null);
+            lista = await NaLista(app, 4);
+            lista.TextoPesquisa = "Bar";
+            lista = await NaLista(app, 1);
+            Assert.Equal(("Bar Fechado", "A Enviar"), (lista.PedidoList[0].Pessoa.Nome, lista.PedidoList[0].SituacaoExtenso));
+            lista.LimpaPessoa.Execute(null);
+            await NaLista(app, 4);
+
+            var pager = await AbrirDaLista(app, 2);
+            pager.First.Finaliza.Execute();
+            UserDialogs.Responder(true);
+            pager.VoltarPressionado();
+            pager = await AbrirDaLista(app, 3);
+            await app.Esperar(() => pager.First.SelectedCondicao != null);
+            pager.First.Finaliza.Execute();
+            await app.Esperar(() => UserDialogs.Mostrados.Count(m => m.Titulo == "Não permitido") == 2);
+            Assert.Equal(new[] { "Não é possível finalizar um pedido sem Condição de Pagamento.", "Não é possível finalizar um pedido sem itens." },
+                UserDialogs.Mostrados.Where(m => m.Titulo == "Não permitido").Select(m => m.Mensagem));
+
+            UserDialogs.Responder(true);
+            pager.First.Delete.Execute();
+            await app.Esperar(() => app.Topo.ViewModel is PedidoListViewModel);
+            Assert.Null(await app.Banco.FindAsync<Pedido>(3));
+
+            pager = await AbrirDaLista(app, 1);
+            await app.Esperar(() => pager.First.ItemPedidoList?.Count == 1 && pager.First.SelectedCondicao != null);
+            UserDialogs.Responder(true);
+            pager.First.Finaliza.Execute();
+            await app.Esperar(() => app.Topo.ViewModel is PedidoListViewModel);
+            var finalizado = await app.Banco.FindAsync<Pedido>(1);
+            Assert.Equal("A Enviar", finalizado.SituacaoExtenso);
+            Assert.False(string.IsNullOrEmpty(finalizado.IdPedidoExterno));
+        }
+
+        // Job 24, recusas: cliente com venda bloqueada; vendedor 0.
+        [Fact]
+        public async Task RecusaClienteBloqueadoEVendedorZero()
+        {
+            var app = await Abrir();
+            var pager = await EscolherCliente(app, await NovoPedido(app), "Bar Fechado");
+            pager.First.Save.Execute();
+            Assert.Equal("A venda para esse cliente está bloqueada.", UserDialogs.Mostrados.Last().Mensagem);
+            Assert.Empty(await app.Banco.Table<Pedido>().ToListAsync());
+
+            app = await Abrir(vendedor: 0);
+            UserDialogs.Limpar();
+            app.Tela<HomeViewModel>().NovoPedidoCommand.Execute(null);
+            await Task.Delay(300);
+            Assert.Equal("É necessário estar logado com um usuário diferente de 0.", UserDialogs.Mostrados.Single(m => m.Tipo == "Alerta").Mensagem);
         }
     }
 }
