@@ -248,5 +248,84 @@ namespace GardaRen.Tests
             await Task.Delay(300);
             Assert.Equal("É necessário estar logado com um usuário diferente de 0.", UserDialogs.Mostrados.Single(m => m.Tipo == "Alerta").Mensagem);
         }
+
+        private static async Task<PedidoPagerViewModel> AbrirPedido(Aplicativo app, int cdPedido, int itens)
+        {
+            app.Tela<HomeViewModel>().ListarPedidosCommand.Execute(null);
+            var pager = await AbrirDaLista(app, cdPedido);
+            await app.Esperar(() => pager.Second.ItemPedidoList?.Count == itens);
+            return pager;
+        }
+
+        // Job 28: quantidade, preço, desconto, descrição e exclusão de itens; totais recalculados; limites.
+        [Fact]
+        public async Task AlteraItensRecalculaTotaisERespeitaLimites()
+        {
+            var app = await Abrir(extra: async db =>
+            {
+                await Pedidos(db);
+                await db.InsertAsync(new ItemPedido { CdPedido = 1, CdProduto = 100, Quantidade = 1, PrUnitario = 25, Saldo = 1 });
+            });
+            var pager = await AbrirPedido(app, 1, 2);
+            var itens = pager.Second.ItemPedidoList;
+            var detergente = itens.First(i => i.ItemPedido.CdProduto == 102);
+            var arroz = itens.First(i => i.ItemPedido.CdProduto == 100);
+            Assert.Equal(31m, pager.First.Pedido.ValorPedido);
+
+            detergente.ItemPedido.Quantidade = 5;
+            Assert.Equal(40m, pager.First.Pedido.ValorPedido);
+            var toque = new EventArgs();
+            arroz.TouchPreco.Execute(toque);
+            Assert.False(toque.Handled);
+            arroz.ItemPedido.PrUnitario = 0;
+            arroz.FocusPreco.Execute(new FocusChangeEventArgs());
+            Assert.Equal(25m, arroz.ItemPedido.PrUnitario);
+            arroz.ItemPedido.PercDesconto = 15;
+            Assert.Equal(10m, arroz.ItemPedido.PercDesconto);
+            Assert.Equal(37.5m, pager.First.Pedido.ValorPedido);
+            Assert.Equal(new[] { "O preço unitário deve ser maior que zero.", "Não é possível aplicar um percentual de desconto acima do seu limite 10%. Verifique." },
+                UserDialogs.Mostrados.Where(m => m.Tipo == "Alerta").Select(m => m.Mensagem));
+
+            arroz.AlterarDescricao.Execute(null);
+            var edicao = await app.Esperar<EditTextPedidoViewModel>();
+            Assert.Equal("ARROZ TIPO 1 5KG", edicao.Descricao);
+            edicao.Descricao = "ARROZ PARBOILIZADO 5KG";
+            edicao.Confirmar.Execute(null);
+            await app.Esperar(() => app.Tela<EditTextPedidoViewModel>() == null);
+
+            UserDialogs.Responder(true);
+            detergente.ExcluiItem.Execute(null);
+            Assert.Single(pager.Second.ItemPedidoList);
+            Assert.Equal(22.5m, pager.First.Pedido.ValorPedido);
+
+            pager.First.Save.Execute();
+            await app.Esperar(() => app.Topo.ViewModel is PedidoListViewModel);
+            var item = (await app.Banco.Table<ItemPedido>().Where(i => i.CdPedido == 1).ToListAsync()).Single();
+            Assert.Equal((100, 1m, 25m, 10m, "ARROZ PARBOILIZADO 5KG"), (item.CdProduto, item.Quantidade, item.PrUnitario, item.PercDesconto, item.DescricaoProdutoAlterada));
+        }
+
+        // Job 29: desconto geral acima do limite, acréscimo sem itens ou acima de R$10.000, frete acima de R$10.000.
+        [Fact]
+        public async Task DescontoAcrescimoEFreteGerais()
+        {
+            var app = await Abrir(c => c.ExibirFretePedAndroid = true, Pedidos);
+            var pager = await AbrirPedido(app, 1, 1);
+            var pedido = pager.First.Pedido;
+            pedido.ValorDesconto = 0.5m;
+            pedido.ValorDesconto = 2m;
+            pedido.ValorAcrescimo = 20000m;
+            pedido.ValorFrete = 15000m;
+            pedido.ValorFrete = 10m;
+            Assert.Equal((0.6m, 0m, 10m), (pedido.ValorDesconto, pedido.ValorAcrescimo, pedido.ValorFrete));
+            Assert.Equal(15.4m, pedido.ValorPedido);
+            Assert.Equal(new[] { "Desconto geral superior ao limite máximo", "Acréscimo inválido", "Valor de frete inválido" },
+                UserDialogs.Mostrados.Where(m => m.Tipo == "Alerta").Select(m => m.Titulo));
+
+            UserDialogs.Responder(true);
+            pager.VoltarPressionado();
+            pager = await AbrirDaLista(app, 3);
+            pager.First.Pedido.ValorAcrescimo = 5m;
+            Assert.Equal("Para inserir o acréscimo é necessário ter algum item no pedido", UserDialogs.Mostrados.Last().Mensagem);
+        }
     }
 }
