@@ -105,6 +105,16 @@ namespace GardaRen.Tests
             return lista;
         }
 
+        public static async Task EsperarBanco(Func<Task<bool>> condicao)
+        {
+            var limite = DateTime.Now.AddSeconds(10);
+            while (!await condicao())
+            {
+                Assert.True(DateTime.Now < limite, "o banco não chegou ao esperado");
+                await Task.Delay(20);
+            }
+        }
+
         public static ProdutoWrapper Produto(ProdutoListaAdicaoViewModel lista, string codigo) => lista.ProdutoList.First(p => p.Produto.Codigo == codigo);
 
         // Jobs 24, 25, 21, 23: novo pedido pela Home, cliente, condição, forma, tabela, data de entrega, itens do catálogo → salvo "Aberto", lista.
@@ -326,6 +336,31 @@ namespace GardaRen.Tests
             pager = await AbrirDaLista(app, 3);
             pager.First.Pedido.ValorAcrescimo = 5m;
             Assert.Equal("Para inserir o acréscimo é necessário ter algum item no pedido", UserDialogs.Mostrados.Last().Mensagem);
+        }
+
+        // Jobs 27 e 26: código digitado no cabeçalho (leitora com "\n", quantidade, toast) e leitor de código de barras.
+        [Fact]
+        public async Task AdicionaPorCodigoNoCabecalhoEPeloLeitor()
+        {
+            var app = await Abrir(c => { c.LiberaCodigoBarras = true; c.ExibirQuantidadePedAndroid = true; }, Pedidos);
+            var pager = await AbrirPedido(app, 3, 0);
+            await pager.First.DoBuscaCodigoProdutoTextChange("101\n");
+            Assert.Equal("101", pager.First.Pedido.CodigoProduto);
+            pager.First.SomaClick.Execute(new EventArgs());
+            pager.ExibeAdicaoProduto.Execute(null);
+            await app.Esperar(() => Application.Atual.Toasts.Contains("Produto inserido"));
+            Assert.Equal((101, 2m), pager.First.Pedido.ItemPedidoList.Select(i => (i.CdProduto, i.Quantidade)).Single());
+
+            pager.First.ExibeLeitorBarras.Execute(null);
+            var leitor = await app.Esperar<LeitorBarrasViewModel>();
+            await leitor.CarregaProduto("7890000000102");
+            Assert.Equal("DETERGENTE 500ML", leitor.Produto.Descricao);
+            leitor.SomaClick.Execute(null);
+            leitor.ConfirmaClick.Execute(null);
+            await app.Esperar(() => pager.First.Pedido.ItemPedidoList.Count == 2);
+            await EsperarBanco(async () => await app.Banco.Table<ItemPedido>().Where(i => i.CdPedido == 3).CountAsync() == 2);
+            var itens = await app.Banco.Table<ItemPedido>().Where(i => i.CdPedido == 3).OrderBy(i => i.CdProduto).ToListAsync();
+            Assert.Equal(new[] { (101, 2m, 8m), (102, 2m, 3m) }, itens.Select(i => (i.CdProduto, i.Quantidade, i.PrUnitario)));
         }
     }
 }
