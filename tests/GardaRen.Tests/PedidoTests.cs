@@ -362,5 +362,70 @@ namespace GardaRen.Tests
             var itens = await app.Banco.Table<ItemPedido>().Where(i => i.CdPedido == 3).OrderBy(i => i.CdProduto).ToListAsync();
             Assert.Equal(new[] { (101, 2m, 8m), (102, 2m, 3m) }, itens.Select(i => (i.CdProduto, i.Quantidade, i.PrUnitario)));
         }
+
+        private static async Task<ProdutoListViewModel> Produtos(Aplicativo app, int quantos, string texto = null)
+        {
+            var lista = await app.Esperar<ProdutoListViewModel>();
+            if (texto != null)
+            {
+                lista.FiltraProdutos(texto);
+            }
+            await app.Esperar(() => app.Topo.ViewModel is ProdutoListViewModel l && l.ProdutoList?.Count == quantos
+                && (texto == null || l.ProdutoList.All(p => p.Produto.Descricao.Contains(texto.ToUpper()) || p.Produto.Codigo == texto || p.Produto.CodigoBarras == texto)));
+            return (ProdutoListViewModel)app.Topo.ViewModel;
+        }
+
+        // Job 20: catálogo pela Home, busca por texto, código e EAN, filtros de grupo e subgrupo.
+        [Fact]
+        public async Task CatalogoBuscaPorTextoCodigoEanGrupoESubgrupo()
+        {
+            var app = await Abrir(c => c.LiberaCodigoBarras = true);
+            app.Tela<HomeViewModel>().ListarProdutoCommand.Execute(null);
+            var lista = await Produtos(app, 4);
+            Assert.Equal((25m, 10m), (lista.ProdutoList[0].Produto.PrVenda, lista.ProdutoList[0].Produto.QuantidadeEstoque));
+            lista = await Produtos(app, 1, "feijao");
+            lista = await Produtos(app, 1, "7890000000102");
+            Assert.Equal("DETERGENTE 500ML", lista.ProdutoList.Single().Produto.Descricao);
+            lista = await Produtos(app, 1, "101");
+            Assert.Equal("FEIJAO CARIOCA 1KG", lista.ProdutoList.Single().Produto.Descricao);
+
+            lista.BuscaGrupoProduto.Execute(new EventArgs { TouchDown = true });
+            var grupos = await app.Esperar<GrupoProdutoListViewModel>();
+            await app.Esperar(() => grupos.GrupoProdutoList?.Count == 2);
+            grupos.SelecionaGrupoProduto.Execute(grupos.GrupoProdutoList.First(g => g.Descricao == "LIMPEZA"));
+            await app.Esperar(() => app.Topo.ViewModel is ProdutoListViewModel l && l.GrupoProdutoFiltro != null);
+            lista = await Produtos(app, 2);
+            lista.BuscaSubgrupoProduto.Execute(new EventArgs { TouchDown = true });
+            var subgrupos = await app.Esperar<SubgrupoProdutoListViewModel>();
+            await app.Esperar(() => subgrupos.SubgrupoProdutoList?.Count == 1);
+            subgrupos.SelecionaSubgrupoProduto.Execute(subgrupos.SubgrupoProdutoList[0]);
+            await app.Esperar(() => app.Topo.ViewModel is ProdutoListViewModel l && l.SubgrupoProdutoFiltro != null);
+            lista = await Produtos(app, 1);
+            Assert.Equal("DETERGENTE 500ML", lista.ProdutoList.Single().Produto.Descricao);
+        }
+
+        // Job 22: vendas anteriores do produto ao cliente, a partir da adição de produtos.
+        [Fact]
+        public async Task VendasAnterioresDoProdutoAoCliente()
+        {
+            var app = await Abrir(c => c.HabilitarProdutosEmPedidoTablet = true, async db =>
+            {
+                await Pedidos(db);
+                await db.InsertAllAsync(new[]
+                {
+                    new RelatorioProdutoPedido { CdRelatorioProdutoPedido = 1, NumeroPedido = 555, DataMovimento = new DateTime(2026, 3, 2), CdPessoa = 10, CdFuncionario = 1, CdProduto = 100, Quantidade = 4, PrUnitario = 24 },
+                    new RelatorioProdutoPedido { CdRelatorioProdutoPedido = 2, NumeroPedido = 556, DataMovimento = new DateTime(2026, 3, 9), CdPessoa = 11, CdFuncionario = 1, CdProduto = 100, Quantidade = 9, PrUnitario = 20 }
+                });
+            });
+            var pager = await AbrirPedido(app, 1, 1);
+            var catalogo = await Catalogo(app, pager);
+            var arroz = Produto(catalogo, "100");
+            Assert.True(arroz.Produto.ProdutoCompradoAnteriormente);
+            arroz.TouchUltimasVendas.Execute(null);
+            var vendas = await app.Esperar<UltimasVendasViewModel>();
+            await app.Esperar(() => vendas.ProdutoPedidoList?.OfType<LinhaItemRelatorio>().Any(l => l.NumeroPedido > 0) == true);
+            var linha = vendas.ProdutoPedidoList.OfType<LinhaItemRelatorio>().Single(l => l.NumeroPedido > 0);
+            Assert.Equal((555, 4m, 24m, "Ana"), (linha.NumeroPedido, linha.Quantidade, linha.PrUnitario, linha.Funcionario.Nome));
+        }
     }
 }
