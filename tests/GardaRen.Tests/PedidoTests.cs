@@ -176,7 +176,16 @@ namespace GardaRen.Tests
             Assert.Equal("Aberto", lista.PedidoList[0].SituacaoExtenso);
         }
 
-        private static Task Pedidos(SQLiteAsyncConnection db) => db.InsertAllAsync(new object[]
+        // Pedidos com o código dado (a chave é autoincremento); itens como vierem.
+        public static async Task Inserir(SQLiteAsyncConnection db, params object[] linhas)
+        {
+            foreach (var linha in linhas)
+            {
+                await (linha is Pedido ? db.InsertOrReplaceAsync(linha) : db.InsertAsync(linha));
+            }
+        }
+
+        private static Task Pedidos(SQLiteAsyncConnection db) => Inserir(db, new object[]
         {
             new Pedido { CdPedidoInterno = 1, CdPessoa = 1, CdCondicaoPagamento = 1, CdVendedor = 1, DtPedido = DateTime.Today },
             new ItemPedido { CdPedido = 1, CdProduto = 102, Quantidade = 2, PrUnitario = 3, Saldo = 2 },
@@ -426,6 +435,83 @@ namespace GardaRen.Tests
             await app.Esperar(() => vendas.ProdutoPedidoList?.OfType<LinhaItemRelatorio>().Any(l => l.NumeroPedido > 0) == true);
             var linha = vendas.ProdutoPedidoList.OfType<LinhaItemRelatorio>().Single(l => l.NumeroPedido > 0);
             Assert.Equal((555, 4m, 24m, "Ana"), (linha.NumeroPedido, linha.Quantidade, linha.PrUnitario, linha.Funcionario.Nome));
+        }
+
+        // Job 30: copiar os itens do último pedido do cliente (sem os que negativariam o estoque).
+        [Fact]
+        public async Task CopiaItensDoUltimoPedido()
+        {
+            var app = await Abrir(c => c.NaoPermitirNegativarPedido = true, db => Inserir(db, new object[]
+            {
+                new Pedido { CdPedidoInterno = 5, CdPessoa = 1, CdCondicaoPagamento = 1, CdVendedor = 1, DtPedido = DateTime.Today.AddDays(-1), Situacao = 6 },
+                new ItemPedido { CdPedido = 5, CdProduto = 100, Quantidade = 3, PrUnitario = 24, Saldo = 3 },
+                new ItemPedido { CdPedido = 5, CdProduto = 101, Quantidade = 5, PrUnitario = 8, Saldo = 5 }
+            }));
+            var pager = await EscolherCliente(app, await NovoPedido(app), "Mercado Bom Preço");
+            await app.Esperar(() => pager.Third.ItemUltimoPedidoList?.Count == 2);
+            UserDialogs.Responder(true);
+            pager.Third.CopiaProdutos.Execute(new EventArgs());
+            await app.Esperar(() => UserDialogs.Mostrados.Any(m => m.Titulo == "Nem todos os itens foram copiados"));
+            Assert.Equal((100, 3m, 25m), pager.First.Pedido.ItemPedidoList.Select(i => (i.CdProduto, i.Quantidade, i.PrUnitario)).Single());
+            var novo = (await app.Banco.Table<Pedido>().Where(p => p.CdPedidoInterno != 5).ToListAsync()).Single();
+            Assert.Equal(100, (await app.Banco.Table<ItemPedido>().Where(i => i.CdPedido == novo.CdPedidoInterno).ToListAsync()).Single().CdProduto);
+        }
+
+        // Job 31: produtos sugeridos pelo histórico de pedidos (ProdutoSugeridoVenda), adicionados ao pedido.
+        [Fact]
+        public async Task AdicionaProdutoSugerido()
+        {
+            var app = await Abrir(c => c.ProdutoSugeridoAndroid = true, async db =>
+            {
+                await Pedidos(db);
+                await Historico(db);
+            });
+            var pager = await AbrirPedido(app, 1, 1);
+            await app.Esperar(() => pager.Fourth.ItemProdutoSugeridoList?.Count == 1);
+            Assert.True(pager.ExibirProdutosSugeridos);
+            var sugerido = pager.Fourth.ItemProdutoSugeridoList.Single();
+            Assert.Equal((100, 25m), (sugerido.ItemPedido.Produto.CdProdutoExterno, sugerido.ItemPedido.PrUnitario));
+            sugerido.ItemPedido.Quantidade = 2;
+            sugerido.AddItem.Execute(new EventArgs());
+            await app.Esperar(() => Application.Atual.Toasts.Contains("Produto inserido"));
+            Assert.Equal(new[] { (100, 2m), (102, 2m) }, (await app.Banco.Table<ItemPedido>().Where(i => i.CdPedido == 1).ToListAsync()).Select(i => (i.CdProduto, i.Quantidade)).OrderBy(i => i.CdProduto));
+        }
+
+        private static Task Historico(SQLiteAsyncConnection db) => Inserir(db, new object[]
+        {
+            new Pedido { CdPedidoInterno = 11, CdPessoa = 2, CdVendedor = 1, DtPedido = DateTime.Today.AddDays(-5), Situacao = 6 },
+            new ItemPedido { CdPedido = 11, CdProduto = 100, Quantidade = 1, PrUnitario = 25 },
+            new ItemPedido { CdPedido = 11, CdProduto = 102, Quantidade = 1, PrUnitario = 3 },
+            new Pedido { CdPedidoInterno = 12, CdPessoa = 2, CdVendedor = 1, DtPedido = DateTime.Today.AddDays(-4), Situacao = 6 },
+            new ItemPedido { CdPedido = 12, CdProduto = 100, Quantidade = 1, PrUnitario = 25 },
+            new ItemPedido { CdPedido = 12, CdProduto = 102, Quantidade = 1, PrUnitario = 3 },
+            new Pedido { CdPedidoInterno = 13, CdPessoa = 2, CdVendedor = 1, DtPedido = DateTime.Today.AddDays(-3), Situacao = 6 },
+            new ItemPedido { CdPedido = 13, CdProduto = 101, Quantidade = 1, PrUnitario = 8 },
+            new ItemPedido { CdPedido = 13, CdProduto = 102, Quantidade = 1, PrUnitario = 3 }
+        });
+
+        // Job 32: contas vencidas do cliente enquanto vende.
+        [Fact]
+        public async Task ContasAbertasDoCliente()
+        {
+            var app = await Abrir(c => c.ConsultaMovCprTablet = true, async db =>
+            {
+                await Pedidos(db);
+                await db.InsertAllAsync(new[]
+                {
+                    new MovCpr { CdMovCpr = 1, CdPessoa = 10, NrDocto = 900, NrParcela = 1, DtVcto = DateTime.Today.AddDays(-10), Valor = 100 },
+                    new MovCpr { CdMovCpr = 2, CdPessoa = 10, NrDocto = 900, NrParcela = 2, DtVcto = DateTime.Today.AddDays(-3), Valor = 50 },
+                    new MovCpr { CdMovCpr = 3, CdPessoa = 10, NrDocto = 900, NrParcela = 3, DtVcto = DateTime.Today.AddDays(10), Valor = 70 },
+                    new MovCpr { CdMovCpr = 4, CdPessoa = 11, NrDocto = 901, NrParcela = 1, DtVcto = DateTime.Today.AddDays(-10), Valor = 30 }
+                });
+            });
+            var pager = await AbrirPedido(app, 1, 1);
+            await app.Esperar(() => pager.First.ExibeIconeContas);
+            pager.First.TouchContasAbertas.Execute(null);
+            var contas = await app.Esperar<ContasAbertasViewModel>();
+            await app.Esperar(() => contas.MovCprList?.Count == 2);
+            Assert.Equal(new[] { 1, 2 }, contas.MovCprList.Select(m => m.NrParcela));
+            Assert.Equal(150m, contas.ValorTotal);
         }
     }
 }
