@@ -513,5 +513,65 @@ namespace GardaRen.Tests
             Assert.Equal(new[] { 1, 2 }, contas.MovCprList.Select(m => m.NrParcela));
             Assert.Equal(150m, contas.ValorTotal);
         }
+
+        // Job 38: orçamento pela Home, mesmo fluxo do pedido, listado à parte dos pedidos.
+        [Fact]
+        public async Task OrcamentoCriadoFinalizadoEListadoAParte()
+        {
+            var app = await Abrir(c => c.OrcamentoTablet = true, Pedidos);
+            app.Tela<HomeViewModel>().NovoOrcamentoCommand.Execute(null);
+            var pager = await Voltou(app, p => p.Troca && p.First.Pedido != null);
+            pager = await EscolherCliente(app, pager, "Mercado Bom Preço");
+            await app.Esperar(() => pager.First.SelectedCondicao != null);
+            var catalogo = await Catalogo(app, pager);
+            var feijao = Produto(catalogo, "101");
+            feijao.SomaClick.Execute(feijao);
+            catalogo.AdicionaItens.Execute();
+            pager = await Voltou(app, p => p.First.ItemPedidoList?.Count == 1 && p.First.ItemPedidoList.All(i => i.CdItemPedidoInterno > 0));
+            UserDialogs.Responder(true);
+            pager.First.Finaliza.Execute();
+            var lista = await NaLista(app, 1);
+            Assert.True(lista.Troca);
+            Assert.Equal("Orçamento A Enviar", lista.PedidoList[0].SituacaoPedidoExtenso);
+            Assert.Contains(UserDialogs.Mostrados, m => m.Titulo == "Deseja finalizar o orçamento?");
+            Assert.True((await app.Banco.Table<Pedido>().Where(p => p.Troca).ToListAsync()).Single().Situacao == 6);
+        }
+
+        // Job 39: ordem de compra ao fornecedor, produtos do fornecedor, preço de custo, sem tabela de preço.
+        [Fact]
+        public async Task OrdemDeCompraComProdutosDoFornecedorAPrecoDeCusto()
+        {
+            var app = await Abrir(c => { c.OrdemCompraTablet = true; c.OrdemCompraCustoTablet = true; }, db => db.InsertAllAsync(new[]
+            {
+                new FornecProd { CdFornecProdExterno = 1, CdPessoa = 12, CdProduto = 100 },
+                new FornecProd { CdFornecProdExterno = 2, CdPessoa = 12, CdProduto = 101 }
+            }));
+            app.Tela<HomeViewModel>().NovaOrdemCompraCommand.Execute(null);
+            var pager = await Voltou(app, p => p.OrdemCompra && p.First.Pedido != null);
+            pager.First.ExibeAdicaoPessoa.Execute(new EventArgs());
+            var pessoas = await app.Esperar<PessoaListViewModel>();
+            await app.Esperar(() => pessoas.PessoaList?.Count == 1);
+            Assert.Equal("Atacado Fornece", pessoas.PessoaList[0].Nome);
+            pessoas.AbreInclusaoPessoaSelecionada.Execute(pessoas.PessoaList[0]);
+            pager = await Voltou(app, p => p.First.SelectedPessoa != null);
+            Assert.False(pager.First.ExibeTabelaPreco);
+
+            var catalogo = await Catalogo(app, pager);
+            await app.Esperar(() => catalogo.ProdutoList.Count == 2);
+            Assert.Equal("Atacado Fornece", catalogo.FornecedorFiltro?.Nome);
+            var arroz = Produto(catalogo, "100");
+            Assert.Equal(18m, arroz.Produto.PrVendaPedidoAdicao);
+            for (var i = 0; i < 20; i++)
+            {
+                arroz.SomaClick.Execute(arroz);
+            }
+            catalogo.AdicionaItens.Execute();
+            pager = await Voltou(app, p => p.First.ItemPedidoList?.Count == 1 && p.First.ItemPedidoList.All(i => i.CdItemPedidoInterno > 0));
+            pager.First.Save.Execute();
+            await app.Esperar(() => app.Topo.ViewModel is PedidoListViewModel l && l.OrdemCompra && l.PedidoList?.Count == 1);
+            var oc = (await app.Banco.Table<Pedido>().ToListAsync()).Single();
+            Assert.True(oc.OrdemCompra);
+            Assert.Equal((100, 20m, 18m), (await app.Banco.Table<ItemPedido>().ToListAsync()).Select(i => (i.CdProduto, i.Quantidade, i.PrUnitario)).Single());
+        }
     }
 }
