@@ -19,7 +19,7 @@ namespace GardaRen.Tests
     {
         // Empresa, configuração PedidoExterno, vendedora Ana (limite de desconto 10%) já logada, clientes, produtos,
         // tabelas de preço, condições e formas de pagamento, como a sincronização os deixaria.
-        public static async Task<Aplicativo> Abrir(Action<Configuracao> config = null, Func<SQLiteAsyncConnection, Task> extra = null, int vendedor = 1)
+        public static async Task<Aplicativo> Abrir(Action<Configuracao> config = null, Func<SQLiteAsyncConnection, Task> extra = null, int vendedor = 1, Action<Funcionario> ana = null)
         {
             var pasta = Directory.CreateTempSubdirectory("gardaren").FullName;
             CrossSettings.Arquivo = Path.Combine(pasta, "files", "settings.json");
@@ -31,11 +31,9 @@ namespace GardaRen.Tests
                 config?.Invoke(cfg);
                 await db.InsertAsync(new Empresa { CdEmpresa = 1, Nome = "Garda Distribuidora" });
                 await db.InsertAsync(cfg);
-                await db.InsertAllAsync(new[]
-                {
-                    new Funcionario { CdFuncionario = 1, Nome = "Ana", Senha = "ABC1", LimiteDesconto = 10 },
-                    new Funcionario { CdFuncionario = 0, Nome = "Sistema", Senha = "ABC1" }
-                });
+                var funcionario = new Funcionario { CdFuncionario = 1, Nome = "Ana", Senha = "ABC1", LimiteDesconto = 10 };
+                ana?.Invoke(funcionario);
+                await db.InsertAllAsync(new[] { funcionario, new Funcionario { CdFuncionario = 0, Nome = "Sistema", Senha = "ABC1" } });
                 await db.InsertAllAsync(new[]
                 {
                     new Pessoa { CdPessoaExterno = 10, Nome = "Mercado Bom Preço", Cliente = true, TipoVenda = 1, CdCondicao = 1, Email = "compras@bompreco.example" },
@@ -185,7 +183,7 @@ namespace GardaRen.Tests
             }
         }
 
-        private static Task Pedidos(SQLiteAsyncConnection db) => Inserir(db, new object[]
+        public static Task Pedidos(SQLiteAsyncConnection db) => Inserir(db, new object[]
         {
             new Pedido { CdPedidoInterno = 1, CdPessoa = 1, CdCondicaoPagamento = 1, CdVendedor = 1, DtPedido = DateTime.Today },
             new ItemPedido { CdPedido = 1, CdProduto = 102, Quantidade = 2, PrUnitario = 3, Saldo = 2 },
@@ -195,7 +193,7 @@ namespace GardaRen.Tests
             new ItemPedido { CdPedido = 4, CdProduto = 100, Quantidade = 1, PrUnitario = 25, Saldo = 1 }
         });
 
-        private static async Task<PedidoPagerViewModel> AbrirDaLista(Aplicativo app, int cdPedido)
+        public static async Task<PedidoPagerViewModel> AbrirDaLista(Aplicativo app, int cdPedido)
         {
             var lista = await app.Esperar<PedidoListViewModel>();
             await app.Esperar(() => lista.PedidoList?.Any(p => p.CdPedidoInterno == cdPedido) == true);
@@ -268,7 +266,7 @@ namespace GardaRen.Tests
             Assert.Equal("É necessário estar logado com um usuário diferente de 0.", UserDialogs.Mostrados.Single(m => m.Tipo == "Alerta").Mensagem);
         }
 
-        private static async Task<PedidoPagerViewModel> AbrirPedido(Aplicativo app, int cdPedido, int itens)
+        public static async Task<PedidoPagerViewModel> AbrirPedido(Aplicativo app, int cdPedido, int itens)
         {
             app.Tela<HomeViewModel>().ListarPedidosCommand.Execute(null);
             var pager = await AbrirDaLista(app, cdPedido);
@@ -477,7 +475,7 @@ namespace GardaRen.Tests
             Assert.Equal(new[] { (100, 2m), (102, 2m) }, (await app.Banco.Table<ItemPedido>().Where(i => i.CdPedido == 1).ToListAsync()).Select(i => (i.CdProduto, i.Quantidade)).OrderBy(i => i.CdProduto));
         }
 
-        private static Task Historico(SQLiteAsyncConnection db) => Inserir(db, new object[]
+        public static Task Historico(SQLiteAsyncConnection db) => Inserir(db, new object[]
         {
             new Pedido { CdPedidoInterno = 11, CdPessoa = 2, CdVendedor = 1, DtPedido = DateTime.Today.AddDays(-5), Situacao = 6 },
             new ItemPedido { CdPedido = 11, CdProduto = 100, Quantidade = 1, PrUnitario = 25 },
