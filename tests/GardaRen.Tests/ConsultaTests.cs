@@ -25,6 +25,17 @@ namespace GardaRen.Tests
             });
         }
 
+        // Espera o banco chegar ao estado (gravações feitas em segundo plano pela tela).
+        private static async Task AteQue(Func<Task<bool>> condicao)
+        {
+            var limite = DateTime.Now.AddSeconds(10);
+            while (!await condicao())
+            {
+                Assert.True(DateTime.Now < limite, "o banco não chegou ao estado esperado");
+                await Task.Delay(20);
+            }
+        }
+
         private static string[] Titulos(string tipo) => UserDialogs.Mostrados.Where(m => m.Tipo == tipo).Select(m => m.Titulo).ToArray();
 
         [Fact]
@@ -74,7 +85,7 @@ namespace GardaRen.Tests
             UserDialogs.Responder(true);
             tela.ContagemEstoqueList.First(i => i.ItemContagemEstoque.CdProduto == 101).ExcluiItem.Execute();
             await app.Esperar(() => tela.ContagemEstoqueList.Count == 1);
-            await app.Esperar(() => app.Banco.Table<ItemContagemEstoque>().CountAsync().Result == 1);
+            await AteQue(async () => await app.Banco.Table<ItemContagemEstoque>().CountAsync() == 1);
             Assert.Equal(100, (await app.Banco.Table<ItemContagemEstoque>().FirstAsync()).CdProduto);
         }
 
@@ -239,7 +250,7 @@ namespace GardaRen.Tests
             Assert.True(pos.PermiteExcluir);
             pos.Pos.SerialPos = "SN-0003";
             pos.Salvar.Execute();
-            await app.Esperar(() => app.Banco.Table<PosCadastrados>().Where(p => p.SerialPos == "SN-0003").CountAsync().Result == 1);
+            await AteQue(async () => await app.Banco.Table<PosCadastrados>().Where(p => p.SerialPos == "SN-0003").CountAsync() == 1);
             var salvo = await app.Banco.Table<PosCadastrados>().FirstAsync(p => p.SerialPos == "SN-0003");
             Assert.Equal(("Caixa 2", "12", true), (salvo.Descricao, salvo.IdCobranca, salvo.EmiteNfcePos));
 
