@@ -2,6 +2,7 @@ using Android.App;
 using Android.Content.PM;
 using Android.OS;
 using Android.Support.V4.View;
+using Android.Support.Design.Widget;
 using Android.Support.V4.Widget;
 using Android.Widget;
 using MvvmCross.Droid.Support.V7.AppCompat;
@@ -29,6 +30,7 @@ namespace GardaRen.Droid.Activities
             {
                 DrawerLayout.FindViewById<FrameLayout>(id);
             }
+            DrawerLayout.FindViewById<NavigationView>(Resource.Id.nav_view);
         }
 
         public override void OnBackPressed()

@@ -1,0 +1,149 @@
+using System.Linq;
+using System.Threading.Tasks;
+using Acr.UserDialogs;
+using Android.Widget;
+using GardaRen.Core;
+using GardaRen.Core.Helpers;
+using GardaRen.Core.Models;
+using GardaRen.Core.ViewModels;
+using GardaRen.Droid;
+using SQLite;
+using Xunit;
+
+namespace GardaRen.Tests
+{
+    public class ComandaTests
+    {
+        private static async Task Cadastro(SQLiteAsyncConnection db)
+        {
+            await db.InsertAsync(new Empresa { CdEmpresa = 1, Nome = "Bar do Porto" });
+            await db.InsertAsync(new Configuracao { CdConfiguracao = 1, CdEmpresa = 1, TipoPedido = TipoPedido.PedidoInterno });
+            await db.InsertAllAsync(new[]
+            {
+                new Funcionario { CdFuncionario = 1, Nome = "Ana", Senha = "ABC1" },
+                new Funcionario { CdFuncionario = 3, Nome = "Carlos", Senha = "C3", BloqueiaExclusaoItensPedidos = true }
+            });
+            await db.InsertAllAsync(new[] { new Comandas { CdComanda = 1, NrComanda = 10 }, new Comandas { CdComanda = 2, NrComanda = 11 } });
+            await db.InsertAllAsync(new[] { new Ambiente { CdAmbienteExterno = 1, Descricao = "Salão" }, new Ambiente { CdAmbienteExterno = 2, Descricao = "Varanda" } });
+            await db.InsertAllAsync(new[]
+            {
+                new Produto { CdProdutoExterno = 100, Codigo = "100", Descricao = "Refrigerante", PrVenda = 5, PrEspecial = 4, QtdPrEspecial = 3 },
+                new Produto { CdProdutoExterno = 200, Codigo = "200", Descricao = "X-Burguer", PrVenda = 20 }
+            });
+            await db.InsertAllAsync(new[]
+            {
+                new Acompanhamento { CdAcompanhamento = 1, CdProdutoExterno = 200, Descricao = "Bacon", Valor = 3 },
+                new Acompanhamento { CdAcompanhamento = 2, CdProdutoExterno = 200, Descricao = "Ovo", Valor = 2 }
+            });
+            await db.InsertAllAsync(new[]
+            {
+                new ModoPreparo { CdModoPreparo = 1, CdProdutoExterno = 200, Descricao = "Ao ponto" },
+                new ModoPreparo { CdModoPreparo = 2, CdProdutoExterno = 200, Descricao = "Bem passado" }
+            });
+            await db.InsertAllAsync(new[]
+            {
+                new Copos { CdCopos = 1, TipoCopo = 1, Descricao = "Copo 300ml" },
+                new Copos { CdCopos = 2, TipoCopo = 2, Descricao = "Caneca" }
+            });
+        }
+
+        private static async Task<Aplicativo> Entrar(string usuario = "1", string senha = "abc1")
+        {
+            var app = await Aplicativo.Iniciar(Cadastro);
+            var tela = (Android.App.Activity)app.Topo.View;
+            tela.FindViewById<EditText>(Resource.Id.TbxUsername).Digitar(usuario);
+            tela.FindViewById<EditText>(Resource.Id.TbxPassword).Digitar(senha);
+            tela.FindViewById<Button>(Resource.Id.BtnLogin).Clicar();
+            await app.Esperar<HomeViewModel>();
+            await app.Esperar(() => Global.TipoPedido == TipoPedido.PedidoInterno && Global.ValidaComandaAtiva);
+            return app;
+        }
+
+        private static T Campo<T>(Aplicativo app, int id) where T : Android.Views.View =>
+            ((Android.Support.V4.App.Fragment)app.Topo.View).View.FindViewById<T>(id);
+
+        // Abre uma comanda nova pela tela inicial.
+        private static async Task<PedidoInternoViewModel> NovaComanda(Aplicativo app)
+        {
+            app.Tela<HomeViewModel>().NovoPedidoCommand.Execute();
+            var pager = await app.Esperar<PedidoInternoPagerViewModel>();
+            await app.Esperar(() => pager.First.Pedido != null);
+            return pager.First;
+        }
+
+        // Digita o número da comanda e sai do campo (o binding leva o número ao pedido).
+        private static async Task InformarComanda(Aplicativo app, PedidoInternoViewModel vm, int numero)
+        {
+            var comanda = Campo<EditText>(app, Resource.Id.pedidointerno_comanda_editText);
+            comanda.Digitar(numero.ToString());
+            vm.Pedido.NumeroComanda = numero;
+            comanda.PerderFoco();
+            await Task.Delay(50);
+        }
+
+        private static async Task AdicionarPorCodigo(PedidoInternoViewModel vm, Aplicativo app, string codigo, int quantidade, string observacao = null)
+        {
+            var campo = Campo<EditText>(app, Resource.Id.pedidointerno_produto_codigo_editText);
+            campo.Digitar(codigo);
+            vm.CodigoProduto = codigo;
+            campo.PerderFoco();
+            await app.Esperar(() => vm.Pedido.ProdutoSelecionado != null);
+            for (var i = 1; i < quantidade; i++)
+            {
+                vm.SomaClick.Execute(null);
+            }
+            vm.ObservacaoItem = observacao;
+            await vm.DoExibeAdicaoProduto();
+        }
+
+        [Fact]
+        public async Task AbreComandaComMesaAmbienteAtendenteItensECoposSalvaEListaAbertas()
+        {
+            var app = await Entrar();
+            var vm = await NovaComanda(app);
+            await InformarComanda(app, vm, 12);
+            await app.Esperar(() => UserDialogs.Mostrados.Any(m => m.Titulo == "Comanda Inválida"));
+            Assert.Equal(0, vm.Pedido.NumeroComanda);
+
+            await InformarComanda(app, vm, 10);
+            vm.Pedido.Mesa = 4;
+            vm.ExibeSelecaoAmbiente.Execute(new EventArgs());
+            var ambientes = await app.Esperar<AmbienteListViewModel>();
+            await app.Esperar(() => ambientes.AmbienteList != null);
+            ambientes.SelecionaAmbiente.Execute(ambientes.AmbienteList.First(a => a.Descricao == "Varanda"));
+            var pager = await app.Esperar<PedidoInternoPagerViewModel>();
+            vm = pager.First;
+            await app.Esperar(() => vm.DescricaoAmbiente == "Varanda");
+
+            Campo<EditText>(app, Resource.Id.pedidointerno_atendente_editText).Clicar();
+            var atendentes = await app.Esperar<FuncionarioListViewModel>();
+            await app.Esperar(() => atendentes.FuncionarioList != null);
+            atendentes.SelecionaFuncionario.Execute(atendentes.FuncionarioList.First(f => f.Nome == "Carlos"));
+            pager = await app.Esperar<PedidoInternoPagerViewModel>();
+            vm = pager.First;
+            await app.Esperar(() => vm.Pedido?.CdVendedor == 3);
+
+            await AdicionarPorCodigo(vm, app, "100", 2, "sem gelo");
+            await AdicionarPorCodigo(vm, app, "100", 1);
+            Assert.Equal(new[] { 4m, 4m }, vm.Pedido.ItemPedidoList.Select(i => i.PrUnitario));
+            Assert.Equal("sem gelo", vm.Pedido.ItemPedidoList.First().Observacao);
+
+            vm.AbreListaCopos.Execute(new EventArgs());
+            var copos = await app.Esperar<CoposViewModel>();
+            await app.Esperar(() => copos.CoposList != null);
+            copos.CoposList[0].SomaClick.Execute(null);
+            copos.CoposList[0].SomaClick.Execute(null);
+            copos.CoposList[1].SomaClick.Execute(null);
+            copos.Confirmar.Execute();
+            await app.Esperar(() => vm.Pedido.DescricaoCopos != null);
+            Assert.Equal(3, vm.Pedido.QuantidadeCopos);
+            Assert.Equal("1|2;2|1;", vm.Pedido.DescricaoCopos);
+
+            ((Android.Support.V4.App.Fragment)app.Topo.View).Activity.SelecionarMenu(Resource.Id.action_salvar);
+            var lista = await app.Esperar<PedidoInternoListViewModel>();
+            var salvo = (await app.Banco.Table<Pedido>().ToListAsync()).Single();
+            Assert.Equal((10, 4, 2, 3, "1|2;2|1;"), (salvo.NumeroComanda, salvo.Mesa, salvo.CdAmbiente, salvo.QuantidadeCopos, salvo.DescricaoCopos));
+            Assert.Equal(2, await app.Banco.Table<ItemPedido>().Where(i => i.CdPedido == salvo.CdPedidoInterno).CountAsync());
+        }
+    }
+}
