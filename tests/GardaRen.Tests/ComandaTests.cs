@@ -27,8 +27,8 @@ namespace GardaRen.Tests
             await db.InsertAllAsync(new[] { new Ambiente { CdAmbienteExterno = 1, Descricao = "Salão" }, new Ambiente { CdAmbienteExterno = 2, Descricao = "Varanda" } });
             await db.InsertAllAsync(new[]
             {
-                new Produto { CdProdutoExterno = 100, Codigo = "100", Descricao = "Refrigerante", PrVenda = 5, PrEspecial = 4, QtdPrEspecial = 3 },
-                new Produto { CdProdutoExterno = 200, Codigo = "200", Descricao = "X-Burguer", PrVenda = 20 }
+                new Produto { CdProdutoExterno = 100, Codigo = "100", Descricao = "Refrigerante", Situacao = Produto.Ativo, PrVenda = 5, PrEspecial = 4, QtdPrEspecial = 3 },
+                new Produto { CdProdutoExterno = 200, Codigo = "200", Descricao = "X-Burguer", Situacao = Produto.Ativo, PrVenda = 20 }
             });
             await db.InsertAllAsync(new[]
             {
@@ -144,6 +144,84 @@ namespace GardaRen.Tests
             var salvo = (await app.Banco.Table<Pedido>().ToListAsync()).Single();
             Assert.Equal((10, 4, 2, 3, "1|2;2|1;"), (salvo.NumeroComanda, salvo.Mesa, salvo.CdAmbiente, salvo.QuantidadeCopos, salvo.DescricaoCopos));
             Assert.Equal(2, await app.Banco.Table<ItemPedido>().Where(i => i.CdPedido == salvo.CdPedidoInterno).CountAsync());
+            Assert.Equal(0, salvo.CdPedidoExterno);
+
+            await app.Esperar(() => lista.PedidoList?.Count == 1);
+            Campo<EditText>(app, Resource.Id.lista_pedidointerno_comanda_editText).Digitar("11");
+            await app.Esperar(() => lista.PedidoList.Count == 0);
+            Campo<EditText>(app, Resource.Id.lista_pedidointerno_comanda_editText).Digitar("");
+            Campo<EditText>(app, Resource.Id.lista_pedidointerno_mesa_editText).Digitar("4");
+            await app.Esperar(() => lista.PedidoList.Count == 1);
+            lista.SelecionaPedido.Execute(lista.PedidoList[0]);
+            pager = await app.Esperar<PedidoInternoPagerViewModel>();
+            await app.Esperar(() => pager.First.Pedido?.ItemPedidoList?.Count == 2 && pager.Second.ItemPedidoList?.Count == 2);
+            Assert.Equal("Varanda", pager.First.DescricaoAmbiente);
+        }
+    
+        // Marca os acompanhamentos pela descrição, o modo de preparo e conclui o diálogo.
+        private static async Task Acompanhar(Aplicativo app, string modoPreparo, params string[] acompanhamentos)
+        {
+            var acomp = await app.Esperar<AcompanhamentoViewModel>();
+            await app.Esperar(() => acomp.TemModoPreparo);
+            foreach (var a in acompanhamentos)
+            {
+                acomp.ClickAcompanhamento.Execute(acomp.AcompanhamentoList.First(x => x.Descricao == a));
+            }
+            acomp.ClickModoPreparo.Execute(acomp.ModoPreparoList.First(m => m.Descricao == modoPreparo));
+            acomp.ClickConcluir.Execute();
+            await app.Esperar(() => app.Tela<AcompanhamentoViewModel>() == null);
+        }
+
+        [Fact]
+        public async Task ItensComAcompanhamentosPeloCodigoEPelaListaAlteraERemove()
+        {
+            var app = await Entrar();
+            app.Tela<HomeViewModel>().ListarPedidosCommand.Execute();
+            var lista = await app.Esperar<PedidoInternoListViewModel>();
+            lista.NovoPedido.Execute();
+            var pager = await app.Esperar<PedidoInternoPagerViewModel>();
+            await app.Esperar(() => pager.First.Pedido != null);
+            var vm = pager.First;
+            await InformarComanda(app, vm, 11);
+
+            var adicao = AdicionarPorCodigo(vm, app, "200", 1);
+            await Acompanhar(app, "Bem passado", "Bacon");
+            await adicao;
+            var xburguer = vm.Pedido.ItemPedidoList.Single();
+            Assert.Equal(("Bem passado", 3m), (xburguer.ModoPreparo, xburguer.ValorAcompanhamentos));
+
+            await vm.DoExibeAdicaoProdutoFab();
+            var produtos = await app.Esperar<ProdutoListaAdicaoPedidoInternoViewModel>();
+            await app.Esperar(() => produtos.ProdutoList?.Count == 2);
+            var burguerLista = produtos.ProdutoList.First(p => p.Produto.Codigo == "200");
+            burguerLista.SomaClick.Execute(null);
+            var direto = burguerLista.DoAddProdutoDireto();
+            await Acompanhar(app, "Ao ponto", "Ovo");
+            await direto;
+            var refri = produtos.ProdutoList.First(p => p.Produto.Codigo == "100");
+            refri.SomaClick.Execute(null);
+            refri.SomaClick.Execute(null);
+            ((Android.Support.V4.App.Fragment)app.Topo.View).Activity.SelecionarMenu(Resource.Id.addItens);
+            pager = await app.Esperar<PedidoInternoPagerViewModel>();
+            await app.Esperar(() => pager.Second.ItemPedidoList?.Count == 3);
+            vm = pager.First;
+
+            var itens = pager.Second.ItemPedidoList;
+            var editar = itens.First(i => i.ItemPedido.ModoPreparo == "Bem passado");
+            editar.EditarItem.Execute();
+            await Acompanhar(app, "Bem passado", "Ovo");
+            Assert.Equal(new[] { "Bacon", "Ovo" }, editar.ItemPedido.ItemAcompanhamentos.Select(a => a.Descricao));
+
+            UserDialogs.Responder(true);
+            itens.First(i => i.ItemPedido.CdProduto == 100).ExcluiItem.Execute();
+            await app.Esperar(() => vm.Pedido.ItemPedidoList.Count == 2);
+
+            ((Android.Support.V4.App.Fragment)app.Topo.View).Activity.SelecionarMenu(Resource.Id.action_salvar);
+            await app.Esperar<PedidoInternoListViewModel>();
+            var gravados = await app.Banco.Table<ItemPedido>().ToListAsync();
+            Assert.Equal(new[] { "Ao ponto", "Bem passado" }, gravados.Select(i => i.ModoPreparo).OrderBy(m => m));
+            var acompanhamentos = await app.Banco.Table<ItemAcompanhamento>().ToListAsync();
+            Assert.Equal(new[] { "Bacon", "Ovo", "Ovo" }, acompanhamentos.Select(a => a.Descricao).OrderBy(d => d));
         }
     }
 }
