@@ -47,9 +47,19 @@ namespace GardaRen.Tests
             });
         }
 
-        private static async Task<Aplicativo> Entrar(string usuario = "1", string senha = "abc1")
+        private static async Task<Aplicativo> Entrar(string usuario = "1", string senha = "abc1", System.Func<SQLiteAsyncConnection, Task> extra = null)
         {
-            var app = await Aplicativo.Iniciar(Cadastro);
+            var app = await Aplicativo.Iniciar(async db =>
+            {
+                await Cadastro(db);
+                if (extra != null)
+                {
+                    await extra(db);
+                }
+            });
+            // A tela de login pode estar ainda em OnCreate.
+            await app.Esperar(() => app.Topo.Titulo != null);
+            await Task.Delay(50);
             var tela = (Android.App.Activity)app.Topo.View;
             tela.FindViewById<EditText>(Resource.Id.TbxUsername).Digitar(usuario);
             tela.FindViewById<EditText>(Resource.Id.TbxPassword).Digitar(senha);
@@ -222,6 +232,48 @@ namespace GardaRen.Tests
             Assert.Equal(new[] { "Ao ponto", "Bem passado" }, gravados.Select(i => i.ModoPreparo).OrderBy(m => m));
             var acompanhamentos = await app.Banco.Table<ItemAcompanhamento>().ToListAsync();
             Assert.Equal(new[] { "Bacon", "Ovo", "Ovo" }, acompanhamentos.Select(a => a.Descricao).OrderBy(d => d));
+        }
+    
+        [Fact]
+        public async Task RecusasComandaAbertaSalvaCodigoInexistenteExclusaoBloqueadaESemItens()
+        {
+            var app = await Entrar("3", "c3", async db =>
+            {
+                var aberto = new Pedido { NumeroComanda = 11, Mesa = 2, CdVendedor = 1, Situacao = (int)SituacaoPedido.Aberto, DtPedido = System.DateTime.Now };
+                await db.InsertAsync(aberto);
+                await db.InsertAsync(new ItemPedido { CdPedido = aberto.CdPedidoInterno, CdProduto = 100, Quantidade = 1, PrUnitario = 5 });
+            });
+            var vm = await NovaComanda(app);
+            UserDialogs.Responder(true);
+            await InformarComanda(app, vm, 11);
+            await app.Esperar(() => app.Tela<PedidoInternoPagerViewModel>()?.First.Pedido?.Mesa == 2);
+            var pager = app.Tela<PedidoInternoPagerViewModel>();
+            await app.Esperar(() => pager.Second.ItemPedidoList?.Count == 1);
+            vm = pager.First;
+
+            pager.Second.ItemPedidoList[0].ExcluiItem.Execute();
+            await InformarComanda(app, vm, 10);
+            Assert.Equal(11, vm.Pedido.NumeroComanda);
+            var codigo = Campo<EditText>(app, Resource.Id.pedidointerno_produto_codigo_editText);
+            codigo.Digitar("999");
+            vm.CodigoProduto = "999";
+            codigo.PerderFoco();
+            await app.Esperar(() => UserDialogs.Mostrados.Any(m => m.Titulo == "Código não encontrado"));
+            Assert.Single(pager.Second.ItemPedidoList);
+
+            UserDialogs.Responder(true);
+            pager.VoltarPressionado();
+            var lista = await app.Esperar<PedidoInternoListViewModel>();
+            lista.NovoPedido.Execute();
+            pager = await app.Esperar<PedidoInternoPagerViewModel>();
+            await app.Esperar(() => pager.First.Pedido != null);
+            await InformarComanda(app, pager.First, 10);
+            ((Android.Support.V4.App.Fragment)app.Topo.View).Activity.SelecionarMenu(Resource.Id.action_salvar);
+            await app.Esperar(() => UserDialogs.Mostrados.Any(m => m.Titulo == "Não é possível salvar o pedido"));
+
+            Assert.Equal(new[] { "Comanda Aberta", "Usuário sem permissão", "Comanda Salva", "Código não encontrado", "Deseja voltar para a lista de pedidos?", "Não é possível salvar o pedido" },
+                UserDialogs.Mostrados.Where(m => m.Tipo != "Carregando").Select(m => m.Titulo));
+            Assert.Single(await app.Banco.Table<Pedido>().ToListAsync());
         }
     }
 }
