@@ -1,0 +1,154 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Acr.UserDialogs;
+using Android.Widget;
+using GardaRen.Core;
+using GardaRen.Core.Helpers;
+using GardaRen.Core.Models;
+using GardaRen.Core.ViewModels;
+using GardaRen.Droid;
+using Plugin.FilePicker;
+using Plugin.Media;
+using SQLite;
+using Xunit;
+using EventArgsCore = GardaRen.Core.EventArgs;
+
+namespace GardaRen.Tests
+{
+    public class OrdemServicoTests
+    {
+        private static async Task Cadastro(SQLiteAsyncConnection db)
+        {
+            await db.InsertAsync(new Empresa { CdEmpresa = 1, Nome = "Oficina Garda" });
+            await db.InsertAsync(new Configuracao { CdConfiguracao = 1, CdEmpresa = 1, TipoPedido = TipoPedido.OrdemServico, BuscarVeiculoOs = true, ImagemOrdemServico = true });
+            await db.InsertAsync(new Funcionario { CdFuncionario = 1, Nome = "Ana", Senha = "ABC1", LimiteDesconto = 10 });
+            await db.InsertAllAsync(new[]
+            {
+                new SituacaoOrdemServico { CdSituacaoOrdemServico = 1, Descricao = "Padrão", Padrao = true },
+                new SituacaoOrdemServico { CdSituacaoOrdemServico = 2, Descricao = "Em andamento" },
+                new SituacaoOrdemServico { CdSituacaoOrdemServico = 3, Descricao = "Emitida", Emitida = true }
+            });
+            await db.InsertAllAsync(new[]
+            {
+                new Pessoa { CdPessoaExterno = 10, Nome = "João", Cliente = true },
+                new Pessoa { CdPessoaExterno = 20, Nome = "Maria", Cliente = true }
+            });
+            await db.InsertAllAsync(new[]
+            {
+                new Veiculo { Placa = "ABC1D23", Modelo = "Gol", CdPessoaExterno = 10 },
+                new Veiculo { Placa = "MAR0001", Modelo = "Corsa", CdPessoaExterno = 20 },
+                new Veiculo { Placa = "MAR0002", Modelo = "Uno", CdPessoaExterno = 20 }
+            });
+            await db.InsertAllAsync(new[]
+            {
+                new Produto { CdProdutoExterno = 300, Codigo = "300", Descricao = "Troca de óleo", Situacao = Produto.Ativo, PrVenda = 100 },
+                new Produto { CdProdutoExterno = 400, Codigo = "400", Descricao = "Filtro de ar", Situacao = Produto.Ativo, PrVenda = 50 }
+            });
+        }
+
+        private static async Task<Aplicativo> Entrar(Func<SQLiteAsyncConnection, Task> extra = null)
+        {
+            var app = await Aplicativo.Iniciar(async db =>
+            {
+                await Cadastro(db);
+                if (extra != null)
+                {
+                    await extra(db);
+                }
+            });
+            await app.Esperar(() => app.Topo.Titulo != null);
+            await Task.Delay(50);
+            var tela = (Android.App.Activity)app.Topo.View;
+            tela.FindViewById<EditText>(Resource.Id.TbxUsername).Digitar("1");
+            tela.FindViewById<EditText>(Resource.Id.TbxPassword).Digitar("abc1");
+            tela.FindViewById<Button>(Resource.Id.BtnLogin).Clicar();
+            await app.Esperar<HomeViewModel>();
+            await app.Esperar(() => Global.TipoPedido == TipoPedido.OrdemServico);
+            return app;
+        }
+
+        private static async Task<OrdemServicoPagerViewModel> Pager(Aplicativo app)
+        {
+            var pager = await app.Esperar<OrdemServicoPagerViewModel>();
+            await app.Esperar(() => pager.First.OrdemServico != null && pager.Second.ItemOrdemServicoList != null && pager.Third.ItemDetalheOrdemServicoList != null);
+            return pager;
+        }
+
+        private static async Task<OrdemServicoPagerViewModel> EscolherCliente(Aplicativo app, OrdemServicoPagerViewModel pager, string nome)
+        {
+            pager.First.ExibeAdicaoPessoa.Execute(new EventArgsCore());
+            var pessoas = await app.Esperar<PessoaListViewModel>();
+            await app.Esperar(() => pessoas.PessoaList?.Count > 0);
+            pessoas.AbreInclusaoPessoaSelecionada.Execute(pessoas.PessoaList.First(p => p.Nome == nome));
+            return pager;
+        }
+
+        private static void Menu(Aplicativo app, int id) => ((Android.Support.V4.App.Fragment)app.Topo.View).Activity.SelecionarMenu(id);
+
+        [Fact]
+        public async Task CriaOsComClienteVeiculoSituacaoItensDescontoEDetalhes()
+        {
+            var app = await Entrar();
+            app.Tela<HomeViewModel>().NovaOrdemServicoCommand.Execute();
+            var pager = await Pager(app);
+            Assert.Equal("Padrão", pager.First.DescricaoSituacao);
+
+            await EscolherCliente(app, pager, "Maria");
+            var veiculos = await app.Esperar<VeiculoPessoaListViewModel>();
+            await app.Esperar(() => veiculos.VeiculoList?.Count == 2);
+            veiculos.AbreInclusaoVeiculoSelecionado.Execute(veiculos.VeiculoList.First(v => v.Placa == "MAR0002"));
+            await app.Esperar(() => app.Tela<OrdemServicoPagerViewModel>() != pager);
+            pager = await Pager(app);
+            await app.Esperar(() => pager.First.DescricaoVeiculo == "MAR0002");
+            Assert.Equal("Maria", pager.First.DescricaoPessoa);
+
+            pager.First.ExibeSelecaoSituacaoOs.Execute(new EventArgsCore());
+            var situacoes = await app.Esperar<OrdemServicoSituacaoListViewModel>();
+            await app.Esperar(() => situacoes.SituacaoList != null);
+            situacoes.SelecionaSituacao.Execute(situacoes.SituacaoList.First(s => s.Descricao == "Em andamento"));
+            pager = await Pager(app);
+            await app.Esperar(() => pager.First.DescricaoSituacao == "Em andamento");
+            pager.First.OrdemServico.Km = "12000";
+
+            pager.Third.AdicionaDetalhe.Execute(new EventArgsCore());
+            var detalhe = await app.Esperar<AdicionarDetalheOrdemServicoViewModel>();
+            detalhe.Descricao = "Trocado o óleo do motor";
+            detalhe.Confirmar.Execute();
+            await app.Esperar(() => pager.Third.ItemDetalheOrdemServicoList.Count == 1);
+
+            await pager.First.DoExibeAdicaoProduto();
+            var produtos = await app.Esperar<ProdutoListaAdicaoOrdemServicoViewModel>();
+            await app.Esperar(() => produtos.ProdutoList?.Count == 2);
+            produtos.ProdutoList.First(p => p.Produto.Codigo == "300").SomaClick.Execute(null);
+            produtos.ProdutoList.First(p => p.Produto.Codigo == "400").SomaClick.Execute(null);
+            Menu(app, Resource.Id.menu_adicionaproduto);
+            pager = await Pager(app);
+            await app.Esperar(() => pager.Second.ItemOrdemServicoList.Count == 2);
+
+            var oleo = pager.Second.ItemOrdemServicoList.First(i => i.ItemOrdemServico.CdProduto == 300);
+            oleo.AlterarDescricao.Execute();
+            var texto = await app.Esperar<EditTextOrdemServicoViewModel>();
+            texto.Descricao = "Troca de óleo 5W30";
+            texto.Confirmar.Execute();
+            UserDialogs.Responder(true);
+            pager.Second.ItemOrdemServicoList.First(i => i.ItemOrdemServico.CdProduto == 400).ExcluiItem.Execute();
+            await app.Esperar(() => pager.First.OrdemServico.ItemOSList.Count == 1);
+
+            pager.First.OrdemServico.ValorDesconto = 50;
+            Assert.Equal(10m, pager.First.OrdemServico.ValorDesconto);
+            Assert.Contains(UserDialogs.Mostrados, m => m.Titulo == "Desconto geral superior ao limite máximo");
+
+            Menu(app, Resource.Id.menuSave);
+            var lista = await app.Esperar<OrdemServicoListViewModel>();
+            await app.Esperar(() => lista.OrdemServicoList?.Count == 1);
+            var os = (await app.Banco.Table<OrdemServico>().ToListAsync()).Single();
+            var veiculo = (await app.Banco.Table<Veiculo>().ToListAsync()).Single(v => v.Placa == "MAR0002");
+            Assert.Equal((veiculo.CdVeiculoInterno, 2, "12000", 10m), (os.CdVeiculo, os.CdSituacaoOrdemServico, os.Km, os.ValorDesconto));
+            var itens = await app.Banco.Table<ItemOrdemServico>().ToListAsync();
+            Assert.Equal("Troca de óleo 5W30", itens.Single(i => i.CdOrdemServico == os.CdOrdemServicoInterno).DescricaoProdutoAlterada);
+            Assert.Equal("Trocado o óleo do motor", (await app.Banco.Table<ItemDetalheOrdemServico>().ToListAsync()).Single(d => d.CdOrdemServico == os.CdOrdemServicoInterno).Descricao);
+        }
+    }
+}
