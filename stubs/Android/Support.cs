@@ -339,7 +339,6 @@ namespace Android.Support.V4.View
                 var mudou = item != CurrentItem;
                 CurrentItem = item;
                 Popular();
-                // As on Android, staying on the same page raises no page or scroll-state change.
                 if (mudou)
                 {
                     _listeners.ToList().ForEach(l => l.OnPageSelected(item));

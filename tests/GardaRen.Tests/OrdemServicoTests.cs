@@ -32,8 +32,8 @@ namespace GardaRen.Tests
             });
             await db.InsertAllAsync(new[]
             {
-                new Pessoa { CdPessoaExterno = 10, Nome = "João", Cliente = true },
-                new Pessoa { CdPessoaExterno = 20, Nome = "Maria", Cliente = true }
+                new Pessoa { CdPessoaExterno = 10, Nome = "João", Cliente = true, TipoVenda = TipoVenda.Todos },
+                new Pessoa { CdPessoaExterno = 20, Nome = "Maria", Cliente = true, TipoVenda = TipoVenda.Todos }
             });
             await db.InsertAllAsync(new[]
             {
@@ -69,9 +69,11 @@ namespace GardaRen.Tests
             return app;
         }
 
-        private static async Task<OrdemServicoPagerViewModel> Pager(Aplicativo app)
+        // A tela da O.S. mostrada depois da anterior (cada volta à O.S. cria outra).
+        private static async Task<OrdemServicoPagerViewModel> Pager(Aplicativo app, OrdemServicoPagerViewModel anterior = null)
         {
-            var pager = await app.Esperar<OrdemServicoPagerViewModel>();
+            await app.Esperar(() => app.Tela<OrdemServicoPagerViewModel>() != null && app.Tela<OrdemServicoPagerViewModel>() != anterior);
+            var pager = app.Tela<OrdemServicoPagerViewModel>();
             await app.Esperar(() => pager.First.OrdemServico != null && pager.Second.ItemOrdemServicoList != null && pager.Third.ItemDetalheOrdemServicoList != null);
             return pager;
         }
@@ -99,8 +101,7 @@ namespace GardaRen.Tests
             var veiculos = await app.Esperar<VeiculoPessoaListViewModel>();
             await app.Esperar(() => veiculos.VeiculoList?.Count == 2);
             veiculos.AbreInclusaoVeiculoSelecionado.Execute(veiculos.VeiculoList.First(v => v.Placa == "MAR0002"));
-            await app.Esperar(() => app.Tela<OrdemServicoPagerViewModel>() != pager);
-            pager = await Pager(app);
+            pager = await Pager(app, pager);
             await app.Esperar(() => pager.First.DescricaoVeiculo == "MAR0002");
             Assert.Equal("Maria", pager.First.DescricaoPessoa);
 
@@ -108,7 +109,7 @@ namespace GardaRen.Tests
             var situacoes = await app.Esperar<OrdemServicoSituacaoListViewModel>();
             await app.Esperar(() => situacoes.SituacaoList != null);
             situacoes.SelecionaSituacao.Execute(situacoes.SituacaoList.First(s => s.Descricao == "Em andamento"));
-            pager = await Pager(app);
+            pager = await Pager(app, pager);
             await app.Esperar(() => pager.First.DescricaoSituacao == "Em andamento");
             pager.First.OrdemServico.Km = "12000";
 
@@ -124,7 +125,7 @@ namespace GardaRen.Tests
             produtos.ProdutoList.First(p => p.Produto.Codigo == "300").SomaClick.Execute(null);
             produtos.ProdutoList.First(p => p.Produto.Codigo == "400").SomaClick.Execute(null);
             Menu(app, Resource.Id.menu_adicionaproduto);
-            pager = await Pager(app);
+            pager = await Pager(app, pager);
             await app.Esperar(() => pager.Second.ItemOrdemServicoList.Count == 2);
 
             var oleo = pager.Second.ItemOrdemServicoList.First(i => i.ItemOrdemServico.CdProduto == 300);
