@@ -87,6 +87,9 @@ namespace GardaRen.Tests
             return pager;
         }
 
+        private static T Campo<T>(Aplicativo app, int id) where T : Android.Views.View =>
+            ((Android.Support.V4.App.Fragment)app.Topo.View).View.FindViewById<T>(id);
+
         private static void Menu(Aplicativo app, int id) => ((Android.Support.V4.App.Fragment)app.Topo.View).Activity.SelecionarMenu(id);
 
         [Fact]
@@ -150,6 +153,73 @@ namespace GardaRen.Tests
             var itens = await app.Banco.Table<ItemOrdemServico>().ToListAsync();
             Assert.Equal("Troca de óleo 5W30", itens.Single(i => i.CdOrdemServico == os.CdOrdemServicoInterno).DescricaoProdutoAlterada);
             Assert.Equal("Trocado o óleo do motor", (await app.Banco.Table<ItemDetalheOrdemServico>().ToListAsync()).Single(d => d.CdOrdemServico == os.CdOrdemServicoInterno).Descricao);
+        }
+    
+        private static Func<SQLiteAsyncConnection, Task> OsGravada(int situacao) => async db =>
+        {
+            var os = new OrdemServico { CdPessoa = 1, CdVeiculo = 1, CdSituacaoOrdemServico = situacao, CdVendedor = 1, DtOrdemServico = DateTime.Now, Km = "500" };
+            await db.InsertAsync(os);
+            await db.InsertAsync(new ItemOrdemServico { CdOrdemServico = os.CdOrdemServicoInterno, CdProduto = 300, Quantidade = 1, PrUnitario = 100 });
+        };
+
+        private static async Task<OrdemServicoPagerViewModel> AbrirDaLista(Aplicativo app)
+        {
+            app.Tela<MenuViewModel>().ShowOrdemServicoCommand.Execute();
+            var lista = await app.Esperar<OrdemServicoListViewModel>();
+            await app.Esperar(() => lista.OrdemServicoList?.Count == 1);
+            lista.SelecionaOrdemServico.Execute(lista.OrdemServicoList[0]);
+            return await Pager(app);
+        }
+
+        [Fact]
+        public async Task ListaPorPeriodoAnexaFotosRemoveEExcluiAOs()
+        {
+            var app = await Entrar(OsGravada(2));
+            app.Tela<MenuViewModel>().ShowOrdemServicoCommand.Execute();
+            var lista = await app.Esperar<OrdemServicoListViewModel>();
+            await app.Esperar(() => lista.OrdemServicoList?.Count == 1);
+            Assert.Equal("João", lista.OrdemServicoList[0].Pessoa.Nome);
+            UserDialogs.ResponderData(DateTime.Today.AddDays(1));
+            Campo<EditText>(app, Resource.Id.editTextDataInicio).Clicar();
+            await app.Esperar(() => lista.OrdemServicoList.Count == 0);
+            UserDialogs.ResponderData(DateTime.Today.AddDays(-1));
+            Campo<EditText>(app, Resource.Id.editTextDataInicio).Clicar();
+            await app.Esperar(() => lista.OrdemServicoList.Count == 1);
+            lista.SelecionaOrdemServico.Execute(lista.OrdemServicoList[0]);
+            var pager = await Pager(app);
+
+            var foto = Path.Combine(app.Pasta, "camera.jpg");
+            File.WriteAllBytes(foto, new byte[] { 1, 2, 3 });
+            var galeria = Path.Combine(app.Pasta, "galeria.png");
+            File.WriteAllBytes(galeria, new byte[] { 4, 5 });
+            CrossMedia.FotoTirada = foto;
+            CrossFilePicker.ArquivoEscolhido = galeria;
+            UserDialogs.ResponderTexto("Motor");
+            pager.Fourth.TirarFoto.Execute();
+            await app.Esperar(() => pager.Fourth.ImagemOrdemServicoList.Count == 1);
+            UserDialogs.Responder(false);
+            pager.Fourth.AbrirGaleria.Execute();
+            await app.Esperar(() => pager.Fourth.ImagemOrdemServicoList.Count == 2);
+            CrossMedia.FotoTirada = null;
+            CrossFilePicker.ArquivoEscolhido = null;
+
+            var imagens = await app.Banco.Table<ImagemOrdemServico>().ToListAsync();
+            Assert.Equal(new[] { "Motor", null }, imagens.Select(i => i.DescricaoImagem));
+            var arquivos = imagens.Select(i => Path.Combine(app.Pasta, "files", i.NomeArquivo)).ToList();
+            Assert.All(arquivos, a => Assert.True(File.Exists(a)));
+            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(arquivos[0]));
+
+            UserDialogs.Responder(true);
+            pager.Fourth.ImagemOrdemServicoList[0].ExcluiItem.Execute();
+            await app.Esperar(() => !File.Exists(arquivos[0]));
+            Assert.Single(await app.Banco.Table<ImagemOrdemServico>().ToListAsync());
+
+            UserDialogs.Responder(true);
+            Menu(app, Resource.Id.menuDelete);
+            await app.Esperar(() => app.Tela<OrdemServicoPagerViewModel>() == null);
+            await app.Esperar<OrdemServicoListViewModel>();
+            Assert.Empty(await app.Banco.Table<OrdemServico>().ToListAsync());
+            Assert.Empty(await app.Banco.Table<ItemOrdemServico>().ToListAsync());
         }
     }
 }

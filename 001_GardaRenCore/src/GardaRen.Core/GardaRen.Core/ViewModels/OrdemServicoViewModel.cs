@@ -567,7 +567,7 @@ namespace GardaRen.Core.ViewModels
 
                 if (ordem.CdOrdemServicoExterno == 0)
                 {
-                    await DeletarOrdemServico(ordem);
+                    await DeletarOrdemServico(_ordemServico);
                 }
                 else
                 {
