@@ -221,5 +221,42 @@ namespace GardaRen.Tests
             Assert.Empty(await app.Banco.Table<OrdemServico>().ToListAsync());
             Assert.Empty(await app.Banco.Table<ItemOrdemServico>().ToListAsync());
         }
+    
+        [Fact]
+        public async Task RecusasOsEmitidaNaoSalvaSemClienteESemItensEVeiculoUnicoAutomatico()
+        {
+            var app = await Entrar(OsGravada(3));
+            var pager = await AbrirDaLista(app);
+            CrossMedia.FotoTirada = Path.Combine(app.Pasta, "files", "GardaRen.db3");
+            pager.Fourth.TirarFoto.Execute();
+            await pager.First.DoExibeAdicaoProduto();
+            Menu(app, Resource.Id.menuDelete);
+            CrossMedia.FotoTirada = null;
+            Assert.NotEmpty(await app.Banco.Table<OrdemServico>().ToListAsync());
+
+            UserDialogs.Responder(true);
+            pager.VoltarPressionado();
+            var lista = await app.Esperar<OrdemServicoListViewModel>();
+            lista.NovaOrdemServico.Execute();
+            pager = await Pager(app, pager);
+            pager.Fourth.TirarFoto.Execute();
+            pager.Third.AdicionaDetalhe.Execute(new EventArgsCore());
+            await EscolherCliente(app, pager, "João");
+            pager = await Pager(app, pager);
+            await app.Esperar(() => pager.First.DescricaoVeiculo == "ABC1D23");
+            Menu(app, Resource.Id.menuSave);
+
+            Assert.Equal(new[]
+            {
+                "Não é possível adicionar imagens a uma O. S. emitida.",
+                "Não é possível adicionar itens a uma ordem de serviço finalizada.",
+                "Não é possível deletar uma ordem de serviço finalizada.",
+                "Quaisquer alterações não salvas serão perdidas.",
+                "Salve a O. S. antes de adicionar imagens.",
+                "É necessário informar o cliente da O.S.",
+                "Não é possível salvar sem itens ou detalhes dos serviços."
+            }, UserDialogs.Mostrados.Where(m => m.Tipo != "Carregando").Select(m => m.Mensagem));
+            Assert.Single(await app.Banco.Table<OrdemServico>().ToListAsync());
+        }
     }
 }
