@@ -104,6 +104,8 @@ namespace GardaRen.Tests
             }
             vm.ObservacaoItem = observacao;
             await vm.DoExibeAdicaoProduto();
+            var itens = app.Tela<PedidoInternoPagerViewModel>().Second;
+            await app.Esperar(() => itens.ItemPedidoList?.Count == vm.Pedido.ItemPedidoList.Count);
         }
 
         [Fact]
