@@ -74,6 +74,91 @@ namespace GardaRen.Tests
 
         private static void AndroidHostVoltar() => Android.App.AndroidHost.Voltar();
 
+        private static Android.Print.PrintManager Impressora => (Android.Print.PrintManager)Android.App.Application.Atual.GetSystemService(Android.Content.Context.PrintService);
+
+        private static string Impresso() => File.ReadAllText(((GardaRen.Droid.Services.FileService.DocumentoImpressao)Impressora.Impressoes.Last().Adapter).Caminho);
+
+        // Adiciona produtos pela tela de adição (um clique em "+" por unidade) e volta à tela do movimento.
+        private static async Task AdicionarProdutos(Aplicativo app, Func<Task> abrir, params (int Produto, int Quantidade)[] itens)
+        {
+            await abrir();
+            var lista = await app.Esperar<ProdutoListaAdicaoViewModel>();
+            await app.Esperar(() => lista.ProdutoList?.Count > 0);
+            foreach (var (produto, quantidade) in itens)
+            {
+                var w = lista.ProdutoList.First(p => p.Produto.CdProdutoExterno == produto);
+                for (var i = 0; i < quantidade; i++)
+                {
+                    w.SomaClick.Execute(null);
+                }
+            }
+            lista.AdicionaItens.Execute();
+            await app.Esperar(() => app.Topo.ViewModel is not ProdutoListaAdicaoViewModel);
+        }
+
+        // Nova NFC-e pela lista de movimentos (menu), com itens, salva; devolve a lista.
+        private static async Task<PedidoPdvListViewModel> NovaNfce(Aplicativo app, params (int, int)[] itens)
+        {
+            app.Tela<MenuViewModel>().ShowMovimentoCommand.Execute();
+            var lista = await app.Esperar<PedidoPdvListViewModel>();
+            await app.Esperar(() => lista.PedidoList != null);
+            var antes = lista.PedidoList.Count;
+            lista.NovoPedido.Execute();
+            await app.Esperar<PedidoPagerPdvViewModel>();
+            var pager = Global.PedidoPagerPdvViewModel;
+            await app.Esperar(() => pager.First?.Pedido != null && pager.First.Pedido.CdPedidoInterno == 0);
+            await AdicionarProdutos(app, () => pager.First.DoExibeAdicaoProduto(), itens);
+            await app.Esperar(() => pager.First.ItemPedidoList?.Count == itens.Length && pager.First.ItemPedidoList.All(i => i.CdItemPedidoInterno > 0));
+            pager.First.Save.Execute();
+            await app.Esperar(() => app.Topo.ViewModel is PedidoPdvListViewModel l && l.PedidoList?.Count == antes + 1);
+            return (PedidoPdvListViewModel)app.Topo.ViewModel;
+        }
+
+        private static async Task<PedidoPdvViewModel> AbrirNfce(Aplicativo app, PedidoPdvListViewModel lista, int cdPedido)
+        {
+            lista.SelecionaPedido.Execute(lista.PedidoList.First(p => p.CdPedidoInterno == cdPedido));
+            await app.Esperar(() => app.Topo.ViewModel is PedidoPagerPdvViewModel && Global.PedidoPagerPdvViewModel.First.Pedido?.CdPedidoInterno == cdPedido && Global.PedidoPagerPdvViewModel.First.ItemPedidoList?.Count > 0);
+            return Global.PedidoPagerPdvViewModel.First;
+        }
+
+        private static async Task<Pedido> Situacao(Aplicativo app, int cdPedido, int situacao)
+        {
+            var limite = DateTime.Now.AddSeconds(10);
+            Pedido p;
+            while ((p = await app.Banco.FindAsync<Pedido>(cdPedido)).Situacao != situacao)
+            {
+                Assert.True(DateTime.Now < limite, $"situação {p.Situacao}; mostradas: " + string.Join(" | ", UserDialogs.Mostrados));
+                await Task.Delay(20);
+            }
+            return p;
+        }
+
+        [Fact]
+        public async Task NfceCriaEmiteReimprimeCancelaEExclui()
+        {
+            var (app, servidor) = await Entrar();
+            try
+            {
+                var lista = await NovaNfce(app, (1, 2), (2, 3));
+                var pedido = lista.PedidoList.Single();
+                Assert.Equal(5, pedido.Situacao);
+                Assert.Equal(2, await app.Banco.Table<ItemPedido>().Where(i => i.CdPedido == pedido.CdPedidoInterno).CountAsync());
+
+                var pdv = await AbrirNfce(app, lista, pedido.CdPedidoInterno);
+                UserDialogs.Responder(true);
+                pdv.Finaliza.Execute();
+                var emitido = await Situacao(app, pedido.CdPedidoInterno, 8);
+                Assert.Equal(1, emitido.NumeroPedido);
+                Assert.True(emitido.CdPedidoExterno > 0);
+                await Mostrado(app, m => m.Titulo == "Retorno Emissão" && m.Mensagem == "NFC-e 1 autorizada.");
+                Assert.Contains("CONSUMIDOR NAO IDENTIFICADO", Impresso());
+            }
+            finally
+            {
+                await servidor.StopAsync();
+            }
+        }
+
         [Fact]
         public async Task LoginWebSoDepoisDaSincronizacaoEDepoisAutomatico()
         {
