@@ -152,6 +152,42 @@ namespace GardaRen.Tests
                 Assert.True(emitido.CdPedidoExterno > 0);
                 await Mostrado(app, m => m.Titulo == "Retorno Emissão" && m.Mensagem == "NFC-e 1 autorizada.");
                 Assert.Contains("CONSUMIDOR NAO IDENTIFICADO", Impresso());
+
+                // Reimpressão: o servidor devolve o documento guardado, sem nova numeração.
+                lista = (PedidoPdvListViewModel)app.Topo.ViewModel;
+                var impressoes = Impressora.Impressoes.Count;
+                (await AbrirNfce(app, lista, pedido.CdPedidoInterno)).Reimprimir.Execute();
+                await app.Esperar(() => Impressora.Impressoes.Count == impressoes + 1);
+                Assert.Contains("DANFE NFC-e 1 serie 1", Impresso());
+
+                // Cancelamento do emitido.
+                UserDialogs.Responder(true);
+                Global.PedidoPagerPdvViewModel.First.Finaliza.Execute();
+                await Situacao(app, pedido.CdPedidoInterno, 4);
+                await Mostrado(app, m => m.Titulo == "Retorno Emissão" && m.Mensagem == "NFC-e 1 Cancelada");
+
+                // Outra, emitida com CPF informado (um inválido antes é recusado).
+                lista = await NovaNfce(app, (3, 1));
+                var segunda = lista.PedidoList.First(p => p.CdPedidoInterno != pedido.CdPedidoInterno).CdPedidoInterno;
+                UserDialogs.Responder(false);
+                UserDialogs.ResponderTexto("12345678900");
+                (await AbrirNfce(app, lista, segunda)).Finaliza.Execute();
+                await Mostrado(app, m => m.Mensagem == "Insira um CPF/CNPJ válido.");
+                UserDialogs.Responder(false);
+                UserDialogs.ResponderTexto("52998224725");
+                Global.PedidoPagerPdvViewModel.First.Finaliza.Execute();
+                Assert.Equal(2, (await Situacao(app, segunda, 8)).NumeroPedido);
+                await Mostrado(app, m => m.Mensagem == "NFC-e 2 autorizada.");
+                Assert.Contains("CONSUMIDOR 52998224725", Impresso());
+
+                // Lista por situação.
+                lista = (PedidoPdvListViewModel)app.Topo.ViewModel;
+                await lista.DoSituacaoSelectionChanged("4 - Cancelado");
+                Assert.Equal(new[] { pedido.CdPedidoInterno }, lista.PedidoList.Select(p => p.CdPedidoInterno));
+                await lista.DoSituacaoSelectionChanged("8 - Emitido/Impressa");
+                Assert.Equal(new[] { segunda }, lista.PedidoList.Select(p => p.CdPedidoInterno));
+                await lista.DoSituacaoSelectionChanged("0 - Todas");
+                Assert.Equal(new[] { segunda, pedido.CdPedidoInterno }, lista.PedidoList.Select(p => p.CdPedidoInterno));
             }
             finally
             {
