@@ -195,6 +195,137 @@ namespace GardaRen.Tests
             }
         }
 
+        private static async Task<PedidoNfeViewModel> TelaNfe(Aplicativo app, Func<PedidoNfeViewModel, bool> condicao = null)
+        {
+            await app.Esperar(() => app.Topo.ViewModel is PedidoPagerNfeViewModel p && p.First.Pedido != null && (condicao == null || condicao(p.First)));
+            return ((PedidoPagerNfeViewModel)app.Topo.ViewModel).First;
+        }
+
+        // Nova NF-e pela lista do menu: destinatário, tipo de movimento, condição e itens; salva e devolve a lista.
+        private static async Task<PedidoNfeListViewModel> NovaNfe(Aplicativo app, params (int, int)[] itens)
+        {
+            app.Tela<MenuViewModel>().ShowNfeCommand.Execute();
+            var lista = await app.Esperar<PedidoNfeListViewModel>();
+            await app.Esperar(() => lista.PedidoList != null);
+            var antes = lista.PedidoList.Count;
+            lista.NovoPedido.Execute();
+            var nfe = await TelaNfe(app, n => n.Pedido.CdPedidoInterno == 0);
+
+            nfe.ExibeAdicaoPessoa.Execute(new GardaRen.Core.EventArgs { TouchDown = true });
+            var pessoas = await app.Esperar<PessoaListViewModel>();
+            await app.Esperar(() => pessoas.PessoaList?.Count > 0);
+            pessoas.AbreInclusaoPessoaSelecionada.Execute(pessoas.PessoaList.First(p => p.CdPessoaExterno == 2));
+            nfe = await TelaNfe(app, n => n.SelectedPessoa != null);
+
+            nfe.ExibeSelecaoTipoMovimento.Execute(new GardaRen.Core.EventArgs());
+            var tipos = await app.Esperar<TipoMovimentoListViewModel>();
+            await app.Esperar(() => tipos.TipoMovimentoList != null);
+            Assert.Equal(new[] { "Venda NF-e" }, tipos.TipoMovimentoList.Select(t => t.Descricao));
+            tipos.SelecionaTipoMovimento.Execute(tipos.TipoMovimentoList[0]);
+            nfe = await TelaNfe(app, n => n.SelectedTipoMovimento != null);
+
+            nfe.ExibeSelecaoCondicao.Execute(new GardaRen.Core.EventArgs());
+            var condicoes = await app.Esperar<CondicaoListViewModel>();
+            await app.Esperar(() => condicoes.CondicaoList?.Count > 0);
+            condicoes.SelecionaCondicao.Execute(condicoes.CondicaoList.First(c => c.CdCondicaoPagamentoExterno == 2));
+            nfe = await TelaNfe(app, n => n.SelectedCondicao != null);
+
+            await AdicionarProdutos(app, () => nfe.DoExibeAdicaoProduto(), itens);
+            nfe = await TelaNfe(app, n => n.ItemPedidoList?.Count == itens.Length && n.ItemPedidoList.All(i => i.CdItemPedidoInterno > 0));
+            nfe.Save.Execute();
+            await app.Esperar(() => app.Topo.ViewModel is PedidoNfeListViewModel l && l.PedidoList?.Count == antes + 1);
+            return (PedidoNfeListViewModel)app.Topo.ViewModel;
+        }
+
+        private static async Task<PedidoPagerNfeViewModel> AbrirNfe(Aplicativo app, PedidoNfeListViewModel lista, int cdPedido)
+        {
+            lista.SelecionaPedido.Execute(lista.PedidoList.First(p => p.CdPedidoInterno == cdPedido));
+            await TelaNfe(app, n => n.Pedido.CdPedidoInterno == cdPedido && n.ItemPedidoList?.Count > 0);
+            return (PedidoPagerNfeViewModel)app.Topo.ViewModel;
+        }
+
+        private static string ChaveValida(string corpo)
+        {
+            int soma = 0;
+            for (int i = corpo.Length - 1, peso = 2; i >= 0; i--, peso = peso == 9 ? 2 : peso + 1)
+            {
+                soma += (corpo[i] - '0') * peso;
+            }
+            return corpo + (soma % 11 <= 1 ? 0 : 11 - soma % 11);
+        }
+
+        [Fact]
+        public async Task NfeCriaComVolumesEReferenciaEmiteReimprimeCancelaEEstorna()
+        {
+            var (app, servidor) = await Entrar();
+            try
+            {
+                var lista = await NovaNfe(app, (1, 2), (3, 1));
+                var cd = lista.PedidoList.Single().CdPedidoInterno;
+                var salvo = await app.Banco.FindAsync<Pedido>(cd);
+                Assert.True(salvo.Nfe);
+                Assert.Equal((5, 2, 2), (salvo.Situacao, salvo.CdTipoMovimento, salvo.CdCondicaoPagamento));
+
+                // Transporte, volumes e documento referenciado.
+                var pager = await AbrirNfe(app, lista, cd);
+                pager.Third.SelectedItemModalidade = pager.Third.Items[1];
+                pager.Third.DoExibeVolume();
+                var volume = await app.Esperar<VolumeViewModel>();
+                volume.Volume.Especie = "CAIXA";
+                volume.Volume.Quantidade = 3;
+                volume.Volume.PesoBruto = 12.5m;
+                volume.ConfirmaClick.Execute();
+                await app.Esperar(() => pager.Third.VolumeList.Count == 1);
+                var chave = ChaveValida("3524121122233300018155001000000001100000001");
+                pager.Fourth.ChaveDocumento = chave.Substring(0, 43) + (chave[43] == '9' ? '0' : (char)(chave[43] + 1));
+                pager.Fourth.AdicionaDocumentoReferenciado.Execute();
+                await Mostrado(app, m => m.Titulo == "Chave inválida");
+                pager.Fourth.ChaveDocumento = chave;
+                pager.Fourth.AdicionaDocumentoReferenciado.Execute();
+                await app.Esperar(() => pager.Fourth.DocumentoReferenciadoList.Count == 1);
+                pager.First.Save.Execute();
+                lista = await app.Esperar<PedidoNfeListViewModel>();
+                await app.Esperar(() => app.Topo.ViewModel is PedidoNfeListViewModel l && l.PedidoList?.Count == 1);
+                lista = (PedidoNfeListViewModel)app.Topo.ViewModel;
+                Assert.Equal(chave, (await app.Banco.Table<DocumentoReferenciado>().FirstAsync()).CodigoChave);
+                Assert.Equal(3, (await app.Banco.Table<Volume>().FirstAsync()).Quantidade);
+
+                // Emissão.
+                pager = await AbrirNfe(app, lista, cd);
+                UserDialogs.Responder(true);
+                pager.First.Finaliza.Execute();
+                Assert.Equal(1, (await Situacao(app, cd, 8)).NumeroPedido);
+                await Mostrado(app, m => m.Titulo == "Retorno Emissão" && m.Mensagem == "NF-e 1 autorizada.");
+                Assert.EndsWith(".pdf", Impressora.Impressoes.Last().Nome);
+
+                // Reimpressão.
+                lista = (PedidoNfeListViewModel)app.Topo.ViewModel;
+                var impressoes = Impressora.Impressoes.Count;
+                (await AbrirNfe(app, lista, cd)).First.Reimprimir.Execute();
+                await app.Esperar(() => Impressora.Impressoes.Count == impressoes + 1);
+
+                // Cancelamento fora do prazo (emissão de ontem no servidor): código 501 leva ao estorno.
+                var externo = (await app.Banco.FindAsync<Pedido>(cd)).CdPedidoExterno;
+                using (var http = new System.Net.Http.HttpClient())
+                {
+                    var corpo = new System.Net.Http.StringContent("{\"DhEmissao\":\"" + DateTime.Now.AddDays(-2).ToString("yyyy-MM-ddTHH:mm:ss") + "\"}", System.Text.Encoding.UTF8, "application/json");
+                    var r = await http.PatchAsync(servidor.Urls.First() + "/movimento?CdMovimento=eq." + externo, corpo);
+                    Assert.True(r.IsSuccessStatusCode);
+                }
+                UserDialogs.Responder(true);
+                app.Tela<PedidoPagerNfeViewModel>().First.Finaliza.Execute();
+                var estorno = await app.Esperar<EstornoViewModel>();
+                Assert.Equal(8, (await app.Banco.FindAsync<Pedido>(cd)).Situacao);
+                estorno.Confirmar.Execute();
+                await Situacao(app, cd, 4);
+                await Mostrado(app, m => m.Titulo == "Retorno Estorno" && m.Mensagem.StartsWith("Estorno autorizado"));
+            }
+            finally
+            {
+                await servidor.StopAsync();
+            }
+        }
+
         [Fact]
         public async Task LoginWebSoDepoisDaSincronizacaoEDepoisAutomatico()
         {

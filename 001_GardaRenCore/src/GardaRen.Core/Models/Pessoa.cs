@@ -56,6 +56,8 @@ namespace GardaRen.Core.Models
         public bool Cliente { get; set; }
         [JsonConverter(typeof(NullBoolConverter))]
         public bool Fornecedor { get; set; }
+        [JsonConverter(typeof(NullBoolConverter))]
+        public bool Inativo { get; set; }
         [JsonConverter(typeof(MinDateTimeConverter))]
         public DateTime DataCadastro { get; set; }
         [JsonConverter(typeof(MinDateTimeConverter))]
