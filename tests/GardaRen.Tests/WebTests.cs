@@ -53,10 +53,26 @@ namespace GardaRen.Tests
             }
         }
 
-        public static async Task<(Aplicativo, WebApplication)> Entrar()
+        // O pessoal da retaguarda mexendo no servidor pela API de tabelas (POST/PATCH/DELETE /tabela?filtro).
+        private static async Task Retaguarda(WebApplication servidor, string metodo, string caminho, string json = null)
+        {
+            using var http = new System.Net.Http.HttpClient();
+            var pedido = new System.Net.Http.HttpRequestMessage(new System.Net.Http.HttpMethod(metodo), servidor.Urls.First() + caminho);
+            if (json != null)
+            {
+                pedido.Content = new System.Net.Http.StringContent(json, System.Text.Encoding.UTF8, "application/json");
+            }
+            Assert.True((await http.SendAsync(pedido)).IsSuccessStatusCode);
+        }
+
+        public static async Task<(Aplicativo, WebApplication)> Entrar(Func<WebApplication, Task> retaguarda = null)
         {
             var pasta = Directory.CreateTempSubdirectory("gardaren").FullName;
             var servidor = await Servidor(pasta);
+            if (retaguarda != null)
+            {
+                await retaguarda(servidor);
+            }
             var app = await Aplicativo.Iniciar(null, pasta);
             await Sincronizar(app, await Configurar(app));
             AndroidHostVoltar();
@@ -306,12 +322,7 @@ namespace GardaRen.Tests
 
                 // Cancelamento fora do prazo (emissão de ontem no servidor): código 501 leva ao estorno.
                 var externo = (await app.Banco.FindAsync<Pedido>(cd)).CdPedidoExterno;
-                using (var http = new System.Net.Http.HttpClient())
-                {
-                    var corpo = new System.Net.Http.StringContent("{\"DhEmissao\":\"" + DateTime.Now.AddDays(-2).ToString("yyyy-MM-ddTHH:mm:ss") + "\"}", System.Text.Encoding.UTF8, "application/json");
-                    var r = await http.PatchAsync(servidor.Urls.First() + "/movimento?CdMovimento=eq." + externo, corpo);
-                    Assert.True(r.IsSuccessStatusCode);
-                }
+                await Retaguarda(servidor, "PATCH", "/movimento?CdMovimento=eq." + externo, "{\"DhEmissao\":\"" + DateTime.Now.AddDays(-2).ToString("yyyy-MM-ddTHH:mm:ss") + "\"}");
                 UserDialogs.Responder(true);
                 app.Tela<PedidoPagerNfeViewModel>().First.Finaliza.Execute();
                 var estorno = await app.Esperar<EstornoViewModel>();
@@ -319,6 +330,69 @@ namespace GardaRen.Tests
                 estorno.Confirmar.Execute();
                 await Situacao(app, cd, 4);
                 await Mostrado(app, m => m.Titulo == "Retorno Estorno" && m.Mensagem.StartsWith("Estorno autorizado"));
+            }
+            finally
+            {
+                await servidor.StopAsync();
+            }
+        }
+
+        [Fact]
+        public async Task NfeComInscricaoCancelaNoPrazoExcluiEInutilizaFaixa()
+        {
+            var (app, servidor) = await Entrar(s => Retaguarda(s, "POST", "/empresa_inscricoes", "{\"InscricaoEstadual\":\"110042490222\"}"));
+            try
+            {
+                // Inscrição estadual do emitente escolhida na lista (a empresa tem duas).
+                var lista = await NovaNfe(app, (2, 4));
+                var cd = lista.PedidoList.Single().CdPedidoInterno;
+                var pager = await AbrirNfe(app, lista, cd);
+                Assert.Equal("110042490114", pager.First.Pedido.InscricaoEstadualPedido);
+                pager.First.ExibeInscricaoEstadual.Execute(new GardaRen.Core.EventArgs());
+                var inscricoes = await app.Esperar<InscricaoEstadualListViewModel>();
+                await app.Esperar(() => inscricoes.InscricaoEstadualList?.Count == 2);
+                inscricoes.SelecionaInscricaoEstadual.Execute("110042490222");
+                var nfe = await TelaNfe(app, n => n.Pedido.InscricaoEstadualPedido == "110042490222");
+
+                // Emite e cancela dentro do prazo; o emitido não pode ser excluído.
+                UserDialogs.Responder(true);
+                nfe.Finaliza.Execute();
+                Assert.Equal("110042490222", (await Situacao(app, cd, 8)).InscricaoEstadualPedido);
+                lista = await app.Esperar<PedidoNfeListViewModel>();
+                await app.Esperar(() => app.Topo.ViewModel is PedidoNfeListViewModel);
+                pager = await AbrirNfe(app, (PedidoNfeListViewModel)app.Topo.ViewModel, cd);
+                pager.First.Delete.Execute();
+                await Mostrado(app, m => m.Mensagem == "Não é possível excluir movimentos emitidos ou cancelados.");
+                UserDialogs.Responder(true);
+                pager.First.Finaliza.Execute();
+                await Situacao(app, cd, 4);
+                await Mostrado(app, m => m.Titulo == "Retorno Emissão" && m.Mensagem == "NF-e 1 Cancelada");
+
+                // Uma NF-e não emitida é excluída.
+                lista = await NovaNfe(app, (1, 1));
+                var outra = lista.PedidoList.First(p => p.CdPedidoInterno != cd).CdPedidoInterno;
+                pager = await AbrirNfe(app, lista, outra);
+                UserDialogs.Responder(true);
+                pager.First.Delete.Execute();
+                await app.Esperar(() => app.Topo.ViewModel is PedidoNfeListViewModel l && l.PedidoList?.Count == 1);
+                Assert.Null(await app.Banco.Table<Pedido>().Where(p => p.CdPedidoInterno == outra).FirstOrDefaultAsync());
+
+                // Inutilização de faixa pelo menu.
+                app.Tela<MenuViewModel>().ShowInutilizarFaixaCommand.Execute();
+                var faixa = await app.Esperar<InutilizarFaixaViewModel>();
+                faixa.DoModeloSelectionChanged("NF-e");
+                (faixa.Serie, faixa.NrInicial, faixa.NrFinal, faixa.Justificativa) = (1, 5, 8, "curta demais");
+                faixa.InutilizarFaixaClick.Execute(null);
+                await Mostrado(app, m => m.Mensagem == "A justificatica deve conter no mínimo 15 caracteres.");
+                faixa.Justificativa = "Falha na numeração do sistema";
+                faixa.InutilizarFaixaClick.Execute(null);
+                await Mostrado(app, m => m.Mensagem == "Inutilização de faixa realizada com sucesso");
+                (faixa.Serie, faixa.NrInicial, faixa.NrFinal, faixa.Justificativa) = (1, 7, 9, "Falha na numeração do sistema");
+                faixa.InutilizarFaixaClick.Execute(null);
+                await Mostrado(app, m => m.Titulo == "Erro ao inutilizar faixa" && m.Mensagem == "Rejeição: a faixa sobrepõe uma inutilização anterior.");
+                (faixa.Serie, faixa.NrInicial, faixa.NrFinal, faixa.Justificativa) = (1, 1, 2, "Falha na numeração do sistema");
+                faixa.InutilizarFaixaClick.Execute(null);
+                await Mostrado(app, m => m.Mensagem == "Rejeição: a faixa contém números já utilizados.");
             }
             finally
             {
