@@ -28,6 +28,7 @@ namespace GardaRen.Tests
             app.Tela<LoginViewModel>().ExibeConfiguracao.Execute();
             var cfg = await app.Esperar<SettingsInicialViewModel>();
             await app.Esperar(() => cfg.DhUltimaSincronizacao != null);
+            await Task.Delay(100); // o fim do Prepare (sem await) ainda preenche os campos
             cfg.SelectedItem = cfg.Items.First(i => (int)i.Value == 2);
             cfg.UsuarioWeb = usuario;
             cfg.SenhaWeb = senha;
@@ -38,15 +39,15 @@ namespace GardaRen.Tests
         {
             var antes = UserDialogs.Mostrados.Count;
             cfg.Sincronizar.Execute();
-            await Mostrado(app, m => UserDialogs.Mostrados.IndexOf(m) >= antes && (m.Titulo == "Sincronizado com sucesso" || m.Titulo == "Erro ao sincronizar"), 20);
+            await Mostrado(app, m => m.Titulo == "Sincronizado com sucesso" || m.Titulo == "Erro ao sincronizar", 20, antes);
             var fim = UserDialogs.Mostrados.Skip(antes).Last(m => m.Tipo == "Alerta");
             Assert.True(fim.Titulo == "Sincronizado com sucesso", fim.Mensagem);
         }
 
-        private static async Task Mostrado(Aplicativo app, Func<Mostrado, bool> condicao, int segundos = 10)
+        private static async Task Mostrado(Aplicativo app, Func<Mostrado, bool> condicao, int segundos = 10, int desde = 0)
         {
             var limite = DateTime.Now.AddSeconds(segundos);
-            while (!UserDialogs.Mostrados.Any(condicao))
+            while (!UserDialogs.Mostrados.Skip(desde).Any(condicao))
             {
                 Assert.True(DateTime.Now < limite, "mensagem não mostrada; mostradas: " + string.Join(" | ", UserDialogs.Mostrados));
                 await Task.Delay(20);
@@ -130,6 +131,13 @@ namespace GardaRen.Tests
             return (PedidoPdvListViewModel)app.Topo.ViewModel;
         }
 
+        // A lista de movimentos no topo, carregada.
+        private static async Task<T> Lista<T>(Aplicativo app) where T : class
+        {
+            await app.Esperar(() => app.Topo.ViewModel is T && ((dynamic)app.Topo.ViewModel).PedidoList != null);
+            return (T)(object)app.Topo.ViewModel;
+        }
+
         private static async Task<PedidoPdvViewModel> AbrirNfce(Aplicativo app, PedidoPdvListViewModel lista, int cdPedido)
         {
             lista.SelecionaPedido.Execute(lista.PedidoList.First(p => p.CdPedidoInterno == cdPedido));
@@ -170,7 +178,7 @@ namespace GardaRen.Tests
                 Assert.Contains("CONSUMIDOR NAO IDENTIFICADO", Impresso());
 
                 // Reimpressão: o servidor devolve o documento guardado, sem nova numeração.
-                lista = (PedidoPdvListViewModel)app.Topo.ViewModel;
+                lista = await Lista<PedidoPdvListViewModel>(app);
                 var impressoes = Impressora.Impressoes.Count;
                 (await AbrirNfce(app, lista, pedido.CdPedidoInterno)).Reimprimir.Execute();
                 await app.Esperar(() => Impressora.Impressoes.Count == impressoes + 1);
@@ -197,7 +205,7 @@ namespace GardaRen.Tests
                 Assert.Contains("CONSUMIDOR 52998224725", Impresso());
 
                 // Lista por situação.
-                lista = (PedidoPdvListViewModel)app.Topo.ViewModel;
+                lista = await Lista<PedidoPdvListViewModel>(app);
                 await lista.DoSituacaoSelectionChanged("4 - Cancelado");
                 Assert.Equal(new[] { pedido.CdPedidoInterno }, lista.PedidoList.Select(p => p.CdPedidoInterno));
                 await lista.DoSituacaoSelectionChanged("8 - Emitido/Impressa");
@@ -302,7 +310,7 @@ namespace GardaRen.Tests
                 pager.First.Save.Execute();
                 lista = await app.Esperar<PedidoNfeListViewModel>();
                 await app.Esperar(() => app.Topo.ViewModel is PedidoNfeListViewModel l && l.PedidoList?.Count == 1);
-                lista = (PedidoNfeListViewModel)app.Topo.ViewModel;
+                lista = await Lista<PedidoNfeListViewModel>(app);
                 Assert.Equal(chave, (await app.Banco.Table<DocumentoReferenciado>().FirstAsync()).CodigoChave);
                 Assert.Equal(3, (await app.Banco.Table<Volume>().FirstAsync()).Quantidade);
 
@@ -315,7 +323,7 @@ namespace GardaRen.Tests
                 Assert.EndsWith(".pdf", Impressora.Impressoes.Last().Nome);
 
                 // Reimpressão.
-                lista = (PedidoNfeListViewModel)app.Topo.ViewModel;
+                lista = await Lista<PedidoNfeListViewModel>(app);
                 var impressoes = Impressora.Impressoes.Count;
                 (await AbrirNfe(app, lista, cd)).First.Reimprimir.Execute();
                 await app.Esperar(() => Impressora.Impressoes.Count == impressoes + 1);
@@ -360,7 +368,7 @@ namespace GardaRen.Tests
                 Assert.Equal("110042490222", (await Situacao(app, cd, 8)).InscricaoEstadualPedido);
                 lista = await app.Esperar<PedidoNfeListViewModel>();
                 await app.Esperar(() => app.Topo.ViewModel is PedidoNfeListViewModel);
-                pager = await AbrirNfe(app, (PedidoNfeListViewModel)app.Topo.ViewModel, cd);
+                pager = await AbrirNfe(app, await Lista<PedidoNfeListViewModel>(app), cd);
                 pager.First.Delete.Execute();
                 await Mostrado(app, m => m.Mensagem == "Não é possível excluir movimentos emitidos ou cancelados.");
                 UserDialogs.Responder(true);
@@ -393,6 +401,91 @@ namespace GardaRen.Tests
                 (faixa.Serie, faixa.NrInicial, faixa.NrFinal, faixa.Justificativa) = (1, 1, 2, "Falha na numeração do sistema");
                 faixa.InutilizarFaixaClick.Execute(null);
                 await Mostrado(app, m => m.Mensagem == "Rejeição: a faixa contém números já utilizados.");
+            }
+            finally
+            {
+                await servidor.StopAsync();
+            }
+        }
+
+        [Fact]
+        public async Task NfceRejeitadaExcluidaNoServidorOuRecusadaComAMensagemDele()
+        {
+            // A retaguarda ficou sem o tipo de movimento de NFC-e: a emissão volta rejeitada.
+            var (app, servidor) = await Entrar(s => Retaguarda(s, "DELETE", "/tipo_movimento?CdTipoMovimento=eq.1"));
+            try
+            {
+                var lista = await NovaNfce(app, (1, 1));
+                var cd = lista.PedidoList.Single().CdPedidoInterno;
+                UserDialogs.Responder(true);
+                (await AbrirNfce(app, lista, cd)).Finaliza.Execute();
+                var rejeitado = await Situacao(app, cd, 9);
+                Assert.True(rejeitado.CdPedidoExterno > 0);
+                await Mostrado(app, m => m.Titulo == "Retorno Emissão" && m.Mensagem.StartsWith("Rejeição: tipo de movimento"));
+
+                lista = await NovaNfce(app, (2, 1));
+                var outra = lista.PedidoList.First(p => p.CdPedidoInterno != cd).CdPedidoInterno;
+                UserDialogs.Responder(true);
+                (await AbrirNfce(app, lista, outra)).Finaliza.Execute();
+                var externo = (await Situacao(app, outra, 9)).CdPedidoExterno;
+
+                // Excluída no servidor e no tablet.
+                await app.Esperar(() => app.Topo.ViewModel is PedidoPdvListViewModel);
+                UserDialogs.Responder(true);
+                (await AbrirNfce(app, await Lista<PedidoPdvListViewModel>(app), cd)).Delete.Execute();
+                await app.Esperar(() => app.Topo.ViewModel is PedidoPdvListViewModel l && l.PedidoList?.Count == 1);
+                Assert.Null(await app.Banco.Table<Pedido>().Where(p => p.CdPedidoInterno == cd).FirstOrDefaultAsync());
+
+                // A retaguarda já apagou a outra: a recusa mostra a mensagem do servidor e o movimento fica.
+                await Retaguarda(servidor, "DELETE", "/movimento?CdMovimento=eq." + externo);
+                UserDialogs.Responder(true);
+                (await AbrirNfce(app, await Lista<PedidoPdvListViewModel>(app), outra)).Delete.Execute();
+                await Mostrado(app, m => m.Titulo == "Não foi possível excluir" && m.Mensagem == "Movimento não encontrado no servidor.");
+                Assert.NotNull(await app.Banco.FindAsync<Pedido>(outra));
+            }
+            finally
+            {
+                await servidor.StopAsync();
+            }
+        }
+
+        [Fact]
+        public async Task SincronizacaoWebEnviaClienteNovoEMarcaCancelados()
+        {
+            var (app, servidor) = await Entrar();
+            try
+            {
+                var lista = await NovaNfce(app, (1, 1));
+                var cd = lista.PedidoList.Single().CdPedidoInterno;
+                UserDialogs.Responder(true);
+                (await AbrirNfce(app, lista, cd)).Finaliza.Execute();
+                var externo = (await Situacao(app, cd, 8)).CdPedidoExterno;
+                await Retaguarda(servidor, "PATCH", "/movimento?CdMovimento=eq." + externo, "{\"Situacao\":\"cancelado\"}");
+
+                // Cliente novo cadastrado no tablet.
+                app.Tela<MenuViewModel>().ShowHomeCommand.Execute();
+                var home = await Inicio(app);
+                home.NovaPessoaCommand.Execute();
+                var pessoa = await app.Esperar<PessoaViewModel>();
+                await app.Esperar(() => pessoa.Pessoa != null && pessoa.SelectedItem != null);
+                pessoa.Pessoa.Nome = "Maria Souza";
+                pessoa.Pessoa.Cpf = "39053344705";
+                pessoa.Pessoa.Cidade = await app.Banco.FindAsync<Cidade>(2);
+                pessoa.Pessoa.CdCidade = 2;
+                pessoa.Salvar.Execute();
+                await app.Esperar(() => app.Topo.ViewModel is PessoaListViewModel);
+                Assert.Equal(0, (await app.Banco.Table<Pessoa>().Where(p => p.Nome == "Maria Souza").FirstAsync()).CdPessoaExterno);
+
+                app.Tela<MenuViewModel>().ShowHomeCommand.Execute();
+                home = await Inicio(app);
+                var antes = UserDialogs.Mostrados.Count;
+                home.SincronizarCommand.Execute();
+                await Mostrado(app, m => m.Tipo == "Alerta", 20, antes);
+                Assert.Equal("Sincronizado com sucesso", UserDialogs.Mostrados.Last(m => m.Tipo == "Alerta").Titulo);
+
+                var enviada = await app.Banco.Table<Pessoa>().Where(p => p.Nome == "Maria Souza").FirstAsync();
+                Assert.True(enviada.CdPessoaExterno > 3);
+                Assert.Equal(4, (await app.Banco.FindAsync<Pedido>(cd)).Situacao);
             }
             finally
             {
