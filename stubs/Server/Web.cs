@@ -242,7 +242,7 @@ namespace GardaRen.Stubs.Server
             var serie = Math.Max(1, I(tipo?["Serie"]));
             string recusa = null;
             if (tipo == null)
-                recusa = $"Rejeição: tipo de movimento {I(pedido["CdTipoMovimento"])} não cadastrado.";
+                recusa = I(pedido["CdTipoMovimento"]) == 0 ? "Rejeição: tipo de movimento de NFC-e (modelo 65) não cadastrado." : $"Rejeição: tipo de movimento {I(pedido["CdTipoMovimento"])} não cadastrado.";
             else if (itens.Count == 0)
                 recusa = "Rejeição: movimento sem itens.";
             else if (I(pedido["NumeroPedido"]) > 0 && Inutilizado(b, modelo, serie, I(pedido["NumeroPedido"])))

@@ -84,9 +84,8 @@ namespace GardaRen.Tests
         // A tela inicial pronta (o Prepare dela termina ao mostrar os botões do modo Web).
         private static async Task<HomeViewModel> Inicio(Aplicativo app)
         {
-            var home = await app.Esperar<HomeViewModel>();
-            await app.Esperar(() => home.IsWeb);
-            return home;
+            await app.Esperar(() => app.Topo.ViewModel is HomeViewModel h && h.IsWeb);
+            return (HomeViewModel)app.Topo.ViewModel;
         }
 
         private static void AndroidHostVoltar() => Android.App.AndroidHost.Voltar();
