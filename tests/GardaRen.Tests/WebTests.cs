@@ -85,6 +85,8 @@ namespace GardaRen.Tests
         private static async Task<HomeViewModel> Inicio(Aplicativo app)
         {
             await app.Esperar(() => app.Topo.ViewModel is HomeViewModel h && h.IsWeb);
+            // A tela de configurações também navega para uma Home (fora da pilha, a Main mostra outra): deixa o Prepare dela terminar.
+            await Task.Delay(300);
             return (HomeViewModel)app.Topo.ViewModel;
         }
 
