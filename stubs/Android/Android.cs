@@ -49,10 +49,19 @@ namespace Android.OS
 
     public static class Process
     {
-        public static int MyPid() => Environment.ProcessId;
+        public static int MyPid() => System.Environment.ProcessId;
 
         // The app's process ends: every screen closes (the host's own process goes on).
         public static void KillProcess(int pid) => Android.App.AndroidHost.Encerrar();
+    }
+
+    // The shared storage folders, under <data folder>/storage.
+    public static class Environment
+    {
+        public const string DirectoryDownloads = "Download";
+
+        public static Java.IO.File GetExternalStoragePublicDirectory(string type) =>
+            new Java.IO.File(System.IO.Directory.CreateDirectory(System.IO.Path.Combine(Android.App.Application.Atual.PastaDados, "storage", type)).FullName);
     }
 }
 

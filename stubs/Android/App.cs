@@ -215,7 +215,7 @@ namespace Android.App
             Application.Atual = new Application(pastaDados);
             foreach (var variavel in new[] { "HOME", "XDG_DOCUMENTS_DIR", "XDG_DATA_HOME" })
             {
-                Environment.SetEnvironmentVariable(variavel, Application.Atual.PastaDados);
+                System.Environment.SetEnvironmentVariable(variavel, Application.Atual.PastaDados);
             }
             Assemblies.Clear();
             Assemblies.AddRange(assembliesDasViews);

@@ -25,7 +25,7 @@ namespace GardaRen.Droid.Services
                 {
                     if (apenasLocal)
                     {
-                        string destino = Path.Combine(pasta, chave);
+                        string destino = Path.Combine(Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads).AbsolutePath, Path.GetFileName(chave));
                         Directory.CreateDirectory(Path.GetDirectoryName(destino));
                         using (var saida = File.Create(destino))
                         {

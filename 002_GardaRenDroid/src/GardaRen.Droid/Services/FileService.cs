@@ -60,7 +60,7 @@ namespace GardaRen.Droid.Services
 
         public void FinalizaAplicacao()
         {
-            // ANDROID: Android.OS.Process.KillProcess(Android.OS.Process.MyPid()) once the stand-in offers it
+            Android.OS.Process.KillProcess(Android.OS.Process.MyPid());
         }
 
         public string ImprimeArquivo(byte[] conteudo)

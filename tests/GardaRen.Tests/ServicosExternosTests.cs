@@ -1,0 +1,87 @@
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Acr.UserDialogs;
+using GardaRen.Core.Helpers;
+using GardaRen.Core.Models;
+using GardaRen.Core.ViewModels;
+using GardaRen.Droid.Services;
+using GardaRen.Stubs.Server;
+using Microsoft.AspNetCore.Builder;
+using Plugin.FilePicker;
+using Xunit;
+
+namespace GardaRen.Tests
+{
+    public class ServicosExternosTests
+    {
+        private static async Task<(WebApplication Servidor, string Pasta)> Servidor(int portaSmtp = 0)
+        {
+            var pasta = Directory.CreateTempSubdirectory("servidor").FullName;
+            var servidor = await ServidorRetaguarda.Iniciar(pasta, 0, false, portaSmtp);
+            AwsService.UrlServico = servidor.Urls.First();
+            Global.UrlAtualizacao = servidor.Urls.First() + "/atualizacao/PedidoApp.apk";
+            return (servidor, pasta);
+        }
+
+        private static async Task Alerta(Aplicativo app, string mensagem)
+        {
+            await app.Esperar(() => UserDialogs.Mostrados.Any(m => m.Mensagem == mensagem));
+        }
+
+        private static async Task<SettingsInicialViewModel> Configuracoes(Aplicativo app)
+        {
+            ((LoginViewModel)app.Topo.ViewModel).ExibeConfiguracao.Execute();
+            return await app.Esperar<SettingsInicialViewModel>();
+        }
+
+        [Fact]
+        public async Task BackupOnlineELocalERestauraPorSerialEPorArquivo()
+        {
+            var (servidor, pastaServidor) = await Servidor();
+            await using var _ = servidor;
+            var app = await Aplicativo.Iniciar(async db =>
+            {
+                await LoginTests.Cadastro(db);
+                await db.UpdateAsync(new Configuracao { CdConfiguracao = 1, CdEmpresa = 1, SerialTablet = "ab12cd" });
+            });
+            var tela = await Configuracoes(app);
+
+            UserDialogs.Responder(true);
+            UserDialogs.Responder(true);
+            tela.ExportarBase.Execute();
+            await Alerta(app, "Backup realizado com sucesso.");
+            Assert.True(File.Exists(Path.Combine(pastaServidor, "s3", "gardaren", "BackupTablet", "ab12cd.db3")));
+
+            UserDialogs.Responder(true);
+            UserDialogs.Responder(false);
+            tela.ExportarBase.Execute();
+            await app.Esperar(() => UserDialogs.Mostrados.Count(m => m.Mensagem == "Backup realizado com sucesso.") == 2);
+            var local = Path.Combine(app.Pasta, "storage", "Download", "ab12cd.db3");
+            Assert.True(File.Exists(local));
+
+            await app.Banco.UpdateAsync(new Empresa { CdEmpresa = 1, Nome = "Outra" });
+            UserDialogs.Responder(false);
+            UserDialogs.ResponderTexto("AB12CD");
+            tela.ImportarBase.Execute();
+            await app.Esperar(() => app.Presenter.Pilha.Count == 0);
+            app = await app.Reiniciar();
+            Assert.Equal("Garda Distribuidora", (await app.Banco.GetAsync<Empresa>(1)).Nome);
+
+            await app.Banco.UpdateAsync(new Empresa { CdEmpresa = 1, Nome = "Outra" });
+            tela = await Configuracoes(app);
+            CrossFilePicker.ArquivoEscolhido = local;
+            UserDialogs.Responder(true);
+            tela.ImportarBase.Execute();
+            await app.Esperar(() => app.Presenter.Pilha.Count == 0);
+            CrossFilePicker.ArquivoEscolhido = null;
+            app = await app.Reiniciar();
+            Assert.Equal("Garda Distribuidora", (await app.Banco.GetAsync<Empresa>(1)).Nome);
+
+            UserDialogs.Responder(false);
+            UserDialogs.ResponderTexto("nao-existe");
+            (await Configuracoes(app)).ImportarBase.Execute();
+            await Alerta(app, "Não foi possível fazer o download da base pelo serial");
+        }
+    }
+}
