@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
+using Android.App;
 using GardaRen.Core.Helpers;
 using GardaRen.Core.Models;
 using GardaRen.Core.ViewModels;
@@ -20,7 +21,6 @@ namespace GardaRen.Tests
             var pasta = Directory.CreateTempSubdirectory("servidor").FullName;
             var servidor = await ServidorRetaguarda.Iniciar(pasta, 0, false, portaSmtp);
             AwsService.UrlServico = servidor.Urls.First();
-            Global.UrlAtualizacao = servidor.Urls.First() + "/atualizacao/PedidoApp.apk";
             return (servidor, pasta);
         }
 
@@ -82,6 +82,28 @@ namespace GardaRen.Tests
             UserDialogs.ResponderTexto("nao-existe");
             (await Configuracoes(app)).ImportarBase.Execute();
             await Alerta(app, "Não foi possível fazer o download da base pelo serial");
+        }
+
+        [Fact]
+        public async Task AtualizaBaixandoDoServidorOuRecusaQuandoBloqueada()
+        {
+            var (servidor, pastaServidor) = await Servidor();
+            await using var _ = servidor;
+            var app = await Aplicativo.Iniciar(LoginTests.Cadastro);
+            Global.UrlAtualizacao = servidor.Urls.First() + "/atualizacao/PedidoApp.apk";
+            var tela = await Configuracoes(app);
+
+            UserDialogs.Responder(true);
+            tela.AtualizarSistema.Execute();
+            await app.Esperar(() => Application.Atual.Intents.Any(i => i.Type == "application/vnd.android.package-archive"));
+            var apk = Application.Atual.Intents.Last().Data.ToString().Substring("file://".Length);
+            Assert.Equal(File.ReadAllBytes(Path.Combine(pastaServidor, "atualizacao", "PedidoApp.apk")), File.ReadAllBytes(apk));
+
+            await app.Banco.UpdateAsync(new Configuracao { CdConfiguracao = 1, CdEmpresa = 1, BloqueiaAtualizacaoMobile = true });
+            UserDialogs.Responder(true);
+            tela.AtualizarSistema.Execute();
+            await Alerta(app, "A atualização foi bloqueada pelo administrador do sistema.");
+            Assert.Single(Application.Atual.Intents, i => i.Type == "application/vnd.android.package-archive");
         }
     }
 }
