@@ -3,6 +3,14 @@ using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Android.App;
+using Android.Support.Design.Widget;
+using Android.Widget;
+using GardaRen.Droid;
+using GardaRen.Droid.Fragments;
+using Sender.ApiPos;
+using Sender.ApiPos.Model;
+using SQLite;
+using System.Collections.Generic;
 using GardaRen.Core.Helpers;
 using GardaRen.Core.Models;
 using GardaRen.Core.ViewModels;
@@ -19,7 +27,8 @@ namespace GardaRen.Tests
         private static async Task<(WebApplication Servidor, string Pasta)> Servidor(int portaSmtp = 0)
         {
             var pasta = Directory.CreateTempSubdirectory("servidor").FullName;
-            var servidor = await ServidorRetaguarda.Iniciar(pasta, 0, false, portaSmtp);
+            var servidor = await ServidorRetaguarda.Iniciar(pasta, 0, true, portaSmtp);
+            ConfigPos.UrlBase = servidor.Urls.First() + "/pos/";
             AwsService.UrlServico = servidor.Urls.First();
             return (servidor, pasta);
         }
@@ -104,6 +113,71 @@ namespace GardaRen.Tests
             tela.AtualizarSistema.Execute();
             await Alerta(app, "A atualização foi bloqueada pelo administrador do sistema.");
             Assert.Single(Application.Atual.Intents, i => i.Type == "application/vnd.android.package-archive");
+        }
+
+        private static async Task<Aplicativo> Entrar(Aplicativo app)
+        {
+            var tela = (Activity)app.Topo.View;
+            tela.FindViewById<EditText>(Resource.Id.TbxUsername).Digitar("1");
+            tela.FindViewById<EditText>(Resource.Id.TbxPassword).Digitar("abc1");
+            tela.FindViewById<Button>(Resource.Id.BtnLogin).Clicar();
+            await app.Esperar<HomeViewModel>();
+            return app;
+        }
+
+        private static NavigationView Menu(Aplicativo app) =>
+            ((MenuFragment)app.Presenter.Pilha.First(t => t.View is MenuFragment).View).View.FindViewById<NavigationView>(Resource.Id.navigation_view);
+
+        private static async Task ComPos(SQLiteAsyncConnection db)
+        {
+            await LoginTests.Cadastro(db);
+            await db.UpdateAsync(new Empresa { CdEmpresa = 1, Nome = "Garda Distribuidora", ModuloPos = true });
+        }
+
+        [Fact]
+        public async Task CadastraPosComTokenEDeletaCobrancaPendente()
+        {
+            var (servidor, _) = await Servidor();
+            await using var s = servidor;
+            var app = await Aplicativo.Iniciar(ComPos);
+            (await Configuracoes(app)).ConfigurarPos.Execute();
+            (await app.Esperar<PosControleListViewModel>()).NovoPos.Execute();
+            var pos = await app.Esperar<ConfigurarPosViewModel>();
+            pos.Pos.Descricao = "Caixa 1";
+            pos.Pos.SerialPos = "POS0001";
+            pos.Pos.UsuarioPos = "pos";
+            pos.Pos.SenhaPos = "errada";
+            pos.Pos.ChaveAssinatura = "chave-pos";
+            pos.GerarToken.Execute();
+            await Alerta(app, "Não foi possível gerar o token. Verifique os dados do POS.");
+            pos.Pos.SenhaPos = "pos123";
+            pos.GerarToken.Execute();
+            await app.Esperar(() => Application.Atual.Toasts.Contains("Token gerado com sucesso."));
+            pos.Salvar.Execute();
+            await app.Esperar(() => app.Tela<PosControleListViewModel>()?.PosControleList?.Count == 1);
+            var salvo = app.Tela<PosControleListViewModel>().PosControleList[0];
+            Assert.False(string.IsNullOrEmpty(salvo.TokenPos));
+
+            ConfigPos.TokenPos = salvo.TokenPos;
+            ConfigPos.SerialPos = "POS0001";
+            var item = new ItemRequest { ProductID = "1", Quantidade = "1", Preco = "10.00" };
+            Assert.Equal("200", (await new CreateRequest().CriarPedido(new PosRequest { NumSerialPos = "POS0001", IDCobranca = 123, Itens = new List<ItemRequest> { item } })).responseCode);
+            ConfigPos.TokenPos = null;
+
+            app = await Entrar(await app.Reiniciar());
+            Menu(app).SelecionarItem(Resource.Id.nav_deletar_pedido_pos);
+            var deletar = await app.Esperar<DeletarPedidoPosViewModel>();
+            await app.Esperar(() => ConfigPos.TokenPos == salvo.TokenPos);
+            deletar.NrPedidoPos = "123";
+            UserDialogs.Responder(true);
+            deletar.DeletarPedido.Execute();
+            await Alerta(app, "Pedido 123 deletado do POS.");
+            deletar.NrPedidoPos = "999";
+            UserDialogs.Responder(true);
+            deletar.DeletarPedido.Execute();
+            await Alerta(app, "Não foi possível deletar o pedido no POS.\nPedido 999 não encontrado ou não pendente no terminal.");
+            ConfigPos.TokenPos = salvo.TokenPos;
+            Assert.Null(await new CreateRequest().ConsultarPagamento("123"));
         }
     }
 }

@@ -1,3 +1,4 @@
+using GardaRen.Core.Helpers;
 using MvvmCross.Navigation;
 
 namespace GardaRen.Core.ViewModels
@@ -21,7 +22,10 @@ namespace GardaRen.Core.ViewModels
 
             _menuExibido = true;
             await NavigationService.Navigate<MenuViewModel>();
-            await NavigationService.Navigate<HomeViewModel>();
+            if (Global.Vendedor != null)
+            {
+                await NavigationService.Navigate<HomeViewModel>();
+            }
         }
     }
 }
