@@ -1,4 +1,7 @@
+using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
@@ -178,6 +181,55 @@ namespace GardaRen.Tests
             await Alerta(app, "Não foi possível deletar o pedido no POS.\nPedido 999 não encontrado ou não pendente no terminal.");
             ConfigPos.TokenPos = salvo.TokenPos;
             Assert.Null(await new CreateRequest().ConsultarPagamento("123"));
+        }
+
+        private static int PortaLivre()
+        {
+            var ouvinte = new TcpListener(IPAddress.Loopback, 0);
+            ouvinte.Start();
+            var porta = ((IPEndPoint)ouvinte.LocalEndpoint).Port;
+            ouvinte.Stop();
+            return porta;
+        }
+
+        [Fact]
+        public async Task EnviaPdfDoPedidoPorEmailOuRecusaEnderecoErrado()
+        {
+            var smtp = PortaLivre();
+            var (servidor, pastaServidor) = await Servidor(smtp);
+            await using var s = servidor;
+            var app = await Entrar(await Aplicativo.Iniciar(async db =>
+            {
+                await LoginTests.Cadastro(db);
+                await db.InsertAsync(new Email { CdEmail = 1, CdEmpresa = 1, EmailVal = "vendas@garda.example", Senha = "smtp", Smtp = "127.0.0.1", Porta = smtp });
+                await db.InsertAsync(new Pessoa { CdPessoaInterno = 1, CdPessoaExterno = 10, Nome = "Mercado Bom Preço", Cliente = true, Email = "compras@bompreco.example" });
+                await db.InsertAsync(new CondicaoPagamento { CdCondicaoPagamentoExterno = 1, Descricao = "A VISTA", Indice = 1 });
+                await db.InsertAsync(new Produto { CdProdutoExterno = 100, Situacao = 1, Codigo = "100", Descricao = "ARROZ TIPO 1 5KG", PrVenda = 25m, SimboloUnidade = "UN" });
+                await db.InsertAsync(new Pedido { CdPedidoInterno = 1, CdEmpresa = 1, CdVendedor = 1, CdPessoa = 1, CdCondicaoPagamento = 1, DtPedido = DateTime.Now, Situacao = 1, ValorProdutos = 50m });
+                await db.InsertAsync(new ItemPedido { CdItemPedidoInterno = 1, CdPedido = 1, CdProduto = 100, Quantidade = 2, PrUnitario = 25m });
+            }));
+            Menu(app).SelecionarItem(Resource.Id.nav_pedido);
+            var lista = await app.Esperar<PedidoListViewModel>();
+            lista.SelecionaPedido.Execute(new Pedido { CdPedidoInterno = 1 });
+            var pedido = (await app.Esperar<PedidoPagerViewModel>()).First;
+            await app.Esperar(() => pedido.SelectedCondicao != null);
+
+            UserDialogs.Responder(true);
+            UserDialogs.ResponderTexto(null);
+            UserDialogs.ResponderTexto("Pedido 1");
+            UserDialogs.ResponderTexto("Segue o pedido.");
+            pedido.GerarPdf.Execute();
+            await Alerta(app, "E-mail enviado com sucesso");
+            var eml = File.ReadAllText(Directory.GetFiles(Path.Combine(pastaServidor, "emails")).Single());
+            Assert.Contains("X-Envelope-To: compras@bompreco.example", eml);
+            Assert.Contains("Pedido_1.pdf", eml);
+            Assert.Contains("application/pdf", eml);
+
+            UserDialogs.Responder(true);
+            UserDialogs.ResponderTexto("compras-bompreco");
+            pedido.GerarPdf.Execute();
+            await app.Esperar(() => UserDialogs.Mostrados.Any(m => m.Titulo == "Não enviado"));
+            Assert.Single(Directory.GetFiles(Path.Combine(pastaServidor, "emails")));
         }
     }
 }
