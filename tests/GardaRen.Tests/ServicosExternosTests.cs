@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Android.App;
+using Android.Gms.Vision;
 using Android.Support.Design.Widget;
 using Android.Widget;
 using GardaRen.Droid;
@@ -192,27 +193,70 @@ namespace GardaRen.Tests
             return porta;
         }
 
-        [Fact]
-        public async Task EnviaPdfDoPedidoPorEmailOuRecusaEnderecoErrado()
+        // Pedido aberto nº 1 (cliente, condição, 2 x arroz), como salvo antes, aberto pela lista de pedidos.
+        private static async Task<Aplicativo> AbrirPedido(Func<SQLiteAsyncConnection, Task> extra = null)
         {
-            var smtp = PortaLivre();
-            var (servidor, pastaServidor) = await Servidor(smtp);
-            await using var s = servidor;
             var app = await Entrar(await Aplicativo.Iniciar(async db =>
             {
                 await LoginTests.Cadastro(db);
-                await db.InsertAsync(new Email { CdEmail = 1, CdEmpresa = 1, EmailVal = "vendas@garda.example", Senha = "smtp", Smtp = "127.0.0.1", Porta = smtp });
-                await db.InsertAsync(new Pessoa { CdPessoaInterno = 1, CdPessoaExterno = 10, Nome = "Mercado Bom Preço", Cliente = true, Email = "compras@bompreco.example" });
+                await db.InsertAsync(new Pessoa { CdPessoaInterno = 1, CdPessoaExterno = 10, Nome = "Mercado Bom Preço", Cliente = true, TipoVenda = 1, Email = "compras@bompreco.example" });
                 await db.InsertAsync(new CondicaoPagamento { CdCondicaoPagamentoExterno = 1, Descricao = "A VISTA", Indice = 1 });
-                await db.InsertAsync(new Produto { CdProdutoExterno = 100, Situacao = 1, Codigo = "100", Descricao = "ARROZ TIPO 1 5KG", PrVenda = 25m, SimboloUnidade = "UN" });
-                await db.InsertAsync(new Pedido { CdPedidoInterno = 1, CdEmpresa = 1, CdVendedor = 1, CdPessoa = 1, CdCondicaoPagamento = 1, DtPedido = DateTime.Now, Situacao = 1, ValorProdutos = 50m });
+                await db.InsertAllAsync(new[]
+                {
+                    new Produto { CdProdutoExterno = 100, Situacao = 1, Codigo = "100", Descricao = "ARROZ TIPO 1 5KG", PrVenda = 25m, SimboloUnidade = "UN" },
+                    new Produto { CdProdutoExterno = 101, Situacao = 1, Codigo = "101", Descricao = "FEIJAO CARIOCA 1KG", PrVenda = 8m, SimboloUnidade = "UN" }
+                });
+                await db.InsertAsync(new Pedido { CdPedidoInterno = 1, CdEmpresa = 1, CdVendedor = 1, CdPessoa = 1, CdCondicaoPagamento = 1, DtPedido = DateTime.Now, Situacao = 5, ValorProdutos = 50m });
                 await db.InsertAsync(new ItemPedido { CdItemPedidoInterno = 1, CdPedido = 1, CdProduto = 100, Quantidade = 2, PrUnitario = 25m });
+                if (extra != null)
+                {
+                    await extra(db);
+                }
             }));
             Menu(app).SelecionarItem(Resource.Id.nav_pedido);
             var lista = await app.Esperar<PedidoListViewModel>();
             lista.SelecionaPedido.Execute(new Pedido { CdPedidoInterno = 1 });
             var pedido = (await app.Esperar<PedidoPagerViewModel>()).First;
             await app.Esperar(() => pedido.SelectedCondicao != null);
+            return app;
+        }
+
+        [Fact]
+        public async Task AdicionaProdutoLidoPelaCameraAoPedido()
+        {
+            var app = await AbrirPedido();
+            var pedido = app.Tela<PedidoPagerViewModel>().First;
+
+            CameraSource.Mostrar("101");
+            pedido.ExibeLeitorBarras.Execute();
+            var leitor = await app.Esperar<LeitorBarrasViewModel>();
+            await app.Esperar(() => leitor.Produto != null);
+            Assert.Equal("FEIJAO CARIOCA 1KG", leitor.Produto.Descricao);
+            leitor.SomaClick.Execute();
+            leitor.ConfirmaClick.Execute();
+            await app.Esperar(() => app.Tela<LeitorBarrasViewModel>() == null);
+            await app.Esperar(() => app.Banco.Table<ItemPedido>().CountAsync().Result == 2);
+            var item = await app.Banco.Table<ItemPedido>().Where(i => i.CdProduto == 101).FirstAsync();
+            Assert.Equal(2, item.Quantidade);
+            Assert.Equal(1, item.CdPedido);
+
+            CameraSource.Mostrar("999");
+            pedido.ExibeLeitorBarras.Execute();
+            leitor = await app.Esperar<LeitorBarrasViewModel>();
+            await app.Esperar(() => leitor.Produto != null);
+            Assert.Equal("Não Encontrado", leitor.Produto.Descricao);
+            leitor.CancelaClick.Execute();
+            await app.Esperar(() => app.Tela<LeitorBarrasViewModel>() == null);
+        }
+
+        [Fact]
+        public async Task EnviaPdfDoPedidoPorEmailOuRecusaEnderecoErrado()
+        {
+            var smtp = PortaLivre();
+            var (servidor, pastaServidor) = await Servidor(smtp);
+            await using var s = servidor;
+            var app = await AbrirPedido(async db => await db.InsertAsync(new Email { CdEmail = 1, CdEmpresa = 1, EmailVal = "vendas@garda.example", Senha = "smtp", Smtp = "127.0.0.1", Porta = smtp }));
+            var pedido = app.Tela<PedidoPagerViewModel>().First;
 
             UserDialogs.Responder(true);
             UserDialogs.ResponderTexto(null);

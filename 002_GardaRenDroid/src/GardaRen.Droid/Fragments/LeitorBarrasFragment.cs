@@ -84,6 +84,7 @@ namespace GardaRen.Droid.Fragments
             _barcodeDetector.SetProcessor(this);
 
             ViewModel.AplicaFocoQuantidade = AplicaFocoQuantidade;
+            ViewModel.FecharDialog = Dismiss;
 
             return _view;
         }
