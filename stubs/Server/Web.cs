@@ -233,7 +233,10 @@ namespace GardaRen.Stubs.Server
             if (situacao == "emitido" || situacao == "cancelado" || situacao == "estornado" || (situacao == "nao-emitido" && !emitir))
                 return Envelope(Banco.Copia(mov["Retorno"]));
 
-            var tipo = b.Base("tipo_movimento").FirstOrDefault(t => I(t["CdTipoMovimento"]) == I(pedido["CdTipoMovimento"]));
+            // An NFC-e from the tablet names no movement type: the back office uses its model-65 type.
+            var tipo = I(pedido["CdTipoMovimento"]) == 0 && T(pedido["Nfe"]) != "true"
+                ? b.Base("tipo_movimento").FirstOrDefault(t => I(t["CdModelo"]) == 65)
+                : b.Base("tipo_movimento").FirstOrDefault(t => I(t["CdTipoMovimento"]) == I(pedido["CdTipoMovimento"]));
             var itens = pedido["ItemPedidoList"] as JsonArray ?? new JsonArray();
             var modelo = I(tipo?["CdModelo"]);
             var serie = Math.Max(1, I(tipo?["Serie"]));

@@ -19,6 +19,9 @@ using GardaRen.Core.Helpers;
 using GardaRen.Core.Models;
 using GardaRen.Core.ViewModels;
 using GardaRen.Droid.Services;
+using GardaRen.Core.Services;
+using GardaRen.Core.ViewModels.PagamentoPos;
+using System.Net.Http;
 using GardaRen.Stubs.Server;
 using Microsoft.AspNetCore.Builder;
 using Plugin.FilePicker;
@@ -274,6 +277,85 @@ namespace GardaRen.Tests
             pedido.GerarPdf.Execute();
             await app.Esperar(() => UserDialogs.Mostrados.Any(m => m.Titulo == "Não enviado"));
             Assert.Single(Directory.GetFiles(Path.Combine(pastaServidor, "emails")));
+        }
+
+        // Modo Web: configura o usuário caixa pelo login, sincroniza e entra; o POS cadastrado como o job 86 o deixa.
+        private static async Task<Aplicativo> EntrarWeb(string pasta, WebApplication servidor)
+        {
+            FetchDataServiceWeb.UrlWeb = servidor.Urls.First() + "/api/";
+            var app = await Aplicativo.Iniciar(null, pasta);
+            var cfg = await Configuracoes(app);
+            await app.Esperar(() => cfg.DhUltimaSincronizacao != null);
+            cfg.SelectedItem = cfg.Items.First(i => (int)i.Value == 2);
+            cfg.UsuarioWeb = "caixa";
+            cfg.SenhaWeb = "web123";
+            cfg.Sincronizar.Execute();
+            await Alerta(app, "Os dados foram sincronizados");
+            AndroidHost.Voltar();
+            var home = await app.Esperar<HomeViewModel>();
+            await app.Esperar(() => home.IsWeb);
+            await app.Banco.InsertAsync(new PosCadastrados { Descricao = "Caixa 1", SerialPos = "POS0001", UsuarioPos = "pos", SenhaPos = "pos123", ChaveAssinatura = "chave-pos", IdCobranca = "7" });
+            return app;
+        }
+
+        // Da lista de movimentos: nova NFC-e com o produto 1, condição "Cartão no POS", salva e aberta de novo; emitir (confirmado).
+        private static async Task<PedidoPdvViewModel> EmitirNoPos(Aplicativo app)
+        {
+            await app.Esperar(() => app.Topo.ViewModel is PedidoPdvListViewModel l && l.PedidoList != null);
+            var lista = (PedidoPdvListViewModel)app.Topo.ViewModel;
+            lista.NovoPedido.Execute();
+            await app.Esperar(() => Global.PedidoPagerPdvViewModel?.First?.Pedido?.CdPedidoInterno == 0 && app.Topo.ViewModel is PedidoPagerPdvViewModel);
+            var pdv = Global.PedidoPagerPdvViewModel.First;
+            pdv.ExibeAdicaoProduto.Execute();
+            var produtos = await app.Esperar<ProdutoListaAdicaoViewModel>();
+            await app.Esperar(() => produtos.ProdutoList?.Count > 0);
+            var cafe = produtos.ProdutoList.First(p => p.Produto.CdProdutoExterno == 1);
+            cafe.SomaClick.Execute(null);
+            cafe.SomaClick.Execute(null);
+            produtos.AdicionaItens.Execute();
+            await app.Esperar(() => app.Topo.ViewModel is PedidoPagerPdvViewModel && pdv.ItemPedidoList?.Count == 1);
+            pdv.ExibeSelecaoCondicao.Execute(new GardaRen.Core.EventArgs());
+            var condicoes = await app.Esperar<CondicaoListViewModel>();
+            await app.Esperar(() => condicoes.CondicaoList?.Count > 0);
+            condicoes.SelecionaCondicao.Execute(condicoes.CondicaoList.First(c => c.IntegracaoPos));
+            await app.Esperar(() => app.Topo.ViewModel is PedidoPagerPdvViewModel && Global.PedidoPagerPdvViewModel.First.SelectedCondicao?.IntegracaoPos == true);
+            pdv = Global.PedidoPagerPdvViewModel.First;
+            UserDialogs.Responder(true);
+            pdv.Finaliza.Execute();
+            await app.Esperar<PagamentoPosViewModel>();
+            return pdv;
+        }
+
+        [Fact]
+        public async Task NfcePagaNoPosEEmitidaComAutorizacaoOuCanceladaVoltaAberta()
+        {
+            var pasta = Directory.CreateTempSubdirectory("gardaren").FullName;
+            var (servidor, _) = await Servidor();
+            await using var s = servidor;
+            var app = await EntrarWeb(pasta, servidor);
+            app.Tela<MenuViewModel>().ShowMovimentoCommand.Execute();
+
+            var pdv = await EmitirNoPos(app);
+            var cdPedido = pdv.Pedido.CdPedidoInterno;
+            using (var cliente = new HttpClient())
+            {
+                var pago = await cliente.PostAsync(servidor.Urls.First() + "/pos/terminal/POS0001/pagar", new StringContent("{\"Tipo\":\"CREDITO\"}", System.Text.Encoding.UTF8, "application/json"));
+                Assert.True(pago.IsSuccessStatusCode);
+            }
+            await Alerta(app, "NFC-e 1 autorizada.");
+            await app.Esperar(() => app.Topo.ViewModel is PedidoPdvListViewModel);
+            var emitido = await app.Banco.FindAsync<Pedido>(cdPedido);
+            Assert.False(string.IsNullOrEmpty(emitido.NumeroAutorizacao));
+            Assert.Equal("POS0001-" + emitido.IdPagtoPosControle, emitido.IdVendaPosControle);
+            Assert.Equal(1, (await app.Banco.Table<PosCadastrados>().FirstAsync()).SeqCobranca);
+
+            pdv = await EmitirNoPos(app);
+            cdPedido = pdv.Pedido.CdPedidoInterno;
+            app.Tela<PagamentoPosViewModel>().CancelCommand.Execute();
+            await app.Esperar(() => app.Tela<PagamentoPosViewModel>() == null);
+            await app.Esperar(() => app.Banco.FindAsync<Pedido>(cdPedido).Result.Situacao == 5);
+            ConfigPos.SerialPos = "POS0001";
+            Assert.Null(await new CreateRequest().ConsultarPagamento("700002"));
         }
     }
 }

@@ -12,7 +12,8 @@ namespace GardaRen.Core.Models
     [Table("Pedido")]
     public class Pedido : MvxNotifyPropertyChanged
     {
-        private int _situacao;
+        // Um movimento novo do modo Web nasce "Aberto" (5), a única situação que as telas de NFC-e/NF-e deixam editar.
+        private int _situacao = Global.TipoPedido == TipoPedido.Web ? Global.Situacao.Aberto : 0;
         private decimal _valorDesconto;
         private decimal _valorAcrescimo;
         private decimal _valorFrete;

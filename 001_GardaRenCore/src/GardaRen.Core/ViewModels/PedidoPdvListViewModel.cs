@@ -77,8 +77,8 @@ namespace GardaRen.Core.ViewModels
                 var situacao = _situacao;
 
                 var lista = situacao == 0
-                    ? await _dataService.Get<DateTime>(p => !p.Nfe && p.DtPedido >= inicio && p.DtPedido < fim, p => p.DtPedido, 50, offset, false)
-                    : await _dataService.Get<DateTime>(p => !p.Nfe && p.DtPedido >= inicio && p.DtPedido < fim && p.Situacao == situacao, p => p.DtPedido, 50, offset, false);
+                    ? await _dataService.Get<int>(p => !p.Nfe && p.DtPedido >= inicio && p.DtPedido < fim, p => p.CdPedidoInterno, 50, offset, false)
+                    : await _dataService.Get<int>(p => !p.Nfe && p.DtPedido >= inicio && p.DtPedido < fim && p.Situacao == situacao, p => p.CdPedidoInterno, 50, offset, false);
 
                 foreach (var pedido in lista)
                 {
