@@ -330,13 +330,19 @@ namespace GardaRen.Tests
         public async Task NfcePagaNoPosEEmitidaComAutorizacaoOuCanceladaVoltaAberta()
         {
             var pasta = Directory.CreateTempSubdirectory("gardaren").FullName;
-            var (servidor, _) = await Servidor();
+            var smtp = PortaLivre();
+            var (servidor, pastaServidor) = await Servidor(smtp);
             await using var s = servidor;
             var app = await EntrarWeb(pasta, servidor);
+            await app.Banco.ExecuteAsync("UPDATE Email SET Porta = ?", smtp);
             app.Tela<MenuViewModel>().ShowMovimentoCommand.Execute();
 
             var pdv = await EmitirNoPos(app);
             var cdPedido = pdv.Pedido.CdPedidoInterno;
+            UserDialogs.Responder(false);
+            UserDialogs.ResponderTexto("consumidor@cliente.example");
+            UserDialogs.ResponderTexto("Sua NFC-e");
+            UserDialogs.ResponderTexto("Segue a NFC-e.");
             using (var cliente = new HttpClient())
             {
                 var pago = await cliente.PostAsync(servidor.Urls.First() + "/pos/terminal/POS0001/pagar", new StringContent("{\"Tipo\":\"CREDITO\"}", System.Text.Encoding.UTF8, "application/json"));
@@ -344,6 +350,10 @@ namespace GardaRen.Tests
             }
             await Alerta(app, "NFC-e 1 autorizada.");
             await app.Esperar(() => app.Topo.ViewModel is PedidoPdvListViewModel);
+            await Alerta(app, "E-mail enviado com sucesso");
+            var eml = File.ReadAllText(Directory.GetFiles(Path.Combine(pastaServidor, "emails")).Single());
+            Assert.Contains("X-Envelope-To: consumidor@cliente.example", eml);
+            Assert.Contains("Content-Disposition: attachment", eml);
             var emitido = await app.Banco.FindAsync<Pedido>(cdPedido);
             Assert.False(string.IsNullOrEmpty(emitido.NumeroAutorizacao));
             Assert.Equal("POS0001-" + emitido.IdPagtoPosControle, emitido.IdVendaPosControle);
