@@ -24,6 +24,7 @@ using GardaRen.Core.ViewModels.PagamentoPos;
 using System.Net.Http;
 using GardaRen.Stubs.Server;
 using Microsoft.AspNetCore.Builder;
+using MvvmCross.Droid.Support.V7.RecyclerView;
 using Plugin.FilePicker;
 using Xunit;
 
@@ -366,6 +367,38 @@ namespace GardaRen.Tests
             await app.Esperar(() => app.Banco.FindAsync<Pedido>(cdPedido).Result.Situacao == 5);
             ConfigPos.SerialPos = "POS0001";
             Assert.Null(await new CreateRequest().ConsultarPagamento("700002"));
+        }
+
+        [Fact]
+        public async Task ContaEstoquePelaCameraComLeitorMantidoAberto()
+        {
+            var app = await Entrar(await Aplicativo.Iniciar(async db =>
+            {
+                await LoginTests.Cadastro(db);
+                await db.UpdateAsync(new Configuracao { CdConfiguracao = 1, CdEmpresa = 1, ContEstoqueTablet = true, ManterLeitorBarrasAbertoPedAndroid = true });
+                await db.InsertAsync(new Produto { CdProdutoExterno = 100, Situacao = 1, Codigo = "100", Descricao = "ARROZ TIPO 1 5KG", PrVenda = 25m, SimboloUnidade = "UN" });
+            }));
+            Menu(app).SelecionarItem(Resource.Id.nav_contagem_estoque);
+            var contagem = await app.Esperar<ContagemEstoqueViewModel>();
+            await app.Esperar(() => contagem.ContagemEstoqueList != null);
+            // O que o layout liga: a lista de itens contados
+            var tela = ((ContagemEstoqueFragment)app.Presenter.Pilha.First(t => t.View is ContagemEstoqueFragment).View).View;
+            tela.FindViewById<MvxRecyclerView>(Resource.Id.listItens).ItemsSource = contagem.ContagemEstoqueList;
+            contagem.ExibeLeitorBarras.Execute();
+            var leitor = await app.Esperar<LeitorBarrasViewModel>();
+            var bipes = Plugin.SimpleAudioPlayer.CrossSimpleAudioPlayer.Tocadas;
+            for (var i = 0; i < 2; i++)
+            {
+                CameraSource.Mostrar("100");
+                await app.Esperar(() => leitor.Produto?.Encontrado == true);
+                leitor.ConfirmaClick.Execute();
+                await app.Esperar(() => leitor.Produto == null);
+            }
+            Assert.Same(leitor, app.Tela<LeitorBarrasViewModel>());
+            Assert.Equal(bipes + 2, Plugin.SimpleAudioPlayer.CrossSimpleAudioPlayer.Tocadas);
+            var item = await app.Banco.Table<ItemContagemEstoque>().Where(c => c.CdProduto == 100).FirstAsync();
+            Assert.Equal(2, item.Quantidade);
+            Assert.Equal(1, await app.Banco.Table<ItemContagemEstoque>().CountAsync());
         }
     }
 }
