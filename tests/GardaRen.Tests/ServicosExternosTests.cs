@@ -400,5 +400,34 @@ namespace GardaRen.Tests
             Assert.Equal(2, item.Quantidade);
             Assert.Equal(1, await app.Banco.Table<ItemContagemEstoque>().CountAsync());
         }
+
+        [Fact]
+        public async Task ReferenciaNaNfeAChaveLidaPelaCamera()
+        {
+            var pasta = Directory.CreateTempSubdirectory("gardaren").FullName;
+            var (servidor, _) = await Servidor();
+            await using var s = servidor;
+            var app = await EntrarWeb(pasta, servidor);
+            await app.Banco.InsertAsync(new Pedido { CdPedidoInterno = 1, Nfe = true, Situacao = 5, CdEmpresa = 1, DtPedido = DateTime.Now });
+            await app.Banco.InsertAsync(new ItemPedido { CdPedido = 1, CdProduto = 1, Quantidade = 1, PrUnitario = 18.9m });
+            Menu(app).SelecionarItem(Resource.Id.nav_nfe);
+            var lista = await app.Esperar<PedidoNfeListViewModel>();
+            await app.Esperar(() => lista.PedidoList?.Count == 1);
+            lista.SelecionaPedido.Execute(lista.PedidoList[0]);
+            var pager = await app.Esperar<PedidoPagerNfeViewModel>();
+            await app.Esperar(() => pager.Fourth?.Pedido?.ItemPedidoList?.Count == 1);
+            var refs = pager.Fourth;
+
+            foreach (var chave in new[] { "35250111222333000181550010000000011000000019", "35250111222333000181550010000000011000000010" })
+            {
+                CameraSource.Mostrar(chave);
+                refs.LeitorBarras.Execute();
+                await app.Esperar(() => refs.ChaveDocumento == chave && app.Tela<LeitorBarrasViewModel>() == null);
+                refs.AdicionaDocumentoReferenciado.Execute();
+            }
+            await Alerta(app, "É necessário informar uma chave NF-e válida.");
+            await app.Esperar(() => refs.DocumentoReferenciadoList?.Count == 1);
+            Assert.Equal("35250111222333000181550010000000011000000010", refs.DocumentoReferenciadoList[0].DocumentoReferenciado.CodigoChave);
+        }
     }
 }
