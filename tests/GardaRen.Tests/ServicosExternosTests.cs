@@ -396,6 +396,8 @@ namespace GardaRen.Tests
             }
             Assert.Same(leitor, app.Tela<LeitorBarrasViewModel>());
             Assert.Equal(bipes + 2, Plugin.SimpleAudioPlayer.CrossSimpleAudioPlayer.Tocadas);
+            leitor.CancelaClick.Execute();
+            await app.Esperar(() => app.Tela<LeitorBarrasViewModel>() == null);
             var item = await app.Banco.Table<ItemContagemEstoque>().Where(c => c.CdProduto == 100).FirstAsync();
             Assert.Equal(2, item.Quantidade);
             Assert.Equal(1, await app.Banco.Table<ItemContagemEstoque>().CountAsync());
