@@ -129,7 +129,8 @@ namespace GardaRen.Tests
             tela.FindViewById<EditText>(Resource.Id.TbxUsername).Digitar("1");
             tela.FindViewById<EditText>(Resource.Id.TbxPassword).Digitar("abc1");
             tela.FindViewById<Button>(Resource.Id.BtnLogin).Clicar();
-            await app.Esperar<HomeViewModel>();
+            var home = await app.Esperar<HomeViewModel>();
+            await app.Esperar(() => home.ExibeNovoPedido);
             return app;
         }
 
@@ -365,6 +366,7 @@ namespace GardaRen.Tests
             app.Tela<PagamentoPosViewModel>().CancelCommand.Execute();
             await app.Esperar(() => app.Tela<PagamentoPosViewModel>() == null);
             await app.Esperar(() => app.Banco.FindAsync<Pedido>(cdPedido).Result.Situacao == 5);
+            await app.Esperar(() => app.Topo.ViewModel is PedidoPdvListViewModel);
             ConfigPos.SerialPos = "POS0001";
             Assert.Null(await new CreateRequest().ConsultarPagamento("700002"));
         }
@@ -430,6 +432,39 @@ namespace GardaRen.Tests
             await Alerta(app, "É necessário informar uma chave NF-e válida.");
             await app.Esperar(() => refs.DocumentoReferenciadoList?.Count == 1);
             Assert.Equal("35250111222333000181550010000000011000000010", refs.DocumentoReferenciadoList[0].DocumentoReferenciado.CodigoChave);
+        }
+
+        [Fact]
+        public async Task NfeEmitidaEnviadaPorEmailComSeuDocumento()
+        {
+            var pasta = Directory.CreateTempSubdirectory("gardaren").FullName;
+            var smtp = PortaLivre();
+            var (servidor, pastaServidor) = await Servidor(smtp);
+            await using var s = servidor;
+            var app = await EntrarWeb(pasta, servidor);
+            await app.Banco.ExecuteAsync("UPDATE Email SET Porta = ?", smtp);
+            var cliente = await app.Banco.Table<Pessoa>().FirstAsync();
+            await app.Banco.InsertAsync(new Pedido { CdPedidoInterno = 1, Nfe = true, Situacao = 5, CdEmpresa = 1, CdVendedor = Global.CdVendedor, DtPedido = DateTime.Now, CdPessoa = cliente.CdPessoaInterno, CdTipoMovimento = 2, CdCondicaoPagamento = 1 });
+            await app.Banco.InsertAsync(new ItemPedido { CdPedido = 1, CdProduto = 1, Quantidade = 1, PrUnitario = 18.9m });
+            Menu(app).SelecionarItem(Resource.Id.nav_nfe);
+            var lista = await app.Esperar<PedidoNfeListViewModel>();
+            await app.Esperar(() => lista.PedidoList?.Count == 1);
+            lista.SelecionaPedido.Execute(lista.PedidoList[0]);
+            var pager = await app.Esperar<PedidoPagerNfeViewModel>();
+            await app.Esperar(() => pager.First?.ItemPedidoList?.Count == 1 && pager.First.SelectedPessoa != null);
+
+            UserDialogs.Responder(true);
+            UserDialogs.Responder(false);
+            UserDialogs.ResponderTexto("fiscal@cliente.example");
+            UserDialogs.ResponderTexto("Sua NF-e");
+            UserDialogs.ResponderTexto("Segue a NF-e.");
+            pager.First.Finaliza.Execute();
+            await Alerta(app, "E-mail enviado com sucesso");
+            Assert.Equal(8, (await app.Banco.FindAsync<Pedido>(1)).Situacao);
+            await app.Esperar(() => app.Topo.ViewModel is PedidoNfeListViewModel);
+            var eml = File.ReadAllText(Directory.GetFiles(Path.Combine(pastaServidor, "emails")).Single());
+            Assert.Contains("X-Envelope-To: fiscal@cliente.example", eml);
+            Assert.Contains("Content-Disposition: attachment", eml);
         }
     }
 }
