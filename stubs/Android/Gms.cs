@@ -1,6 +1,6 @@
 // Stand-in for Google Play Services Vision (Android.Gms.Vision, .Barcodes): plain, no XML is read and no camera.
 // The codes in front of the camera are given beforehand (CameraSource.Mostrar before it starts) or while it runs;
-// a started camera hands each one to the detector's processor.
+// a started camera hands each one to the detector's processor, on the detector's own thread (not the main one).
 using System;
 using System.Collections.Generic;
 using Android.Content;
@@ -42,6 +42,8 @@ namespace Android.Gms.Vision
         private static CameraSource _ligada;
         private Detector _detector;
 
+        private static void Entregar(Detector detector, string codigo) => System.Threading.Tasks.Task.Run(() => detector.Entrega(codigo));
+
         public CameraSource Start(ISurfaceHolder surfaceHolder)
         {
             if (_ligada == this)
@@ -51,7 +53,7 @@ namespace Android.Gms.Vision
             _ligada = this;
             while (_ligada == this && _naFrente.Count > 0)
             {
-                _detector.Entrega(_naFrente.Dequeue());
+                Entregar(_detector, _naFrente.Dequeue());
             }
             return this;
         }
@@ -67,7 +69,7 @@ namespace Android.Gms.Vision
             }
             else
             {
-                _ligada._detector.Entrega(codigo);
+                Entregar(_ligada._detector, codigo);
             }
         }
 

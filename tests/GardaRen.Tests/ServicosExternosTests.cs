@@ -134,8 +134,13 @@ namespace GardaRen.Tests
             return app;
         }
 
-        private static NavigationView Menu(Aplicativo app) =>
-            ((MenuFragment)app.Presenter.Pilha.First(t => t.View is MenuFragment).View).View.FindViewById<NavigationView>(Resource.Id.navigation_view);
+        // Escolhe o item do menu lateral quando a tela inicial já o exibe
+        private static async Task AbrirMenu(Aplicativo app, int item)
+        {
+            var menu = ((MenuFragment)app.Presenter.Pilha.First(t => t.View is MenuFragment).View).View.FindViewById<NavigationView>(Resource.Id.navigation_view);
+            await app.Esperar(() => ((Android.Views.MenuItem)menu.Menu.FindItem(item)).IsVisible);
+            menu.SelecionarItem(item);
+        }
 
         private static async Task ComPos(SQLiteAsyncConnection db)
         {
@@ -174,7 +179,7 @@ namespace GardaRen.Tests
             ConfigPos.TokenPos = null;
 
             app = await Entrar(await app.Reiniciar());
-            Menu(app).SelecionarItem(Resource.Id.nav_deletar_pedido_pos);
+            await AbrirMenu(app, Resource.Id.nav_deletar_pedido_pos);
             var deletar = await app.Esperar<DeletarPedidoPosViewModel>();
             await app.Esperar(() => ConfigPos.TokenPos == salvo.TokenPos);
             deletar.NrPedidoPos = "123";
@@ -218,7 +223,7 @@ namespace GardaRen.Tests
                     await extra(db);
                 }
             }));
-            Menu(app).SelecionarItem(Resource.Id.nav_pedido);
+            await AbrirMenu(app, Resource.Id.nav_pedido);
             var lista = await app.Esperar<PedidoListViewModel>();
             lista.SelecionaPedido.Execute(new Pedido { CdPedidoInterno = 1 });
             var pedido = (await app.Esperar<PedidoPagerViewModel>()).First;
@@ -380,9 +385,10 @@ namespace GardaRen.Tests
                 await db.UpdateAsync(new Configuracao { CdConfiguracao = 1, CdEmpresa = 1, ContEstoqueTablet = true, ManterLeitorBarrasAbertoPedAndroid = true });
                 await db.InsertAsync(new Produto { CdProdutoExterno = 100, Situacao = 1, Codigo = "100", Descricao = "ARROZ TIPO 1 5KG", PrVenda = 25m, SimboloUnidade = "UN" });
             }));
-            Menu(app).SelecionarItem(Resource.Id.nav_contagem_estoque);
+            await AbrirMenu(app, Resource.Id.nav_contagem_estoque);
             var contagem = await app.Esperar<ContagemEstoqueViewModel>();
             await app.Esperar(() => contagem.ContagemEstoqueList != null);
+            await Task.Delay(200); // a configuração é lida logo depois da lista
             // O que o layout liga: a lista de itens contados
             var tela = ((ContagemEstoqueFragment)app.Presenter.Pilha.First(t => t.View is ContagemEstoqueFragment).View).View;
             tela.FindViewById<MvxRecyclerView>(Resource.Id.listItens).ItemsSource = contagem.ContagemEstoqueList;
@@ -414,7 +420,7 @@ namespace GardaRen.Tests
             var app = await EntrarWeb(pasta, servidor);
             await app.Banco.InsertAsync(new Pedido { CdPedidoInterno = 1, Nfe = true, Situacao = 5, CdEmpresa = 1, DtPedido = DateTime.Now });
             await app.Banco.InsertAsync(new ItemPedido { CdPedido = 1, CdProduto = 1, Quantidade = 1, PrUnitario = 18.9m });
-            Menu(app).SelecionarItem(Resource.Id.nav_nfe);
+            await AbrirMenu(app, Resource.Id.nav_nfe);
             var lista = await app.Esperar<PedidoNfeListViewModel>();
             await app.Esperar(() => lista.PedidoList?.Count == 1);
             lista.SelecionaPedido.Execute(lista.PedidoList[0]);
@@ -446,7 +452,7 @@ namespace GardaRen.Tests
             var cliente = await app.Banco.Table<Pessoa>().FirstAsync();
             await app.Banco.InsertAsync(new Pedido { CdPedidoInterno = 1, Nfe = true, Situacao = 5, CdEmpresa = 1, CdVendedor = Global.CdVendedor, DtPedido = DateTime.Now, CdPessoa = cliente.CdPessoaInterno, CdTipoMovimento = 2, CdCondicaoPagamento = 1 });
             await app.Banco.InsertAsync(new ItemPedido { CdPedido = 1, CdProduto = 1, Quantidade = 1, PrUnitario = 18.9m });
-            Menu(app).SelecionarItem(Resource.Id.nav_nfe);
+            await AbrirMenu(app, Resource.Id.nav_nfe);
             var lista = await app.Esperar<PedidoNfeListViewModel>();
             await app.Esperar(() => lista.PedidoList?.Count == 1);
             lista.SelecionaPedido.Execute(lista.PedidoList[0]);
