@@ -213,6 +213,7 @@ namespace Android.App
         public static Application Iniciar(string pastaDados, params Assembly[] assembliesDasViews)
         {
             Application.Atual = new Application(pastaDados);
+            Android.Gms.Vision.CameraSource.Desligar();
             foreach (var variavel in new[] { "HOME", "XDG_DOCUMENTS_DIR", "XDG_DATA_HOME" })
             {
                 System.Environment.SetEnvironmentVariable(variavel, Application.Atual.PastaDados);

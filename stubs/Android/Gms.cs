@@ -60,6 +60,9 @@ namespace Android.Gms.Vision
 
         public void Stop() => _ligada = _ligada == this ? null : _ligada;
 
+        // A new app process starts with no camera running.
+        internal static void Desligar() => _ligada = null;
+
         // The user's hand: holds a code in front of the camera (read now if it runs, else when it starts).
         public static void Mostrar(string codigo)
         {
