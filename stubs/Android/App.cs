@@ -213,9 +213,10 @@ namespace Android.App
         public static Application Iniciar(string pastaDados, params Assembly[] assembliesDasViews)
         {
             Application.Atual = new Application(pastaDados);
+            Android.Gms.Vision.CameraSource.Desligar();
             foreach (var variavel in new[] { "HOME", "XDG_DOCUMENTS_DIR", "XDG_DATA_HOME" })
             {
-                Environment.SetEnvironmentVariable(variavel, Application.Atual.PastaDados);
+                System.Environment.SetEnvironmentVariable(variavel, Application.Atual.PastaDados);
             }
             Assemblies.Clear();
             Assemblies.AddRange(assembliesDasViews);
