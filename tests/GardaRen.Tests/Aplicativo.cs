@@ -16,11 +16,21 @@ using MvvmCross.Platforms.Android.Presenters;
 using MvvmCross.ViewModels;
 using SQLite;
 using Xunit;
+using Xunit.Sdk;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: GardaRen.Tests.LinhaPrincipal]
 
 namespace GardaRen.Tests
 {
+    // Cada teste roda na linha principal de um app novo, como o código do app roda no Android (antes do teste, o
+    // contexto que o xunit adota para as continuações do teste).
+    [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Class | AttributeTargets.Method)]
+    public sealed class LinhaPrincipalAttribute : BeforeAfterTestAttribute
+    {
+        public override void Before(MethodInfo methodUnderTest) => Aplicativo.NovaLinhaPrincipal();
+    }
+
     // Inicia o app como o host/ faz: a aplicação Android na pasta de dados, a atividade de entrada (Setup, App, AppStart).
     // O banco pode ser preenchido antes, como a sincronização o deixaria.
     public sealed class Aplicativo
@@ -35,11 +45,21 @@ namespace GardaRen.Tests
 
         public MvxAndroidViewPresenter.Tela Topo => Presenter.Topo;
 
-        // Não é async: o contexto do novo app fica valendo para quem chamou, e as continuações do teste rodam nele.
-        public static Task<Aplicativo> Iniciar(Func<SQLiteAsyncConnection, Task> dados = null, string pasta = null)
+        public static void NovaLinhaPrincipal()
         {
             Encerrar();
             Contexto.Atual = new Contexto();
+            SynchronizationContext.SetSynchronizationContext(Contexto.Atual);
+        }
+
+        // Não é async: o contexto do app fica valendo para quem chamou, e as continuações do teste rodam nele.
+        public static Task<Aplicativo> Iniciar(Func<SQLiteAsyncConnection, Task> dados = null, string pasta = null)
+        {
+            if (Contexto.Atual == null)
+            {
+                NovaLinhaPrincipal();
+            }
+            PararSincronizacao();
             SynchronizationContext.SetSynchronizationContext(Contexto.Atual);
             return IniciarNoContexto(dados, pasta);
         }
@@ -91,11 +111,15 @@ namespace GardaRen.Tests
         // O app anterior para: a sincronização em segundo plano e o que ainda ia continuar nele.
         private static void Encerrar()
         {
-            if (Contexto.Atual == null)
+            if (Contexto.Atual != null)
             {
-                return;
+                Contexto.Atual.Encerrado = true;
             }
-            Contexto.Atual.Encerrado = true;
+            PararSincronizacao();
+        }
+
+        private static void PararSincronizacao()
+        {
             if (Mvx.TryResolve<ITaskService>(out var tarefa))
             {
                 tarefa.StartTask(0, null, null, null, null, true);

@@ -507,7 +507,7 @@ namespace GardaRen.Tests
             await app.Esperar(() => pager.First.ExibeIconeContas);
             pager.First.TouchContasAbertas.Execute(null);
             var contas = await app.Esperar<ContasAbertasViewModel>();
-            await app.Esperar(() => contas.MovCprList?.Count == 2);
+            await app.Esperar(() => contas.MovCprList?.Count == 2 && contas.ValorTotal == 150m);
             Assert.Equal(new[] { 1, 2 }, contas.MovCprList.Select(m => m.NrParcela));
             Assert.Equal(150m, contas.ValorTotal);
         }

@@ -49,7 +49,9 @@ namespace GardaRen.Tests
         private static async Task<SettingsInicialViewModel> Configuracoes(Aplicativo app)
         {
             ((LoginViewModel)app.Topo.ViewModel).ExibeConfiguracao.Execute();
-            return await app.Esperar<SettingsInicialViewModel>();
+            var tela = await app.Esperar<SettingsInicialViewModel>();
+            await app.Esperar(() => tela.DhUltimaSincronizacao != null);
+            return tela;
         }
 
         [Fact]

@@ -76,7 +76,7 @@ namespace GardaRen.Tests
         {
             using (var http = new HttpClient())
             {
-                return JsonNode.Parse(await http.GetStringAsync(servidor.Urls.First() + "/" + consulta)).AsArray();
+                return JsonNode.Parse(await http.GetStringAsync(servidor.Urls.First() + "/" + consulta).ConfigureAwait(false)).AsArray();
             }
         }
 

@@ -32,11 +32,12 @@ namespace GardaRen.Core.ViewModels
             _dataServiceFuncionario = dataServiceFactory.CreateFactory<Funcionario>();
         }
 
-        public override async Task Initialize()
+        // A lista carrega sem prender a navegação: quem salva a comanda espera a navegação até aqui (Navigate().Wait()).
+        public override Task Initialize()
         {
-            await base.Initialize();
             _iniciado = true;
-            await BuscarDados(0);
+            Task.Run(async () => await BuscarDados(0));
+            return base.Initialize();
         }
 
         public void FiltraPedidosInterno(int comanda, int mesa)
