@@ -226,7 +226,7 @@ namespace GardaRen.Tests
             var pager = await AbrirDaLista(app, 2);
             pager.First.Finaliza.Execute();
             UserDialogs.Responder(true);
-            pager.VoltarPressionado();
+            Android.App.AndroidHost.Voltar();
             pager = await AbrirDaLista(app, 3);
             await app.Esperar(() => pager.First.SelectedCondicao != null);
             pager.First.Finaliza.Execute();

@@ -1,3 +1,4 @@
+using System.Linq;
 using Android.App;
 using Android.Content.PM;
 using Android.OS;
@@ -41,10 +42,18 @@ namespace GardaRen.Droid.Activities
             {
                 DrawerLayout.CloseDrawers();
             }
+            else if (TelaAtual() is IBaseViewModel tela && !(tela is HomeViewModel))
+            {
+                tela.VoltarPressionado();
+            }
             else
             {
                 base.OnBackPressed();
             }
         }
+
+        // O view model do fragmento exibido por último no conteúdo (o menu lateral não conta)
+        private object TelaAtual() => SupportFragmentManager.Fragments.OfType<MvvmCross.Droid.Support.V4.MvxFragment>()
+            .LastOrDefault(f => f.View != null && !(f is Fragments.MenuFragment))?.ViewModel;
     }
 }
