@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
@@ -12,20 +11,14 @@ using GardaRen.Core.Services;
 
 namespace GardaRen.Core.ViewModels
 {
-    public class ComissaoListViewModel : BaseViewModel<MovComissao>
+    public class ComissaoListViewModel : ListaPeriodoViewModel<MovComissao>
     {
         private readonly IDataService<MovComissao> _dataService;
         private readonly IDataService<Pessoa> _dataServicePessoa;
-        private readonly IUserDialogs _userDialogs;
-        private DateTime _dataInicio;
-        private DateTime _dataFim;
         private Pessoa _pessoaFiltro;
         private MvxObservableCollection<MovComissao> _comissaoList;
         private decimal _totalDocumentos;
         private decimal _totalComissao;
-
-        public string DataInicioString => _dataInicio.ToString("dd/MM/yyyy");
-        public string DataFimString => _dataFim.ToString("dd/MM/yyyy");
 
         public Pessoa PessoaFiltro
         {
@@ -52,11 +45,10 @@ namespace GardaRen.Core.ViewModels
         }
 
         public ComissaoListViewModel(IDataServiceFactory dataServiceFactory, IUserDialogs userDialogs, IMvxNavigationService navigationService)
-            : base(navigationService)
+            : base(userDialogs, navigationService)
         {
             _dataService = dataServiceFactory.CreateFactory<MovComissao>();
             _dataServicePessoa = dataServiceFactory.CreateFactory<Pessoa>();
-            _userDialogs = userDialogs;
         }
 
         public override async void Prepare(MovComissao movComissao)
@@ -70,11 +62,6 @@ namespace GardaRen.Core.ViewModels
 
             await BuscarDados();
             base.Prepare(movComissao);
-        }
-
-        private static DateTime LerData(string texto, DateTime padrao)
-        {
-            return DateTime.TryParseExact(texto, "dd/MM/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out var data) ? data : padrao;
         }
 
         private async Task BuscarDados()
@@ -93,37 +80,7 @@ namespace GardaRen.Core.ViewModels
             TotalComissao = lista.Sum(m => decimal.Round(m.VlDocumento * m.PercComissao / 100m, 2));
         }
 
-        public IMvxCommand SelecionaDataInicio => new MvxCommand(async () => await DoSelecionaData(true));
-
-        public IMvxCommand SelecionaDataFim => new MvxCommand(async () => await DoSelecionaData(false));
-
-        private async Task DoSelecionaData(bool inicio)
-        {
-            var resultado = await _userDialogs.DatePromptAsync(new DatePromptConfig
-            {
-                Title = inicio ? "Data Início" : "Data Fim",
-                CancelText = "Cancelar",
-                SelectedDate = inicio ? _dataInicio : _dataFim
-            });
-
-            if (!resultado.Ok)
-            {
-                return;
-            }
-
-            if (inicio)
-            {
-                _dataInicio = resultado.SelectedDate.Date;
-                RaisePropertyChanged(() => DataInicioString);
-            }
-            else
-            {
-                _dataFim = resultado.SelectedDate.Date;
-                RaisePropertyChanged(() => DataFimString);
-            }
-
-            await BuscarDados();
-        }
+        protected override Task AtualizarPeriodo() => BuscarDados();
 
         public IMvxCommand BuscaPessoa => new MvxCommand(() => NavigationService.Navigate<PessoaListViewModel, Pedido>(new Pedido
         {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -14,20 +13,14 @@ using GardaRen.Core.Services;
 
 namespace GardaRen.Core.ViewModels
 {
-    public class MovContasListViewModel : BaseViewModel<MovCpr>, IBuscaLista
+    public class MovContasListViewModel : ListaPeriodoViewModel<MovCpr>, IBuscaLista
     {
         private readonly IDataService<MovCpr> _dataService;
         private readonly IDataService<Pessoa> _dataServicePessoa;
-        private readonly IUserDialogs _userDialogs;
-        private DateTime _dataInicio;
-        private DateTime _dataFim;
         private bool _iniciado;
         private Pessoa _pessoaFiltro;
         private MvxObservableCollection<MovCpr> _movCprList;
         private decimal _valorTotal;
-
-        public string DataInicioString => _dataInicio.ToString("dd/MM/yyyy");
-        public string DataFimString => _dataFim.ToString("dd/MM/yyyy");
 
         public Pessoa PessoaFiltro
         {
@@ -48,11 +41,10 @@ namespace GardaRen.Core.ViewModels
         }
 
         public MovContasListViewModel(IDataServiceFactory dataServiceFactory, IUserDialogs userDialogs, IMvxNavigationService navigationService)
-            : base(navigationService)
+            : base(userDialogs, navigationService)
         {
             _dataService = dataServiceFactory.CreateFactory<MovCpr>();
             _dataServicePessoa = dataServiceFactory.CreateFactory<Pessoa>();
-            _userDialogs = userDialogs;
         }
 
         public override async void Prepare(MovCpr movCpr)
@@ -67,11 +59,6 @@ namespace GardaRen.Core.ViewModels
             _iniciado = true;
             await BuscarDados(0);
             base.Prepare(movCpr);
-        }
-
-        private static DateTime LerData(string texto, DateTime padrao)
-        {
-            return DateTime.TryParseExact(texto, "dd/MM/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out var data) ? data : padrao;
         }
 
         public async Task<bool> BuscarDados(int offset = 0, CancellationToken cancellationToken = default)
@@ -112,37 +99,7 @@ namespace GardaRen.Core.ViewModels
             }
         }
 
-        public IMvxCommand SelecionaDataInicio => new MvxCommand(async () => await DoSelecionaData(true));
-
-        public IMvxCommand SelecionaDataFim => new MvxCommand(async () => await DoSelecionaData(false));
-
-        private async Task DoSelecionaData(bool inicio)
-        {
-            var resultado = await _userDialogs.DatePromptAsync(new DatePromptConfig
-            {
-                Title = inicio ? "Data Início" : "Data Fim",
-                CancelText = "Cancelar",
-                SelectedDate = inicio ? _dataInicio : _dataFim
-            });
-
-            if (!resultado.Ok)
-            {
-                return;
-            }
-
-            if (inicio)
-            {
-                _dataInicio = resultado.SelectedDate.Date;
-                RaisePropertyChanged(() => DataInicioString);
-            }
-            else
-            {
-                _dataFim = resultado.SelectedDate.Date;
-                RaisePropertyChanged(() => DataFimString);
-            }
-
-            await BuscarDados(0);
-        }
+        protected override Task AtualizarPeriodo() => BuscarDados(0);
 
         public IMvxCommand BuscaPessoa => new MvxCommand(() => NavigationService.Navigate<PessoaListViewModel, Pedido>(new Pedido
         {

@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -13,20 +12,14 @@ using GardaRen.Core.Services;
 
 namespace GardaRen.Core.ViewModels
 {
-    public class OrdemServicoListViewModel : BaseViewModel<OrdemServico>, IBuscaLista
+    public class OrdemServicoListViewModel : ListaPeriodoViewModel<OrdemServico>, IBuscaLista
     {
         private readonly IDataService<OrdemServico> _dataService;
         private readonly IDataService<Pessoa> _dataServicePessoa;
         private readonly IDataService<Veiculo> _dataServiceVeiculo;
         private readonly IDataService<SituacaoOrdemServico> _dataServiceSituacao;
-        private readonly IUserDialogs _userDialogs;
-        private DateTime _dataInicio;
-        private DateTime _dataFim;
         private bool _iniciado;
         private MvxObservableCollection<OrdemServico> _ordemServicoList;
-
-        public string DataInicioString => _dataInicio.ToString("dd/MM/yyyy");
-        public string DataFimString => _dataFim.ToString("dd/MM/yyyy");
 
         public MvxObservableCollection<OrdemServico> OrdemServicoList
         {
@@ -35,13 +28,12 @@ namespace GardaRen.Core.ViewModels
         }
 
         public OrdemServicoListViewModel(IDataServiceFactory dataServiceFactory, IUserDialogs userDialogs, IMvxNavigationService navigationService)
-            : base(navigationService)
+            : base(userDialogs, navigationService)
         {
             _dataService = dataServiceFactory.CreateFactory<OrdemServico>();
             _dataServicePessoa = dataServiceFactory.CreateFactory<Pessoa>();
             _dataServiceVeiculo = dataServiceFactory.CreateFactory<Veiculo>();
             _dataServiceSituacao = dataServiceFactory.CreateFactory<SituacaoOrdemServico>();
-            _userDialogs = userDialogs;
         }
 
         public override async void Prepare(OrdemServico ordemServico)
@@ -102,37 +94,7 @@ namespace GardaRen.Core.ViewModels
             }
         }
 
-        public IMvxCommand SelecionaDataInicio => new MvxCommand(async () => await DoSelecionaData(true));
-
-        public IMvxCommand SelecionaDataFim => new MvxCommand(async () => await DoSelecionaData(false));
-
-        private async Task DoSelecionaData(bool inicio)
-        {
-            var resultado = await _userDialogs.DatePromptAsync(new DatePromptConfig
-            {
-                Title = inicio ? "Data Início" : "Data Fim",
-                CancelText = "Cancelar",
-                SelectedDate = inicio ? _dataInicio : _dataFim
-            });
-
-            if (!resultado.Ok)
-            {
-                return;
-            }
-
-            if (inicio)
-            {
-                _dataInicio = resultado.SelectedDate.Date;
-                RaisePropertyChanged(() => DataInicioString);
-            }
-            else
-            {
-                _dataFim = resultado.SelectedDate.Date;
-                RaisePropertyChanged(() => DataFimString);
-            }
-
-            await BuscarDados(0);
-        }
+        protected override Task AtualizarPeriodo() => BuscarDados(0);
 
         public MvxCommand<OrdemServico> SelecionaOrdemServico => new MvxCommand<OrdemServico>(DoSelecionaOrdemServico);
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -14,13 +13,10 @@ using GardaRen.Core.Services;
 
 namespace GardaRen.Core.ViewModels
 {
-    public class PedidoListViewModel : BaseViewModel<Pedido>, IBuscaLista
+    public class PedidoListViewModel : ListaPeriodoViewModel<Pedido>, IBuscaLista
     {
         private readonly IDataService<Pedido> _dataService;
         private readonly IDataService<Pessoa> _dataServicePessoa;
-        private readonly IUserDialogs _userDialogs;
-        private DateTime _dataInicio;
-        private DateTime _dataFim;
         private string _textoPesquisa;
         private bool _iniciado;
         private MvxObservableCollection<Pedido> _pedidoList;
@@ -28,9 +24,6 @@ namespace GardaRen.Core.ViewModels
         public bool Troca { get; private set; }
         public bool OrdemCompra { get; private set; }
         public bool PermiteNovo => !Global.ModuloConsulta;
-
-        public string DataInicioString => _dataInicio.ToString("dd/MM/yyyy");
-        public string DataFimString => _dataFim.ToString("dd/MM/yyyy");
 
         public string TextoPesquisa
         {
@@ -49,11 +42,10 @@ namespace GardaRen.Core.ViewModels
         }
 
         public PedidoListViewModel(IDataServiceFactory dataServiceFactory, IUserDialogs userDialogs, IMvxNavigationService navigationService)
-            : base(navigationService)
+            : base(userDialogs, navigationService)
         {
             _dataService = dataServiceFactory.CreateFactory<Pedido>();
             _dataServicePessoa = dataServiceFactory.CreateFactory<Pessoa>();
-            _userDialogs = userDialogs;
         }
 
         public override async void Prepare(Pedido pedido)
@@ -66,11 +58,6 @@ namespace GardaRen.Core.ViewModels
             _iniciado = true;
             await BuscarDados(0);
             base.Prepare(pedido);
-        }
-
-        private static DateTime LerData(string texto, DateTime padrao)
-        {
-            return DateTime.TryParseExact(texto, "dd/MM/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out var data) ? data : padrao;
         }
 
         public async Task<bool> BuscarDados(int offset = 0, CancellationToken cancellationToken = default)
@@ -126,37 +113,7 @@ namespace GardaRen.Core.ViewModels
             }
         }
 
-        public IMvxCommand SelecionaDataInicio => new MvxCommand(async () => await DoSelecionaData(true));
-
-        public IMvxCommand SelecionaDataFim => new MvxCommand(async () => await DoSelecionaData(false));
-
-        private async Task DoSelecionaData(bool inicio)
-        {
-            var resultado = await _userDialogs.DatePromptAsync(new DatePromptConfig
-            {
-                Title = inicio ? "Data Início" : "Data Fim",
-                CancelText = "Cancelar",
-                SelectedDate = inicio ? _dataInicio : _dataFim
-            });
-
-            if (!resultado.Ok)
-            {
-                return;
-            }
-
-            if (inicio)
-            {
-                _dataInicio = resultado.SelectedDate.Date;
-                RaisePropertyChanged(() => DataInicioString);
-            }
-            else
-            {
-                _dataFim = resultado.SelectedDate.Date;
-                RaisePropertyChanged(() => DataFimString);
-            }
-
-            await BuscarDados(0);
-        }
+        protected override Task AtualizarPeriodo() => BuscarDados(0);
 
         public IMvxCommand LimpaPessoa => new MvxCommand(() => TextoPesquisa = string.Empty);
 

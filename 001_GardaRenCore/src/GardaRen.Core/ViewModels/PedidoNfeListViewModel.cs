@@ -1,5 +1,4 @@
 using System;
-using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -13,20 +12,14 @@ using GardaRen.Core.Services;
 
 namespace GardaRen.Core.ViewModels
 {
-    public class PedidoNfeListViewModel : BaseViewModel<Pedido>, IBuscaLista
+    public class PedidoNfeListViewModel : ListaPeriodoViewModel<Pedido>, IBuscaLista
     {
         private readonly IDataService<Pedido> _dataService;
         private readonly IDataService<Pessoa> _dataServicePessoa;
-        private readonly IUserDialogs _userDialogs;
-        private DateTime _dataInicio;
-        private DateTime _dataFim;
         private int _situacao;
         private bool _iniciado;
         private Pedido _pedido;
         private MvxObservableCollection<Pedido> _pedidoList;
-
-        public string DataInicioString => _dataInicio.ToString("dd/MM/yyyy");
-        public string DataFimString => _dataFim.ToString("dd/MM/yyyy");
 
         public MvxObservableCollection<Pedido> PedidoList
         {
@@ -35,11 +28,10 @@ namespace GardaRen.Core.ViewModels
         }
 
         public PedidoNfeListViewModel(IDataServiceFactory dataServiceFactory, IUserDialogs userDialogs, IMvxNavigationService navigationService)
-            : base(navigationService)
+            : base(userDialogs, navigationService)
         {
             _dataService = dataServiceFactory.CreateFactory<Pedido>();
             _dataServicePessoa = dataServiceFactory.CreateFactory<Pessoa>();
-            _userDialogs = userDialogs;
         }
 
         public override async void Prepare(Pedido pedido)
@@ -50,11 +42,6 @@ namespace GardaRen.Core.ViewModels
             _iniciado = true;
             await BuscarDados(0);
             base.Prepare(pedido);
-        }
-
-        private static DateTime LerData(string texto, DateTime padrao)
-        {
-            return DateTime.TryParseExact(texto, "dd/MM/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out var data) ? data : padrao;
         }
 
         public async Task DoSituacaoSelectionChanged(string situacao)
@@ -105,37 +92,7 @@ namespace GardaRen.Core.ViewModels
             }
         }
 
-        public IMvxCommand SelecionaDataInicio => new MvxCommand(async () => await DoSelecionaData(true));
-
-        public IMvxCommand SelecionaDataFim => new MvxCommand(async () => await DoSelecionaData(false));
-
-        private async Task DoSelecionaData(bool inicio)
-        {
-            var resultado = await _userDialogs.DatePromptAsync(new DatePromptConfig
-            {
-                Title = inicio ? "Data Início" : "Data Fim",
-                CancelText = "Cancelar",
-                SelectedDate = inicio ? _dataInicio : _dataFim
-            });
-
-            if (!resultado.Ok)
-            {
-                return;
-            }
-
-            if (inicio)
-            {
-                _dataInicio = resultado.SelectedDate.Date;
-                RaisePropertyChanged(() => DataInicioString);
-            }
-            else
-            {
-                _dataFim = resultado.SelectedDate.Date;
-                RaisePropertyChanged(() => DataFimString);
-            }
-
-            await BuscarDados(0);
-        }
+        protected override Task AtualizarPeriodo() => BuscarDados(0);
 
         public MvxCommand<Pedido> SelecionaPedido => new MvxCommand<Pedido>(DoSelecionaPedido);
 

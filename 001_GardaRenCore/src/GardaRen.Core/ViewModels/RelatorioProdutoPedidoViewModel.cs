@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Threading;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
@@ -13,7 +12,7 @@ using GardaRen.Core.Services;
 
 namespace GardaRen.Core.ViewModels
 {
-    public class RelatorioProdutoPedidoViewModel : BaseViewModel<RelatorioProdutoPedido>, IBuscaLista
+    public class RelatorioProdutoPedidoViewModel : ListaPeriodoViewModel<RelatorioProdutoPedido>, IBuscaLista
     {
         public const int AgrupamentoCliente = 0;
         public const int AgrupamentoProduto = 1;
@@ -22,9 +21,6 @@ namespace GardaRen.Core.ViewModels
         private readonly IDataService<Pessoa> _dataServicePessoa;
         private readonly IDataService<Produto> _dataServiceProduto;
         private readonly IDataService<Funcionario> _dataServiceFuncionario;
-        private readonly IUserDialogs _userDialogs;
-        private DateTime _dataInicio;
-        private DateTime _dataFim;
         private bool _iniciado;
         private bool _filtroVisivel;
         private int _tipoAgrupamento;
@@ -34,9 +30,6 @@ namespace GardaRen.Core.ViewModels
         private HeaderItemRelatorio _ultimoCabecalho;
         private LinhaItemRelatorio _ultimoProduto;
         private MvxObservableCollection<ListItemRelatorio> _produtoPedidoList;
-
-        public string DataInicioString => _dataInicio.ToString("dd/MM/yyyy");
-        public string DataFimString => _dataFim.ToString("dd/MM/yyyy");
 
         public bool FiltroVisivel
         {
@@ -79,13 +72,12 @@ namespace GardaRen.Core.ViewModels
         }
 
         public RelatorioProdutoPedidoViewModel(IDataServiceFactory dataServiceFactory, IUserDialogs userDialogs, IMvxNavigationService navigationService)
-            : base(navigationService)
+            : base(userDialogs, navigationService)
         {
             _dataService = dataServiceFactory.CreateFactory<RelatorioProdutoPedido>();
             _dataServicePessoa = dataServiceFactory.CreateFactory<Pessoa>();
             _dataServiceProduto = dataServiceFactory.CreateFactory<Produto>();
             _dataServiceFuncionario = dataServiceFactory.CreateFactory<Funcionario>();
-            _userDialogs = userDialogs;
         }
 
         public override async void Prepare(RelatorioProdutoPedido filtro)
@@ -113,11 +105,6 @@ namespace GardaRen.Core.ViewModels
             _iniciado = true;
             await BuscarDados(0);
             base.Prepare(filtro);
-        }
-
-        private static DateTime LerData(string texto, DateTime padrao)
-        {
-            return DateTime.TryParseExact(texto, "dd/MM/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out var data) ? data : padrao;
         }
 
         public async Task<bool> BuscarDados(int offset = 0, CancellationToken cancellationToken = default)
@@ -249,37 +236,7 @@ namespace GardaRen.Core.ViewModels
 
         public IMvxCommand AlternaFiltro => new MvxCommand(() => FiltroVisivel = !FiltroVisivel);
 
-        public IMvxCommand SelecionaDataInicio => new MvxCommand(async () => await DoSelecionaData(true));
-
-        public IMvxCommand SelecionaDataFim => new MvxCommand(async () => await DoSelecionaData(false));
-
-        private async Task DoSelecionaData(bool inicio)
-        {
-            var resultado = await _userDialogs.DatePromptAsync(new DatePromptConfig
-            {
-                Title = inicio ? "Data Início" : "Data Fim",
-                CancelText = "Cancelar",
-                SelectedDate = inicio ? _dataInicio : _dataFim
-            });
-
-            if (!resultado.Ok)
-            {
-                return;
-            }
-
-            if (inicio)
-            {
-                _dataInicio = resultado.SelectedDate.Date;
-                RaisePropertyChanged(() => DataInicioString);
-            }
-            else
-            {
-                _dataFim = resultado.SelectedDate.Date;
-                RaisePropertyChanged(() => DataFimString);
-            }
-
-            await BuscarDados(0);
-        }
+        protected override Task AtualizarPeriodo() => BuscarDados(0);
 
         private Pedido FiltroPedido()
         {
