@@ -24,6 +24,7 @@ namespace GardaRen.Droid.Fragments
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
             base.OnCreateView(inflater, container, savedInstanceState);
+            ViewModel.FecharDialog = Dismiss;
 
             return this.BindingInflate(Resource.Layout.fragment_volume, null);
         }

@@ -20,6 +20,7 @@ namespace GardaRen.Droid.Fragments
         {
             base.OnCreateView(inflater, container, savedInstanceState);
             var view = this.BindingInflate(Resource.Layout.fragment_tabelapreco_produto, null);
+            ViewModel.FecharDialog = Dismiss;
             return view;
         }
     }
