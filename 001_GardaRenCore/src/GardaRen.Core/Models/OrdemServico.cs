@@ -40,8 +40,8 @@ namespace GardaRen.Core.Models
             get => _valorDesconto;
             set
             {
-                _valorDesconto = value;
-                RaisePropertyChanged(() => ValorDesconto);
+                if (!SetProperty(ref _valorDesconto, value))
+                    return;
                 RaisePropertyChanged(() => ValorOrdemServico);
             }
         }
@@ -51,8 +51,8 @@ namespace GardaRen.Core.Models
             get => _valorAcrescimo;
             set
             {
-                _valorAcrescimo = value;
-                RaisePropertyChanged(() => ValorAcrescimo);
+                if (!SetProperty(ref _valorAcrescimo, value))
+                    return;
                 RaisePropertyChanged(() => ValorOrdemServico);
             }
         }
@@ -62,8 +62,8 @@ namespace GardaRen.Core.Models
             get => _percentualAcrescimo;
             set
             {
-                _percentualAcrescimo = value;
-                RaisePropertyChanged(() => PercentualAcrescimo);
+                if (!SetProperty(ref _percentualAcrescimo, value))
+                    return;
                 RaisePropertyChanged(() => ValorOrdemServico);
             }
         }

@@ -78,8 +78,8 @@ namespace GardaRen.Core.Models
             get => _situacao;
             set
             {
-                _situacao = value;
-                RaisePropertyChanged(() => Situacao);
+                if (!SetProperty(ref _situacao, value))
+                    return;
                 RaisePropertyChanged(() => SituacaoExtenso);
                 RaisePropertyChanged(() => SituacaoPedidoExtenso);
             }
@@ -90,8 +90,8 @@ namespace GardaRen.Core.Models
             get => _valorDesconto;
             set
             {
-                _valorDesconto = value;
-                RaisePropertyChanged(() => ValorDesconto);
+                if (!SetProperty(ref _valorDesconto, value))
+                    return;
                 RaisePropertyChanged(() => ValorPedido);
             }
         }
@@ -101,8 +101,8 @@ namespace GardaRen.Core.Models
             get => _valorAcrescimo;
             set
             {
-                _valorAcrescimo = value;
-                RaisePropertyChanged(() => ValorAcrescimo);
+                if (!SetProperty(ref _valorAcrescimo, value))
+                    return;
                 RaisePropertyChanged(() => ValorPedido);
             }
         }
@@ -112,8 +112,8 @@ namespace GardaRen.Core.Models
             get => _valorFrete;
             set
             {
-                _valorFrete = value;
-                RaisePropertyChanged(() => ValorFrete);
+                if (!SetProperty(ref _valorFrete, value))
+                    return;
                 RaisePropertyChanged(() => ValorPedido);
             }
         }
@@ -123,8 +123,8 @@ namespace GardaRen.Core.Models
             get => _percentualDesconto;
             set
             {
-                _percentualDesconto = value;
-                RaisePropertyChanged(() => PercentualDesconto);
+                if (!SetProperty(ref _percentualDesconto, value))
+                    return;
                 RaisePropertyChanged(() => ValorPedido);
             }
         }
@@ -134,8 +134,8 @@ namespace GardaRen.Core.Models
             get => _percentualAcrescimo;
             set
             {
-                _percentualAcrescimo = value;
-                RaisePropertyChanged(() => PercentualAcrescimo);
+                if (!SetProperty(ref _percentualAcrescimo, value))
+                    return;
                 RaisePropertyChanged(() => ValorPedido);
             }
         }
@@ -145,8 +145,8 @@ namespace GardaRen.Core.Models
             get => _valorAcompanhamentos;
             set
             {
-                _valorAcompanhamentos = value;
-                RaisePropertyChanged(() => ValorAcompanhamentos);
+                if (!SetProperty(ref _valorAcompanhamentos, value))
+                    return;
                 RaisePropertyChanged(() => ValorComanda);
             }
         }
