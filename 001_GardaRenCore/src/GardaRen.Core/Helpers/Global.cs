@@ -18,7 +18,7 @@ namespace GardaRen.Core.Helpers
         public static int? AuxSegundoSinc { get; set; }
         public static int? AuxTimeoutSinc { get; set; }
         public static List<ItemPedido> ItensPedido { get; set; }
-        public static List<ItemPedido> ItensPedidoRemovidos { get; set; }
+        public static List<ItemPedido> ItensPedidoRemovidos { get; set; } = new List<ItemPedido>();
         public static PedidoPagerPdvViewModel PedidoPagerPdvViewModel { get; set; }
         public static bool OrigemPedido { get; set; }
         public static string CaminhoBase { get; set; }
