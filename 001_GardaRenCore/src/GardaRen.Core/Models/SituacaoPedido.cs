@@ -1,9 +1,10 @@
 namespace GardaRen.Core.Models
 {
-    // Códigos de Pedido.Situacao no envio ao servidor; 5 é o pedido ainda em digitação (EnumPedidoSituacao.Aberto)
+    // Códigos de Pedido.Situacao: 5 pendente (em digitação, nunca enviado: EnumPedidoSituacao.Aberto), 6 aberto
+    // (finalizado no tablet, a enviar; a comanda aberta no servidor), 1 e 4 comanda fechada ou cancelada
     public enum SituacaoPedido
     {
-        Pendente = 0,
+        Pendente = 5,
         Finalizado = 1,
         Enviado = 2,
         Faturar = 3,

@@ -182,6 +182,7 @@ namespace GardaRen.Core.Services
                 DateTime dataLimite = DateTime.Today.AddMonths((int)tabletAtual.meses_manter_pedido * -1);
                 var listaPedidoApagar = await dsPedido.Get<Pedido>(p => p.Situacao != (int)SituacaoPedido.Faturado &&
                                         p.Situacao != (int)SituacaoPedido.Aberto &&
+                                        p.Situacao != (int)SituacaoPedido.Pendente &&
                                         p.Troca == false &&
                                         p.OrdemCompra == false &&
                                         p.DtPedido < dataLimite);
@@ -189,6 +190,8 @@ namespace GardaRen.Core.Services
                 {
                     foreach (var item in listaPedidoApagar)
                     {
+                        foreach (var itemPedido in await dsitensPedido.Get<ItemPedido>(i => i.CdPedido == item.CdPedidoInterno))
+                            await dsitensPedido.Delete(itemPedido);
                         if (item.CdPedidoInterno > 0)
                             await dsPedido.Delete(item);
                     }

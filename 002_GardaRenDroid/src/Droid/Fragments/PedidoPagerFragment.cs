@@ -53,7 +53,7 @@ namespace GardaRen.Droid.Fragments
                     new MvxViewPagerFragmentInfo("Itens", typeof(ItensPedidoFragment), ViewModel.Second)
                 };
 
-                if (ViewModel.Pedido?.Situacao == (int)SituacaoPedido.Finalizado)
+                if (ViewModel.Pedido?.Situacao == (int)EnumPedidoSituacao.Aberto)
                 {
                     _fragments.Add(new MvxViewPagerFragmentInfo((ViewModel.OrdemCompra ? "Última Ordem de Compra" : ViewModel.Troca && Global.ExibeOrcamento ? "Último Orçamento" : "Último Pedido"), typeof(UltimoPedidoFragment), ViewModel.Third));
                 }

@@ -1209,7 +1209,7 @@ namespace GardaRen.Core.ViewModels
 
                 if (pedido.CdPedidoExterno == 0)
                 {
-                    await DeletarPedido(pedido, _dataService, _dataServiceItem);
+                    await DeletarPedido(_pedido, _dataService, _dataServiceItem);
                 }
                 else if (pedido.CdPedidoInterno > 0)
                 {
