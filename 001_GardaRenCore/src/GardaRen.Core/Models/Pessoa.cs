@@ -57,6 +57,8 @@ namespace GardaRen.Core.Models
         [JsonConverter(typeof(NullBoolConverter))]
         public bool Fornecedor { get; set; }
         [JsonConverter(typeof(NullBoolConverter))]
+        public bool Transportador { get; set; }
+        [JsonConverter(typeof(NullBoolConverter))]
         public bool Inativo { get; set; }
         [JsonConverter(typeof(MinDateTimeConverter))]
         public DateTime DataCadastro { get; set; }
