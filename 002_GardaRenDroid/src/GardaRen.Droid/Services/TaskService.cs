@@ -1,8 +1,10 @@
 using System;
+using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using GardaRen.Core.Helpers;
+using GardaRen.Core.Models;
 using GardaRen.Core.Services;
 
 namespace GardaRen.Droid.Services
@@ -34,6 +36,7 @@ namespace GardaRen.Droid.Services
             {
                 return;
             }
+            var senhaAntiga = Global.Vendedor?.Senha;
             string erro;
             try
             {
@@ -46,10 +49,30 @@ namespace GardaRen.Droid.Services
             if (string.IsNullOrWhiteSpace(erro))
             {
                 dialogService.CancelNotification(IdNotificacao);
+                await VerificaVendedor(dataServiceFactory, senhaAntiga);
             }
             else
             {
                 dialogService.Notification(erro, "Erro na sincronização", IdNotificacao);
+            }
+        }
+
+        // Como HomeViewModel.AtualizaVendedor após a sincronização manual: vendedor alterado ou inativado no escritório
+        // sai; a Home leva ao login pelo Global.DeveDeslogar
+        private static async Task VerificaVendedor(IDataServiceFactory dataServiceFactory, string senhaAntiga)
+        {
+            if (Global.IsWeb || Global.Vendedor == null)
+            {
+                return;
+            }
+            string query = "SELECT f.* FROM Funcionario f WHERE f.CdFuncionario = ? AND UPPER(f.Senha) = ?;";
+            var vendedor = await dataServiceFactory.CreateFactory<Funcionario>().Query(query, Global.Vendedor.CdFuncionario, senhaAntiga.ToUpper());
+            if (vendedor == null || vendedor.Count <= 0 || vendedor.First().Inativo)
+            {
+                Settings.CodigoUsuario = null;
+                Settings.NomeUsuario = null;
+                Settings.SenhaUsuario = null;
+                Global.DeveDeslogar = true;
             }
         }
 
