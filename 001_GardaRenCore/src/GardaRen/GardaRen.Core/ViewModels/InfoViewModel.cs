@@ -22,6 +22,11 @@ namespace GardaRen.Core.ViewModels
             base.Prepare();
         }
 
+        public override void VoltarPressionado()
+        {
+            NavigationService.Navigate<HomeViewModel>();
+        }
+
         private Empresa _empresa;
         public Empresa Empresa
         {
