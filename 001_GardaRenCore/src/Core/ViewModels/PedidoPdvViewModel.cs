@@ -758,6 +758,7 @@ namespace GardaRen.Core.ViewModels
                         _pedido.NumeroAutorizacao = salePedido?.SalePaymentType[0].NrAutorizacao;
                         _pedido.IdPagtoPosControle = salePedido?.SaleID;
                         _pedido.IdVendaPosControle = salePedido?.SalePosCodeID;
+                        _pedido.IdPedidoPos = saveId;
                         if (salePedido != null && salePedido.SalePaymentType[0].TEFCartao == "PIX")
                         {
                             _pedido.EndToEndId = salePedido?.SalePaymentType[0].NrAutorizacao;
@@ -766,6 +767,7 @@ namespace GardaRen.Core.ViewModels
                         pedidoTela.IdVendaPosControle = _pedido.IdVendaPosControle;
                         pedidoTela.IdPagtoPosControle = _pedido.IdPagtoPosControle;
                         pedidoTela.EndToEndId = _pedido.EndToEndId;
+                        pedidoTela.IdPedidoPos = saveId;
                         l.Hide();
                     }
 
@@ -803,11 +805,11 @@ namespace GardaRen.Core.ViewModels
             else
             {
                 _dialogService.Alert(res, "Retorno Emissão", "OK");
-                if (pedidoTela.Situacao == 4 && !string.IsNullOrEmpty(pedidoTela.IdPedidoPos))
-                {
-                    _dialogService.Alert("O pagamento não foi estornado.", "Para estornar o pagamento, é necessário realizar o procedimento diretamente na POS.", "OK");
-                    pedidoTela.IdPedidoPos = string.Empty;
-                }
+            }
+            if (pedidoTela.Situacao == 4 && !string.IsNullOrEmpty(pedidoTela.IdPedidoPos))
+            {
+                _dialogService.Alert("O pagamento não foi estornado.", "Para estornar o pagamento, é necessário realizar o procedimento diretamente na POS.", "OK");
+                pedidoTela.IdPedidoPos = string.Empty;
             }
         }
 
