@@ -5,6 +5,7 @@ using Acr.UserDialogs;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
+using Newtonsoft.Json;
 using Sender.ApiPos;
 using GardaRen.Core.Models;
 using GardaRen.Core.Services;
@@ -37,7 +38,8 @@ namespace GardaRen.Core.ViewModels
 
         public override void Prepare(PosCadastrados pos)
         {
-            Pos = pos ?? new PosCadastrados();
+            // Uma cópia: "Fechar" não deixa as edições no objeto da lista
+            Pos = pos == null ? new PosCadastrados() : JsonConvert.DeserializeObject<PosCadastrados>(JsonConvert.SerializeObject(pos));
         }
 
         private string Validar()

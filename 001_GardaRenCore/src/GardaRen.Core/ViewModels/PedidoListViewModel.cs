@@ -77,8 +77,8 @@ namespace GardaRen.Core.ViewModels
 
                 if (!string.IsNullOrWhiteSpace(TextoPesquisa))
                 {
-                    var texto = TextoPesquisa.Trim();
-                    pessoas = (await _dataServicePessoa.Get<string>(p => p.Nome.Contains(texto) || p.NomeFantasia.Contains(texto)))
+                    var texto = TextoPesquisa.Trim().ToUpper();
+                    pessoas = (await _dataServicePessoa.Get<string>(p => p.Nome.ToUpper().Contains(texto) || p.NomeFantasia.ToUpper().Contains(texto)))
                         .Select(p => p.CdPessoaInterno).ToList();
                 }
 

@@ -130,6 +130,7 @@ namespace GardaRen.Core.ViewModels
                 if (Visita.Situacao != 0)
                 {
                     await this.NavigationService.Navigate<VisitaListViewModel, Visita>(new Visita());
+                    return;
                 }
 
                 var geolocator = CrossGeolocator.Current;
@@ -348,6 +349,7 @@ namespace GardaRen.Core.ViewModels
             if (Visita.Situacao != 0)
             {
                 await this.NavigationService.Navigate<VisitaListViewModel, Visita>(new Visita());
+                return;
             }
 
             if (!Validate(true))

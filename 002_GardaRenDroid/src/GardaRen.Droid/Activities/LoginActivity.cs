@@ -18,6 +18,7 @@ namespace GardaRen.Droid.Activities
             SetContentView(Resource.Layout.activity_login);
 
             Title = ViewModel.NomeEmpresa;
+            ViewModel.PropertyChanged += (s, e) => Title = ViewModel.NomeEmpresa;
 
             var usuario = FindViewById<EditText>(Resource.Id.TbxUsername);
             var senha = FindViewById<EditText>(Resource.Id.TbxPassword);
