@@ -277,5 +277,37 @@ namespace GardaRen.Tests
                 UserDialogs.Mostrados.Where(m => m.Tipo != "Carregando").Select(m => m.Titulo));
             Assert.Single(await app.Banco.Table<Pedido>().ToListAsync());
         }
+
+        // Jobs 64 e 65: comanda salva e nunca sincronizada (situação 5), reaberta depois de reiniciar, recebe um item e é
+        // salva; depois é excluída com os itens.
+        [Fact]
+        public async Task ReabreComandaSalvaAntesDeReiniciarSalvaEExclui()
+        {
+            var app = await Entrar(extra: async db =>
+            {
+                var salvo = new Pedido { NumeroComanda = 10, Mesa = 1, CdVendedor = 1, DtPedido = System.DateTime.Now };
+                await db.InsertAsync(salvo);
+                await db.InsertAsync(new ItemPedido { CdPedido = salvo.CdPedidoInterno, CdProduto = 200, Quantidade = 1, PrUnitario = 20 });
+            });
+            app.Tela<HomeViewModel>().ListarPedidosCommand.Execute();
+            var lista = await app.Esperar<PedidoInternoListViewModel>();
+            await app.Esperar(() => lista.PedidoList?.Count == 1);
+            lista.SelecionaPedido.Execute(lista.PedidoList[0]);
+            var pager = await app.Esperar<PedidoInternoPagerViewModel>();
+            await app.Esperar(() => pager.First.Pedido?.ItemPedidoList?.Count == 1 && pager.Second.ItemPedidoList?.Count == 1);
+            await AdicionarPorCodigo(pager.First, app, "100", 1);
+            ((Android.Support.V4.App.Fragment)app.Topo.View).Activity.SelecionarMenu(Resource.Id.action_salvar);
+            lista = await app.Esperar<PedidoInternoListViewModel>();
+            Assert.Equal(2, await app.Banco.Table<ItemPedido>().CountAsync());
+
+            await app.Esperar(() => lista.PedidoList?.Count == 1);
+            lista.SelecionaPedido.Execute(lista.PedidoList[0]);
+            pager = await app.Esperar<PedidoInternoPagerViewModel>();
+            await app.Esperar(() => pager.First.Pedido?.ItemPedidoList?.Count == 2);
+            UserDialogs.Responder(true);
+            ((Android.Support.V4.App.Fragment)app.Topo.View).Activity.SelecionarMenu(Resource.Id.action_delete);
+            await app.Esperar<PedidoInternoListViewModel>();
+            Assert.Equal((0, 0), (await app.Banco.Table<Pedido>().CountAsync(), await app.Banco.Table<ItemPedido>().CountAsync()));
+        }
     }
 }

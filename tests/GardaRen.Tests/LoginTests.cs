@@ -67,5 +67,13 @@ namespace GardaRen.Tests
                 UserDialogs.Mostrados.Where(m => m.Tipo == "Alerta").Select(m => m.Mensagem));
             Assert.IsType<LoginViewModel>(app.Topo.ViewModel);
         }
+
+        // Job 1: o título da tela de login traz a empresa, carregada depois de a tela abrir.
+        [Fact]
+        public async Task TituloDoLoginTrazAEmpresa()
+        {
+            var app = await Aplicativo.Iniciar(Cadastro);
+            await app.Esperar(() => app.Topo.Titulo == "Login em Garda Distribuidora");
+        }
     }
 }

@@ -345,6 +345,30 @@ namespace GardaRen.Tests
             Assert.Equal("Para inserir o acréscimo é necessário ter algum item no pedido", UserDialogs.Mostrados.Last().Mensagem);
         }
 
+        // Jobs 23 e 29: o filtro por cliente não diferencia maiúsculas; desconto cujo teto arredondado (4,28) ainda passa
+        // do limite (10% de 42,79) é recusado sem entrar em laço.
+        [Fact]
+        public async Task FiltroSemMaiusculasEDescontoComTetoArredondado()
+        {
+            var app = await Abrir(extra: db => Inserir(db, new object[]
+            {
+                new Pedido { CdPedidoInterno = 1, CdPessoa = 1, CdCondicaoPagamento = 1, CdVendedor = 1, DtPedido = DateTime.Today },
+                new ItemPedido { CdPedido = 1, CdProduto = 102, Quantidade = 1, PrUnitario = 42.79m, ValorTotal = 42.79m, Saldo = 1 }
+            }));
+            app.Tela<HomeViewModel>().ListarPedidosCommand.Execute(null);
+            var lista = await NaLista(app, 1);
+            lista.TextoPesquisa = "bar";
+            lista = await NaLista(app, 0);
+            lista.TextoPesquisa = "bom";
+            await NaLista(app, 1);
+
+            var pager = await AbrirDaLista(app, 1);
+            await app.Esperar(() => pager.Second.ItemPedidoList?.Count == 1);
+            pager.First.Pedido.ValorDesconto = 50m;
+            Assert.Equal(4.28m, pager.First.Pedido.ValorDesconto);
+            Assert.Equal(2, UserDialogs.Mostrados.Count(m => m.Titulo == "Desconto geral superior ao limite máximo"));
+        }
+
         // Jobs 27 e 26: código digitado no cabeçalho (leitora com "\n", quantidade, toast) e leitor de código de barras.
         [Fact]
         public async Task AdicionaPorCodigoNoCabecalhoEPeloLeitor()
