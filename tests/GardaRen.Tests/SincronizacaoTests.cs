@@ -13,7 +13,9 @@ using GardaRen.Core;
 using GardaRen.Core.Helpers;
 using GardaRen.Core.Models;
 using GardaRen.Core.ViewModels;
+using GardaRen.Core.Services;
 using Microsoft.AspNetCore.Builder;
+using MvvmCross;
 using Xunit;
 
 namespace GardaRen.Tests
@@ -199,6 +201,62 @@ namespace GardaRen.Tests
                 Assert.True((await app.Banco.Table<Funcionario>().FirstAsync(f => f.CdFuncionario == 1)).Inativo);
                 app = await app.Reiniciar();
                 Assert.IsType<LoginViewModel>(app.Topo.ViewModel);
+            }
+            finally
+            {
+                await servidor.StopAsync();
+            }
+        }
+
+        // Job 4 em segundo plano: a sincronização automática também confere o vendedor; inativado no escritório, a Home
+        // (que olha a cada 10 s) volta ao login.
+        [Fact]
+        public async Task VendedorInativadoSaiPelaSincronizacaoEmSegundoPlano()
+        {
+            var servidor = await Servidor();
+            try
+            {
+                var app = await Aplicativo.Iniciar();
+                await Configurar(app, servidor, false);
+                AndroidHost.Voltar();
+                await app.Esperar<LoginViewModel>();
+                await Entrar(app, "1", "1234");
+
+                await Alterar(servidor, "funcionario?CdFuncionario=eq.1", "{\"Inativo\":true}");
+                Mvx.Resolve<ITaskService>().StartTask(1, Mvx.Resolve<IFetchDataService>(), Mvx.Resolve<IDataServiceFactory>(), Mvx.Resolve<IDialogService>(), Mvx.Resolve<IFileService>(), true);
+                await app.Esperar(() => app.Topo?.ViewModel is LoginViewModel, 20);
+            }
+            finally
+            {
+                Mvx.Resolve<ITaskService>().StartTask(0, null, null, null, null, true);
+                await servidor.StopAsync();
+            }
+        }
+
+        // Job 34: com DeletarPedidoTablet, a sincronização apaga com os itens os pedidos enviados mais antigos que os meses
+        // do tablet, e guarda o rascunho nunca enviado.
+        [Fact]
+        public async Task ApagaPedidosEnviadosAntigosComItensEGuardaORascunho()
+        {
+            var servidor = await Servidor();
+            try
+            {
+                var app = await Aplicativo.Iniciar(async db =>
+                {
+                    var rascunho = new Pedido { CdVendedor = 1, DtPedido = DateTime.Today.AddMonths(-3) };
+                    var enviado = new Pedido { CdVendedor = 1, DtPedido = DateTime.Today.AddMonths(-3), Situacao = 3, CdPedidoExterno = 900 };
+                    await db.InsertAllAsync(new[] { rascunho, enviado });
+                    await db.InsertAllAsync(new[] { new ItemPedido { CdPedido = rascunho.CdPedidoInterno, CdProduto = 1, Quantidade = 1 }, new ItemPedido { CdPedido = enviado.CdPedidoInterno, CdProduto = 2, Quantidade = 1 } });
+                });
+                await Alterar(servidor, "configuracao?CdConfiguracao=eq.1", "{\"DeletarPedidoTablet\":true}");
+                var tela = await Configurar(app, servidor, false);
+                await Alterar(servidor, "tablet_autorizado?cd_tablet_autorizado=gt.0", "{\"meses_manter_pedido\":1}");
+                var antes = UserDialogs.Mostrados.Count;
+                tela.Sincronizar.Execute();
+                await app.Esperar(() => UserDialogs.Mostrados.Skip(antes).Any(m => m.Titulo == "Sincronizado com sucesso"));
+
+                Assert.Equal(5, (await app.Banco.Table<Pedido>().ToListAsync()).Single().Situacao);
+                Assert.Equal(1, (await app.Banco.Table<ItemPedido>().ToListAsync()).Single().CdProduto);
             }
             finally
             {

@@ -346,6 +346,26 @@ namespace GardaRen.Tests
             }
         }
 
+        // Job 50: a lista de transportadoras da NF-e traz a pessoa que o servidor marca como transportador.
+        [Fact]
+        public async Task TransportadoraDaNfeVemDoServidor()
+        {
+            var (app, servidor) = await Entrar(s => Retaguarda(s, "POST", "/pessoa", "{\"nome\":\"Transportes Rápidos\",\"tipo\":1,\"cd_cidade\":1,\"Transportador\":true}"));
+            try
+            {
+                var lista = await NovaNfe(app, (1, 1));
+                var pager = await AbrirNfe(app, lista, lista.PedidoList.Single().CdPedidoInterno);
+                await app.Esperar(() => pager.Third.Pedido?.ItemPedidoList?.Count > 0);
+                pager.Third.SelecionaTransportadora.Execute(new GardaRen.Core.EventArgs { TouchDown = true });
+                var pessoas = await app.Esperar<PessoaListViewModel>();
+                await app.Esperar(() => pessoas.PessoaList?.Select(p => p.Nome).SequenceEqual(new[] { "Transportes Rápidos" }) == true);
+            }
+            finally
+            {
+                await servidor.StopAsync();
+            }
+        }
+
         [Fact]
         public async Task NfeComInscricaoCancelaNoPrazoExcluiEInutilizaFaixa()
         {
