@@ -61,7 +61,8 @@ namespace GardaRen.Droid.Services
         // sai; a Home leva ao login pelo Global.DeveDeslogar
         private static async Task VerificaVendedor(IDataServiceFactory dataServiceFactory, string senhaAntiga)
         {
-            if (Global.IsWeb || Global.Vendedor == null)
+            // Só com um vendedor logado (Settings.CodigoUsuario, que o "sair" apaga)
+            if (Global.IsWeb || Global.Vendedor == null || Settings.CodigoUsuario == null)
             {
                 return;
             }
