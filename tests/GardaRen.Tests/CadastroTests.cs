@@ -378,6 +378,22 @@ namespace GardaRen.Tests
             Assert.Equal(0, await app.Banco.Table<Pessoa>().CountAsync(p => p.Nome.EndsWith(" alterado")));
         }
 
+        // Job 78: "encerrar" numa visita que não está pendente só volta à lista, sem cancelá-la.
+        [Fact]
+        public async Task EncerrarVisitaJaVisitadaSoVoltaALista()
+        {
+            var app = await AbrirVisitas();
+            var tela = await AbrirVisita(app, "Bar do Lago");
+            tela.Visita.Situacao = 1;
+            tela.Visita.Observacao = "Visitado";
+            UserDialogs.Responder(true);
+            tela.Cancelar.Execute();
+            await app.Esperar(() => app.Topo.ViewModel is VisitaListViewModel);
+            await Task.Delay(300);
+            Assert.DoesNotContain(UserDialogs.Mostrados, m => m.Titulo == "Deseja cancelar a visita?");
+            Assert.Equal(0, (await app.Banco.GetAsync<Visita>(tela.Visita.CdVisitaInterno)).Situacao);
+        }
+
         [Fact]
         public async Task RegrasDaVisitaObrigatoriosGpsEFiltroPorCliente()
         {

@@ -345,6 +345,16 @@ namespace GardaRen.Tests
             Assert.Equal("Para inserir o acréscimo é necessário ter algum item no pedido", UserDialogs.Mostrados.Last().Mensagem);
         }
 
+        // Job 30: a aba "Último Pedido" aparece no pedido aberto, o único em que a cópia dos itens funciona.
+        [Fact]
+        public async Task AbaUltimoPedidoNoPedidoAberto()
+        {
+            var app = await Abrir();
+            await NovoPedido(app);
+            var abas = ((Android.Support.V4.App.Fragment)app.Topo.View).View.FindViewById<Android.Support.Design.Widget.TabLayout>(GardaRen.Droid.Resource.Id.item_pager_tabLayout).Abas;
+            Assert.Equal(new[] { "Dados Gerais", "Itens", "Último Pedido" }, abas);
+        }
+
         // Jobs 23 e 29: o filtro por cliente não diferencia maiúsculas; desconto cujo teto arredondado (4,28) ainda passa
         // do limite (10% de 42,79) é recusado sem entrar em laço.
         [Fact]

@@ -378,6 +378,32 @@ namespace GardaRen.Tests
             Assert.Null(await new CreateRequest().ConsultarPagamento("700002"));
         }
 
+        // Job 44: a NFC-e paga no POS guarda o pedido do POS; cancelada, avisa que o pagamento não foi estornado.
+        [Fact]
+        public async Task NfcePagaNoPosCanceladaAvisaQueOPagamentoNaoFoiEstornado()
+        {
+            var (servidor, _) = await Servidor();
+            await using var s = servidor;
+            var app = await EntrarWeb(Directory.CreateTempSubdirectory("gardaren").FullName, servidor);
+            app.Tela<MenuViewModel>().ShowMovimentoCommand.Execute();
+            var cdPedido = (await EmitirNoPos(app)).Pedido.CdPedidoInterno;
+            UserDialogs.Responder(true);
+            using (var cliente = new HttpClient())
+            {
+                await cliente.PostAsync(servidor.Urls.First() + "/pos/terminal/POS0001/pagar", new StringContent("{\"Tipo\":\"CREDITO\"}", System.Text.Encoding.UTF8, "application/json"));
+            }
+            await app.Esperar(() => app.Topo.ViewModel is PedidoPdvListViewModel l && l.PedidoList?.Any(p => p.CdPedidoInterno == cdPedido && p.Situacao == 8) == true);
+            Assert.False(string.IsNullOrEmpty((await app.Banco.FindAsync<Pedido>(cdPedido)).IdPedidoPos));
+
+            var lista = (PedidoPdvListViewModel)app.Topo.ViewModel;
+            lista.SelecionaPedido.Execute(lista.PedidoList.First(p => p.CdPedidoInterno == cdPedido));
+            await app.Esperar(() => app.Topo.ViewModel is PedidoPagerPdvViewModel && Global.PedidoPagerPdvViewModel.First.Pedido?.CdPedidoInterno == cdPedido && Global.PedidoPagerPdvViewModel.First.ItemPedidoList?.Count > 0);
+            UserDialogs.Responder(true);
+            UserDialogs.Responder(true);
+            Global.PedidoPagerPdvViewModel.First.Finaliza.Execute();
+            await Alerta(app, "O pagamento não foi estornado.");
+        }
+
         [Fact]
         public async Task ContaEstoquePelaCameraComLeitorMantidoAberto()
         {
