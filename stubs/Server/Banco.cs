@@ -466,6 +466,9 @@ namespace GardaRen.Stubs.Server
             var agora = Agora();
             if (t.Carimbo != null)
                 linha[t.Carimbo] = agora;
+            // The back office keeps a person the tablet registers (the upload names no role) as a customer.
+            if (recurso == "pessoa" && linha["Cliente"] == null)
+                linha["Cliente"] = true;
             if (recurso == "pedido")
                 linha["dt_alteracao_situacao"] = agora;
             if (recurso == "itens_pedido")
