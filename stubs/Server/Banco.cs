@@ -464,7 +464,7 @@ namespace GardaRen.Stubs.Server
                     Acerta(recurso + "." + t.Numero, n2);
             }
             var agora = Agora();
-            if (t.Carimbo != null)
+            if (t.Carimbo != null && !DoTablet(recurso, linha))
                 linha[t.Carimbo] = agora;
             // The back office keeps a person the tablet registers (the upload names no role) as a customer.
             if (recurso == "pessoa" && linha["Cliente"] == null)
@@ -494,7 +494,7 @@ namespace GardaRen.Stubs.Server
                     if (p.Key != t.Chave)
                         l[p.Key] = Copia(p.Value);
                 }
-                if (t.Carimbo != null)
+                if (t.Carimbo != null && !DoTablet(recurso, dados))
                     l[t.Carimbo] = agora;
                 if (recurso == "pedido" && Texto(l["situacao"]) != situacao)
                     l["dt_alteracao_situacao"] = agora;
@@ -503,6 +503,9 @@ namespace GardaRen.Stubs.Server
             }
             return linhas;
         }
+
+        // The tablet's own write of its seat records its last access; dh_ult_alteracao marks only the back office's changes.
+        private static bool DoTablet(string recurso, JsonObject dados) => recurso == "tablet_autorizado" && dados["dt_ultimo_acesso"] != null;
 
         public int Excluir(string recurso, IEnumerable<KeyValuePair<string, string>> filtros)
         {

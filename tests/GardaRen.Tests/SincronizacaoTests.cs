@@ -128,6 +128,9 @@ namespace GardaRen.Tests
                 var troca = new Pedido { CdPessoa = cliente.CdPessoaInterno, CdVendedor = 1, CdCondicaoPagamento = 1, DtPedido = DateTime.Now, Situacao = 6, Troca = true, ValorProdutos = 9.98m, ValorPedido = 9.98m };
                 var compra = new Pedido { CdPessoa = fornecedor.CdPessoaInterno, CdVendedor = 1, CdCondicaoPagamento = 2, DtPedido = DateTime.Now, DtEntrega = DateTime.Today.AddDays(7), Situacao = 6, OrdemCompra = true, ValorProdutos = 262.50m, ValorPedido = 262.50m };
                 await db.InsertAllAsync(new[] { troca, compra });
+                var config = await db.GetAsync<Configuracao>(1);
+                config.NomeDispositivo = "Tablet da Ana";
+                await db.UpdateAsync(config);
                 await db.InsertAllAsync(new[]
                 {
                     new ItemPedido { CdPedido = troca.CdPedidoInterno, CdProduto = 2, Quantidade = 2, PrUnitario = 4.99m, ValorTotal = 9.98m },
@@ -174,6 +177,9 @@ namespace GardaRen.Tests
                 Assert.Equal((int)SituacaoPedido.Faturado, (await db.GetAsync<Pedido>(pedido.CdPedidoInterno)).Situacao);
                 // O cliente cadastrado no tablet volta do servidor ainda como cliente.
                 Assert.True((await db.GetAsync<Pessoa>(pessoa.CdPessoaInterno)).Cliente);
+                // O nome dado ao aparelho chega ao servidor e fica no tablet.
+                Assert.Equal("Tablet da Ana", (string)(await Consultar(servidor, "tablet_autorizado"))[0]["nome_interno"]);
+                Assert.Equal("Tablet da Ana", (await db.GetAsync<Configuracao>(1)).NomeDispositivo);
                 Assert.Single(await Consultar(servidor, "pedido"));
             }
             finally
