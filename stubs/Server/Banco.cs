@@ -122,6 +122,7 @@ namespace GardaRen.Stubs.Server
             T("cidade", "CdCidade", carimbo: "DhAlteracao");
             T("grupo_pessoa", "CdGrupoPessoaExterno", carimbo: "DhAlteracao");
             T("ambiente", "CdAmbienteExterno", carimbo: "DhAlteracao");
+            T("copos", "CdCopos", carimbo: "DhAlteracao");
             T("situacao_os", "CdSituacaoOrdemServico", carimbo: "DhAlteracao");
             T("mov_comissao", "CdMovComissao", carimbo: "DhAlteracao");
             T("mov_cpr", "CdMovCpr", carimbo: "DhAlteracao");
@@ -133,7 +134,7 @@ namespace GardaRen.Stubs.Server
             T("pos_terminal", "SerialPos");
             T("pos_cobranca", "CdCobranca", carimbo: "DhAlteracao");
 
-            foreach (var nome in new[] { "empresa", "configuracao", "horario_funcionamento", "produto", "imagem_produto", "funcionario", "tabela_preco", "tabela_preco_produto", "acompanhamento", "modo_preparo", "email", "cidade", "grupo_pessoa", "ambiente", "situacao_os", "mov_comissao", "mov_cpr" })
+            foreach (var nome in new[] { "empresa", "configuracao", "horario_funcionamento", "produto", "imagem_produto", "funcionario", "tabela_preco", "tabela_preco_produto", "acompanhamento", "modo_preparo", "email", "cidade", "grupo_pessoa", "ambiente", "copos", "situacao_os", "mov_comissao", "mov_cpr" })
                 V(nome + "_tablet", nome);
             V("condicao_tablet", "condicao", "cd_condicao:CdCondicaoPagamentoExterno");
             V("forma_pagto_tablet", "forma_pagto", "cd_forma_pagto:CdFormaPagtoExterno");

@@ -280,6 +280,7 @@ namespace GardaRen.Tests
             try
             {
                 var app = await EntrarNoModo(servidor, TipoPedido.PedidoInterno);
+                Assert.Equal(new[] { "Copo 300 ml", "Caneca 500 ml" }, (await app.Banco.Table<Copos>().ToListAsync()).Select(c => c.Descricao));
                 app.Tela<HomeViewModel>().NovoPedidoCommand.Execute(null);
                 var tela = (await app.Esperar<PedidoInternoPagerViewModel>()).First;
                 await app.Esperar(() => tela.Pedido?.ItemPedidoList != null);

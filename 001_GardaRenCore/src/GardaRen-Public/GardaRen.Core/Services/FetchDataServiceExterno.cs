@@ -484,6 +484,7 @@ namespace GardaRen.Core.Services
                     percentInicio = percentAte;
                     percentAte = 74;
                     await SincronizarAmbiente(url, sql, _factoryAmbiente, pDialog, percentInicio, percentAte, percent, config);
+                    await SincronizarCopos(url, dataServiceFactory.CreateFactory<Models.Copos>());
                     #endregion
                 }
 
