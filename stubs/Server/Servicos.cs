@@ -21,7 +21,7 @@ namespace GardaRen.Stubs.Server
 {
     public static class Servicos
     {
-        private static readonly ConcurrentDictionary<string, (string Serial, DateTime Validade)> _tokensPos = new ConcurrentDictionary<string, (string, DateTime)>();
+        private static readonly ConcurrentDictionary<string, (string Conta, DateTime Validade)> _tokensPos = new ConcurrentDictionary<string, (string, DateTime)>();
 
         private static string T(JsonNode n) => Banco.Texto(n);
 
@@ -59,11 +59,12 @@ namespace GardaRen.Stubs.Server
             return ServidorRetaguarda.Json(new JsonObject { ["msg"] = msg, ["responseCode"] = codigo.ToString() }, codigo);
         }
 
-        private static string SerialDoToken(HttpContext ctx)
+        // The token is the account's (UsuarioPos): the app keeps one token whichever of its terminals the user picks.
+        private static string ContaDoToken(HttpContext ctx)
         {
             var a = ctx.Request.Headers.Authorization.ToString();
             var token = a.StartsWith("Bearer ", StringComparison.OrdinalIgnoreCase) ? a.Substring(7).Trim() : "";
-            return _tokensPos.TryGetValue(token, out var t) && t.Validade > DateTime.Now ? t.Serial : null;
+            return _tokensPos.TryGetValue(token, out var t) && t.Validade > DateTime.Now ? t.Conta : null;
         }
 
         private static JsonObject Cobranca(Banco b, string serial, string id)
@@ -85,7 +86,7 @@ namespace GardaRen.Stubs.Server
                     else
                     {
                         var token = Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant();
-                        _tokensPos[token] = (T(pos["SerialPos"]), DateTime.Now.AddHours(1));
+                        _tokensPos[token] = (T(pos["UsuarioPos"]), DateTime.Now.AddHours(1));
                         r = ServidorRetaguarda.Json(new JsonObject { ["Token"] = token });
                     }
                 }
@@ -95,15 +96,16 @@ namespace GardaRen.Stubs.Server
             app.MapPost("/pos/pedidos", async ctx =>
             {
                 var c = await ServidorRetaguarda.Corpo(ctx);
-                var serial = SerialDoToken(ctx);
+                var conta = ContaDoToken(ctx);
                 IResult r;
                 lock (banco.Trava)
                 {
                     var id = T(c?["IDCobranca"]);
-                    if (serial == null)
+                    var serial = T(c?["NumSerialPos"]);
+                    if (conta == null)
                         r = RespostaPos("Token inválido ou expirado.", 401);
-                    else if (T(c["NumSerialPos"]) != serial)
-                        r = RespostaPos($"O token não pertence ao terminal {T(c["NumSerialPos"])}.", 403);
+                    else if (!banco.Base("pos_terminal").Any(p => T(p["SerialPos"]) == serial && T(p["UsuarioPos"]) == conta))
+                        r = RespostaPos($"O terminal {serial} não pertence à conta do token.", 403);
                     else if ((c["Itens"] as JsonArray)?.Count is null or 0)
                         r = RespostaPos("Cobrança sem itens.", 400);
                     else if (Cobranca(banco, serial, id) != null)
@@ -124,7 +126,7 @@ namespace GardaRen.Stubs.Server
                 var serial = ctx.Request.Query["serial"].ToString();
                 lock (banco.Trava)
                 {
-                    if (SerialDoToken(ctx) == null)
+                    if (ContaDoToken(ctx) == null)
                         return RespostaPos("Token inválido ou expirado.", 401);
                     var cobranca = Cobranca(banco, serial, id);
                     if (cobranca == null)
@@ -141,7 +143,7 @@ namespace GardaRen.Stubs.Server
                 var serial = ctx.Request.Query["serial"].ToString();
                 lock (banco.Trava)
                 {
-                    if (SerialDoToken(ctx) == null)
+                    if (ContaDoToken(ctx) == null)
                         return RespostaPos("Token inválido ou expirado.", 401);
                     var cobranca = Cobranca(banco, serial, id);
                     if (cobranca == null || T(cobranca["Situacao"]) != "pendente")

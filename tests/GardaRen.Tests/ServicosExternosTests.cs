@@ -178,6 +178,8 @@ namespace GardaRen.Tests
             ConfigPos.SerialPos = "POS0001";
             var item = new ItemRequest { ProductID = "1", Quantidade = "1", Preco = "10.00" };
             Assert.Equal("200", (await new CreateRequest().CriarPedido(new PosRequest { NumSerialPos = "POS0001", IDCobranca = 123, Itens = new List<ItemRequest> { item } })).responseCode);
+            // O app guarda um só token, qualquer que seja o terminal da conta escolhido.
+            Assert.Equal("200", (await new CreateRequest().CriarPedido(new PosRequest { NumSerialPos = "POS0002", IDCobranca = 123, Itens = new List<ItemRequest> { item } })).responseCode);
             ConfigPos.TokenPos = null;
 
             app = await Entrar(await app.Reiniciar());
