@@ -122,6 +122,7 @@ namespace GardaRen.Stubs.Server
             T("cidade", "CdCidade", carimbo: "DhAlteracao");
             T("grupo_pessoa", "CdGrupoPessoaExterno", carimbo: "DhAlteracao");
             T("ambiente", "CdAmbienteExterno", carimbo: "DhAlteracao");
+            T("copos", "CdCopos", carimbo: "DhAlteracao");
             T("situacao_os", "CdSituacaoOrdemServico", carimbo: "DhAlteracao");
             T("mov_comissao", "CdMovComissao", carimbo: "DhAlteracao");
             T("mov_cpr", "CdMovCpr", carimbo: "DhAlteracao");
@@ -133,7 +134,7 @@ namespace GardaRen.Stubs.Server
             T("pos_terminal", "SerialPos");
             T("pos_cobranca", "CdCobranca", carimbo: "DhAlteracao");
 
-            foreach (var nome in new[] { "empresa", "configuracao", "horario_funcionamento", "produto", "imagem_produto", "funcionario", "tabela_preco", "tabela_preco_produto", "acompanhamento", "modo_preparo", "email", "cidade", "grupo_pessoa", "ambiente", "situacao_os", "mov_comissao", "mov_cpr" })
+            foreach (var nome in new[] { "empresa", "configuracao", "horario_funcionamento", "produto", "imagem_produto", "funcionario", "tabela_preco", "tabela_preco_produto", "acompanhamento", "modo_preparo", "email", "cidade", "grupo_pessoa", "ambiente", "copos", "situacao_os", "mov_comissao", "mov_cpr" })
                 V(nome + "_tablet", nome);
             V("condicao_tablet", "condicao", "cd_condicao:CdCondicaoPagamentoExterno");
             V("forma_pagto_tablet", "forma_pagto", "cd_forma_pagto:CdFormaPagtoExterno");
@@ -464,8 +465,11 @@ namespace GardaRen.Stubs.Server
                     Acerta(recurso + "." + t.Numero, n2);
             }
             var agora = Agora();
-            if (t.Carimbo != null)
+            if (t.Carimbo != null && !DoTablet(recurso, linha))
                 linha[t.Carimbo] = agora;
+            // The back office keeps a person the tablet registers (the upload names no role) as a customer.
+            if (recurso == "pessoa" && linha["Cliente"] == null)
+                linha["Cliente"] = true;
             if (recurso == "pedido")
                 linha["dt_alteracao_situacao"] = agora;
             if (recurso == "itens_pedido")
@@ -491,7 +495,7 @@ namespace GardaRen.Stubs.Server
                     if (p.Key != t.Chave)
                         l[p.Key] = Copia(p.Value);
                 }
-                if (t.Carimbo != null)
+                if (t.Carimbo != null && !DoTablet(recurso, dados))
                     l[t.Carimbo] = agora;
                 if (recurso == "pedido" && Texto(l["situacao"]) != situacao)
                     l["dt_alteracao_situacao"] = agora;
@@ -500,6 +504,9 @@ namespace GardaRen.Stubs.Server
             }
             return linhas;
         }
+
+        // The tablet's own write of its seat records its last access; dh_ult_alteracao marks only the back office's changes.
+        private static bool DoTablet(string recurso, JsonObject dados) => recurso == "tablet_autorizado" && dados["dt_ultimo_acesso"] != null;
 
         public int Excluir(string recurso, IEnumerable<KeyValuePair<string, string>> filtros)
         {

@@ -114,7 +114,7 @@ namespace GardaRen.Tests
                 var db = app.Banco;
 
                 // O que o vendedor deixou no tablet: um cliente novo, uma visita a ele e um pedido finalizado com dois itens.
-                var pessoa = new Pessoa { Nome = "Padaria Nova", NomeFantasia = "Nova", TipoPessoa = 1, Cnpj = "11444777000161", CdCidade = 2, CdVendedor = 1, DataCadastro = DateTime.Today, DhAlteracaoInterna = DateTime.Now };
+                var pessoa = new Pessoa { Cliente = true, Nome = "Padaria Nova", NomeFantasia = "Nova", TipoPessoa = 1, Cnpj = "11444777000161", CdCidade = 2, CdVendedor = 1, DataCadastro = DateTime.Today, DhAlteracaoInterna = DateTime.Now };
                 await db.InsertAsync(pessoa);
                 await db.InsertAsync(new Visita { CdPessoa = pessoa.CdPessoaInterno, CdFuncionario = 1, Logradouro = "Rua C", Numero = 7, Observacao = "Apresentar catálogo", DataHoraProgramada = DateTime.Today.AddHours(10), Situacao = 1 });
                 var pedido = new Pedido { CdPessoa = pessoa.CdPessoaInterno, CdVendedor = 1, CdCondicaoPagamento = 2, CdFormaPagamento = 2, DtPedido = DateTime.Now, Situacao = (int)SituacaoPedido.Aberto, ValorProdutos = 47.27m, ValorPedido = 47.27m, IdPedidoExterno = "A1B2C3D4E5F6G7H8I9J0" };
@@ -130,6 +130,9 @@ namespace GardaRen.Tests
                 var troca = new Pedido { CdPessoa = cliente.CdPessoaInterno, CdVendedor = 1, CdCondicaoPagamento = 1, DtPedido = DateTime.Now, Situacao = 6, Troca = true, ValorProdutos = 9.98m, ValorPedido = 9.98m };
                 var compra = new Pedido { CdPessoa = fornecedor.CdPessoaInterno, CdVendedor = 1, CdCondicaoPagamento = 2, DtPedido = DateTime.Now, DtEntrega = DateTime.Today.AddDays(7), Situacao = 6, OrdemCompra = true, ValorProdutos = 262.50m, ValorPedido = 262.50m };
                 await db.InsertAllAsync(new[] { troca, compra });
+                var config = await db.GetAsync<Configuracao>(1);
+                config.NomeDispositivo = "Tablet da Ana";
+                await db.UpdateAsync(config);
                 await db.InsertAllAsync(new[]
                 {
                     new ItemPedido { CdPedido = troca.CdPedidoInterno, CdProduto = 2, Quantidade = 2, PrUnitario = 4.99m, ValorTotal = 9.98m },
@@ -174,6 +177,11 @@ namespace GardaRen.Tests
                 await Alterar(servidor, "pedido?cd_pedido=eq." + pedido.CdPedidoExterno, "{\"situacao\":11}");
                 Assert.Equal("Sincronizado com sucesso: Os dados foram sincronizados", await SincronizarPelaHome(app));
                 Assert.Equal((int)SituacaoPedido.Faturado, (await db.GetAsync<Pedido>(pedido.CdPedidoInterno)).Situacao);
+                // O cliente cadastrado no tablet volta do servidor ainda como cliente.
+                Assert.True((await db.GetAsync<Pessoa>(pessoa.CdPessoaInterno)).Cliente);
+                // O nome dado ao aparelho chega ao servidor e fica no tablet.
+                Assert.Equal("Tablet da Ana", (string)(await Consultar(servidor, "tablet_autorizado"))[0]["nome_interno"]);
+                Assert.Equal("Tablet da Ana", (await db.GetAsync<Configuracao>(1)).NomeDispositivo);
                 Assert.Single(await Consultar(servidor, "pedido"));
             }
             finally
@@ -330,6 +338,7 @@ namespace GardaRen.Tests
             try
             {
                 var app = await EntrarNoModo(servidor, TipoPedido.PedidoInterno);
+                Assert.Equal(new[] { "Copo 300 ml", "Caneca 500 ml" }, (await app.Banco.Table<Copos>().ToListAsync()).Select(c => c.Descricao));
                 app.Tela<HomeViewModel>().NovoPedidoCommand.Execute(null);
                 var tela = (await app.Esperar<PedidoInternoPagerViewModel>()).First;
                 await app.Esperar(() => tela.Pedido?.ItemPedidoList != null);
