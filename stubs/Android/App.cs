@@ -1,10 +1,12 @@
 // Stand-in for Android.App and Android.Print (Xamarin.Android): plain, no XML is read. Activities run the lifecycle the
 // presenter calls; Application holds the app's data folder, system services and what was asked of the device
-// (intents, toasts, permissions, print jobs). AndroidHost starts it all: Iniciar(folder, view assemblies), AbrirLauncher().
+// (intents, toasts, permissions, print jobs), announced as they happen (Registrado). AndroidHost starts it all:
+// NovaLinhaPrincipal() (the main looper), then, on it, Iniciar(folder, view assemblies) and AbrirLauncher().
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using Android.Content;
 using Android.Content.PM;
 using Android.Content.Res;
@@ -192,9 +194,15 @@ namespace Android.App
 
         public override Java.Lang.Object GetSystemService(string name) => _servicos.GetValueOrDefault(name);
 
+        // What was asked of the device, as it happens: kind, title, text.
+        public static event Action<string, string, string> Registrado;
+
+        internal static void Registrar(string tipo, string titulo, string texto) => Registrado?.Invoke(tipo, titulo, texto);
+
         internal void Iniciar(Intent intent)
         {
             Intents.Add(intent);
+            Registrar("intent", intent.Action ?? intent.ActivityType?.Name, $"{intent.Data} {intent.Type}".Trim());
             if (intent.ActivityType != null)
             {
                 AndroidHost.Presenter.AbrirActivity(intent.ActivityType, null, intent);
@@ -207,6 +215,18 @@ namespace Android.App
     {
         public static List<Assembly> Assemblies { get; } = new List<Assembly>();
         public static MvxAndroidViewPresenter Presenter { get; private set; }
+
+        // Android's main looper, on which the app runs: NovaLinhaPrincipal ends the previous one and starts another.
+        public static SynchronizationContext LinhaPrincipal => Looper.Atual;
+
+        public static SynchronizationContext NovaLinhaPrincipal()
+        {
+            if (Looper.Atual != null)
+            {
+                Looper.Atual.Encerrado = true;
+            }
+            return Looper.Atual = new Looper();
+        }
 
         // Registers the presenter in the Mvx container. Environment.GetFolderPath(Personal / LocalApplicationData)
         // answers the data folder too, as on Android (HOME and the XDG folders point at it, for this process).
@@ -246,12 +266,104 @@ namespace Android.App
         }
     }
 
+    // The main looper, as Android's: continuations run one at a time on one thread; those of an ended app run no more,
+    // and an unhandled exception is written out instead of bringing the process down.
+    internal sealed class Looper : SynchronizationContext
+    {
+        public static Looper Atual;
+
+        private readonly System.Collections.Concurrent.BlockingCollection<(SendOrPostCallback, object)> _fila =
+            new System.Collections.Concurrent.BlockingCollection<(SendOrPostCallback, object)>();
+        private readonly Thread _thread;
+        private volatile bool _encerrado;
+
+        public Looper()
+        {
+            _thread = new Thread(Laco) { IsBackground = true, Name = "principal" };
+            _thread.Start();
+        }
+
+        public bool Encerrado
+        {
+            set
+            {
+                _encerrado = value;
+                _fila.CompleteAdding();
+            }
+        }
+
+        public override void Post(SendOrPostCallback d, object state)
+        {
+            if (!_encerrado)
+            {
+                try
+                {
+                    _fila.Add((d, state));
+                }
+                catch (InvalidOperationException)
+                {
+                }
+            }
+        }
+
+        public override void Send(SendOrPostCallback d, object state)
+        {
+            if (Thread.CurrentThread == _thread)
+            {
+                d(state);
+                return;
+            }
+            using (var feito = new ManualResetEventSlim())
+            {
+                Post(_ =>
+                {
+                    try
+                    {
+                        d(state);
+                    }
+                    finally
+                    {
+                        feito.Set();
+                    }
+                }, null);
+                feito.Wait();
+            }
+        }
+
+        public override SynchronizationContext CreateCopy() => this;
+
+        private void Laco()
+        {
+            SetSynchronizationContext(this);
+            foreach (var (d, state) in _fila.GetConsumingEnumerable())
+            {
+                if (_encerrado)
+                {
+                    return;
+                }
+                try
+                {
+                    d(state);
+                }
+                catch (Exception e)
+                {
+                    Console.Error.WriteLine("exceção não tratada no app: " + e);
+                }
+            }
+        }
+    }
+
     // Shown notifications, by id (Mostradas); cancelling removes one.
     public class NotificationManager : Java.Lang.Object
     {
         public Dictionary<int, Notification> Mostradas { get; } = new Dictionary<int, Notification>();
 
-        public void Notify(int id, Notification notification) => Mostradas[id] = notification;
+        public void Notify(int id, Notification notification)
+        {
+            Mostradas[id] = notification;
+            Application.Registrar("notificação", notification.Titulo, notification.Texto);
+        }
+
         public void Cancel(int id) => Mostradas.Remove(id);
     }
 
@@ -294,6 +406,10 @@ namespace Android.Print
     {
         public List<(string Nome, PrintDocumentAdapter Adapter)> Impressoes { get; } = new List<(string, PrintDocumentAdapter)>();
 
-        public void Print(string printJobName, PrintDocumentAdapter documentAdapter, PrintAttributes attributes) => Impressoes.Add((printJobName, documentAdapter));
+        public void Print(string printJobName, PrintDocumentAdapter documentAdapter, PrintAttributes attributes)
+        {
+            Impressoes.Add((printJobName, documentAdapter));
+            Android.App.Application.Registrar("impressão", printJobName, null);
+        }
     }
 }

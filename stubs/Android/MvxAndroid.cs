@@ -1,6 +1,6 @@
 // Stand-in for MvvmCross 6.2 Android parts (MvvmCross.Platforms.Android.*, MvvmCross.Droid.Support.V4/.V7.AppCompat/
 // .V7.RecyclerView), Xamarin.Essentials and Plugin.Permissions: plain, no XML is read, so no binding expression runs;
-// views carry their view model and binding context, lists hold the ItemsSource given to them, pagers and tabs make
+// views carry their view model and binding context, lists hold the ItemsSource given to them (an empty one until given), pagers and tabs make
 // their fragments with the view models they were given.
 using System;
 using System.Collections;
@@ -298,7 +298,7 @@ namespace MvvmCross.Droid.Support.V7.RecyclerView
         public MvxRecyclerAdapter(IMvxAndroidBindingContext bindingContext) => BindingContext = bindingContext;
 
         protected IMvxAndroidBindingContext BindingContext { get; }
-        public virtual IEnumerable ItemsSource { get; set; }
+        public virtual IEnumerable ItemsSource { get; set; } = new object[0];
         public IMvxTemplateSelector ItemTemplateSelector { get; set; }
         public ICommand ItemClick { get; set; }
         public override int ItemCount => ItemsSource?.Cast<object>().Count() ?? 0;

@@ -158,7 +158,8 @@ namespace MvvmCross.Platforms.Android.Presenters
                         ((Fragment)antiga.View).Destruir();
                     }
                 }
-                Mudar(p => { p.Add(tela); return 0; });
+                // A dialog shown stays on top until it closes.
+                Mudar(p => { p.Insert(p.FindLastIndex(t => !(t.View is DialogFragment)) + 1, tela); return 0; });
                 fragmento.Criar(host.SupportFragmentManager, host.FindViewById<ViewGroup>(apresentacao.FragmentContentId));
             }
             Anuncia(tela);

@@ -213,13 +213,17 @@ namespace Android.Widget
 
     public enum ToastLength { Short = 0, Long = 1 }
 
-    // Recorded on the application (Application.Toasts) when shown.
+    // Recorded on the application (Application.Toasts) and announced when shown.
     public class Toast : Java.Lang.Object
     {
         private string _texto;
 
         public static Toast MakeText(Context context, string text, ToastLength duration) => new Toast { _texto = text };
 
-        public void Show() => Application.Atual.Toasts.Add(_texto);
+        public void Show()
+        {
+            Application.Atual.Toasts.Add(_texto);
+            Application.Registrar("toast", null, _texto);
+        }
     }
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -45,22 +44,22 @@ namespace GardaRen.Tests
 
         public MvxAndroidViewPresenter.Tela Topo => Presenter.Topo;
 
+        // A linha principal do Android (AndroidHost), nova: a do app anterior para, com a sincronização em segundo plano.
         public static void NovaLinhaPrincipal()
         {
-            Encerrar();
-            Contexto.Atual = new Contexto();
-            SynchronizationContext.SetSynchronizationContext(Contexto.Atual);
+            SynchronizationContext.SetSynchronizationContext(AndroidHost.NovaLinhaPrincipal());
+            PararSincronizacao();
         }
 
         // Não é async: o contexto do app fica valendo para quem chamou, e as continuações do teste rodam nele.
         public static Task<Aplicativo> Iniciar(Func<SQLiteAsyncConnection, Task> dados = null, string pasta = null)
         {
-            if (Contexto.Atual == null)
+            if (AndroidHost.LinhaPrincipal == null)
             {
                 NovaLinhaPrincipal();
             }
             PararSincronizacao();
-            SynchronizationContext.SetSynchronizationContext(Contexto.Atual);
+            SynchronizationContext.SetSynchronizationContext(AndroidHost.LinhaPrincipal);
             return IniciarNoContexto(dados, pasta);
         }
 
@@ -108,16 +107,6 @@ namespace GardaRen.Tests
 
         public SQLiteAsyncConnection Banco => Mvx.Resolve<SQLiteAsyncConnection>();
 
-        // O app anterior para: a sincronização em segundo plano e o que ainda ia continuar nele.
-        private static void Encerrar()
-        {
-            if (Contexto.Atual != null)
-            {
-                Contexto.Atual.Encerrado = true;
-            }
-            PararSincronizacao();
-        }
-
         private static void PararSincronizacao()
         {
             if (Mvx.TryResolve<ITaskService>(out var tarefa))
@@ -141,92 +130,6 @@ namespace GardaRen.Tests
             else
             {
                 ((FieldInfo)m).SetValue(null, valor);
-            }
-        }
-
-        // A linha principal do app, como a do Android: as continuações rodam uma de cada vez numa só thread; as de um
-        // app encerrado não rodam mais, e uma exceção não tratada fica registrada em vez de derrubar o processo.
-        private sealed class Contexto : SynchronizationContext
-        {
-            public static Contexto Atual;
-
-            private readonly BlockingCollection<(SendOrPostCallback, object)> _fila = new BlockingCollection<(SendOrPostCallback, object)>();
-            private readonly Thread _thread;
-            private volatile bool _encerrado;
-
-            public Contexto()
-            {
-                _thread = new Thread(Laco) { IsBackground = true, Name = "principal" };
-                _thread.Start();
-            }
-
-            public bool Encerrado
-            {
-                set
-                {
-                    _encerrado = value;
-                    _fila.CompleteAdding();
-                }
-            }
-
-            public override void Post(SendOrPostCallback d, object state)
-            {
-                if (!_encerrado)
-                {
-                    try
-                    {
-                        _fila.Add((d, state));
-                    }
-                    catch (InvalidOperationException)
-                    {
-                    }
-                }
-            }
-
-            public override void Send(SendOrPostCallback d, object state)
-            {
-                if (Thread.CurrentThread == _thread)
-                {
-                    d(state);
-                    return;
-                }
-                using (var feito = new ManualResetEventSlim())
-                {
-                    Post(_ =>
-                    {
-                        try
-                        {
-                            d(state);
-                        }
-                        finally
-                        {
-                            feito.Set();
-                        }
-                    }, null);
-                    feito.Wait();
-                }
-            }
-
-            public override SynchronizationContext CreateCopy() => this;
-
-            private void Laco()
-            {
-                SetSynchronizationContext(this);
-                foreach (var (d, state) in _fila.GetConsumingEnumerable())
-                {
-                    if (_encerrado)
-                    {
-                        return;
-                    }
-                    try
-                    {
-                        d(state);
-                    }
-                    catch (Exception e)
-                    {
-                        Console.Error.WriteLine("exceção não tratada no app: " + e);
-                    }
-                }
             }
         }
     }

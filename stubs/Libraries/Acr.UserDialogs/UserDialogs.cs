@@ -1,6 +1,7 @@
 // Stand-in for Acr.UserDialogs: the device's dialogs, i.e. the user's hand. Answers come from a queue that a run or a
 // test fills beforehand (Responder...); with nothing queued a confirm answers OK and a prompt answers OK with its
-// default value. Every message shown is recorded in Mostrados.
+// default value; an action sheet answers the button whose text was queued (else OK: the first one, cancel: the cancel
+// one). Every message shown is recorded in Mostrados and announced (Mostrou) as it appears.
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -73,6 +74,7 @@ namespace Acr.UserDialogs
             string placeholder = "", InputType inputType = InputType.Default, CancellationToken? cancelToken = null);
         Task<DatePromptResult> DatePromptAsync(DatePromptConfig config, CancellationToken? cancelToken = null);
         Task<TimePromptResult> TimePromptAsync(TimePromptConfig config, CancellationToken? cancelToken = null);
+        Task<string> ActionSheetAsync(string title, string cancel, string destructive, CancellationToken? cancelToken = null, params string[] buttons);
         IProgressDialog Loading(string title = null, Action onCancel = null, string cancelText = null, bool show = true);
         IProgressDialog Progress(string title = null, Action onCancel = null, string cancelText = null, bool show = true);
     }
@@ -86,7 +88,7 @@ namespace Acr.UserDialogs
         public TimeSpan? Hora { get; set; }
     }
 
-    // What the screen showed: Tipo is Alerta, Confirmacao, Prompt, Data, Hora, Carregando or Progresso.
+    // What the screen showed: Tipo is Alerta, Confirmacao, Prompt, Data, Hora, Opcoes, Carregando or Progresso.
     public record Mostrado(string Tipo, string Titulo, string Mensagem);
 
     public static class UserDialogs
@@ -96,6 +98,8 @@ namespace Acr.UserDialogs
         private static readonly List<Mostrado> _mostrados = new List<Mostrado>();
 
         public static IUserDialogs Instance { get; set; } = new UserDialogsImplementation();
+
+        public static event Action<Mostrado> Mostrou;
 
         // The loading/progress dialog on screen now (Android shows one at a time), or null.
         public static IProgressDialog Aberto { get; internal set; }
@@ -150,10 +154,12 @@ namespace Acr.UserDialogs
 
         internal static void Registrar(string tipo, string titulo, string mensagem)
         {
+            var mostrado = new Mostrado(tipo, titulo, mensagem);
             lock (_trava)
             {
-                _mostrados.Add(new Mostrado(tipo, titulo, mensagem));
+                _mostrados.Add(mostrado);
             }
+            Mostrou?.Invoke(mostrado);
         }
 
         internal static Resposta ProximaResposta()
@@ -211,6 +217,14 @@ namespace Acr.UserDialogs
             var agora = DateTime.Now.TimeOfDay;
             var hora = resposta.Hora ?? config.SelectedTime ?? new TimeSpan(agora.Hours, agora.Minutes, 0);
             return Task.FromResult(new TimePromptResult(resposta.Ok, hora));
+        }
+
+        public Task<string> ActionSheetAsync(string title, string cancel, string destructive, CancellationToken? cancelToken = null, params string[] buttons)
+        {
+            var todos = new List<string>(buttons) { cancel, destructive }.FindAll(b => b != null);
+            UserDialogs.Registrar("Opcoes", title, string.Join(" / ", todos));
+            var resposta = UserDialogs.ProximaResposta();
+            return Task.FromResult(todos.Contains(resposta.Texto) ? resposta.Texto : resposta.Ok ? buttons[0] : cancel);
         }
 
         public IProgressDialog Loading(string title = null, Action onCancel = null, string cancelText = null, bool show = true)

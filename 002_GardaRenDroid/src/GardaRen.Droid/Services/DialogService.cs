@@ -25,6 +25,13 @@ namespace GardaRen.Droid.Services
                 eventoOk?.Invoke(null);
                 return;
             }
+            if (neutralBtnText != null)
+            {
+                // Três botões: o neutro não tem ação.
+                var botao = await _userDialogs.ActionSheetAsync(title, cancelBtnText, null, null, okbtnText ?? "Ok", neutralBtnText);
+                (botao == (okbtnText ?? "Ok") ? eventoOk : botao == cancelBtnText ? eventoCancel : null)?.Invoke(null);
+                return;
+            }
             bool ok = await _userDialogs.ConfirmAsync(new ConfirmConfig { Title = title, Message = message, OkText = okbtnText ?? "Ok", CancelText = cancelBtnText });
             (ok ? eventoOk : eventoCancel)?.Invoke(null);
         }
