@@ -3,6 +3,7 @@
 // (intents, toasts, permissions, print jobs), announced as they happen (Registrado). AndroidHost starts it all:
 // NovaLinhaPrincipal() (the main looper), then, on it, Iniciar(folder, view assemblies) and AbrirLauncher().
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -272,8 +273,7 @@ namespace Android.App
     {
         public static Looper Atual;
 
-        private readonly System.Collections.Concurrent.BlockingCollection<(SendOrPostCallback, object)> _fila =
-            new System.Collections.Concurrent.BlockingCollection<(SendOrPostCallback, object)>();
+        private readonly BlockingCollection<(SendOrPostCallback, object)> _fila = new BlockingCollection<(SendOrPostCallback, object)>();
         private readonly Thread _thread;
         private volatile bool _encerrado;
 
