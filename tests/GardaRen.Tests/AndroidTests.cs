@@ -33,17 +33,9 @@ namespace GardaRen.Tests
             return porNome;
         }
 
-        private static Type[] ParametroDe(Type viewModel)
-        {
-            for (var t = viewModel; t != null; t = t.BaseType)
-            {
-                if (t.IsGenericType && t.GetGenericTypeDefinition().Namespace == "MvvmCross.ViewModels" && t.Name.StartsWith("MvxViewModel`"))
-                {
-                    return t.GetGenericArguments();
-                }
-            }
-            return new Type[0];
-        }
+        // Os tipos de IMvxViewModel<TParameter> ou IMvxViewModel<TParameter, TResult> que a tela implementa.
+        private static Type[] ParametroDe(Type viewModel) => viewModel.GetInterfaces().Where(i => i.Name.StartsWith("IMvxViewModel`"))
+            .Select(i => i.GetGenericArguments()).OrderByDescending(a => a.Length).FirstOrDefault() ?? new Type[0];
 
         // Um parâmetro novo com os objetos do modelo que ele aponta também novos, como uma tela os passa adiante.
         private static object Preenchido(Type tipo, int nivel)

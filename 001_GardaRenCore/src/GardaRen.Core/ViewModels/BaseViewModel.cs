@@ -38,39 +38,14 @@ namespace GardaRen.Core.ViewModels
         }
     }
 
-    public abstract class BaseViewModel<T> : MvxViewModel<T>, IBaseViewModel
+    public abstract class BaseViewModel<T> : BaseViewModel, IMvxViewModel<T>
     {
-        protected BaseViewModel(IMvxNavigationService navigationService)
-        {
-            NavigationService = navigationService;
-        }
-
-        public IMvxNavigationService NavigationService { get; }
-
-        public override void Prepare(T parameter)
+        protected BaseViewModel(IMvxNavigationService navigationService) : base(navigationService)
         {
         }
 
-        public virtual void VoltarPressionado()
+        public virtual void Prepare(T parameter)
         {
-            NavigationService.Close(this);
-        }
-
-        public virtual Task<bool> PermiteSair()
-        {
-            return Task.FromResult(true);
-        }
-
-        public TRet RaiseAndSetIfChanged<TRet>(ref TRet backingField, TRet newValue, [CallerMemberName] string propertyName = null)
-        {
-            if (EqualityComparer<TRet>.Default.Equals(backingField, newValue))
-            {
-                return newValue;
-            }
-
-            backingField = newValue;
-            RaisePropertyChanged(propertyName);
-            return newValue;
         }
     }
 }

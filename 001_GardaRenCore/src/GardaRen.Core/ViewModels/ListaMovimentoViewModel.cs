@@ -72,22 +72,7 @@ namespace GardaRen.Core.ViewModels
                     ? await _dataService.Get<int>(p => p.Nfe == nfe && p.DtPedido >= inicio && p.DtPedido < fim, p => p.CdPedidoInterno, 50, offset, false)
                     : await _dataService.Get<int>(p => p.Nfe == nfe && p.DtPedido >= inicio && p.DtPedido < fim && p.Situacao == situacao, p => p.CdPedidoInterno, 50, offset, false);
 
-                foreach (var pedido in lista)
-                {
-                    if (pedido.CdPessoa > 0)
-                    {
-                        pedido.Pessoa = await _dataServicePessoa.Get(pedido.CdPessoa);
-                    }
-                }
-
-                if (offset == 0 || PedidoList == null)
-                {
-                    PedidoList = new MvxObservableCollection<Pedido>(lista);
-                }
-                else
-                {
-                    PedidoList.AddRange(lista);
-                }
+                PedidoList = await PaginaDePedidos(PedidoList, lista, offset, _dataServicePessoa);
 
                 return true;
             }

@@ -1,9 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
+using MvvmCross.ViewModels;
+using GardaRen.Core.Models;
+using GardaRen.Core.Services;
 
 namespace GardaRen.Core.ViewModels
 {
@@ -33,6 +38,22 @@ namespace GardaRen.Core.ViewModels
         protected static DateTime LerData(string texto, DateTime padrao)
         {
             return DateTime.TryParseExact(texto, "dd/MM/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out var data) ? data : padrao;
+        }
+
+        // Os pedidos de uma página com as suas pessoas: a primeira página troca a lista, as seguintes se juntam a ela
+        protected static async Task<MvxObservableCollection<Pedido>> PaginaDePedidos(MvxObservableCollection<Pedido> atual, List<Pedido> pagina, int offset,
+            IDataService<Pessoa> pessoas)
+        {
+            foreach (var pedido in pagina.Where(p => p.CdPessoa > 0))
+            {
+                pedido.Pessoa = await pessoas.Get(pedido.CdPessoa);
+            }
+            if (offset > 0 && atual != null)
+            {
+                atual.AddRange(pagina);
+                return atual;
+            }
+            return new MvxObservableCollection<Pedido>(pagina);
         }
 
         private async Task DoSelecionaData(bool inicio)

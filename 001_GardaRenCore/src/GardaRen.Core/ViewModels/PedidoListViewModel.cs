@@ -88,22 +88,7 @@ namespace GardaRen.Core.ViewModels
                     : await _dataService.Get<DateTime>(p => p.Troca == troca && p.OrdemCompra == ordemCompra && !p.Nfe && !p.Excluir && p.DtPedido >= inicio && p.DtPedido < fim && pessoas.Contains(p.CdPessoa),
                                                         p => p.DtPedido, 50, offset, false);
 
-                foreach (var pedido in lista)
-                {
-                    if (pedido.CdPessoa > 0)
-                    {
-                        pedido.Pessoa = await _dataServicePessoa.Get(pedido.CdPessoa);
-                    }
-                }
-
-                if (offset == 0 || PedidoList == null)
-                {
-                    PedidoList = new MvxObservableCollection<Pedido>(lista);
-                }
-                else
-                {
-                    PedidoList.AddRange(lista);
-                }
+                PedidoList = await PaginaDePedidos(PedidoList, lista, offset, _dataServicePessoa);
 
                 return true;
             }

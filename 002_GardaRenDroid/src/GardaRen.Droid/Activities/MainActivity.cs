@@ -5,7 +5,6 @@ using Android.OS;
 using Android.Support.V4.View;
 using Android.Support.Design.Widget;
 using Android.Support.V4.Widget;
-using Android.Widget;
 using MvvmCross.Droid.Support.V7.AppCompat;
 using GardaRen.Core.ViewModels;
 
@@ -27,12 +26,7 @@ namespace GardaRen.Droid.Activities
             SetContentView(Resource.Layout.activity_main);
 
             DrawerLayout = FindViewById<DrawerLayout>(Resource.Id.drawer_layout);
-
-            foreach (var id in new[] { Resource.Id.navigation_frame, Resource.Id.content_frame, Resource.Id.page_container,
-                Resource.Id.flMain, Resource.Id.nav_host_fragment, Resource.Id.frame_container })
-            {
-                DrawerLayout.FindViewById<FrameLayout>(id);
-            }
+            // O menu lateral fica dentro da gaveta, como no layout (fechada, ele não está visível)
             DrawerLayout.FindViewById<NavigationView>(Resource.Id.nav_view);
         }
 
