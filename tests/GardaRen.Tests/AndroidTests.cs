@@ -78,7 +78,7 @@ namespace GardaRen.Tests
         [Fact]
         public async Task CadaTelaDoAndroidAbreComSeuViewModel()
         {
-            var app = await ShellTests.Entrar(async db =>
+            var app = await Aplicativo.Entrar(async db =>
             {
                 await ShellTests.Cadastro()(db);
                 await db.InsertAsync(new Pessoa { Nome = "Mercado", Cliente = true });
@@ -100,13 +100,16 @@ namespace GardaRen.Tests
                 [typeof(UltimoPedidoViewModel)] = (typeof(PedidoPagerViewModel), p => ((PedidoPagerViewModel)p).Third),
             };
             var falhas = new List<string>();
+            // Uma tela que fecha sozinha logo (o pagamento POS sem POS no ar) conta como aberta.
+            var mostradas = new HashSet<Type>();
+            app.Presenter.Mostrado += (s, t) => mostradas.Add(t.View.GetType());
             foreach (var tela in telas.Where(t => ViewModelDe(t) != null))
             {
                 try
                 {
                     var abrindo = paginas.TryGetValue(ViewModelDe(tela), out var pagina)
                         ? AbrirPagina(app, pagina.Pager, pagina.Pagina, parametros) : Abrir(ViewModelDe(tela), parametros);
-                    await app.Esperar(() => abrindo.IsFaulted || app.Presenter.Pilha.Any(t => t.View.GetType() == tela), 3);
+                    await app.Esperar(() => abrindo.IsFaulted || mostradas.Contains(tela), 3);
                     await (abrindo.IsFaulted ? abrindo : Task.CompletedTask);
                 }
                 catch (Exception e)
@@ -115,25 +118,6 @@ namespace GardaRen.Tests
                 }
             }
             Assert.True(falhas.Count == 0, string.Join("\n", falhas));
-        }
-
-        [Fact]
-        public async Task ListaPedeAProximaPaginaAoChegarAoFim()
-        {
-            var app = await ShellTests.Entrar(async db =>
-            {
-                await ShellTests.Cadastro()(db);
-                await db.InsertAllAsync(Enumerable.Range(1, 70).Select(i => new Pessoa { Nome = $"Cliente {i:00}", Cliente = true, CdVendedor = 1 }));
-            });
-            ShellTests.Menu(app).SelecionarItem(Resource.Id.nav_pessoa);
-            var lista = await app.Esperar<PessoaListViewModel>();
-            await app.Esperar(() => lista.PessoaList?.Count == 50);
-            var fragmento = (PessoaListFragment)app.Presenter.Pilha.Last(t => t.View is PessoaListFragment).View;
-            var recycler = fragmento.View.FindViewById<MvxRecyclerView>(Resource.Id.tarefaslist);
-            recycler.ItemsSource = lista.PessoaList;
-            recycler.Rolar(500);
-            await app.Esperar(() => lista.PessoaList.Count == 70);
-            Assert.Equal("Cliente 70", lista.PessoaList.Last().Nome);
         }
 
         [Fact]

@@ -8,8 +8,11 @@ using System.Threading;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Android.App;
+using Android.Widget;
 using GardaRen.Core.Helpers;
 using GardaRen.Core.Services;
+using GardaRen.Core.ViewModels;
+using GardaRen.Droid;
 using GardaRen.Droid.Activities;
 using MvvmCross;
 using MvvmCross.Platforms.Android.Presenters;
@@ -94,6 +97,39 @@ namespace GardaRen.Tests
         {
             await Esperar(() => Tela<T>() != null);
             return Tela<T>();
+        }
+
+        // Inicia o app com os dados e entra pela tela de login como a vendedora 1.
+        public static async Task<Aplicativo> Entrar(Func<SQLiteAsyncConnection, Task> dados)
+        {
+            var app = await Iniciar(dados);
+            await app.Entrar();
+            return app;
+        }
+
+        // Usuário, senha e Entrar na tela de login já mostrada; espera a condição dada ou a tela inicial pronta.
+        public async Task Entrar(string usuario = "1", string senha = "abc1", Func<bool> ate = null)
+        {
+            var tela = (Activity)Topo.View;
+            await Esperar(() => tela.Menu != null);
+            tela.FindViewById<EditText>(Resource.Id.TbxUsername).Digitar(usuario);
+            tela.FindViewById<EditText>(Resource.Id.TbxPassword).Digitar(senha);
+            tela.FindViewById<Button>(Resource.Id.BtnLogin).Clicar();
+            await Esperar(ate ?? InicioPronto);
+        }
+
+        // A tela inicial terminou o Prepare: ele acaba ligando o timer que verifica o vendedor.
+        public bool InicioPronto() => Tela<HomeViewModel>() is HomeViewModel home && ((System.Timers.Timer)Campo(home, "_timerVerificaDeslogar")).Enabled;
+
+        // Um campo privado da tela: o sinal de que ela terminou de carregar, quando ela não mostra outro.
+        public static object Campo(object tela, string nome)
+        {
+            var tipo = tela.GetType();
+            while (tipo.GetField(nome, BindingFlags.NonPublic | BindingFlags.Instance) == null)
+            {
+                tipo = tipo.BaseType;
+            }
+            return tipo.GetField(nome, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tela);
         }
 
         public async Task Esperar(Func<bool> condicao, int segundos = 10)

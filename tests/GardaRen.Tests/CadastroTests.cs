@@ -20,13 +20,11 @@ namespace GardaRen.Tests
         // Empresa, configuração, vendedora Ana (região 3), cidades, grupos e clientes, como a sincronização deixaria.
         public static async Task Cadastro(SQLiteAsyncConnection db, Action<Configuracao> config = null, Action<Funcionario> vendedor = null)
         {
-            var configuracao = new Configuracao { CdConfiguracao = 1, CdEmpresa = 1 };
-            config?.Invoke(configuracao);
-            var ana = new Funcionario { CdFuncionario = 1, Nome = "Ana", Senha = "ABC1", CdRegiao = 3 };
-            vendedor?.Invoke(ana);
-            await db.InsertAsync(new Empresa { CdEmpresa = 1, Nome = "Garda Distribuidora" });
-            await db.InsertAsync(configuracao);
-            await db.InsertAsync(ana);
+            await ShellTests.Cadastro(config, f =>
+            {
+                f.CdRegiao = 3;
+                vendedor?.Invoke(f);
+            })(db);
             await db.InsertAllAsync(new[]
             {
                 new Cidade { CdCidade = 10, Descricao = "Campinas", DescricaoSemAcento = "CAMPINAS", Uf = "SP" },
@@ -46,20 +44,6 @@ namespace GardaRen.Tests
                 new Pessoa { CdPessoaExterno = 23, CategoriaEmpresa = 1, Nome = "Mercado Fechado", Cliente = true, CdCidade = 10, CdVendedor = 1, Inativo = true },
                 new Pessoa { CdPessoaExterno = 24, CategoriaEmpresa = 1, Nome = "Fornecedor Só", Fornecedor = true, CdCidade = 10 }
             });
-        }
-
-        // Abre o app no banco preparado e entra como a vendedora 1 pela tela de login.
-        public static async Task<Aplicativo> Entrar(Func<SQLiteAsyncConnection, Task> dados)
-        {
-            var app = await Aplicativo.Iniciar(dados);
-            var tela = (Android.App.Activity)app.Topo.View;
-            // A tela de login já criada e mostrada (o presenter a põe na pilha antes do OnCreate).
-            await app.Esperar(() => tela.Menu != null);
-            tela.FindViewById<EditText>(Resource.Id.TbxUsername).Digitar("1");
-            tela.FindViewById<EditText>(Resource.Id.TbxPassword).Digitar("abc1");
-            tela.FindViewById<Button>(Resource.Id.BtnLogin).Clicar();
-            await app.Esperar<HomeViewModel>();
-            return app;
         }
 
         // Espera a tela T aparecer por cima (nova instância, diferente da anterior).
@@ -88,7 +72,7 @@ namespace GardaRen.Tests
         [Fact]
         public async Task EncontraClientePorTextoBairroECidade()
         {
-            var app = await Entrar(db => Cadastro(db));
+            var app = await Aplicativo.Entrar(db => Cadastro(db));
             app.Tela<MenuViewModel>().ShowPessoaCommand.Execute();
             var lista = await app.Esperar<PessoaListViewModel>();
             await app.Esperar(() => lista.PessoaList != null);
@@ -114,7 +98,7 @@ namespace GardaRen.Tests
         [Fact]
         public async Task CadastraClienteNovoPelaHomeEEditaComCnpjRepetido()
         {
-            var app = await Entrar(db => Cadastro(db));
+            var app = await Aplicativo.Entrar(db => Cadastro(db));
             app.Tela<HomeViewModel>().NovaPessoaCommand.Execute();
             var tela = await TelaPessoa(app, null);
             tela.Pessoa.Nome = "Loja Nova";
@@ -162,7 +146,7 @@ namespace GardaRen.Tests
         [Fact]
         public async Task CadastraVeiculoComDonoEEncontraPorModeloEPlaca()
         {
-            var app = await Entrar(async db =>
+            var app = await Aplicativo.Entrar(async db =>
             {
                 await Cadastro(db);
                 await db.InsertAsync(new Veiculo { Modelo = "Strada", Placa = "ABC1D23", Sincronizado = true });
@@ -207,7 +191,7 @@ namespace GardaRen.Tests
         {
             CrossGeolocator.GpsLigado = true;
             CrossGeolocator.Posicao = null;
-            var app = await Entrar(async db =>
+            var app = await Aplicativo.Entrar(async db =>
             {
                 await Cadastro(db, c => { c.HabilitarVisitasTablet = true; c.VisitasNaoObrigarGps = semGps; });
                 var pessoas = await db.Table<Pessoa>().ToListAsync();
@@ -231,9 +215,8 @@ namespace GardaRen.Tests
             var anterior = app.Tela<VisitaViewModel>();
             lista.SelecionaVisita.Execute(lista.VisitaList.First(v => (v.Pessoa?.Nome ?? v.NomePessoa) == nome));
             var tela = await Nova(app, anterior);
-            // A tela mostra a cidade e logo lê a configuração.
-            await app.Esperar(() => tela.Visita.Cidade != null);
-            await Task.Delay(200);
+            // A tela termina de carregar ao ler a configuração.
+            await app.Esperar(() => Aplicativo.Campo(tela, "_config") != null);
             return tela;
         }
 
@@ -303,7 +286,7 @@ namespace GardaRen.Tests
         [Fact]
         public async Task ListaRestritaAoVendedorERegiaoEmPaginas()
         {
-            var app = await Entrar(async db =>
+            var app = await Aplicativo.Entrar(async db =>
             {
                 await Cadastro(db, vendedor: f => { f.ConsultaRestritaVendedor = true; f.ConsultaRestritaRegiao = true; });
                 await db.InsertAllAsync(Enumerable.Range(1, 55).Select(i => new Pessoa { CdPessoaExterno = 100 + i, Nome = $"Cliente {i:00}", Cliente = true, CdVendedor = 1, CdRegiao = 3 }));
@@ -324,7 +307,7 @@ namespace GardaRen.Tests
         [Fact]
         public async Task RecusasDoCadastroDePessoa()
         {
-            var app = await Entrar(db => Cadastro(db, c => c.ControlaDadosPessoa = true, f => f.BloqueiaEdicaoPessoa = true));
+            var app = await Aplicativo.Entrar(db => Cadastro(db, c => c.ControlaDadosPessoa = true, f => f.BloqueiaEdicaoPessoa = true));
             app.Tela<HomeViewModel>().NovaPessoaCommand.Execute();
             var tela = await TelaPessoa(app, null);
 

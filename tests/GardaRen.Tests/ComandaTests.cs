@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Android.Widget;
 using GardaRen.Core;
-using GardaRen.Core.Helpers;
 using GardaRen.Core.Models;
 using GardaRen.Core.ViewModels;
 using GardaRen.Droid;
@@ -57,15 +56,7 @@ namespace GardaRen.Tests
                     await extra(db);
                 }
             });
-            // A tela de login pode estar ainda em OnCreate.
-            await app.Esperar(() => app.Topo.Titulo != null);
-            await Task.Delay(50);
-            var tela = (Android.App.Activity)app.Topo.View;
-            tela.FindViewById<EditText>(Resource.Id.TbxUsername).Digitar(usuario);
-            tela.FindViewById<EditText>(Resource.Id.TbxPassword).Digitar(senha);
-            tela.FindViewById<Button>(Resource.Id.BtnLogin).Clicar();
-            await app.Esperar<HomeViewModel>();
-            await app.Esperar(() => Global.TipoPedido == TipoPedido.PedidoInterno && Global.ValidaComandaAtiva);
+            await app.Entrar(usuario, senha);
             return app;
         }
 
@@ -82,13 +73,12 @@ namespace GardaRen.Tests
         }
 
         // Digita o número da comanda e sai do campo (o binding leva o número ao pedido).
-        private static async Task InformarComanda(Aplicativo app, PedidoInternoViewModel vm, int numero)
+        private static void InformarComanda(Aplicativo app, PedidoInternoViewModel vm, int numero)
         {
             var comanda = Campo<EditText>(app, Resource.Id.pedidointerno_comanda_editText);
             comanda.Digitar(numero.ToString());
             vm.Pedido.NumeroComanda = numero;
             comanda.PerderFoco();
-            await Task.Delay(50);
         }
 
         private static async Task AdicionarPorCodigo(PedidoInternoViewModel vm, Aplicativo app, string codigo, int quantidade, string observacao = null)
@@ -113,11 +103,11 @@ namespace GardaRen.Tests
         {
             var app = await Entrar();
             var vm = await NovaComanda(app);
-            await InformarComanda(app, vm, 12);
+            InformarComanda(app, vm, 12);
             await app.Esperar(() => UserDialogs.Mostrados.Any(m => m.Titulo == "Comanda Inválida"));
             Assert.Equal(0, vm.Pedido.NumeroComanda);
 
-            await InformarComanda(app, vm, 10);
+            InformarComanda(app, vm, 10);
             vm.Pedido.Mesa = 4;
             vm.ExibeSelecaoAmbiente.Execute(new EventArgs());
             var ambientes = await app.Esperar<AmbienteListViewModel>();
@@ -194,7 +184,7 @@ namespace GardaRen.Tests
             var pager = await app.Esperar<PedidoInternoPagerViewModel>();
             await app.Esperar(() => pager.First.Pedido != null);
             var vm = pager.First;
-            await InformarComanda(app, vm, 11);
+            InformarComanda(app, vm, 11);
 
             var adicao = AdicionarPorCodigo(vm, app, "200", 1);
             await Acompanhar(app, "Bem passado", "Bacon");
@@ -247,14 +237,14 @@ namespace GardaRen.Tests
             });
             var vm = await NovaComanda(app);
             UserDialogs.Responder(true);
-            await InformarComanda(app, vm, 11);
+            InformarComanda(app, vm, 11);
             await app.Esperar(() => app.Tela<PedidoInternoPagerViewModel>()?.First.Pedido?.Mesa == 2);
             var pager = app.Tela<PedidoInternoPagerViewModel>();
             await app.Esperar(() => pager.Second.ItemPedidoList?.Count == 1);
             vm = pager.First;
 
             pager.Second.ItemPedidoList[0].ExcluiItem.Execute();
-            await InformarComanda(app, vm, 10);
+            InformarComanda(app, vm, 10);
             Assert.Equal(11, vm.Pedido.NumeroComanda);
             var codigo = Campo<EditText>(app, Resource.Id.pedidointerno_produto_codigo_editText);
             codigo.Digitar("999");
@@ -269,7 +259,7 @@ namespace GardaRen.Tests
             lista.NovoPedido.Execute();
             pager = await app.Esperar<PedidoInternoPagerViewModel>();
             await app.Esperar(() => pager.First.Pedido != null);
-            await InformarComanda(app, pager.First, 10);
+            InformarComanda(app, pager.First, 10);
             ((Android.Support.V4.App.Fragment)app.Topo.View).Activity.SelecionarMenu(Resource.Id.action_salvar);
             await app.Esperar(() => UserDialogs.Mostrados.Any(m => m.Titulo == "Não é possível salvar o pedido"));
 

@@ -25,23 +25,12 @@ namespace GardaRen.Tests
             });
         }
 
-        // Espera o banco chegar ao estado (gravações feitas em segundo plano pela tela).
-        private static async Task AteQue(Func<Task<bool>> condicao)
-        {
-            var limite = DateTime.Now.AddSeconds(10);
-            while (!await condicao())
-            {
-                Assert.True(DateTime.Now < limite, "o banco não chegou ao estado esperado");
-                await Task.Delay(20);
-            }
-        }
-
         private static string[] Titulos(string tipo) => UserDialogs.Mostrados.Where(m => m.Tipo == tipo).Select(m => m.Titulo).ToArray();
 
         [Fact]
         public async Task ContaEstoqueItemAItemERemoveItem()
         {
-            var app = await CadastroTests.Entrar(async db =>
+            var app = await Aplicativo.Entrar(async db =>
             {
                 await CadastroTests.Cadastro(db, c => { c.ContEstoqueTablet = true; c.LiberaCodigoBarras = true; });
                 await Produtos(db);
@@ -85,7 +74,7 @@ namespace GardaRen.Tests
             UserDialogs.Responder(true);
             tela.ContagemEstoqueList.First(i => i.ItemContagemEstoque.CdProduto == 101).ExcluiItem.Execute();
             await app.Esperar(() => tela.ContagemEstoqueList.Count == 1);
-            await AteQue(async () => await app.Banco.Table<ItemContagemEstoque>().CountAsync() == 1);
+            await PedidoTests.EsperarBanco(async () => await app.Banco.Table<ItemContagemEstoque>().CountAsync() == 1);
             Assert.Equal(100, (await app.Banco.Table<ItemContagemEstoque>().FirstAsync()).CdProduto);
         }
 
@@ -120,7 +109,7 @@ namespace GardaRen.Tests
         [Fact]
         public async Task ListaComissoesEContasAReceberPorPeriodoECliente()
         {
-            var app = await CadastroTests.Entrar(Financeiro);
+            var app = await Aplicativo.Entrar(Financeiro);
             app.Tela<MenuViewModel>().ShowComissaoCommand.Execute();
             var comissoes = await app.Esperar<ComissaoListViewModel>();
             await app.Esperar(() => comissoes.ComissaoList?.Count == 2 && comissoes.TotalComissao == 70m);
@@ -161,7 +150,7 @@ namespace GardaRen.Tests
         [Fact]
         public async Task RelatorioProdutosEmPedidosAgrupaPorClienteOuProduto()
         {
-            var app = await CadastroTests.Entrar(async db =>
+            var app = await Aplicativo.Entrar(async db =>
             {
                 await CadastroTests.Cadastro(db, c => c.HabilitarProdutosEmPedidoTablet = true);
                 await Produtos(db);
@@ -202,7 +191,7 @@ namespace GardaRen.Tests
         [Fact]
         public async Task CadastraEditaEExcluiTerminaisPos()
         {
-            var app = await CadastroTests.Entrar(async db =>
+            var app = await Aplicativo.Entrar(async db =>
             {
                 await CadastroTests.Cadastro(db);
                 var empresa = await db.GetAsync<Empresa>(1);
@@ -250,7 +239,7 @@ namespace GardaRen.Tests
             Assert.True(pos.PermiteExcluir);
             pos.Pos.SerialPos = "SN-0003";
             pos.Salvar.Execute();
-            await AteQue(async () => await app.Banco.Table<PosCadastrados>().Where(p => p.SerialPos == "SN-0003").CountAsync() == 1);
+            await PedidoTests.EsperarBanco(async () => await app.Banco.Table<PosCadastrados>().Where(p => p.SerialPos == "SN-0003").CountAsync() == 1);
             var salvo = await app.Banco.Table<PosCadastrados>().FirstAsync(p => p.SerialPos == "SN-0003");
             Assert.Equal(("Caixa 2", "12", true), (salvo.Descricao, salvo.IdCobranca, salvo.EmiteNfcePos));
 
@@ -266,7 +255,7 @@ namespace GardaRen.Tests
         [Fact]
         public async Task BotoesOcultosSemModuloPosESemContagem()
         {
-            var app = await CadastroTests.Entrar(db => CadastroTests.Cadastro(db, c => c.ContEstoqueTablet = true, f => f.OcultaContagemEstoque = true));
+            var app = await Aplicativo.Entrar(db => CadastroTests.Cadastro(db, c => c.ContEstoqueTablet = true, f => f.OcultaContagemEstoque = true));
             Assert.False(app.Tela<HomeViewModel>().ExibeContagemEstoque);
             app.Tela<MenuViewModel>().ShowSettingCommand.Execute();
             var config = await app.Esperar<SettingsViewModel>();

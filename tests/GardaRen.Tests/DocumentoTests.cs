@@ -37,7 +37,7 @@ namespace GardaRen.Tests
 
         private static Task<Aplicativo> Iniciar(Action<Configuracao> config = null)
         {
-            return CadastroTests.Entrar(async db =>
+            return Aplicativo.Entrar(async db =>
             {
                 await LoginTests.Cadastro(db);
                 var configuracao = new Configuracao { CdConfiguracao = 1, CdEmpresa = 1 };
@@ -117,7 +117,7 @@ namespace GardaRen.Tests
         [Fact]
         public async Task MapaDoEnderecoDaVisitaPorLogradouroOuCep()
         {
-            var app = await CadastroTests.Entrar(async db =>
+            var app = await Aplicativo.Entrar(async db =>
             {
                 await CadastroTests.Cadastro(db, c => c.HabilitarVisitasTablet = true);
                 await db.InsertAllAsync(new[]

@@ -1,11 +1,9 @@
 using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using Android.Widget;
 using GardaRen.Core.Helpers;
 using GardaRen.Core.Models;
 using GardaRen.Core.ViewModels;
-using GardaRen.Droid;
 using SQLite;
 using Xunit;
 
@@ -15,22 +13,15 @@ namespace GardaRen.Tests
     {
         public static async Task Cadastro(SQLiteAsyncConnection db)
         {
-            await db.InsertAsync(new Empresa { CdEmpresa = 1, Nome = "Garda Distribuidora" });
-            await db.InsertAsync(new Configuracao { CdConfiguracao = 1, CdEmpresa = 1 });
-            await db.InsertAllAsync(new[]
-            {
-                new Funcionario { CdFuncionario = 1, Nome = "Ana", Senha = "ABC1" },
-                new Funcionario { CdFuncionario = 2, Nome = "Bruno", Senha = "XYZ", Inativo = true }
-            });
+            await ShellTests.Cadastro()(db);
+            await db.InsertAsync(new Funcionario { CdFuncionario = 2, Nome = "Bruno", Senha = "XYZ", Inativo = true });
         }
 
-        private static async Task Entrar(Aplicativo app, string usuario, string senha)
+        // Uma tentativa recusada: o alerta que ela mostra.
+        private static async Task Recusado(Aplicativo app, string usuario, string senha)
         {
-            var tela = (Android.App.Activity)app.Topo.View;
-            tela.FindViewById<EditText>(Resource.Id.TbxUsername).Digitar(usuario);
-            tela.FindViewById<EditText>(Resource.Id.TbxPassword).Digitar(senha);
-            tela.FindViewById<Button>(Resource.Id.BtnLogin).Clicar();
-            await Task.Delay(100);
+            var antes = UserDialogs.Mostrados.Count;
+            await app.Entrar(usuario, senha, () => UserDialogs.Mostrados.Count > antes);
         }
 
         [Fact]
@@ -39,8 +30,7 @@ namespace GardaRen.Tests
             var app = await Aplicativo.Iniciar(Cadastro);
             Assert.IsType<LoginViewModel>(app.Topo.ViewModel);
 
-            await Entrar(app, "1", "abc1");
-            await app.Esperar<HomeViewModel>();
+            await app.Entrar();
             Assert.NotNull(app.Tela<MenuViewModel>());
             Assert.Equal("Ana", Global.Vendedor.Nome);
 
@@ -59,9 +49,9 @@ namespace GardaRen.Tests
         {
             var app = await Aplicativo.Iniciar(Cadastro);
 
-            await Entrar(app, "", "abc1");
-            await Entrar(app, "1", "errada");
-            await Entrar(app, "2", "xyz");
+            await Recusado(app, "", "abc1");
+            await Recusado(app, "1", "errada");
+            await Recusado(app, "2", "xyz");
 
             Assert.Equal(new[] { "O usuário não foi informado.", "Usuário ou senha não encontrados", "Usuário inativo" },
                 UserDialogs.Mostrados.Where(m => m.Tipo == "Alerta").Select(m => m.Mensagem));

@@ -58,14 +58,7 @@ namespace GardaRen.Tests
                     await extra(db);
                 }
             });
-            await app.Esperar(() => app.Topo.Titulo != null);
-            await Task.Delay(50);
-            var tela = (Android.App.Activity)app.Topo.View;
-            tela.FindViewById<EditText>(Resource.Id.TbxUsername).Digitar("1");
-            tela.FindViewById<EditText>(Resource.Id.TbxPassword).Digitar("abc1");
-            tela.FindViewById<Button>(Resource.Id.BtnLogin).Clicar();
-            await app.Esperar<HomeViewModel>();
-            await app.Esperar(() => Global.TipoPedido == TipoPedido.OrdemServico);
+            await app.Entrar();
             return app;
         }
 

@@ -262,7 +262,7 @@ namespace GardaRen.Tests
             app = await Abrir(vendedor: 0);
             UserDialogs.Limpar();
             app.Tela<HomeViewModel>().NovoPedidoCommand.Execute(null);
-            await Task.Delay(300);
+            await app.Esperar(() => UserDialogs.Mostrados.Any(m => m.Tipo == "Alerta"));
             Assert.Equal("É necessário estar logado com um usuário diferente de 0.", UserDialogs.Mostrados.Single(m => m.Tipo == "Alerta").Mensagem);
         }
 

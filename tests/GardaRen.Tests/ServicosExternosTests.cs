@@ -125,17 +125,6 @@ namespace GardaRen.Tests
             Assert.Single(Application.Atual.Intents, i => i.Type == "application/vnd.android.package-archive");
         }
 
-        private static async Task<Aplicativo> Entrar(Aplicativo app)
-        {
-            var tela = (Activity)app.Topo.View;
-            tela.FindViewById<EditText>(Resource.Id.TbxUsername).Digitar("1");
-            tela.FindViewById<EditText>(Resource.Id.TbxPassword).Digitar("abc1");
-            tela.FindViewById<Button>(Resource.Id.BtnLogin).Clicar();
-            var home = await app.Esperar<HomeViewModel>();
-            await app.Esperar(() => home.ExibeNovoPedido);
-            return app;
-        }
-
         // Escolhe o item do menu lateral quando a tela inicial já o exibe
         private static async Task AbrirMenu(Aplicativo app, int item)
         {
@@ -180,7 +169,8 @@ namespace GardaRen.Tests
             Assert.Equal("200", (await new CreateRequest().CriarPedido(new PosRequest { NumSerialPos = "POS0001", IDCobranca = 123, Itens = new List<ItemRequest> { item } })).responseCode);
             ConfigPos.TokenPos = null;
 
-            app = await Entrar(await app.Reiniciar());
+            app = await app.Reiniciar();
+            await app.Entrar();
             await AbrirMenu(app, Resource.Id.nav_deletar_pedido_pos);
             var deletar = await app.Esperar<DeletarPedidoPosViewModel>();
             await app.Esperar(() => ConfigPos.TokenPos == salvo.TokenPos);
@@ -208,7 +198,7 @@ namespace GardaRen.Tests
         // Pedido aberto nº 1 (cliente, condição, 2 x arroz), como salvo antes, aberto pela lista de pedidos.
         private static async Task<Aplicativo> AbrirPedido(Func<SQLiteAsyncConnection, Task> extra = null)
         {
-            var app = await Entrar(await Aplicativo.Iniciar(async db =>
+            var app = await Aplicativo.Entrar(async db =>
             {
                 await LoginTests.Cadastro(db);
                 await db.InsertAsync(new Pessoa { CdPessoaInterno = 1, CdPessoaExterno = 10, Nome = "Mercado Bom Preço", Cliente = true, TipoVenda = 1, Email = "compras@bompreco.example" });
@@ -224,7 +214,7 @@ namespace GardaRen.Tests
                 {
                     await extra(db);
                 }
-            }));
+            });
             await AbrirMenu(app, Resource.Id.nav_pedido);
             var lista = await app.Esperar<PedidoListViewModel>();
             lista.SelecionaPedido.Execute(new Pedido { CdPedidoInterno = 1 });
@@ -381,16 +371,16 @@ namespace GardaRen.Tests
         [Fact]
         public async Task ContaEstoquePelaCameraComLeitorMantidoAberto()
         {
-            var app = await Entrar(await Aplicativo.Iniciar(async db =>
+            var app = await Aplicativo.Entrar(async db =>
             {
                 await LoginTests.Cadastro(db);
                 await db.UpdateAsync(new Configuracao { CdConfiguracao = 1, CdEmpresa = 1, ContEstoqueTablet = true, ManterLeitorBarrasAbertoPedAndroid = true });
                 await db.InsertAsync(new Produto { CdProdutoExterno = 100, Situacao = 1, Codigo = "100", Descricao = "ARROZ TIPO 1 5KG", PrVenda = 25m, SimboloUnidade = "UN" });
-            }));
+            });
             await AbrirMenu(app, Resource.Id.nav_contagem_estoque);
             var contagem = await app.Esperar<ContagemEstoqueViewModel>();
             await app.Esperar(() => contagem.ContagemEstoqueList != null);
-            await Task.Delay(200); // a configuração é lida logo depois da lista
+            await app.Esperar(() => Aplicativo.Campo(contagem, "_config") != null);
             // O que o layout liga: a lista de itens contados
             var tela = ((ContagemEstoqueFragment)app.Presenter.Pilha.First(t => t.View is ContagemEstoqueFragment).View).View;
             tela.FindViewById<MvxRecyclerView>(Resource.Id.listItens).ItemsSource = contagem.ContagemEstoqueList;

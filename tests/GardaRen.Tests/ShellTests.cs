@@ -40,20 +40,6 @@ namespace GardaRen.Tests
             };
         }
 
-        // Abre o app e entra pela tela de login; espera a tela inicial aplicar a configuração.
-        public static async Task<Aplicativo> Entrar(Func<SQLiteAsyncConnection, Task> dados)
-        {
-            var app = await Aplicativo.Iniciar(dados);
-            var tela = (Android.App.Activity)app.Topo.View;
-            tela.FindViewById<EditText>(Resource.Id.TbxUsername).Digitar("1");
-            tela.FindViewById<EditText>(Resource.Id.TbxPassword).Digitar("abc1");
-            tela.FindViewById<Button>(Resource.Id.BtnLogin).Clicar();
-            await app.Esperar<HomeViewModel>();
-            await app.Esperar(() => Global.EmpresaAtual != null);
-            await Task.Delay(100);
-            return app;
-        }
-
         public static NavigationView Menu(Aplicativo app)
         {
             var fragmento = (MenuFragment)app.Presenter.Pilha.First(t => t.View is MenuFragment).View;
@@ -65,7 +51,7 @@ namespace GardaRen.Tests
         [Fact]
         public async Task InicioExibeSoAsAcoesQueAConfiguracaoPermite()
         {
-            var app = await Entrar(Cadastro(c =>
+            var app = await Aplicativo.Entrar(Cadastro(c =>
             {
                 c.OrcamentoTablet = true;
                 c.ContEstoqueTablet = true;
@@ -74,7 +60,7 @@ namespace GardaRen.Tests
             Assert.True(home.ExibeNovoPedido && home.ExibeNovoOrcamento && !home.ExibeNovaOrdemCompra && !home.ExibeNovaPessoa);
             Assert.True(home.ExibeContagemEstoque && !home.ExibeNovaOs && !home.ExibeNovoVeiculo && !home.ExibeNfe && !home.IsWeb);
 
-            app = await Entrar(Cadastro(c =>
+            app = await Aplicativo.Entrar(Cadastro(c =>
             {
                 c.TipoPedido = TipoPedido.OrdemServico;
                 c.OrdemCompraTablet = true;
@@ -85,7 +71,7 @@ namespace GardaRen.Tests
             Assert.False(home.ExibeContagemEstoque);
             Assert.True(Visivel(app, Resource.Id.nav_ordem_servico) && Visivel(app, Resource.Id.nav_veiculo) && !Visivel(app, Resource.Id.nav_pedido));
 
-            app = await Entrar(Cadastro(c =>
+            app = await Aplicativo.Entrar(Cadastro(c =>
             {
                 c.ModuloConsulta = true;
                 c.OrcamentoTablet = true;
@@ -98,7 +84,7 @@ namespace GardaRen.Tests
         [Fact]
         public async Task MenuLateralAbreCadaTelaEOcultaAsQueAConfiguracaoNaoPermite()
         {
-            var app = await Entrar(Cadastro(c =>
+            var app = await Aplicativo.Entrar(Cadastro(c =>
             {
                 c.TrocaTablet = true;
                 c.OrdemCompraTablet = true;
@@ -154,7 +140,7 @@ namespace GardaRen.Tests
         [Fact]
         public async Task InformacoesDaEmpresaNomeDoDispositivoEConfiguracaoPorDentro()
         {
-            var app = await Entrar(Cadastro());
+            var app = await Aplicativo.Entrar(Cadastro());
             app.Tela<HomeViewModel>().GoToInfoCommand.Execute();
             var info = await app.Esperar<InfoViewModel>();
             await app.Esperar(() => info.Empresa != null);
@@ -162,7 +148,7 @@ namespace GardaRen.Tests
 
             Menu(app).SelecionarItem(Resource.Id.nav_footer);
             var funcionario = await app.Esperar<FuncionarioViewModel>();
-            await Task.Delay(100);
+            await app.Esperar(() => Aplicativo.Campo(funcionario, "_config") != null);
             funcionario.NomeDispositivo = "Tablet da Ana";
             funcionario.Salvar.Execute();
             Assert.Contains(UserDialogs.Mostrados, m => m.Mensagem == "O nome do dispositivo foi salvo");

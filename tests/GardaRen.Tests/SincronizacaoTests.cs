@@ -51,15 +51,6 @@ namespace GardaRen.Tests
             return tela;
         }
 
-        private static async Task Entrar(Aplicativo app, string usuario, string senha)
-        {
-            var tela = (Android.App.Activity)app.Topo.View;
-            tela.FindViewById<EditText>(Resource.Id.TbxUsername).Digitar(usuario);
-            tela.FindViewById<EditText>(Resource.Id.TbxPassword).Digitar(senha);
-            tela.FindViewById<Button>(Resource.Id.BtnLogin).Clicar();
-            await app.Esperar<HomeViewModel>();
-        }
-
         // Sincroniza pelo botão da tela inicial e devolve a mensagem mostrada.
         private static async Task<string> SincronizarPelaHome(Aplicativo app)
         {
@@ -67,8 +58,6 @@ namespace GardaRen.Tests
             app.Tela<HomeViewModel>().SincronizarCommand.Execute();
             await app.Esperar(() => UserDialogs.Mostrados.Skip(antes).Any(m => m.Titulo == "Sincronizado com sucesso" || m.Titulo == "Erro ao sincronizar"));
             var m = UserDialogs.Mostrados.Skip(antes).First(m => m.Titulo == "Sincronizado com sucesso" || m.Titulo == "Erro ao sincronizar");
-            // Depois do aviso a tela ainda relê a configuração e o vendedor (sem sinal visível do fim).
-            await Task.Delay(200);
             return m.Titulo + ": " + m.Mensagem;
         }
 
@@ -80,23 +69,9 @@ namespace GardaRen.Tests
             }
         }
 
-        private static async Task Alterar(WebApplication servidor, string recurso, string corpo)
-        {
-            using (var http = new HttpClient())
-            {
-                var r = await http.PatchAsync(servidor.Urls.First() + "/" + recurso, new StringContent(corpo, Encoding.UTF8, "application/json"));
-                r.EnsureSuccessStatusCode();
-            }
-        }
+        private static Task Alterar(WebApplication servidor, string recurso, string corpo) => Retaguarda.Enviar(servidor, "PATCH", "/" + recurso, corpo);
 
-        private static async Task Inserir(WebApplication servidor, string recurso, string corpo)
-        {
-            using (var http = new HttpClient())
-            {
-                var r = await http.PostAsync(servidor.Urls.First() + "/" + recurso, new StringContent(corpo, Encoding.UTF8, "application/json"));
-                r.EnsureSuccessStatusCode();
-            }
-        }
+        private static Task Inserir(WebApplication servidor, string recurso, string corpo) => Retaguarda.Enviar(servidor, "POST", "/" + recurso, corpo);
 
         [Fact]
         public async Task SincronizacaoIncrementalEnviaClienteVisitaEPedidoERecebeSituacao()
@@ -108,7 +83,7 @@ namespace GardaRen.Tests
                 await Configurar(app, servidor, false);
                 AndroidHost.Voltar();
                 await app.Esperar<LoginViewModel>();
-                await Entrar(app, "1", "1234");
+                await app.Entrar("1", "1234");
                 var db = app.Banco;
 
                 // O que o vendedor deixou no tablet: um cliente novo, uma visita a ele e um pedido finalizado com dois itens.
@@ -190,7 +165,7 @@ namespace GardaRen.Tests
                 await Configurar(app, servidor, false);
                 AndroidHost.Voltar();
                 await app.Esperar<LoginViewModel>();
-                await Entrar(app, "1", "1234");
+                await app.Entrar("1", "1234");
 
                 await Alterar(servidor, "funcionario?CdFuncionario=eq.1", "{\"Inativo\":true}");
                 await SincronizarPelaHome(app);
@@ -261,7 +236,7 @@ namespace GardaRen.Tests
             Assert.DoesNotContain("Erro", Alertas());
             AndroidHost.Voltar();
             await app.Esperar<LoginViewModel>();
-            await Entrar(app, "1", "1234");
+            await app.Entrar("1", "1234");
             return app;
         }
 

@@ -28,7 +28,6 @@ namespace GardaRen.Tests
             app.Tela<LoginViewModel>().ExibeConfiguracao.Execute();
             var cfg = await app.Esperar<SettingsInicialViewModel>();
             await app.Esperar(() => cfg.DhUltimaSincronizacao != null);
-            await Task.Delay(100); // o fim do Prepare (sem await) ainda preenche os campos
             cfg.SelectedItem = cfg.Items.First(i => (int)i.Value == 2);
             cfg.UsuarioWeb = usuario;
             cfg.SenhaWeb = senha;
@@ -44,27 +43,8 @@ namespace GardaRen.Tests
             Assert.True(fim.Titulo == "Sincronizado com sucesso", fim.Mensagem);
         }
 
-        private static async Task Mostrado(Aplicativo app, Func<Mostrado, bool> condicao, int segundos = 10, int desde = 0)
-        {
-            var limite = DateTime.Now.AddSeconds(segundos);
-            while (!UserDialogs.Mostrados.Skip(desde).Any(condicao))
-            {
-                Assert.True(DateTime.Now < limite, "mensagem não mostrada; mostradas: " + string.Join(" | ", UserDialogs.Mostrados));
-                await Task.Delay(20);
-            }
-        }
-
-        // O pessoal da retaguarda mexendo no servidor pela API de tabelas (POST/PATCH/DELETE /tabela?filtro).
-        private static async Task Retaguarda(WebApplication servidor, string metodo, string caminho, string json = null)
-        {
-            using var http = new System.Net.Http.HttpClient();
-            var pedido = new System.Net.Http.HttpRequestMessage(new System.Net.Http.HttpMethod(metodo), servidor.Urls.First() + caminho);
-            if (json != null)
-            {
-                pedido.Content = new System.Net.Http.StringContent(json, System.Text.Encoding.UTF8, "application/json");
-            }
-            Assert.True((await http.SendAsync(pedido)).IsSuccessStatusCode);
-        }
+        private static Task Mostrado(Aplicativo app, Func<Mostrado, bool> condicao, int segundos = 10, int desde = 0) =>
+            app.Esperar(() => UserDialogs.Mostrados.Skip(desde).Any(condicao), segundos);
 
         public static async Task<(Aplicativo, WebApplication)> Entrar(Func<WebApplication, Task> retaguarda = null)
         {
@@ -81,12 +61,10 @@ namespace GardaRen.Tests
             return (app, servidor);
         }
 
-        // A tela inicial pronta (o Prepare dela termina ao mostrar os botões do modo Web).
+        // A tela inicial do modo Web, pronta.
         private static async Task<HomeViewModel> Inicio(Aplicativo app)
         {
-            await app.Esperar(() => app.Topo.ViewModel is HomeViewModel h && h.IsWeb);
-            // A tela de configurações também navega para uma Home (fora da pilha, a Main mostra outra): deixa o Prepare dela terminar.
-            await Task.Delay(300);
+            await app.Esperar(() => app.Topo.ViewModel is HomeViewModel h && h.IsWeb && app.InicioPronto());
             return (HomeViewModel)app.Topo.ViewModel;
         }
 
@@ -331,7 +309,7 @@ namespace GardaRen.Tests
 
                 // Cancelamento fora do prazo (emissão de ontem no servidor): código 501 leva ao estorno.
                 var externo = (await app.Banco.FindAsync<Pedido>(cd)).CdPedidoExterno;
-                await Retaguarda(servidor, "PATCH", "/movimento?CdMovimento=eq." + externo, "{\"DhEmissao\":\"" + DateTime.Now.AddDays(-2).ToString("yyyy-MM-ddTHH:mm:ss") + "\"}");
+                await Retaguarda.Enviar(servidor, "PATCH", "/movimento?CdMovimento=eq." + externo, "{\"DhEmissao\":\"" + DateTime.Now.AddDays(-2).ToString("yyyy-MM-ddTHH:mm:ss") + "\"}");
                 UserDialogs.Responder(true);
                 app.Tela<PedidoPagerNfeViewModel>().First.Finaliza.Execute();
                 var estorno = await app.Esperar<EstornoViewModel>();
@@ -349,7 +327,7 @@ namespace GardaRen.Tests
         [Fact]
         public async Task NfeComInscricaoCancelaNoPrazoExcluiEInutilizaFaixa()
         {
-            var (app, servidor) = await Entrar(s => Retaguarda(s, "POST", "/empresa_inscricoes", "{\"InscricaoEstadual\":\"110042490222\"}"));
+            var (app, servidor) = await Entrar(s => Retaguarda.Enviar(s, "POST", "/empresa_inscricoes", "{\"InscricaoEstadual\":\"110042490222\"}"));
             try
             {
                 // Inscrição estadual do emitente escolhida na lista (a empresa tem duas).
@@ -413,7 +391,7 @@ namespace GardaRen.Tests
         public async Task NfceRejeitadaExcluidaNoServidorOuRecusadaComAMensagemDele()
         {
             // A retaguarda ficou sem o tipo de movimento de NFC-e: a emissão volta rejeitada.
-            var (app, servidor) = await Entrar(s => Retaguarda(s, "DELETE", "/tipo_movimento?CdTipoMovimento=eq.1"));
+            var (app, servidor) = await Entrar(s => Retaguarda.Enviar(s, "DELETE", "/tipo_movimento?CdTipoMovimento=eq.1"));
             try
             {
                 var lista = await NovaNfce(app, (1, 1));
@@ -438,7 +416,7 @@ namespace GardaRen.Tests
                 Assert.Null(await app.Banco.Table<Pedido>().Where(p => p.CdPedidoInterno == cd).FirstOrDefaultAsync());
 
                 // A retaguarda já apagou a outra: a recusa mostra a mensagem do servidor e o movimento fica.
-                await Retaguarda(servidor, "DELETE", "/movimento?CdMovimento=eq." + externo);
+                await Retaguarda.Enviar(servidor, "DELETE", "/movimento?CdMovimento=eq." + externo);
                 UserDialogs.Responder(true);
                 (await AbrirNfce(app, await Lista<PedidoPdvListViewModel>(app), outra)).Delete.Execute();
                 await Mostrado(app, m => m.Titulo == "Não foi possível excluir" && m.Mensagem == "Movimento não encontrado no servidor.");
@@ -461,7 +439,7 @@ namespace GardaRen.Tests
                 UserDialogs.Responder(true);
                 (await AbrirNfce(app, lista, cd)).Finaliza.Execute();
                 var externo = (await Situacao(app, cd, 8)).CdPedidoExterno;
-                await Retaguarda(servidor, "PATCH", "/movimento?CdMovimento=eq." + externo, "{\"Situacao\":\"cancelado\"}");
+                await Retaguarda.Enviar(servidor, "PATCH", "/movimento?CdMovimento=eq." + externo, "{\"Situacao\":\"cancelado\"}");
 
                 // Cliente novo cadastrado no tablet.
                 app.Tela<MenuViewModel>().ShowHomeCommand.Execute();
