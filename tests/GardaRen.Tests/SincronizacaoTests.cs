@@ -79,11 +79,7 @@ namespace GardaRen.Tests
             var servidor = await Servidor();
             try
             {
-                var app = await Aplicativo.Iniciar();
-                await Configurar(app, servidor, false);
-                AndroidHost.Voltar();
-                await app.Esperar<LoginViewModel>();
-                await app.Entrar("1", "1234");
+                var app = await EntrarNoModo(servidor, TipoPedido.PedidoExterno);
                 var db = app.Banco;
 
                 // O que o vendedor deixou no tablet: um cliente novo, uma visita a ele e um pedido finalizado com dois itens.
@@ -161,11 +157,7 @@ namespace GardaRen.Tests
             var servidor = await Servidor();
             try
             {
-                var app = await Aplicativo.Iniciar();
-                await Configurar(app, servidor, false);
-                AndroidHost.Voltar();
-                await app.Esperar<LoginViewModel>();
-                await app.Entrar("1", "1234");
+                var app = await EntrarNoModo(servidor, TipoPedido.PedidoExterno);
 
                 await Alterar(servidor, "funcionario?CdFuncionario=eq.1", "{\"Inativo\":true}");
                 await SincronizarPelaHome(app);
