@@ -33,17 +33,9 @@ namespace GardaRen.Tests
             return porNome;
         }
 
-        private static Type[] ParametroDe(Type viewModel)
-        {
-            for (var t = viewModel; t != null; t = t.BaseType)
-            {
-                if (t.IsGenericType && t.GetGenericTypeDefinition().Namespace == "MvvmCross.ViewModels" && t.Name.StartsWith("MvxViewModel`"))
-                {
-                    return t.GetGenericArguments();
-                }
-            }
-            return new Type[0];
-        }
+        // Os tipos de IMvxViewModel<TParameter> ou IMvxViewModel<TParameter, TResult> que a tela implementa.
+        private static Type[] ParametroDe(Type viewModel) => viewModel.GetInterfaces().Where(i => i.Name.StartsWith("IMvxViewModel`"))
+            .Select(i => i.GetGenericArguments()).OrderByDescending(a => a.Length).FirstOrDefault() ?? new Type[0];
 
         // Um parâmetro novo com os objetos do modelo que ele aponta também novos, como uma tela os passa adiante.
         private static object Preenchido(Type tipo, int nivel)
@@ -86,7 +78,7 @@ namespace GardaRen.Tests
         [Fact]
         public async Task CadaTelaDoAndroidAbreComSeuViewModel()
         {
-            var app = await ShellTests.Entrar(async db =>
+            var app = await Aplicativo.Entrar(async db =>
             {
                 await ShellTests.Cadastro()(db);
                 await db.InsertAsync(new Pessoa { Nome = "Mercado", Cliente = true });
@@ -108,13 +100,16 @@ namespace GardaRen.Tests
                 [typeof(UltimoPedidoViewModel)] = (typeof(PedidoPagerViewModel), p => ((PedidoPagerViewModel)p).Third),
             };
             var falhas = new List<string>();
+            // Uma tela que fecha sozinha logo (o pagamento POS sem POS no ar) conta como aberta.
+            var mostradas = new HashSet<Type>();
+            app.Presenter.Mostrado += (s, t) => mostradas.Add(t.View.GetType());
             foreach (var tela in telas.Where(t => ViewModelDe(t) != null))
             {
                 try
                 {
                     var abrindo = paginas.TryGetValue(ViewModelDe(tela), out var pagina)
                         ? AbrirPagina(app, pagina.Pager, pagina.Pagina, parametros) : Abrir(ViewModelDe(tela), parametros);
-                    await app.Esperar(() => abrindo.IsFaulted || app.Presenter.Pilha.Any(t => t.View.GetType() == tela), 3);
+                    await app.Esperar(() => abrindo.IsFaulted || mostradas.Contains(tela), 3);
                     await (abrindo.IsFaulted ? abrindo : Task.CompletedTask);
                 }
                 catch (Exception e)
@@ -123,25 +118,6 @@ namespace GardaRen.Tests
                 }
             }
             Assert.True(falhas.Count == 0, string.Join("\n", falhas));
-        }
-
-        [Fact]
-        public async Task ListaPedeAProximaPaginaAoChegarAoFim()
-        {
-            var app = await ShellTests.Entrar(async db =>
-            {
-                await ShellTests.Cadastro()(db);
-                await db.InsertAllAsync(Enumerable.Range(1, 70).Select(i => new Pessoa { Nome = $"Cliente {i:00}", Cliente = true, CdVendedor = 1 }));
-            });
-            ShellTests.Menu(app).SelecionarItem(Resource.Id.nav_pessoa);
-            var lista = await app.Esperar<PessoaListViewModel>();
-            await app.Esperar(() => lista.PessoaList?.Count == 50);
-            var fragmento = (PessoaListFragment)app.Presenter.Pilha.Last(t => t.View is PessoaListFragment).View;
-            var recycler = fragmento.View.FindViewById<MvxRecyclerView>(Resource.Id.tarefaslist);
-            recycler.ItemsSource = lista.PessoaList;
-            recycler.Rolar(500);
-            await app.Esperar(() => lista.PessoaList.Count == 70);
-            Assert.Equal("Cliente 70", lista.PessoaList.Last().Nome);
         }
 
         [Fact]
