@@ -371,8 +371,7 @@ namespace GardaRen.Tests
             tela.Visita.Observacao = "Visitado";
             UserDialogs.Responder(true);
             tela.Cancelar.Execute();
-            await app.Esperar(() => app.Topo.ViewModel is VisitaListViewModel);
-            await Task.Delay(300);
+            await app.Esperar(() => app.Topo.ViewModel is VisitaListViewModel lista && lista.VisitaList?.Count > 0);
             Assert.DoesNotContain(UserDialogs.Mostrados, m => m.Titulo == "Deseja cancelar a visita?");
             Assert.Equal(0, (await app.Banco.GetAsync<Visita>(tela.Visita.CdVisitaInterno)).Situacao);
         }

@@ -256,7 +256,7 @@ namespace GardaRen.Tests
         [Fact]
         public async Task FecharTelaDoPosDescartaAsEdicoes()
         {
-            var app = await CadastroTests.Entrar(async db =>
+            var app = await Aplicativo.Entrar(async db =>
             {
                 await CadastroTests.Cadastro(db);
                 var empresa = await db.GetAsync<Empresa>(1);

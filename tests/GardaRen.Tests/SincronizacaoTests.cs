@@ -191,11 +191,7 @@ namespace GardaRen.Tests
             var servidor = await Servidor();
             try
             {
-                var app = await Aplicativo.Iniciar();
-                await Configurar(app, servidor, false);
-                AndroidHost.Voltar();
-                await app.Esperar<LoginViewModel>();
-                await Entrar(app, "1", "1234");
+                var app = await EntrarNoModo(servidor, TipoPedido.PedidoExterno);
 
                 await Alterar(servidor, "funcionario?CdFuncionario=eq.1", "{\"Inativo\":true}");
                 Mvx.Resolve<ITaskService>().StartTask(1, Mvx.Resolve<IFetchDataService>(), Mvx.Resolve<IDataServiceFactory>(), Mvx.Resolve<IDialogService>(), Mvx.Resolve<IFileService>(), true);

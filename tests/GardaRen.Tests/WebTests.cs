@@ -328,7 +328,7 @@ namespace GardaRen.Tests
         [Fact]
         public async Task TransportadoraDaNfeVemDoServidor()
         {
-            var (app, servidor) = await Entrar(s => Retaguarda(s, "POST", "/pessoa", "{\"nome\":\"Transportes Rápidos\",\"tipo\":1,\"cd_cidade\":1,\"Transportador\":true}"));
+            var (app, servidor) = await Entrar(s => Retaguarda.Enviar(s, "POST", "/pessoa", "{\"nome\":\"Transportes Rápidos\",\"tipo\":1,\"cd_cidade\":1,\"Transportador\":true}"));
             try
             {
                 var lista = await NovaNfe(app, (1, 1));
