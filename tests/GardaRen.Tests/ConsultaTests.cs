@@ -250,32 +250,15 @@ namespace GardaRen.Tests
             pos.Excluir.Execute();
             await app.Esperar(() => lista.PosControleList.Count == 1);
             Assert.Equal(new[] { "Caixa 2" }, (await app.Banco.Table<PosCadastrados>().ToListAsync()).Select(p => p.Descricao));
-        }
 
-        // Job 86: "Fechar" na tela do POS descarta as edições: a lista fica como estava.
-        [Fact]
-        public async Task FecharTelaDoPosDescartaAsEdicoes()
-        {
-            var app = await Aplicativo.Entrar(async db =>
-            {
-                await CadastroTests.Cadastro(db);
-                var empresa = await db.GetAsync<Empresa>(1);
-                empresa.ModuloPos = true;
-                await db.UpdateAsync(empresa);
-                await db.InsertAsync(new PosCadastrados { Descricao = "Caixa 1", SerialPos = "SN-0001" });
-            });
-            app.Tela<MenuViewModel>().ShowSettingCommand.Execute();
-            var config = await app.Esperar<SettingsViewModel>();
-            await app.Esperar(() => config.ExibePos);
-            config.ConfigurarPos.Execute();
-            var lista = await app.Esperar<PosControleListViewModel>();
-            await app.Esperar(() => lista.PosControleList?.Count == 1);
+            // Job 86: "Fechar" descarta as edições: a lista fica como estava.
+            anterior = pos;
             lista.SelecionaPos.Execute(lista.PosControleList[0]);
-            var pos = await app.Esperar<ConfigurarPosViewModel>();
+            pos = await CadastroTests.Nova(app, anterior);
             pos.Pos.Descricao = "Caixa alterado";
             pos.Fechar.Execute();
             await app.Esperar(() => app.Tela<ConfigurarPosViewModel>() == null);
-            Assert.Equal("Caixa 1", lista.PosControleList.Single().Descricao);
+            Assert.Equal("Caixa 2", lista.PosControleList.Single().Descricao);
         }
 
         [Fact]

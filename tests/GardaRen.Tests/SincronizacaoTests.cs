@@ -161,8 +161,12 @@ namespace GardaRen.Tests
             }
         }
 
-        [Fact]
-        public async Task VendedorInativadoNoEscritorioSaiAposSincronizar()
+        // Inativado no escritório, o vendedor sai após a sincronização pela Home, ou pela automática em segundo plano
+        // (a Home olha a cada 10 s).
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public async Task VendedorInativadoNoEscritorioSaiAposSincronizar(bool emSegundoPlano)
         {
             var servidor = await Servidor();
             try
@@ -170,32 +174,19 @@ namespace GardaRen.Tests
                 var app = await EntrarNoModo(servidor, TipoPedido.PedidoExterno);
 
                 await Alterar(servidor, "funcionario?CdFuncionario=eq.1", "{\"Inativo\":true}");
-                await SincronizarPelaHome(app);
+                if (emSegundoPlano)
+                {
+                    Mvx.Resolve<ITaskService>().StartTask(1, Mvx.Resolve<IFetchDataService>(), Mvx.Resolve<IDataServiceFactory>(), Mvx.Resolve<IDialogService>(), Mvx.Resolve<IFileService>(), true);
+                }
+                else
+                {
+                    await SincronizarPelaHome(app);
+                }
 
-                await app.Esperar(() => app.Topo?.ViewModel is LoginViewModel);
+                await app.Esperar(() => app.Topo?.ViewModel is LoginViewModel, 20);
                 Assert.True((await app.Banco.Table<Funcionario>().FirstAsync(f => f.CdFuncionario == 1)).Inativo);
                 app = await app.Reiniciar();
                 Assert.IsType<LoginViewModel>(app.Topo.ViewModel);
-            }
-            finally
-            {
-                await servidor.StopAsync();
-            }
-        }
-
-        // Job 4 em segundo plano: a sincronização automática também confere o vendedor; inativado no escritório, a Home
-        // (que olha a cada 10 s) volta ao login.
-        [Fact]
-        public async Task VendedorInativadoSaiPelaSincronizacaoEmSegundoPlano()
-        {
-            var servidor = await Servidor();
-            try
-            {
-                var app = await EntrarNoModo(servidor, TipoPedido.PedidoExterno);
-
-                await Alterar(servidor, "funcionario?CdFuncionario=eq.1", "{\"Inativo\":true}");
-                Mvx.Resolve<ITaskService>().StartTask(1, Mvx.Resolve<IFetchDataService>(), Mvx.Resolve<IDataServiceFactory>(), Mvx.Resolve<IDialogService>(), Mvx.Resolve<IFileService>(), true);
-                await app.Esperar(() => app.Topo?.ViewModel is LoginViewModel, 20);
             }
             finally
             {
