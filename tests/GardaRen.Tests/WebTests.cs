@@ -169,12 +169,15 @@ namespace GardaRen.Tests
                 await Situacao(app, pedido.CdPedidoInterno, 4);
                 await Mostrado(app, m => m.Titulo == "Retorno Emissão" && m.Mensagem == "NFC-e 1 Cancelada");
 
-                // Outra, emitida com CPF informado (um inválido antes é recusado).
+                // Outra: "Não" (o terceiro botão) não emite; depois emitida com CPF informado (um inválido antes é recusado).
                 lista = await NovaNfce(app, (3, 1));
                 var segunda = lista.PedidoList.First(p => p.CdPedidoInterno != pedido.CdPedidoInterno).CdPedidoInterno;
+                UserDialogs.ResponderTexto("Não");
+                (await AbrirNfce(app, lista, segunda)).Finaliza.Execute();
+                await Mostrado(app, m => m.Tipo == "Opcoes" && m.Mensagem.Contains("Informar CPF/CNPJ"));
                 UserDialogs.Responder(false);
                 UserDialogs.ResponderTexto("12345678900");
-                (await AbrirNfce(app, lista, segunda)).Finaliza.Execute();
+                Global.PedidoPagerPdvViewModel.First.Finaliza.Execute();
                 await Mostrado(app, m => m.Mensagem == "Insira um CPF/CNPJ válido.");
                 UserDialogs.Responder(false);
                 UserDialogs.ResponderTexto("52998224725");
