@@ -5,7 +5,6 @@ using Acr.UserDialogs;
 using GardaRen.Core.Models;
 using GardaRen.Core.ViewModels;
 using GardaRen.Droid;
-using MvvmCross.Droid.Support.V7.RecyclerView;
 using SQLite;
 using Xunit;
 
@@ -41,9 +40,7 @@ namespace GardaRen.Tests
             home.ContagemEstoqueCommand.Execute();
             var tela = await app.Esperar<ContagemEstoqueViewModel>();
             await app.Esperar(() => tela.ContagemEstoqueList?.Count == 1);
-            // A ligação do layout (ItemsSource da lista de itens contados).
             var fragmento = (Android.Support.V4.App.Fragment)app.Topo.View;
-            fragmento.View.FindViewById<MvxRecyclerView>(Resource.Id.listItens).ItemsSource = tela.ContagemEstoqueList;
 
             async Task Contar(string codigo, decimal quantidade)
             {

@@ -24,7 +24,6 @@ using GardaRen.Core.ViewModels.PagamentoPos;
 using System.Net.Http;
 using GardaRen.Stubs.Server;
 using Microsoft.AspNetCore.Builder;
-using MvvmCross.Droid.Support.V7.RecyclerView;
 using Plugin.FilePicker;
 using Xunit;
 
@@ -409,9 +408,6 @@ namespace GardaRen.Tests
             var contagem = await app.Esperar<ContagemEstoqueViewModel>();
             await app.Esperar(() => contagem.ContagemEstoqueList != null);
             await app.Esperar(() => Aplicativo.Campo(contagem, "_config") != null);
-            // O que o layout liga: a lista de itens contados
-            var tela = ((ContagemEstoqueFragment)app.Presenter.Pilha.First(t => t.View is ContagemEstoqueFragment).View).View;
-            tela.FindViewById<MvxRecyclerView>(Resource.Id.listItens).ItemsSource = contagem.ContagemEstoqueList;
             contagem.ExibeLeitorBarras.Execute();
             var leitor = await app.Esperar<LeitorBarrasViewModel>();
             var bipes = Plugin.SimpleAudioPlayer.CrossSimpleAudioPlayer.Tocadas;

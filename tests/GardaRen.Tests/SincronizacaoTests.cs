@@ -408,9 +408,6 @@ namespace GardaRen.Tests
                 var app = await EntrarNoModo(servidor, TipoPedido.PedidoExterno);
                 app.Tela<MenuViewModel>().ShowContagemEstoqueCommand.Execute(null);
                 var tela = await app.Esperar<ContagemEstoqueViewModel>();
-                // A lista da tela, ligada à do view model como o layout faz (MvxBind ItemsSource).
-                var fragmento = (Android.Support.V4.App.Fragment)app.Presenter.Pilha.Last(t => t.ViewModel == tela).View;
-                fragmento.View.FindViewById<MvvmCross.Droid.Support.V7.RecyclerView.MvxRecyclerView>(Resource.Id.listItens).ItemsSource = tela.ContagemEstoqueList;
                 async Task Contar(string codigo, decimal quantidade)
                 {
                     tela.CodigoProduto = codigo;
