@@ -279,11 +279,12 @@ namespace GardaRen.Tests
             Assert.Single(Directory.GetFiles(Path.Combine(pastaServidor, "emails")));
         }
 
-        // Modo Web: configura o usuário caixa pelo login, sincroniza e entra; o POS cadastrado como o job 86 o deixa.
-        private static async Task<Aplicativo> EntrarWeb(string pasta, WebApplication servidor)
+        // Modo Web: configura o usuário caixa pelo login, sincroniza e entra; o POS cadastrado como o job 86 o deixa; o
+        // e-mail na porta dada.
+        private static async Task<Aplicativo> EntrarWeb(WebApplication servidor, int portaSmtp = 0)
         {
             FetchDataServiceWeb.UrlWeb = servidor.Urls.First() + "/api/";
-            var app = await Aplicativo.Iniciar(null, pasta);
+            var app = await Aplicativo.Iniciar();
             var cfg = await Configuracoes(app);
             await app.Esperar(() => cfg.DhUltimaSincronizacao != null);
             cfg.SelectedItem = cfg.Items.First(i => (int)i.Value == 2);
@@ -295,6 +296,10 @@ namespace GardaRen.Tests
             var home = await app.Esperar<HomeViewModel>();
             await app.Esperar(() => home.IsWeb);
             await app.Banco.InsertAsync(new PosCadastrados { Descricao = "Caixa 1", SerialPos = "POS0001", UsuarioPos = "pos", SenhaPos = "pos123", ChaveAssinatura = "chave-pos", IdCobranca = "7" });
+            if (portaSmtp > 0)
+            {
+                await app.Banco.ExecuteAsync("UPDATE Email SET Porta = ?", portaSmtp);
+            }
             return app;
         }
 
@@ -329,12 +334,10 @@ namespace GardaRen.Tests
         [Fact]
         public async Task NfcePagaNoPosEEmitidaComAutorizacaoOuCanceladaVoltaAberta()
         {
-            var pasta = Directory.CreateTempSubdirectory("gardaren").FullName;
             var smtp = PortaLivre();
             var (servidor, pastaServidor) = await Servidor(smtp);
             await using var s = servidor;
-            var app = await EntrarWeb(pasta, servidor);
-            await app.Banco.ExecuteAsync("UPDATE Email SET Porta = ?", smtp);
+            var app = await EntrarWeb(servidor, smtp);
             app.Tela<MenuViewModel>().ShowMovimentoCommand.Execute();
 
             var pdv = await EmitirNoPos(app);
@@ -375,7 +378,7 @@ namespace GardaRen.Tests
         {
             var (servidor, _) = await Servidor();
             await using var s = servidor;
-            var app = await EntrarWeb(Directory.CreateTempSubdirectory("gardaren").FullName, servidor);
+            var app = await EntrarWeb(servidor);
             app.Tela<MenuViewModel>().ShowMovimentoCommand.Execute();
             var cdPedido = (await EmitirNoPos(app)).Pedido.CdPedidoInterno;
             UserDialogs.Responder(true);
@@ -430,10 +433,9 @@ namespace GardaRen.Tests
         [Fact]
         public async Task ReferenciaNaNfeAChaveLidaPelaCamera()
         {
-            var pasta = Directory.CreateTempSubdirectory("gardaren").FullName;
             var (servidor, _) = await Servidor();
             await using var s = servidor;
-            var app = await EntrarWeb(pasta, servidor);
+            var app = await EntrarWeb(servidor);
             await app.Banco.InsertAsync(new Pedido { CdPedidoInterno = 1, Nfe = true, Situacao = 5, CdEmpresa = 1, DtPedido = DateTime.Now });
             await app.Banco.InsertAsync(new ItemPedido { CdPedido = 1, CdProduto = 1, Quantidade = 1, PrUnitario = 18.9m });
             await AbrirMenu(app, Resource.Id.nav_nfe);
@@ -459,12 +461,10 @@ namespace GardaRen.Tests
         [Fact]
         public async Task NfeEmitidaEnviadaPorEmailComSeuDocumento()
         {
-            var pasta = Directory.CreateTempSubdirectory("gardaren").FullName;
             var smtp = PortaLivre();
             var (servidor, pastaServidor) = await Servidor(smtp);
             await using var s = servidor;
-            var app = await EntrarWeb(pasta, servidor);
-            await app.Banco.ExecuteAsync("UPDATE Email SET Porta = ?", smtp);
+            var app = await EntrarWeb(servidor, smtp);
             var cliente = await app.Banco.Table<Pessoa>().FirstAsync();
             await app.Banco.InsertAsync(new Pedido { CdPedidoInterno = 1, Nfe = true, Situacao = 5, CdEmpresa = 1, CdVendedor = Global.CdVendedor, DtPedido = DateTime.Now, CdPessoa = cliente.CdPessoaInterno, CdTipoMovimento = 2, CdCondicaoPagamento = 1 });
             await app.Banco.InsertAsync(new ItemPedido { CdPedido = 1, CdProduto = 1, Quantidade = 1, PrUnitario = 18.9m });

@@ -79,14 +79,7 @@ namespace GardaRen.Core.ViewModels
                 sql += $" ORDER BY Descricao LIMIT 50 OFFSET {offset}";
                 var lista = await _dataService.Query<Cidade>(sql, parametros.ToArray());
 
-                if (offset == 0 || CidadeList == null)
-                {
-                    CidadeList = new MvxObservableCollection<Cidade>(lista);
-                }
-                else
-                {
-                    CidadeList.AddRange(lista);
-                }
+                CidadeList = CidadeList.ComPagina(lista, offset);
 
                 return true;
             }

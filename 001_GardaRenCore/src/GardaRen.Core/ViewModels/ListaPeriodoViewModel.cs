@@ -7,6 +7,7 @@ using Acr.UserDialogs;
 using MvvmCross.Commands;
 using MvvmCross.Navigation;
 using MvvmCross.ViewModels;
+using GardaRen.Core.Helpers;
 using GardaRen.Core.Models;
 using GardaRen.Core.Services;
 
@@ -40,7 +41,7 @@ namespace GardaRen.Core.ViewModels
             return DateTime.TryParseExact(texto, "dd/MM/yyyy", CultureInfo.InvariantCulture, DateTimeStyles.None, out var data) ? data : padrao;
         }
 
-        // Os pedidos de uma página com as suas pessoas: a primeira página troca a lista, as seguintes se juntam a ela
+        // Os pedidos de uma página com as suas pessoas, na lista
         protected static async Task<MvxObservableCollection<Pedido>> PaginaDePedidos(MvxObservableCollection<Pedido> atual, List<Pedido> pagina, int offset,
             IDataService<Pessoa> pessoas)
         {
@@ -48,12 +49,7 @@ namespace GardaRen.Core.ViewModels
             {
                 pedido.Pessoa = await pessoas.Get(pedido.CdPessoa);
             }
-            if (offset > 0 && atual != null)
-            {
-                atual.AddRange(pagina);
-                return atual;
-            }
-            return new MvxObservableCollection<Pedido>(pagina);
+            return atual.ComPagina(pagina, offset);
         }
 
         private async Task DoSelecionaData(bool inicio)

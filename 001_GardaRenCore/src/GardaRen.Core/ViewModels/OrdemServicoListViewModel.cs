@@ -77,14 +77,7 @@ namespace GardaRen.Core.ViewModels
                     }
                 }
 
-                if (offset == 0 || OrdemServicoList == null)
-                {
-                    OrdemServicoList = new MvxObservableCollection<OrdemServico>(lista);
-                }
-                else
-                {
-                    OrdemServicoList.AddRange(lista);
-                }
+                OrdemServicoList = OrdemServicoList.ComPagina(lista, offset);
 
                 return true;
             }

@@ -76,14 +76,7 @@ namespace GardaRen.Core.ViewModels
                     }
                 }
 
-                if (offset == 0 || PedidoList == null)
-                {
-                    PedidoList = new MvxObservableCollection<Pedido>(lista);
-                }
-                else
-                {
-                    PedidoList.AddRange(lista);
-                }
+                PedidoList = PedidoList.ComPagina(lista, offset);
 
                 return true;
             }

@@ -78,14 +78,7 @@ namespace GardaRen.Core.ViewModels
                     }
                 }
 
-                if (offset == 0 || VisitaList == null)
-                {
-                    VisitaList = new MvxObservableCollection<Visita>(lista);
-                }
-                else
-                {
-                    VisitaList.AddRange(lista);
-                }
+                VisitaList = VisitaList.ComPagina(lista, offset);
 
                 return true;
             }
