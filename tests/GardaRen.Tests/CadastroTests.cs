@@ -95,6 +95,10 @@ namespace GardaRen.Tests
             await Buscar(app, lista, () => lista.DoLimpaCidade(null), "Açougue do Zé", "Consumidor", "Mercado Bom Preço", "Padaria Central");
         }
 
+        // O toque do usuário num campo da tela de cima.
+        private static void Tocar(Aplicativo app, int id) =>
+            ((Android.Support.V4.App.Fragment)app.Topo.View).View.FindViewById<EditText>(id).Tocar(Android.Views.MotionEventActions.Down);
+
         [Fact]
         public async Task CadastraClienteNovoPelaHomeEEditaComCnpjRepetido()
         {
@@ -110,12 +114,12 @@ namespace GardaRen.Tests
             Assert.Contains("Cidade é obrigatória.", tela.Errors.Select(e => e.Value));
 
             tela.Pessoa.Cnpj = "11.444.777/0001-61";
-            tela.ExibeAdicaoCidade();
+            Tocar(app, Resource.Id.cidade_pessoa);
             var cidades = await app.Esperar<CidadeListViewModel>();
             await app.Esperar(() => cidades.CidadeList?.Count == 2);
             cidades.SelecionaCidade.Execute(cidades.CidadeList.First(c => c.CdCidade == 10));
             tela = await TelaPessoa(app, tela);
-            tela.ExibeAdicaoGrupoPessoa();
+            Tocar(app, Resource.Id.grupo_pessoa_pessoa);
             var grupos = await app.Esperar<GrupoPessoaListViewModel>();
             await app.Esperar(() => grupos.GrupoPessoaList?.Count == 2);
             grupos.SelecionaGrupoPessoa.Execute(grupos.GrupoPessoaList.First(g => g.Descricao == "Varejo"));

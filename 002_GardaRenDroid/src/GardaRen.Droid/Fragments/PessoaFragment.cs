@@ -1,6 +1,7 @@
 using Android.OS;
 using Android.Runtime;
 using Android.Views;
+using Android.Widget;
 using MvvmCross.Platforms.Android.Presenters.Attributes;
 using GardaRen.Core.ViewModels;
 
@@ -18,7 +19,33 @@ namespace GardaRen.Droid.Fragments
 
             Activity.Title = "Pessoa";
 
-            return base.OnCreateView(inflater, container, savedInstanceState);
+            View view = base.OnCreateView(inflater, container, savedInstanceState);
+
+            var cidadeEditText = view.FindViewById<EditText>(Resource.Id.cidade_pessoa);
+            if (cidadeEditText != null)
+            {
+                cidadeEditText.Touch += (v, e) =>
+                {
+                    if (e.Event.Action == MotionEventActions.Down)
+                    {
+                        ViewModel.ExibeAdicaoCidade();
+                    }
+                };
+            }
+
+            var grupoPessoaEditText = view.FindViewById<EditText>(Resource.Id.grupo_pessoa_pessoa);
+            if (grupoPessoaEditText != null)
+            {
+                grupoPessoaEditText.Touch += (v, e) =>
+                {
+                    if (e.Event.Action == MotionEventActions.Down)
+                    {
+                        ViewModel.ExibeAdicaoGrupoPessoa();
+                    }
+                };
+            }
+
+            return view;
         }
     }
 }
