@@ -385,12 +385,18 @@ namespace GardaRen.Tests
         {
             var app = await Abrir(c => { c.LiberaCodigoBarras = true; c.ExibirQuantidadePedAndroid = true; }, Pedidos);
             var pager = await AbrirPedido(app, 3, 0);
-            await pager.First.DoBuscaCodigoProdutoTextChange("101\n");
+            var codigo = ((Android.Support.V4.App.Fragment)app.Topo.View).View.FindViewById<Android.Widget.EditText>(GardaRen.Droid.Resource.Id.input_codigo_produto);
+            codigo.Digitar("101\n");
             Assert.Equal("101", pager.First.Pedido.CodigoProduto);
             pager.First.SomaClick.Execute(new EventArgs());
             pager.ExibeAdicaoProduto.Execute(null);
             await app.Esperar(() => Application.Atual.Toasts.Contains("Produto inserido"));
             Assert.Equal((101, 2m), pager.First.Pedido.ItemPedidoList.Select(i => (i.CdProduto, i.Quantidade)).Single());
+            // Sair do campo com um código que não existe (o texto que o layout liga a Pedido.CodigoProduto).
+            codigo.Digitar("999");
+            pager.First.Pedido.CodigoProduto = "999";
+            codigo.PerderFoco();
+            await app.Esperar(() => UserDialogs.Mostrados.Last().Mensagem == "Nenhum produto encontrado com o código informado.");
 
             pager.First.ExibeLeitorBarras.Execute(null);
             var leitor = await app.Esperar<LeitorBarrasViewModel>();

@@ -16,7 +16,22 @@ namespace GardaRen.Droid.Fragments
         {
             ShowHamburgerMenu = true;
 
-            return base.OnCreateView(inflater, container, savedInstanceState);
+            View view = base.OnCreateView(inflater, container, savedInstanceState);
+
+            var editTextCodigoProduto = view.FindViewById<Android.Widget.EditText>(Resource.Id.input_codigo_produto);
+            if (editTextCodigoProduto != null)
+            {
+                editTextCodigoProduto.FocusChange += async (v, e) =>
+                {
+                    await ViewModel.DoBuscaCodigoProdutoLostFocus();
+                };
+                editTextCodigoProduto.TextChanged += async (v, e) =>
+                {
+                    await ViewModel.DoBuscaCodigoProdutoTextChange(editTextCodigoProduto.Text);
+                };
+            }
+
+            return view;
         }
     }
 }
