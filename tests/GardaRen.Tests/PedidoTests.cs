@@ -355,8 +355,8 @@ namespace GardaRen.Tests
             Assert.Equal(new[] { "Dados Gerais", "Itens", "Último Pedido" }, abas);
         }
 
-        // Jobs 23 e 29: o filtro por cliente não diferencia maiúsculas; desconto cujo teto arredondado (4,28) ainda passa
-        // do limite (10% de 42,79) é recusado sem entrar em laço.
+        // Jobs 23 e 29: o filtro por cliente não diferencia maiúsculas, acentuadas também; desconto cujo teto arredondado
+        // (4,28) ainda passa do limite (10% de 42,79) é recusado sem entrar em laço.
         [Fact]
         public async Task FiltroSemMaiusculasEDescontoComTetoArredondado()
         {
@@ -369,7 +369,7 @@ namespace GardaRen.Tests
             var lista = await NaLista(app, 1);
             lista.TextoPesquisa = "bar";
             lista = await NaLista(app, 0);
-            lista.TextoPesquisa = "bom";
+            lista.TextoPesquisa = "PREÇO";
             await NaLista(app, 1);
 
             var pager = await AbrirDaLista(app, 1);

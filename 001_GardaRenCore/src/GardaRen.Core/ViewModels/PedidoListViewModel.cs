@@ -78,7 +78,9 @@ namespace GardaRen.Core.ViewModels
                 if (!string.IsNullOrWhiteSpace(TextoPesquisa))
                 {
                     var texto = TextoPesquisa.Trim().ToUpper();
-                    pessoas = (await _dataServicePessoa.Get<string>(p => p.Nome.ToUpper().Contains(texto) || p.NomeFantasia.ToUpper().Contains(texto)))
+                    var textoMinusculo = TextoPesquisa.Trim().ToLower();
+                    pessoas = (await _dataServicePessoa.Get<string>(p => p.Nome.ToUpper().Contains(texto) || p.Nome.ToLower().Contains(textoMinusculo)
+                                                                        || p.NomeFantasia.ToUpper().Contains(texto) || p.NomeFantasia.ToLower().Contains(textoMinusculo)))
                         .Select(p => p.CdPessoaInterno).ToList();
                 }
 
