@@ -355,8 +355,8 @@ namespace GardaRen.Tests
             Assert.Equal(new[] { "Dados Gerais", "Itens", "Último Pedido" }, abas);
         }
 
-        // Jobs 23 e 29: o filtro por cliente não diferencia maiúsculas; desconto cujo teto arredondado (4,28) ainda passa
-        // do limite (10% de 42,79) é recusado sem entrar em laço.
+        // Jobs 23 e 29: o filtro por cliente não diferencia maiúsculas, acentuadas também; desconto cujo teto arredondado
+        // (4,28) ainda passa do limite (10% de 42,79) é recusado sem entrar em laço.
         [Fact]
         public async Task FiltroSemMaiusculasEDescontoComTetoArredondado()
         {
@@ -369,7 +369,7 @@ namespace GardaRen.Tests
             var lista = await NaLista(app, 1);
             lista.TextoPesquisa = "bar";
             lista = await NaLista(app, 0);
-            lista.TextoPesquisa = "bom";
+            lista.TextoPesquisa = "PREÇO";
             await NaLista(app, 1);
 
             var pager = await AbrirDaLista(app, 1);
@@ -385,12 +385,18 @@ namespace GardaRen.Tests
         {
             var app = await Abrir(c => { c.LiberaCodigoBarras = true; c.ExibirQuantidadePedAndroid = true; }, Pedidos);
             var pager = await AbrirPedido(app, 3, 0);
-            await pager.First.DoBuscaCodigoProdutoTextChange("101\n");
+            var codigo = ((Android.Support.V4.App.Fragment)app.Topo.View).View.FindViewById<Android.Widget.EditText>(GardaRen.Droid.Resource.Id.input_codigo_produto);
+            codigo.Digitar("101\n");
             Assert.Equal("101", pager.First.Pedido.CodigoProduto);
             pager.First.SomaClick.Execute(new EventArgs());
             pager.ExibeAdicaoProduto.Execute(null);
             await app.Esperar(() => Application.Atual.Toasts.Contains("Produto inserido"));
             Assert.Equal((101, 2m), pager.First.Pedido.ItemPedidoList.Select(i => (i.CdProduto, i.Quantidade)).Single());
+            // Sair do campo com um código que não existe (o texto que o layout liga a Pedido.CodigoProduto).
+            codigo.Digitar("999");
+            pager.First.Pedido.CodigoProduto = "999";
+            codigo.PerderFoco();
+            await app.Esperar(() => UserDialogs.Mostrados.Last().Mensagem == "Nenhum produto encontrado com o código informado.");
 
             pager.First.ExibeLeitorBarras.Execute(null);
             var leitor = await app.Esperar<LeitorBarrasViewModel>();
