@@ -220,6 +220,7 @@ namespace GardaRen.Tests
 
             ((Android.Support.V4.App.Fragment)app.Topo.View).Activity.SelecionarMenu(Resource.Id.action_salvar);
             await app.Esperar<PedidoInternoListViewModel>();
+            Assert.Equal(7m, (await app.Banco.Table<Pedido>().FirstAsync()).ValorAcompanhamentos);
             var gravados = await app.Banco.Table<ItemPedido>().ToListAsync();
             Assert.Equal(new[] { "Ao ponto", "Bem passado" }, gravados.Select(i => i.ModoPreparo).OrderBy(m => m));
             var acompanhamentos = await app.Banco.Table<ItemAcompanhamento>().ToListAsync();

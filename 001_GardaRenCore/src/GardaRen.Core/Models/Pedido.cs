@@ -140,9 +140,10 @@ namespace GardaRen.Core.Models
             }
         }
 
+        // Com os itens carregados os valores vêm deles; senão, do que foi gravado
         public decimal ValorAcompanhamentos
         {
-            get => _valorAcompanhamentos;
+            get => ItemPedidoList == null ? _valorAcompanhamentos : ItemPedidoList.Sum(s => s.ValorAcompanhamentos);
             set
             {
                 if (!SetProperty(ref _valorAcompanhamentos, value))
@@ -151,7 +152,6 @@ namespace GardaRen.Core.Models
             }
         }
 
-        // Com os itens carregados os valores vêm deles; senão, do que foi gravado
         public decimal ValorProdutos
         {
             get => ItemPedidoList == null ? _valorProdutos : Math.Round(ItemPedidoList.Sum(s => s.Quantidade * s.PrUnitario), 2);
