@@ -104,6 +104,7 @@ namespace GardaRen.Tests
             pager.First.ExibeSelecaoSituacaoOs.Execute(new EventArgsCore());
             var situacoes = await app.Esperar<OrdemServicoSituacaoListViewModel>();
             await app.Esperar(() => situacoes.SituacaoList != null);
+            Assert.Equal(new[] { "Em andamento", "Padrão" }, situacoes.SituacaoList.Select(s => s.Descricao));
             situacoes.SelecionaSituacao.Execute(situacoes.SituacaoList.First(s => s.Descricao == "Em andamento"));
             pager = await Pager(app, pager);
             await app.Esperar(() => pager.First.DescricaoSituacao == "Em andamento");

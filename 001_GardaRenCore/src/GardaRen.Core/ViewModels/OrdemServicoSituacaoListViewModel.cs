@@ -41,7 +41,7 @@ namespace GardaRen.Core.ViewModels
         public override async void Prepare(OrdemServico ordemServico)
         {
             _ordemServico = ordemServico;
-            SituacaoList = await _dataService.Get<string>(null, s => s.Descricao);
+            SituacaoList = await _dataService.Get<string>(s => !s.Emitida, s => s.Descricao);
             SituacaoListOriginal = SituacaoList;
             base.Prepare(ordemServico);
         }
