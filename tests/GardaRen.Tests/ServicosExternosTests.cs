@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Text.RegularExpressions;
 using Acr.UserDialogs;
 using Android.App;
 using Android.Gms.Vision;
@@ -356,7 +357,7 @@ namespace GardaRen.Tests
             await Alerta(app, "E-mail enviado com sucesso");
             var eml = File.ReadAllText(Directory.GetFiles(Path.Combine(pastaServidor, "emails")).Single());
             Assert.Contains("X-Envelope-To: consumidor@cliente.example", eml);
-            Assert.Contains("Content-Disposition: attachment", eml);
+            Assert.Equal(new[] { "text/plain NFCe_1.txt", "application/xml NFCe_1.xml" }, Regex.Matches(eml, @"Content-Type: (\S+);.* name=([^;\s]+)").Select(m => m.Groups[1] + " " + m.Groups[2]));
             var emitido = await app.Banco.FindAsync<Pedido>(cdPedido);
             Assert.False(string.IsNullOrEmpty(emitido.NumeroAutorizacao));
             Assert.Equal("POS0001-" + emitido.IdPagtoPosControle, emitido.IdVendaPosControle);

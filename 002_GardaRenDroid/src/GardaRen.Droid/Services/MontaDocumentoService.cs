@@ -4,7 +4,9 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Mail;
+using System.Text;
 using System.Threading.Tasks;
+using GardaRen.Core.Helpers;
 using GardaRen.Core.Models;
 using GardaRen.Core.Services;
 using PdfSharpCore.Drawing;
@@ -137,8 +139,20 @@ namespace GardaRen.Droid.Services
                     }
                     mensagem.Subject = string.IsNullOrWhiteSpace(assunto) ? email.Assunto : assunto;
                     mensagem.Body = string.IsNullOrWhiteSpace(corpo) ? email.CorpoEmail : corpo;
-                    string nome = isNfe ? $"NFe_{Numero(pedido)}.pdf" : isPedido ? $"Pedido_{Numero(pedido)}.pdf" : $"Documento_{Numero(pedido)}.pdf";
-                    mensagem.Attachments.Add(new Attachment(new MemoryStream(bytes), nome, "application/pdf"));
+                    string nome = isNfe ? $"NFe_{Numero(pedido)}" : Global.IsWeb ? $"NFCe_{Numero(pedido)}" : isPedido ? $"Pedido_{Numero(pedido)}" : $"Documento_{Numero(pedido)}";
+                    // No modo Web o que não é NF-e é NFC-e. O arquivo é o PDF ou o texto da impressora que o servidor devolveu; o XML da emissão vai junto
+                    if (Encoding.ASCII.GetString(bytes, 0, Math.Min(4, bytes.Length)) == "%PDF")
+                    {
+                        mensagem.Attachments.Add(new Attachment(new MemoryStream(bytes), nome + ".pdf", "application/pdf"));
+                    }
+                    else
+                    {
+                        mensagem.Attachments.Add(Attachment.CreateAttachmentFromString(Encoding.UTF8.GetString(bytes), nome + ".txt", Encoding.UTF8, "text/plain"));
+                    }
+                    if (!string.IsNullOrEmpty(pedido.XmlEmissao))
+                    {
+                        mensagem.Attachments.Add(Attachment.CreateAttachmentFromString(pedido.XmlEmissao, nome + ".xml", Encoding.UTF8, "application/xml"));
+                    }
                     if (!string.IsNullOrEmpty(email.Senha))
                     {
                         cliente.Credentials = new NetworkCredential(string.IsNullOrEmpty(email.Usuario) ? email.EmailVal : email.Usuario, email.Senha);
