@@ -272,8 +272,17 @@ namespace GardaRen.Tests
                 Assert.True(salvo.Nfe);
                 Assert.Equal((5, 2, 2), (salvo.Situacao, salvo.CdTipoMovimento, salvo.CdCondicaoPagamento));
 
-                // Transporte, volumes e documento referenciado.
+                // Itens (job 49): quantidade e desconto mudam o total da própria NF-e; o limite do desconto vem dela.
                 var pager = await AbrirNfe(app, lista, cd);
+                await app.Esperar(() => pager.Second.ItemPedidoList?.Count == 2);
+                var item = pager.Second.ItemPedidoList.First(w => w.ItemPedido.CdProduto == 1).ItemPedido;
+                item.Quantidade = 3;
+                Assert.Equal(99.2m, pager.First.Pedido.ValorPedido);
+                pager.First.Pedido.ValorDesconto = 5;
+                item.PercDesconto = 10;
+                Assert.Equal((4.96m, 91.39m), (item.PercDesconto, pager.First.Pedido.ValorPedido));
+
+                // Transporte, volumes e documento referenciado.
                 pager.Third.SelectedItemModalidade = pager.Third.Items[1];
                 pager.Third.DoExibeVolume();
                 var volume = await app.Esperar<VolumeViewModel>();

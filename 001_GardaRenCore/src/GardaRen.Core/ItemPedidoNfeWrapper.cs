@@ -53,8 +53,8 @@ namespace GardaRen.Core
                 }
                 else
                 {
-                    var valorPedidos = Global.PedidoPagerPdvViewModel.First.Pedido.ValorProdutos;
-					var valorDescontoGeralPedido = Global.PedidoPagerPdvViewModel.First.Pedido.ValorDesconto;
+                    var valorPedidos = _parent.Pedido.ValorProdutos;
+					var valorDescontoGeralPedido = _parent.Pedido.ValorDesconto;
 					var valorDescontoItens = Global.ItensPedido.Where(w => w.CdProduto != ItemPedido.Produto.CdProdutoExterno).Sum(s => s.ValorDesconto);
 					var valorTotalDesconto = valorDescontoGeralPedido + valorDescontoItens;
 
@@ -72,8 +72,7 @@ namespace GardaRen.Core
             _parent.Pedido.RaisePropertyChanged("ValorTotal");
             if (_parent.ItemPedidoList != null)
             {
-                Global.PedidoPagerPdvViewModel.First.Pedido.ItemPedidoList = new MvvmCross.ViewModels.MvxObservableCollection<ItemPedido>(Global.ItensPedido);
-                Global.PedidoPagerPdvViewModel.First.RaisePropertyChanged(() => Global.PedidoPagerPdvViewModel.First.Pedido);
+                _parent.Pedido.RaiseAllPropertiesChanged();
             }
         }
 
