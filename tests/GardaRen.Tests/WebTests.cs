@@ -100,12 +100,11 @@ namespace GardaRen.Tests
             await app.Esperar(() => lista.PedidoList != null);
             var antes = lista.PedidoList.Count;
             lista.NovoPedido.Execute();
-            await app.Esperar<PedidoPagerPdvViewModel>();
-            var pager = Global.PedidoPagerPdvViewModel;
-            await app.Esperar(() => pager.First?.Pedido != null && pager.First.Pedido.CdPedidoInterno == 0);
-            await AdicionarProdutos(app, () => pager.First.DoExibeAdicaoProduto(), itens);
-            await app.Esperar(() => pager.First.ItemPedidoList?.Count == itens.Length && pager.First.ItemPedidoList.All(i => i.CdItemPedidoInterno > 0));
-            pager.First.Save.Execute();
+            var pdv = await TelaNfce(app, n => n.Pedido.CdPedidoInterno == 0);
+            await AdicionarProdutos(app, () => pdv.DoExibeAdicaoProduto(), itens);
+            // A tela mostrada na volta da adição é outra instância: ela chega ao mesmo movimento.
+            pdv = await TelaNfce(app, n => n.ItemPedidoList?.Count == itens.Length && n.ItemPedidoList.All(i => i.CdItemPedidoInterno > 0));
+            pdv.Save.Execute();
             await app.Esperar(() => app.Topo.ViewModel is PedidoPdvListViewModel l && l.PedidoList?.Count == antes + 1);
             return (PedidoPdvListViewModel)app.Topo.ViewModel;
         }
@@ -117,11 +116,17 @@ namespace GardaRen.Tests
             return (T)(object)app.Topo.ViewModel;
         }
 
-        private static async Task<PedidoPdvViewModel> AbrirNfce(Aplicativo app, PedidoPdvListViewModel lista, int cdPedido)
+        // A tela de NFC-e mostrada (o pager no topo), com a condição dada.
+        private static async Task<PedidoPdvViewModel> TelaNfce(Aplicativo app, Func<PedidoPdvViewModel, bool> condicao)
+        {
+            await app.Esperar(() => app.Topo.ViewModel is PedidoPagerPdvViewModel p && p.First?.Pedido != null && condicao(p.First));
+            return ((PedidoPagerPdvViewModel)app.Topo.ViewModel).First;
+        }
+
+        private static Task<PedidoPdvViewModel> AbrirNfce(Aplicativo app, PedidoPdvListViewModel lista, int cdPedido)
         {
             lista.SelecionaPedido.Execute(lista.PedidoList.First(p => p.CdPedidoInterno == cdPedido));
-            await app.Esperar(() => app.Topo.ViewModel is PedidoPagerPdvViewModel && Global.PedidoPagerPdvViewModel.First.Pedido?.CdPedidoInterno == cdPedido && Global.PedidoPagerPdvViewModel.First.ItemPedidoList?.Count > 0);
-            return Global.PedidoPagerPdvViewModel.First;
+            return TelaNfce(app, n => n.Pedido.CdPedidoInterno == cdPedido && n.ItemPedidoList?.Count > 0);
         }
 
         private static async Task<Pedido> Situacao(Aplicativo app, int cdPedido, int situacao)
@@ -160,6 +165,9 @@ namespace GardaRen.Tests
                 lista = await Lista<PedidoPdvListViewModel>(app);
                 var impressoes = Impressora.Impressoes.Count;
                 (await AbrirNfce(app, lista, pedido.CdPedidoInterno)).Reimprimir.Execute();
+                // O ícone de emitir/cancelar da tela mostrada lê o movimento dela.
+                var finalizar = (Android.Views.MenuItem)((Android.Support.V4.App.Fragment)app.Topo.View).Activity.Menu.FindItem(GardaRen.Droid.Resource.Id.action_finalizar_pedido);
+                await app.Esperar(() => finalizar.IconeId == GardaRen.Droid.Resource.Drawable.gerar_xml_movimento);
                 await app.Esperar(() => Impressora.Impressoes.Count == impressoes + 1);
                 Assert.Contains("DANFE NFC-e 1 serie 1", Impresso());
 

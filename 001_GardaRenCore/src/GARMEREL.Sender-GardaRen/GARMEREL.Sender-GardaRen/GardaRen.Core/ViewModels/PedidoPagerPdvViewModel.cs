@@ -62,7 +62,9 @@ namespace GardaRen.Core.ViewModels
 
         public async override void Prepare(Pedido pedido)
         {
-            Global.PedidoPagerPdvViewModel = Global.PedidoPagerPdvViewModel ?? this;
+            First = Global.PedidoPagerPdvViewModel?.First;
+            Second = Global.PedidoPagerPdvViewModel?.Second;
+            Global.PedidoPagerPdvViewModel = this;
 
             if (Pedido != null && pedido != null && pedido.CdPedidoInterno != Pedido.CdPedidoInterno)
             {
