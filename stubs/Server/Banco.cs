@@ -467,9 +467,12 @@ namespace GardaRen.Stubs.Server
             var agora = Agora();
             if (t.Carimbo != null && !DoTablet(recurso, linha))
                 linha[t.Carimbo] = agora;
-            // The back office keeps a person the tablet registers (the upload names no role) as a customer.
+            // The back office keeps a person the tablet registers (the upload names no role nor sale type) as a customer,
+            // with the sale type the tablet gives a new one (PessoaViewModel: TipoVenda = 3).
             if (recurso == "pessoa" && linha["Cliente"] == null)
                 linha["Cliente"] = true;
+            if (recurso == "pessoa" && linha["TipoVenda"] == null)
+                linha["TipoVenda"] = 3;
             if (recurso == "pedido")
                 linha["dt_alteracao_situacao"] = agora;
             if (recurso == "itens_pedido")

@@ -410,6 +410,10 @@ namespace GardaRen.Stubs.Server
             }
         }
 
+        // The movement's total as the app sent it (general discount and surcharge included); the items' sum when it names none.
+        private static decimal Total(JsonObject mov, IEnumerable<(string Codigo, string Descricao, string Qtd, string Unit, decimal Total)> itens)
+            => mov["Pedido"]?["ValorPedido"] != null ? D(mov["Pedido"]["ValorPedido"]) : itens.Sum(i => i.Total);
+
         private static string Destinatario(Banco b, JsonObject pedido)
         {
             var doc = Digitos(T(pedido?["DocumentoEmissao"]));
@@ -432,11 +436,11 @@ namespace GardaRen.Stubs.Server
                 new XElement("NFe", new XElement("infNFe", new XAttribute("Id", "NFe" + T(mov["Chave"])),
                     new XElement("ide", new XElement("mod", T(mov["CdModelo"])), new XElement("serie", T(mov["Serie"])), new XElement("nNF", T(mov["NumeroDocumento"])),
                         new XElement("dhEmi", T(mov["DhEmissao"])), new XElement("tpNF", mov["Estorno"] != null ? 0 : 1), new XElement("tpAmb", T(empresa?["Homologacao"]) == "true" ? 2 : 1)),
-                    new XElement("emit", new XElement("CNPJ", Digitos(T(empresa?["Cnpj"]))), new XElement("xNome", T(empresa?["Nome"])), new XElement("IE", T(empresa?["InscricaoEstadual"]))),
+                    new XElement("emit", new XElement("CNPJ", Digitos(T(empresa?["Cnpj"]))), new XElement("xNome", T(empresa?["Nome"])), new XElement("IE", T(pedido?["InscricaoEstadualPedido"]) ?? T(empresa?["InscricaoEstadual"]))),
                     doc.Length == 0 ? null : new XElement("dest", new XElement(doc.Length == 14 ? "CNPJ" : "CPF", doc)),
                     itens.Select(i => new XElement("det", new XAttribute("nItem", ++nItem), new XElement("prod", new XElement("cProd", i.Codigo), new XElement("xProd", i.Descricao),
                         new XElement("qCom", i.Qtd), new XElement("vUnCom", i.Unit), new XElement("vProd", i.Total.ToString("0.00", _inv))))),
-                    new XElement("total", new XElement("ICMSTot", new XElement("vNF", itens.Sum(i => i.Total).ToString("0.00", _inv)))),
+                    new XElement("total", new XElement("ICMSTot", new XElement("vNF", Total(mov, itens).ToString("0.00", _inv)))),
                     string.IsNullOrEmpty(T(pedido?["NumeroAutorizacao"])) ? null : new XElement("pag", new XElement("detPag", new XElement("card", new XElement("cAut", T(pedido["NumeroAutorizacao"]))))))),
                 new XElement("protNFe", new XElement("infProt", new XElement("chNFe", T(mov["Chave"])), new XElement("cStat", 100), new XElement("xMotivo", "Autorizado o uso da NF-e"),
                     new XElement("nProt", "1" + T(mov["Chave"]).Substring(0, 14)))));
@@ -471,7 +475,7 @@ namespace GardaRen.Stubs.Server
                 Par($"  {i.Qtd} x {i.Unit}", i.Total.ToString("0.00", _inv));
             }
             Linha(traco);
-            Par("TOTAL R$", Itens(b, mov).Sum(i => i.Total).ToString("0.00", _inv));
+            Par("TOTAL R$", Total(mov, Itens(b, mov)).ToString("0.00", _inv));
             var doc = Destinatario(b, mov["Pedido"] as JsonObject);
             Linha(doc.Length == 0 ? "CONSUMIDOR NAO IDENTIFICADO" : "CONSUMIDOR " + doc);
             Linha("Chave de acesso:");

@@ -186,11 +186,11 @@ namespace GardaRen.Tests
             var vm = pager.First;
             InformarComanda(app, vm, 11);
 
-            var adicao = AdicionarPorCodigo(vm, app, "200", 1);
+            var adicao = AdicionarPorCodigo(vm, app, "200", 2);
             await Acompanhar(app, "Bem passado", "Bacon");
             await adicao;
             var xburguer = vm.Pedido.ItemPedidoList.Single();
-            Assert.Equal(("Bem passado", 3m), (xburguer.ModoPreparo, xburguer.ValorAcompanhamentos));
+            Assert.Equal(("Bem passado", 6m), (xburguer.ModoPreparo, xburguer.ValorAcompanhamentos));
 
             await vm.DoExibeAdicaoProdutoFab();
             var produtos = await app.Esperar<ProdutoListaAdicaoPedidoInternoViewModel>();
@@ -213,6 +213,8 @@ namespace GardaRen.Tests
             editar.EditarItem.Execute();
             await Acompanhar(app, "Bem passado", "Ovo");
             Assert.Equal(new[] { "Bacon", "Ovo" }, editar.ItemPedido.ItemAcompanhamentos.Select(a => a.Descricao));
+            // Alterado, o valor dos acompanhamentos segue sendo por linha: (3 + 2) x 2.
+            await app.Esperar(() => editar.ItemPedido.ValorAcompanhamentos == 10m);
 
             UserDialogs.Responder(true);
             itens.First(i => i.ItemPedido.CdProduto == 100).ExcluiItem.Execute();
@@ -220,7 +222,7 @@ namespace GardaRen.Tests
 
             ((Android.Support.V4.App.Fragment)app.Topo.View).Activity.SelecionarMenu(Resource.Id.action_salvar);
             await app.Esperar<PedidoInternoListViewModel>();
-            Assert.Equal(7m, (await app.Banco.Table<Pedido>().FirstAsync()).ValorAcompanhamentos);
+            Assert.Equal(12m, (await app.Banco.Table<Pedido>().FirstAsync()).ValorAcompanhamentos);
             var gravados = await app.Banco.Table<ItemPedido>().ToListAsync();
             Assert.Equal(new[] { "Ao ponto", "Bem passado" }, gravados.Select(i => i.ModoPreparo).OrderBy(m => m));
             var acompanhamentos = await app.Banco.Table<ItemAcompanhamento>().ToListAsync();

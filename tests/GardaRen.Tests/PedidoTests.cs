@@ -355,10 +355,10 @@ namespace GardaRen.Tests
             Assert.Equal(new[] { "Dados Gerais", "Itens", "Último Pedido" }, abas);
         }
 
-        // Jobs 23 e 29: o filtro por cliente não diferencia maiúsculas, acentuadas também; desconto cujo teto arredondado
-        // (4,28) ainda passa do limite (10% de 42,79) é recusado sem entrar em laço.
+        // Jobs 23 e 29: o filtro por cliente não diferencia maiúsculas, acentuadas também; desconto acima do limite (10% de
+        // 42,79 = 4,279) propõe o teto truncado ao centavo (4,27), com um só alerta, e o pedido é salvo com ele.
         [Fact]
-        public async Task FiltroSemMaiusculasEDescontoComTetoArredondado()
+        public async Task FiltroSemMaiusculasEDescontoComTetoTruncado()
         {
             var app = await Abrir(extra: db => Inserir(db, new object[]
             {
@@ -375,8 +375,11 @@ namespace GardaRen.Tests
             var pager = await AbrirDaLista(app, 1);
             await app.Esperar(() => pager.Second.ItemPedidoList?.Count == 1);
             pager.First.Pedido.ValorDesconto = 50m;
-            Assert.Equal(4.28m, pager.First.Pedido.ValorDesconto);
-            Assert.Equal(2, UserDialogs.Mostrados.Count(m => m.Titulo == "Desconto geral superior ao limite máximo"));
+            Assert.Equal(4.27m, pager.First.Pedido.ValorDesconto);
+            Assert.Equal(1, UserDialogs.Mostrados.Count(m => m.Titulo == "Desconto geral superior ao limite máximo"));
+            pager.First.Save.Execute();
+            await app.Esperar<PedidoListViewModel>();
+            Assert.Equal(4.27m, (await app.Banco.Table<Pedido>().ToListAsync()).Single().ValorDesconto);
         }
 
         // Jobs 27 e 26: código digitado no cabeçalho (leitora com "\n", quantidade, toast) e leitor de código de barras.

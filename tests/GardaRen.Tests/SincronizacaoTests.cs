@@ -85,7 +85,7 @@ namespace GardaRen.Tests
                 var db = app.Banco;
 
                 // O que o vendedor deixou no tablet: um cliente novo, uma visita a ele e um pedido finalizado com dois itens.
-                var pessoa = new Pessoa { Cliente = true, Nome = "Padaria Nova", NomeFantasia = "Nova", TipoPessoa = 1, Cnpj = "11444777000161", CdCidade = 2, CdVendedor = 1, DataCadastro = DateTime.Today, DhAlteracaoInterna = DateTime.Now };
+                var pessoa = new Pessoa { Cliente = true, Nome = "Padaria Nova", NomeFantasia = "Nova", TipoPessoa = 1, TipoVenda = 3, Cnpj = "11444777000161", CdCidade = 2, CdVendedor = 1, DataCadastro = DateTime.Today, DhAlteracaoInterna = DateTime.Now };
                 await db.InsertAsync(pessoa);
                 await db.InsertAsync(new Visita { CdPessoa = pessoa.CdPessoaInterno, CdFuncionario = 1, Logradouro = "Rua C", Numero = 7, Observacao = "Apresentar catálogo", DataHoraProgramada = DateTime.Today.AddHours(10), Situacao = 1 });
                 var pedido = new Pedido { CdPessoa = pessoa.CdPessoaInterno, CdVendedor = 1, CdCondicaoPagamento = 2, CdFormaPagamento = 2, DtPedido = DateTime.Now, Situacao = (int)SituacaoPedido.Aberto, ValorProdutos = 47.27m, ValorPedido = 47.27m, IdPedidoExterno = "A1B2C3D4E5F6G7H8I9J0" };
@@ -148,8 +148,9 @@ namespace GardaRen.Tests
                 await Alterar(servidor, "pedido?cd_pedido=eq." + pedido.CdPedidoExterno, "{\"situacao\":11}");
                 Assert.Equal("Sincronizado com sucesso: Os dados foram sincronizados", await SincronizarPelaHome(app));
                 Assert.Equal((int)SituacaoPedido.Faturado, (await db.GetAsync<Pedido>(pedido.CdPedidoInterno)).Situacao);
-                // O cliente cadastrado no tablet volta do servidor ainda como cliente.
-                Assert.True((await db.GetAsync<Pessoa>(pessoa.CdPessoaInterno)).Cliente);
+                // O cliente cadastrado no tablet volta do servidor ainda como cliente, com a venda liberada como foi cadastrado.
+                pessoa = await db.GetAsync<Pessoa>(pessoa.CdPessoaInterno);
+                Assert.Equal((true, 3), (pessoa.Cliente, pessoa.TipoVenda));
                 // O nome dado ao aparelho chega ao servidor e fica no tablet.
                 Assert.Equal("Tablet da Ana", (string)(await Consultar(servidor, "tablet_autorizado"))[0]["nome_interno"]);
                 Assert.Equal("Tablet da Ana", (await db.GetAsync<Configuracao>(1)).NomeDispositivo);

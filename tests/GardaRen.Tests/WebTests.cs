@@ -152,7 +152,11 @@ namespace GardaRen.Tests
                 Assert.Equal(5, pedido.Situacao);
                 Assert.Equal(2, await app.Banco.Table<ItemPedido>().Where(i => i.CdPedido == pedido.CdPedidoInterno).CountAsync());
 
+                // Desconto geral acima do limite (10% de 52,77): o teto truncado ao centavo, com um só alerta, é emitido.
                 var pdv = await AbrirNfce(app, lista, pedido.CdPedidoInterno);
+                pdv.Pedido.ValorDesconto = 50;
+                Assert.Equal(5.27m, pdv.Pedido.ValorDesconto);
+                Assert.Single(UserDialogs.Mostrados, m => m.Titulo == "Desconto geral superior ao limite máximo");
                 UserDialogs.Responder(true);
                 pdv.Finaliza.Execute();
                 var emitido = await Situacao(app, pedido.CdPedidoInterno, 8);
@@ -160,6 +164,7 @@ namespace GardaRen.Tests
                 Assert.True(emitido.CdPedidoExterno > 0);
                 await Mostrado(app, m => m.Titulo == "Retorno Emissão" && m.Mensagem == "NFC-e 1 autorizada.");
                 Assert.Contains("CONSUMIDOR NAO IDENTIFICADO", Impresso());
+                Assert.Matches(@"TOTAL R\$ +47\.50", Impresso());
 
                 // Reimpressão: o servidor devolve o documento guardado, sem nova numeração.
                 lista = await Lista<PedidoPdvListViewModel>(app);
@@ -380,11 +385,16 @@ namespace GardaRen.Tests
                 await app.Esperar(() => inscricoes.InscricaoEstadualList?.Count == 2);
                 inscricoes.SelecionaInscricaoEstadual.Execute("110042490222");
                 var nfe = await TelaNfe(app, n => n.Pedido.InscricaoEstadualPedido == "110042490222");
+                // Desconto geral acima do limite (10% de 19,96): proposto o teto truncado ao centavo, aceito na emissão.
+                nfe.Pedido.ValorDesconto = 5;
+                Assert.Equal(1.99m, nfe.Pedido.ValorDesconto);
 
-                // Emite e cancela dentro do prazo; o emitido não pode ser excluído.
+                // Emite (o XML com a inscrição escolhida e o total com desconto) e cancela dentro do prazo; o emitido não pode ser excluído.
                 UserDialogs.Responder(true);
                 nfe.Finaliza.Execute();
                 Assert.Equal("110042490222", (await Situacao(app, cd, 8)).InscricaoEstadualPedido);
+                Assert.Contains("<IE>110042490222</IE>", nfe.Pedido.XmlEmissao);
+                Assert.Contains("<vNF>17.97</vNF>", nfe.Pedido.XmlEmissao);
                 lista = await app.Esperar<PedidoNfeListViewModel>();
                 await app.Esperar(() => app.Topo.ViewModel is PedidoNfeListViewModel);
                 pager = await AbrirNfe(app, await Lista<PedidoNfeListViewModel>(app), cd);

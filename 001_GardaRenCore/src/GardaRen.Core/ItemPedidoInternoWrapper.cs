@@ -119,7 +119,7 @@ namespace GardaRen.Core
         private async void DoEditarItem()
         {            
             await _parent.EditarItem(_itemPedido);
-            _itemPedido.ValorAcompanhamentos = _itemPedido.ItemAcompanhamentos?.Sum(s => s.Valor) ?? 0;
+            _itemPedido.ValorAcompanhamentos = _itemPedido.ItemAcompanhamentos?.Sum(s => s.Valor * _itemPedido.Quantidade) ?? 0;
             _itemPedido.RaisePropertyChanged("ModoPreparoConcat");
             _itemPedido.RaisePropertyChanged("ItemAcompanhamentos");
             _itemPedido.RaisePropertyChanged("TemModoPreparo");

@@ -199,7 +199,7 @@ namespace GardaRen.Core.ViewModels
             {
                 var msg = string.Format("O funcionário atual não tem permissão para dar desconto superior ao limite máximo. Limite: {0}%", Global.Vendedor.LimiteDesconto);
                 _dialogService.Alert(msg, "Desconto geral superior ao limite máximo", "Ok");
-                Pedido.ValorDesconto = Math.Round(descontoMaximo, 2);
+                Pedido.ValorDesconto = Math.Round(descontoMaximo, 2, MidpointRounding.ToZero);
                 return false;
             }
             return true;

@@ -311,7 +311,7 @@ namespace GardaRen.Core.ViewModels
             {
                 string message = string.Format("O funcionário atual não tem permissão para dar desconto superior ao limite máximo. Limite: {0}%", Global.Vendedor.LimiteDesconto);
                 _dialogService.Alert(message, "Desconto geral superior ao limite máximo", "Ok");
-                Pedido.ValorDesconto = Math.Round(totalDesconto, 2);
+                Pedido.ValorDesconto = Math.Round(totalDesconto, 2, MidpointRounding.ToZero);
                 return false;
             }
 

@@ -255,7 +255,7 @@ namespace GardaRen.Core.ViewModels
                 string msgDesconto = string.Format("O funcionário atual não tem permissão para dar desconto superior ao limite máximo. Limite: {0}%",
                     Vendedor.LimiteDesconto);
                 _dialogService.Alert(msgDesconto, "Desconto geral superior ao limite máximo", "Ok");
-                Pedido.ValorDesconto = Math.Round(valorMaximoDesconto, 2);
+                Pedido.ValorDesconto = Math.Round(valorMaximoDesconto, 2, MidpointRounding.ToZero);
                 return false;
             }
 
