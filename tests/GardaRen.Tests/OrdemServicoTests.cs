@@ -43,7 +43,7 @@ namespace GardaRen.Tests
             });
             await db.InsertAllAsync(new[]
             {
-                new Produto { CdProdutoExterno = 300, Codigo = "300", Descricao = "Troca de óleo", Situacao = Produto.Ativo, PrVenda = 100 },
+                new Produto { CdProdutoExterno = 300, Codigo = "300", Descricao = "Troca de óleo", Situacao = Produto.Ativo, PrVenda = 42.79m },
                 new Produto { CdProdutoExterno = 400, Codigo = "400", Descricao = "Filtro de ar", Situacao = Produto.Ativo, PrVenda = 50 }
             });
         }
@@ -135,15 +135,16 @@ namespace GardaRen.Tests
             await app.Esperar(() => pager.First.OrdemServico.ItemOSList.Count == 1);
 
             pager.First.OrdemServico.ValorDesconto = 50;
-            Assert.Equal(10m, pager.First.OrdemServico.ValorDesconto);
-            Assert.Contains(UserDialogs.Mostrados, m => m.Titulo == "Desconto geral superior ao limite máximo");
+            // O teto (10% de 42,79) truncado ao centavo, com um só alerta.
+            Assert.Equal(4.27m, pager.First.OrdemServico.ValorDesconto);
+            Assert.Single(UserDialogs.Mostrados, m => m.Titulo == "Desconto geral superior ao limite máximo");
 
             Menu(app, Resource.Id.menuSave);
             var lista = await app.Esperar<OrdemServicoListViewModel>();
             await app.Esperar(() => lista.OrdemServicoList?.Count == 1);
             var os = (await app.Banco.Table<OrdemServico>().ToListAsync()).Single();
             var veiculo = (await app.Banco.Table<Veiculo>().ToListAsync()).Single(v => v.Placa == "MAR0002");
-            Assert.Equal((veiculo.CdVeiculoInterno, 2, "12000", 10m), (os.CdVeiculo, os.CdSituacaoOrdemServico, os.Km, os.ValorDesconto));
+            Assert.Equal((veiculo.CdVeiculoInterno, 2, "12000", 4.27m), (os.CdVeiculo, os.CdSituacaoOrdemServico, os.Km, os.ValorDesconto));
             var itens = await app.Banco.Table<ItemOrdemServico>().ToListAsync();
             Assert.Equal("Troca de óleo 5W30", itens.Single(i => i.CdOrdemServico == os.CdOrdemServicoInterno).DescricaoProdutoAlterada);
             Assert.Equal("Trocado o óleo do motor", (await app.Banco.Table<ItemDetalheOrdemServico>().ToListAsync()).Single(d => d.CdOrdemServico == os.CdOrdemServicoInterno).Descricao);

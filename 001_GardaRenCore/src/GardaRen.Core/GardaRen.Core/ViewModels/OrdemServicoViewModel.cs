@@ -373,7 +373,7 @@ namespace GardaRen.Core.ViewModels
                 var mensagem = string.Format("O funcionário atual não tem permissão para dar desconto superior ao limite máximo. Limite: {0}%", Global.Vendedor.LimiteDesconto);
                 _dialogService.Alert(mensagem, "Desconto geral superior ao limite máximo", "Ok", null);
 
-                OrdemServico.ValorDesconto = Math.Round(descontoMaximo, 2);
+                OrdemServico.ValorDesconto = Math.Round(descontoMaximo, 2, MidpointRounding.ToZero);
 
                 return false;
             }
