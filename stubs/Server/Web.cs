@@ -411,8 +411,8 @@ namespace GardaRen.Stubs.Server
         }
 
         // The movement's total as the app sent it (general discount and surcharge included); the items' sum when it names none.
-        private static decimal Total(JsonObject mov, IEnumerable<(string Codigo, string Descricao, string Qtd, string Unit, decimal Total)> itens)
-            => mov["Pedido"]?["ValorPedido"] != null ? D(mov["Pedido"]["ValorPedido"]) : itens.Sum(i => i.Total);
+        private static decimal Total(Banco b, JsonObject mov)
+            => mov["Pedido"]?["ValorPedido"] != null ? D(mov["Pedido"]["ValorPedido"]) : Itens(b, mov).Sum(i => i.Total);
 
         private static string Destinatario(Banco b, JsonObject pedido)
         {
@@ -440,7 +440,7 @@ namespace GardaRen.Stubs.Server
                     doc.Length == 0 ? null : new XElement("dest", new XElement(doc.Length == 14 ? "CNPJ" : "CPF", doc)),
                     itens.Select(i => new XElement("det", new XAttribute("nItem", ++nItem), new XElement("prod", new XElement("cProd", i.Codigo), new XElement("xProd", i.Descricao),
                         new XElement("qCom", i.Qtd), new XElement("vUnCom", i.Unit), new XElement("vProd", i.Total.ToString("0.00", _inv))))),
-                    new XElement("total", new XElement("ICMSTot", new XElement("vNF", Total(mov, itens).ToString("0.00", _inv)))),
+                    new XElement("total", new XElement("ICMSTot", new XElement("vNF", Total(b, mov).ToString("0.00", _inv)))),
                     string.IsNullOrEmpty(T(pedido?["NumeroAutorizacao"])) ? null : new XElement("pag", new XElement("detPag", new XElement("card", new XElement("cAut", T(pedido["NumeroAutorizacao"]))))))),
                 new XElement("protNFe", new XElement("infProt", new XElement("chNFe", T(mov["Chave"])), new XElement("cStat", 100), new XElement("xMotivo", "Autorizado o uso da NF-e"),
                     new XElement("nProt", "1" + T(mov["Chave"]).Substring(0, 14)))));
@@ -475,7 +475,7 @@ namespace GardaRen.Stubs.Server
                 Par($"  {i.Qtd} x {i.Unit}", i.Total.ToString("0.00", _inv));
             }
             Linha(traco);
-            Par("TOTAL R$", Total(mov, Itens(b, mov)).ToString("0.00", _inv));
+            Par("TOTAL R$", Total(b, mov).ToString("0.00", _inv));
             var doc = Destinatario(b, mov["Pedido"] as JsonObject);
             Linha(doc.Length == 0 ? "CONSUMIDOR NAO IDENTIFICADO" : "CONSUMIDOR " + doc);
             Linha("Chave de acesso:");
