@@ -52,8 +52,10 @@ namespace GardaRen.Core.ViewModels
 
             Pedido = pedido;
 
-            if (_userDialogs.Loading().IsShowing) _userDialogs.Loading("Aguarde, carregando!");
+            var loading = _userDialogs.Loading("Aguarde, carregando!");
 
+            try
+            {
             try
             {
 
@@ -74,8 +76,7 @@ namespace GardaRen.Core.ViewModels
             }
             catch (Exception)
             {
-                Pedido = new Pedido();
-                _itensPedidoList = new MvxObservableCollection<ItemPedido>();
+                throw;
             }
             Pedido.ItemPedidoList = _itensPedidoList;
 
@@ -130,6 +131,15 @@ namespace GardaRen.Core.ViewModels
             Second.Inicio(Pedido, _itensPedidoList);
 
             RaisePropertyChanged(nameof(SituacaoPedidoExtenso));
+            }
+            catch (Exception)
+            {
+                _dialogService.Alert("Não foi possível carregar o pedido.", "Erro");
+            }
+            finally
+            {
+                loading.Dispose();
+            }
 
             base.Prepare(pedido);
         }
