@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Net;
+using System.Text.Json.Nodes;
 using System.Net.Sockets;
 using System.Linq;
 using System.Threading.Tasks;
@@ -305,7 +306,7 @@ namespace GardaRen.Tests
         }
 
         // Da lista de movimentos: nova NFC-e com o produto 1, condição "Cartão no POS", salva e aberta de novo; emitir (confirmado).
-        private static async Task<PedidoPdvViewModel> EmitirNoPos(Aplicativo app)
+        private static async Task<PedidoPdvViewModel> EmitirNoPos(Aplicativo app, decimal percentualDesconto = 0)
         {
             await app.Esperar(() => app.Topo.ViewModel is PedidoPdvListViewModel l && l.PedidoList != null);
             var lista = (PedidoPdvListViewModel)app.Topo.ViewModel;
@@ -326,6 +327,7 @@ namespace GardaRen.Tests
             condicoes.SelecionaCondicao.Execute(condicoes.CondicaoList.First(c => c.IntegracaoPos));
             await app.Esperar(() => app.Topo.ViewModel is PedidoPagerPdvViewModel && Global.PedidoPagerPdvViewModel.First.SelectedCondicao?.IntegracaoPos == true);
             pdv = Global.PedidoPagerPdvViewModel.First;
+            pdv.Pedido.PercentualDesconto = percentualDesconto;
             UserDialogs.Responder(true);
             pdv.Finaliza.Execute();
             await app.Esperar<PagamentoPosViewModel>();
@@ -397,6 +399,23 @@ namespace GardaRen.Tests
             UserDialogs.Responder(true);
             Global.PedidoPagerPdvViewModel.First.Finaliza.Execute();
             await Alerta(app, "O pagamento não foi estornado.");
+        }
+
+        // Emitida pelo POS com desconto geral: cada item vai à cobrança com o preço já descontado (2 x 18,90 a 10% = 34,02).
+        [Fact]
+        public async Task NfceEmitidaPeloPosCobraOsItensComODescontoGeral()
+        {
+            var (servidor, _) = await Servidor();
+            await using var s = servidor;
+            var app = await EntrarWeb(servidor);
+            await app.Banco.ExecuteAsync("UPDATE PosCadastrados SET EmiteNfcePos = 1");
+            app.Tela<MenuViewModel>().ShowMovimentoCommand.Execute();
+            await EmitirNoPos(app, 10);
+            using (var cliente = new HttpClient())
+            {
+                var cobranca = JsonNode.Parse(await cliente.GetStringAsync(servidor.Urls.First() + "/pos_cobranca")).AsArray().Single();
+                Assert.Equal(34.02m, (decimal)cobranca["Valor"]);
+            }
         }
 
         [Fact]

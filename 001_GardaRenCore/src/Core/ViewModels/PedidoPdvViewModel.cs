@@ -496,7 +496,7 @@ namespace GardaRen.Core.ViewModels
                     {
                         if (Global.Vendedor?.BloqueiaPrecoMaior ?? false)
                         {
-                            item.PrUnitario = item.Produto.PrPraticado;
+                            item.PrUnitario = item.Produto.PrVendaPedidoDefinido ?? item.Produto.PrPraticado;
                             alterado = true;
                         }
                     }
@@ -505,7 +505,7 @@ namespace GardaRen.Core.ViewModels
                     {
                         if (Global.Vendedor?.BloqueiaPrecoMenor ?? false)
                         {
-                            item.PrUnitario = item.Produto.PrPraticado;
+                            item.PrUnitario = item.Produto.PrVendaPedidoDefinido ?? item.Produto.PrPraticado;
                             alterado = true;
                         }
                     }
@@ -599,7 +599,7 @@ namespace GardaRen.Core.ViewModels
                     Empresa e = await _dataServiceEmp.Get(1);
 
                     //Emitindo a partir do POS
-                    if (pedidoTela.CondicaoPagamento.IntegracaoPos && pedidoTela.IdPedidoPos == null && e?.ModuloPos == true)
+                    if (pedidoTela.CondicaoPagamento?.IntegracaoPos == true && pedidoTela.IdPedidoPos == null && e?.ModuloPos == true)
                     {
                         var listaPos = await _dataServicePosControle.Get();
 
@@ -1307,7 +1307,7 @@ namespace GardaRen.Core.ViewModels
                 throw new ArgumentException("Apenas 1 parâmetro pode ser nulo/vazio");
 
             if (total == null && percentual != null && variavel != null)
-                return ((percentual.Value * 100) / variavel.Value);
+                return ((variavel.Value * 100) / percentual.Value);
             else if (percentual == null && total != null && variavel != null)
                 return (variavel.Value * 100) / total.Value;
             else if (variavel == null && total != null && percentual != null)
@@ -1357,7 +1357,7 @@ namespace GardaRen.Core.ViewModels
                         }
                         if (item.Pedido.PercentualDesconto > 0)
                         {
-                            itemRequest.Preco = ((item.ValorTotal / item.Quantidade) * item.Pedido.PercentualDesconto / 100).ToString().Replace(',', '.');
+                            itemRequest.Preco = ((item.ValorTotal / item.Quantidade) * (100 - item.Pedido.PercentualDesconto) / 100).ToString().Replace(',', '.');
                         }
                         itemRequests.Add(itemRequest);
                     }
