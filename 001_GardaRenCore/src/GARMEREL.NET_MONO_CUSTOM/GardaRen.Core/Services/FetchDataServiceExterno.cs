@@ -33,11 +33,11 @@ namespace GardaRen.Core.Services
 
             var listaOsServidorIds = await FetchData<OrdemServicoRetornoSincronizacao>(url + "os" + inQueryIds);
 
-            var itensExcluidos = listaOrdensServico.SelectMany(s => s.ItemOSList).Where(w => w.CdItemOrdemServicoExterno > 0).Select(s => s.CdItemOrdemServicoExterno).ToList().Except(listaOsServidorIds.SelectMany(s => s.itens_os).Select(s => s.cd_itens_os));
+            var itensExcluidos = listaOrdensServico.SelectMany(s => s.ItemOSList).Where(w => w.CdItemOrdemServicoExterno > 0).Select(s => s.CdItemOrdemServicoExterno).ToList().Except(listaOsServidorIds.SelectMany(s => s.itens_os ?? Enumerable.Empty<ItemOrdemServicoRetornoSincronizacao>()).Select(s => s.cd_itens_os));
 
-            var itensDetExcluidos = listaOrdensServico.SelectMany(s => s.ItemDetalheOSList).Where(w => w.CdItemDetalheOrdemServicoExterno > 0).Select(s => s.CdItemDetalheOrdemServicoExterno).ToList().Except(listaOsServidorIds.SelectMany(s => s.itens_os_servicos).Select(s => s.cd_itens_os_servicos));
+            var itensDetExcluidos = listaOrdensServico.SelectMany(s => s.ItemDetalheOSList).Where(w => w.CdItemDetalheOrdemServicoExterno > 0).Select(s => s.CdItemDetalheOrdemServicoExterno).ToList().Except(listaOsServidorIds.SelectMany(s => s.itens_os_servicos ?? Enumerable.Empty<ItemDetalheOrdemServicoRetornoSincronizacao>()).Select(s => s.cd_itens_os_servicos));
 
-            var imagensExcluidas = listaOrdensServico.SelectMany(s => s.ImagemOSList).Where(w => w.CdImagemOrdemServicoExterno > 0).Select(s => s.CdImagemOrdemServicoExterno).ToList().Except(listaOsServidorIds.SelectMany(s => s.imagem_os).Select(s => s.cd_imagem_os));
+            var imagensExcluidas = listaOrdensServico.SelectMany(s => s.ImagemOSList).Where(w => w.CdImagemOrdemServicoExterno > 0).Select(s => s.CdImagemOrdemServicoExterno).ToList().Except(listaOsServidorIds.SelectMany(s => s.imagem_os ?? Enumerable.Empty<ImagemOrdemServicoRetornoSincronizacao>()).Select(s => s.cd_imagem_os));
 
             var osExcluidas = listaOrdensServico.Where(w => w.CdOrdemServicoExterno > 0).Select(s => s.CdOrdemServicoExterno).Except(listaOsServidorIds.Select(s => s.cd_os));
 
