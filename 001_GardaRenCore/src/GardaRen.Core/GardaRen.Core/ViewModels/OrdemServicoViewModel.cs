@@ -530,12 +530,12 @@ namespace GardaRen.Core.ViewModels
                     var precoMenor = item.PrUnitario < (item.Produto.PrVendaOSDefinido ?? item.Produto.PrPraticado);
                     if (precoMaior && (Global.Vendedor?.BloqueiaPrecoMaior ?? false))
                     {
-                        item.PrUnitario = item.Produto.PrPraticado;
+                        item.PrUnitario = item.Produto.PrVendaOSDefinido ?? item.Produto.PrPraticado;
                         itensAjustados = true;
                     }
                     if (precoMenor && (Global.Vendedor?.BloqueiaPrecoMenor ?? false))
                     {
-                        item.PrUnitario = item.Produto.PrPraticado;
+                        item.PrUnitario = item.Produto.PrVendaOSDefinido ?? item.Produto.PrPraticado;
                         itensAjustados = true;
                     }
                 }
