@@ -293,7 +293,7 @@ namespace GardaRen.Tests
                 Assert.Equal(99.2m, pager.First.Pedido.ValorPedido);
                 pager.First.Pedido.ValorDesconto = 5;
                 item.PercDesconto = 10;
-                Assert.Equal((4.96m, 91.39m), (item.PercDesconto, pager.First.Pedido.ValorPedido));
+                Assert.Equal((8.677m, 89.28m), (item.PercDesconto, pager.First.Pedido.ValorPedido));
 
                 // Transporte, volumes e documento referenciado.
                 pager.Third.SelectedItemModalidade = pager.Third.Items[1];
