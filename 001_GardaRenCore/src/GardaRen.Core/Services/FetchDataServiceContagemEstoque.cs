@@ -404,6 +404,7 @@ namespace GardaRen.Core.Services
                 int i = 0;
                 foreach(ItemContagemEstoque itemLocal in itensContagem)
                 {
+                    bool enviado;
                     var todasContagensPR = contagens.Where(w => w.cd_produto == itemLocal.CdProduto).ToList();
                     if( todasContagensPR == null || todasContagensPR.Count == 0)
                     {
@@ -412,7 +413,7 @@ namespace GardaRen.Core.Services
                             cd_produto = itemLocal.CdProduto,
                             quantidade = itemLocal.Quantidade,
                         };
-                        await InsertData<ContagemEstoqueSincronizacao, ContagemEstoqueRetornoSincronizacao>(contagem, string.Concat(prefixUrlBase, "contagem_estoque"));
+                        enviado = (await InsertData<ContagemEstoqueSincronizacao, ContagemEstoqueRetornoSincronizacao>(contagem, string.Concat(prefixUrlBase, "contagem_estoque"))).Count > 0;
                     }
                     else
                     {
@@ -425,7 +426,7 @@ namespace GardaRen.Core.Services
                                 cd_produto = contJaExistente.cd_produto,
                                 quantidade = contJaExistente.quantidade+itemLocal.Quantidade
                             };
-                            await UpdateData<ContagemEstoqueUpdateSincronizacao, ContagemEstoqueRetornoSincronizacao>(contagem, string.Concat(prefixUrlBase, string.Format("contagem_estoque?cd_contagem_estoque=eq.{0}", contagem.cd_contagem_estoque)));
+                            enviado = (await UpdateData<ContagemEstoqueUpdateSincronizacao, ContagemEstoqueRetornoSincronizacao>(contagem, string.Concat(prefixUrlBase, string.Format("contagem_estoque?cd_contagem_estoque=eq.{0}", contagem.cd_contagem_estoque)))).Count > 0;
                         }else
                         {
                             var contJaExistente = todasContagensPR.First();
@@ -435,16 +436,27 @@ namespace GardaRen.Core.Services
                                 cd_produto = contJaExistente.cd_produto,
                                 quantidade = todasContagensPR.Sum(s => s.quantidade) + itemLocal.Quantidade
                             };
-                            await UpdateData<ContagemEstoqueUpdateSincronizacao, ContagemEstoqueRetornoSincronizacao>(contagem, string.Concat(prefixUrlBase, string.Format("contagem_estoque?cd_contagem_estoque=eq.{0}", contagem.cd_contagem_estoque)));
+                            enviado = (await UpdateData<ContagemEstoqueUpdateSincronizacao, ContagemEstoqueRetornoSincronizacao>(contagem, string.Concat(prefixUrlBase, string.Format("contagem_estoque?cd_contagem_estoque=eq.{0}", contagem.cd_contagem_estoque)))).Count > 0;
+                            bool exclusaoFalhou = false;
                             foreach (ContagemEstoqueRetornoSincronizacao aux in todasContagensPR)
                             {
+                                if (!enviado) { break; }
                                 if(contJaExistente.cd_contagem_estoque == aux.cd_contagem_estoque) { continue; }
-                                await DeleteData<ContagemEstoqueRetornoSincronizacao>(aux, string.Concat(prefixUrlBase, string.Format("contagem_estoque?cd_contagem_estoque=eq.{0}", aux.cd_contagem_estoque))); 
+                                if (!await DeleteData<ContagemEstoqueRetornoSincronizacao>(aux, string.Concat(prefixUrlBase, string.Format("contagem_estoque?cd_contagem_estoque=eq.{0}", aux.cd_contagem_estoque))))
+                                {
+                                    contagem.quantidade -= aux.quantidade;
+                                    exclusaoFalhou = true;
+                                }
                             }
+                            if (exclusaoFalhou && (await UpdateData<ContagemEstoqueUpdateSincronizacao, ContagemEstoqueRetornoSincronizacao>(contagem, string.Concat(prefixUrlBase, string.Format("contagem_estoque?cd_contagem_estoque=eq.{0}", contagem.cd_contagem_estoque)))).Count == 0)
+                                _erros += string.Format("Não foi possível ajustar a contagem do produto {0}.\n", itemLocal.CdProduto);
                         }
                     }
 
-                    await itemContagemEstoqueRepository.Delete(itemLocal);
+                    if (enviado)
+                        await itemContagemEstoqueRepository.Delete(itemLocal);
+                    else
+                        _erros += string.Format("Não foi possível enviar a contagem do produto {0}.\n", itemLocal.CdProduto);
 
                     i++;
 
