@@ -57,7 +57,7 @@ namespace GardaRen.Core.Services
                             var newItem = new ItemPedido()
                             {
                                 CdFuncionario = it.cd_funcionario,
-                                CdItemPedidoExterno = (int)it.cd_pedido,
+                                CdItemPedidoExterno = (int)it.cd_itens_pedido,
                                 CdPedidoExterno = (int)it.cd_pedido,
                                 CdProduto = it.cd_produto,
                                 Observacao = it.observacao,
