@@ -81,7 +81,16 @@ namespace GardaRen.Core.Services
                     listaItemOrcamentoSincronizacao.Add(item);
                 }
 
-                if (listaItensPedidos.Count > 0 && await InsertData<List<ItemOrcamentoSincronizacao>, ItemOrcamentoSincronizacao>(listaItemOrcamentoSincronizacao, url + "itens_orc") == null) continue;
+                if (listaItensPedidos.Count > 0 && (await InsertData<List<ItemOrcamentoSincronizacao>, ItemOrcamentoSincronizacao>(listaItemOrcamentoSincronizacao, url + "itens_orc")).Count == 0)
+                {
+                    await DeleteData<OrcamentoRetornoSincronizacao>(orcamentoInserido, url + "orcamento?cd_orcamento=eq." + orcamentoInserido.cd_orcamento);
+                    if (!houveErro)
+                    {
+                        houveErro = true;
+                        _erros += String.Format("\nHouve um erro ao sincronizar uma ou mais trocas do dia {0:d}", orcamentoSinc.data);
+                    }
+                    continue;
+                }
 
                 if (config.OrcamentoTablet)
                 {
@@ -167,7 +176,16 @@ namespace GardaRen.Core.Services
                     listaItemOrdemCompraSincronizacao.Add(item);
                 }
 
-                if (listaItensPedidos.Count > 0 && await InsertData<List<ItemOrdemCompraSincronizacao>, ItemOrdemCompraSincronizacao>(listaItemOrdemCompraSincronizacao, url + "itens_oc") == null) continue;
+                if (listaItensPedidos.Count > 0 && (await InsertData<List<ItemOrdemCompraSincronizacao>, ItemOrdemCompraSincronizacao>(listaItemOrdemCompraSincronizacao, url + "itens_oc")).Count == 0)
+                {
+                    await DeleteData<OrdemCompraRetornoSincronizacao>(ordemCompraInserido, url + "ordem_de_compra?cd_ordem_de_compra=eq." + ordemCompraInserido.cd_ordem_de_compra);
+                    if (!houveErro)
+                    {
+                        houveErro = true;
+                        _erros += String.Format("\nHouve um erro ao sincronizar uma ou mais ordens de compra do dia {0:d}", ordemCompraSinc.dt_emissao);
+                    }
+                    continue;
+                }
 
                 pedido.Situacao = 2;
 
