@@ -121,7 +121,7 @@ namespace GardaRen.Core.ViewModels
 
                 if (pedido == null)
                 {
-                    Pedido = new Pedido();
+                    Pedido = pedido = new Pedido();
                 }
                 else
                 {
@@ -184,7 +184,7 @@ namespace GardaRen.Core.ViewModels
             }
             catch (Exception ex)
             {
-
+                _dialogService.Alert(ex.Message, "Problemas ao iniciar o pedido", "OK");
             }
             finally
             {
@@ -1026,10 +1026,16 @@ namespace GardaRen.Core.ViewModels
             }
 
             _naoPerguntaComanda = true;
-            await Salvar(true);
-            _navigationService.Navigate<PedidoInternoListViewModel>().Wait();
-
-            _userDialogs.Loading().Hide();
+            try
+            {
+                await Salvar(true);
+                await _navigationService.Navigate<PedidoInternoListViewModel>();
+            }
+            finally
+            {
+                _salvandoPedido = false;
+                _userDialogs.Loading().Hide();
+            }
         }
 
         private async Task<bool> ValidaComanda()
