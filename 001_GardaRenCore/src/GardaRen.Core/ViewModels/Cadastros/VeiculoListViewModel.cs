@@ -145,7 +145,7 @@ namespace GardaRen.Core.ViewModels
                 _ordemServico.Veiculo = elemento;
                 _ordemServico.CdVeiculo = elemento.CdVeiculoInterno;
 
-                if (_ordemServico.Pessoa == null && (elemento.CdPessoaInterno > 0 || elemento.CdPessoaExterno > 0) || !string.IsNullOrEmpty(elemento.Usuario))
+                if (_ordemServico.Pessoa == null && ((elemento.CdPessoaInterno > 0 || elemento.CdPessoaExterno > 0) || !string.IsNullOrEmpty(elemento.Usuario)))
                 {
                     List<Pessoa> lPessoa = new List<Pessoa>();
                     if (elemento.CdPessoaInterno > 0)
@@ -154,7 +154,7 @@ namespace GardaRen.Core.ViewModels
                     }
                     else
                     {
-                        lPessoa = await _dataServicePessoa.Get<Pessoa>(g => (g.CdPessoaExterno == elemento.CdPessoaExterno || g.Nome == elemento.Usuario));
+                        lPessoa = await _dataServicePessoa.Get<Pessoa>(g => ((elemento.CdPessoaExterno > 0 && g.CdPessoaExterno == elemento.CdPessoaExterno) || g.Nome == elemento.Usuario));
                     }
                     if (lPessoa != null && lPessoa.Count == 1)
                     {
