@@ -221,6 +221,8 @@ namespace GardaRen.Core.ViewModels
 
 			_inserindoProduto = true;
 
+			try
+			{
             if (ContagemEstoqueList == null)
                 ContagemEstoqueList = new MvxObservableCollection<ItemContagemEstoqueWrapper>();
 
@@ -256,8 +258,11 @@ namespace GardaRen.Core.ViewModels
 			CodigoProduto = string.Empty;
 			FocoCodigo?.Invoke();
 			ScrollToTop?.Invoke();
-
-			_inserindoProduto = false;
+			}
+			finally
+			{
+				_inserindoProduto = false;
+			}
         }
 
         public async void ExcluirItem(ItemContagemEstoqueWrapper item)
