@@ -59,7 +59,7 @@ namespace GardaRen.Core.ViewModels
             _parent.ImagemOrdemServicoList.Remove(this);
             _parent.RaisePropertyChanged(() => _parent.OrdemServico);
 
-            ImagemOrdemServico imgOs = _parent.OrdemServico.ImagemOSList.SingleOrDefault(s => s.CdImagemOrdemServicoInterno == ImagemOrdemServico.CdImagemOrdemServicoInterno);
+            ImagemOrdemServico imgOs = _parent.OrdemServico.ImagemOSList.FirstOrDefault(s => ReferenceEquals(s, ImagemOrdemServico) || (ImagemOrdemServico.CdImagemOrdemServicoInterno > 0 && s.CdImagemOrdemServicoInterno == ImagemOrdemServico.CdImagemOrdemServicoInterno));
             if (imgOs != null)
             {
                 _parent.OrdemServico.ImagemOSList.Remove(imgOs);
