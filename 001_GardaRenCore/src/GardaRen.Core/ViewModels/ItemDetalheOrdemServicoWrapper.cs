@@ -67,7 +67,8 @@ namespace GardaRen.Core.ViewModels
             _parent.ItemDetalheOrdemServicoList.Remove(this);
             _parent.RaisePropertyChanged(() => _parent.OrdemServico);
 
-            ItemDetalheOrdemServico pedServ = _parent.OrdemServico.ItemDetalheOSList.SingleOrDefault(s => s.CdItemDetalheOrdemServicoInterno == ItemDetalheOrdemServico.CdItemDetalheOrdemServicoInterno);
+            ItemDetalheOrdemServico pedServ = _parent.OrdemServico.ItemDetalheOSList.FirstOrDefault(s => ReferenceEquals(s, ItemDetalheOrdemServico))
+                ?? _parent.OrdemServico.ItemDetalheOSList.FirstOrDefault(s => s.CdItemDetalheOrdemServicoInterno > 0 && s.CdItemDetalheOrdemServicoInterno == ItemDetalheOrdemServico.CdItemDetalheOrdemServicoInterno);
 
             if (pedServ != null)
             {
