@@ -49,7 +49,7 @@ namespace GardaRen.Core.ViewModels
                     ItemOrdemServico.PercDesconto = Global.Vendedor.LimiteDesconto;
                     _dialogService.Alert($"Não é possível aplicar um percentual de desconto acima do seu limite {Global.Vendedor.LimiteDesconto}%. Verifique.", "Não permitido", "OK");
                 }
-                else
+                else if (Global.Vendedor != null)
                 {
                     decimal somaTotalProdutos = _parent.OrdemServico.ValorProdutos;
                     decimal somaTotalDescontos = _parent.OrdemServico.ValorDesconto;
@@ -59,7 +59,7 @@ namespace GardaRen.Core.ViewModels
                     decimal descontoDisponivel = (somaTotalProdutos * (Global.Vendedor.LimiteDesconto / 100)) - somaTotalDesconto;
                     if (descontoDisponivel < ItemOrdemServico.ValorDesconto)
                     {
-                        decimal percentualDisponivel = Math.Round((descontoDisponivel / somaTotalProdutos) * 100, 3);
+                        decimal percentualDisponivel = descontoDisponivel > 0 ? Math.Round(Math.Round(descontoDisponivel, 2, MidpointRounding.ToZero) / (ItemOrdemServico.Quantidade * ItemOrdemServico.PrUnitario) * 100, 3, MidpointRounding.ToZero) : 0m;
                         string msgTemp = $"O funcionário atual não tem permissão para dar desconto superior ao limite máximo. Limite restante para este produto: {percentualDisponivel}%";
                         _dialogService.Alert(msgTemp, "Desconto total superior ao limite máximo", "Ok");
                         ItemOrdemServico.PercDesconto = percentualDisponivel;
@@ -102,7 +102,8 @@ namespace GardaRen.Core.ViewModels
             _parent.ItemOrdemServicoList.Remove(this);
             _parent.RaisePropertyChanged(() => _parent.OrdemServico);
 
-            ItemOrdemServico pedServ = _parent.OrdemServico.ItemOSList.SingleOrDefault(s => s.CdItemOrdemServicoInterno == ItemOrdemServico.CdItemOrdemServicoInterno);
+            ItemOrdemServico pedServ = _parent.OrdemServico.ItemOSList.FirstOrDefault(s => ReferenceEquals(s, ItemOrdemServico))
+                ?? _parent.OrdemServico.ItemOSList.FirstOrDefault(s => s.CdItemOrdemServicoInterno > 0 && s.CdItemOrdemServicoInterno == ItemOrdemServico.CdItemOrdemServicoInterno);
 
             if (pedServ != null)
             {
