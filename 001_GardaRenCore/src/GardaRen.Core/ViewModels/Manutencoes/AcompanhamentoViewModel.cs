@@ -223,7 +223,7 @@ namespace GardaRen.Core.ViewModels
             }
 
             if (_modoPreparoList != null && _modoPreparoList.Count > 0)
-                _acompanhamento.ItemPedido.ModoPreparo = _modoPreparoList.Where(w => w.Marcado).First().Descricao;
+                _acompanhamento.ItemPedido.ModoPreparo = _modoPreparoList.FirstOrDefault(w => w.Marcado)?.Descricao ?? _acompanhamento.ItemPedido.ModoPreparo;
 
             await NavigationService.Close(this, true);
         }
