@@ -73,6 +73,7 @@ namespace GardaRen.Core.ViewModels
                 var ordemCompra = OrdemCompra;
                 var inicio = _dataInicio.Date;
                 var fim = _dataFim.Date.AddDays(1);
+                var textoPesquisa = TextoPesquisa;
                 List<int> pessoas = null;
 
                 if (!string.IsNullOrWhiteSpace(TextoPesquisa))
@@ -89,6 +90,11 @@ namespace GardaRen.Core.ViewModels
                                                         p => p.DtPedido, 50, offset, false)
                     : await _dataService.Get<DateTime>(p => p.Troca == troca && p.OrdemCompra == ordemCompra && !p.Nfe && !p.Excluir && p.DtPedido >= inicio && p.DtPedido < fim && pessoas.Contains(p.CdPessoa),
                                                         p => p.DtPedido, 50, offset, false);
+
+                if (textoPesquisa != TextoPesquisa)
+                {
+                    return false;
+                }
 
                 PedidoList = await PaginaDePedidos(PedidoList, lista, offset, _dataServicePessoa);
 
