@@ -102,6 +102,26 @@ namespace GardaRen.Tests
             }, Alertas().TakeLast(2));
         }
 
+        // Cliente de preço especial e vendedor com preço maior bloqueado: ao salvar, o item volta ao preço especial (não ao
+        // de venda), e o pedido salva na tentativa seguinte.
+        [Fact]
+        public async Task PrecoBloqueadoVoltaAoPrecoEspecialDoClienteESalva()
+        {
+            var app = await Abrir(extra: async db =>
+            {
+                await Pedidos(db);
+                await db.ExecuteAsync("UPDATE Pessoa SET TipoVenda = 2 WHERE CdPessoaExterno = 10");
+                await db.ExecuteAsync("UPDATE Produto SET PrEspecial = 2.5 WHERE CdProdutoExterno = 102");
+            }, ana: f => f.BloqueiaPrecoMaior = true);
+            var pager = await AbrirPedido(app, 1, 1);
+            pager.First.Save.Execute();
+            await app.Esperar(() => Alertas().Any());
+            Assert.Equal(2.5m, pager.Second.ItemPedidoList[0].ItemPedido.PrUnitario);
+            pager.First.Save.Execute();
+            await app.Esperar<PedidoListViewModel>();
+            Assert.Single(Alertas());
+        }
+
         // ProdutoSugeridoVenda: só o que aparece com os itens do pedido acima de média + desvios, no período, sem OC,
         // cancelados ou inativos, até o limite.
         [Fact]

@@ -869,7 +869,7 @@ namespace GardaRen.Core.ViewModels
                     {
                         if (Global.Vendedor?.BloqueiaPrecoMaior ?? false)
                         {
-                            item.PrUnitario = item.Produto.PrPraticado;
+                            item.PrUnitario = item.Produto.PrVendaPedidoDefinido ?? item.Produto.PrPraticado;
                             alterado = true;
                         }
                     }
@@ -878,7 +878,7 @@ namespace GardaRen.Core.ViewModels
                     {
                         if (Global.Vendedor?.BloqueiaPrecoMenor ?? false)
                         {
-                            item.PrUnitario = item.Produto.PrPraticado;
+                            item.PrUnitario = item.Produto.PrVendaPedidoDefinido ?? item.Produto.PrPraticado;
                             alterado = true;
                         }
                     }
@@ -2123,7 +2123,7 @@ namespace GardaRen.Core.ViewModels
                 throw new ArgumentException("Apenas 1 parâmetro pode ser nulo/vazio");
 
             if (!total.HasValue && percentual.HasValue && variavel.HasValue)
-                return (percentual.Value * 100) / variavel.Value;
+                return (variavel.Value * 100) / percentual.Value;
             if (!percentual.HasValue && total.HasValue && variavel.HasValue)
                 return (variavel.Value * 100) / total.Value;
             if (!variavel.HasValue && total.HasValue && percentual.HasValue)
