@@ -731,7 +731,7 @@ namespace GardaRen.Core.ViewModels
 
         private async Task<decimal> DefinePrecoTabela(TabelaPreco tabelaPreco, Produto produto)
         {
-            var tabelaPrecoProdutoList = await _dataService.Query<TabelaPreco>(string.Format(@"SELECT IndicePrecoProduto FROM TabelaPreco 
+            var tabelaPrecoProdutoList = await _dataService.Query<TabelaPreco>(string.Format(@"SELECT IndicePrecoProduto, AplicarIndiceLucro FROM TabelaPreco 
                 WHERE CdTabelaPreco = {0} AND CdGrupoProduto = {1}", tabelaPreco.CdTabelaPreco, produto.CdGrupo));
 
             var tabelaPrecoProduto = tabelaPrecoProdutoList?.FirstOrDefault();
