@@ -137,6 +137,8 @@ namespace GardaRen.Core.ViewModels
                     {
                         ItemPedido item = new ItemPedido();
                         item.Produto = await _dataServiceProduto.Get(g => g.CdProdutoExterno == prodSugerido.CdProdutoComparacao);
+                        if (item.Produto == null)
+                            continue;
                         item.PrUltimoPedido = item.PrUnitario;
 
                         item.PrUnitario = item.Produto.PrPraticado;
@@ -188,7 +190,7 @@ namespace GardaRen.Core.ViewModels
                                 FROM ItemPedido ip 
                                 INNER JOIN pedido p ON p.CdPedidoInterno = ip.CdPedido AND p.Situacao > 4 AND p.CdPedidoInterno <> ?
                                 WHERE ip.CdProduto = ?", Pedido.CdPedidoInterno, itemSugerido.Produto.CdProdutoExterno)).FirstOrDefault();
-                    if ((itemSugerido.Quantidade + (qtdSaldoPedidos?.ColDecimal ?? 0)) > itemSugerido.Produto.QuantidadeEstoque)
+                    if ((itemSugerido.Quantidade + (qtdSaldoPedidos?.ColDecimal ?? 0) + (Pedido.ItemPedidoList?.Where(w => w.CdProduto == itemSugerido.Produto.CdProdutoExterno).Sum(s => s.Quantidade) ?? 0)) > itemSugerido.Produto.QuantidadeEstoque)
                     {
                         _dialogService.Alert("O produto não possui saldo em estoque suficiente.\nEstoque: " + itemSugerido.Produto.QuantidadeEstoque, "Estoque insuficiente", "Ok");
                         return;
