@@ -185,7 +185,7 @@ namespace GardaRen.Core.ViewModels
 
         private bool ConfereDigitoVerificadorNfe()
         {
-            if (ChaveDocumento.Length != 44)
+            if (ChaveDocumento.Length != 44 || !ChaveDocumento.All(c => c >= '0' && c <= '9'))
                 return false;
 
             string dvChave = CalculoModulo11(ChaveDocumento.Substring(0, 43));
