@@ -196,6 +196,7 @@ namespace GardaRen.Core.ViewModels
 
         private async Task ItensPedidosAbertos()
         {
+            if (ProdutoFiltro == null || PessoaFiltro == null) return;
             var items = await _dataServiceItemPedido.Query<ItemPedido>("SELECT ip.* FROM ItemPedido ip \r\n                                                                                    INNER JOIN Pedido p ON p.CdPedidoInterno = ip.CdPedido \r\n                                                                                WHERE ip.CdProduto = ? AND p.CdPessoa = ? AND p.NumeroPedido = 0", ProdutoFiltro.CdProdutoExterno, PessoaFiltro.CdPessoaInterno);            
 
             if (items != null && items.Count > 0)
