@@ -199,6 +199,15 @@ namespace GardaRen.Core.ViewModels
             }
         }
 
+        public override void ViewDestroy(bool viewFinishing = true)
+        {
+            if (viewFinishing)
+            {
+                _timerVerificaDeslogar.Stop();
+            }
+            base.ViewDestroy(viewFinishing);
+        }
+
         public MvxCommand GoToInfoCommand => new MvxCommand(() => NavigationService.Navigate<InfoViewModel>());
         public IMvxCommand NovoPedidoCommand => new MvxCommand(NovoPedidoExecuted);
         public IMvxCommand NovoOrcamentoCommand => new MvxCommand(NovoOrcamentoExecuted);
