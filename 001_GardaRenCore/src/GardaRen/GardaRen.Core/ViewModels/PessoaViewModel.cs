@@ -432,7 +432,7 @@ namespace GardaRen.Core.ViewModels
                 bool trocaAtiva = _pedido != null ? _pedido.TrocaAtiva : false;
                 bool ordemCompraAtiva = _pedido != null ? _pedido.OrdemCompraAtiva : false;
                 string msg;
-                msg = _pedido.TrocaAtiva && Global.ExibeOrcamento ? "Deseja voltar para o orçamento?" : "Deseja voltar para o pedido?";
+                msg = trocaAtiva && Global.ExibeOrcamento ? "Deseja voltar para o orçamento?" : "Deseja voltar para o pedido?";
                 if (trocaAtiva && !Global.ExibeOrcamento) { msg = "Deseja voltar para a troca?"; }
                 if (ordemCompraAtiva) { msg = "Deseja voltar para a ordem de compra?"; }
                 _dialogService.Alert("Quaisquer alterações não salvas serão perdidas.", msg, "Sim", "Não", VoltarParaLista);
