@@ -217,7 +217,7 @@ namespace GardaRen.Core.ViewModels
                                 INNER JOIN pedido p ON p.CdPedidoInterno = ip.CdPedido AND p.Situacao > 4 AND p.CdPedidoInterno <> ?
                                 WHERE ip.CdProduto = ?",
 									_pedido.CdPedidoInterno, itemCopiar.Produto.CdProdutoExterno))?.FirstOrDefault();
-					if (itemCopiar.Quantidade + (saldoEmPedidos?.ColDecimal ?? 0) > itemCopiar.Produto.QuantidadeEstoque)
+					if (itemCopiar.Quantidade + (Pedido.ItemPedidoList.FirstOrDefault(f => f.CdProduto == itemCopiar.CdProduto)?.Quantidade ?? 0) + (saldoEmPedidos?.ColDecimal ?? 0) > itemCopiar.Produto.QuantidadeEstoque)
 					{
 						saldoInvalido = true;
 						continue;
