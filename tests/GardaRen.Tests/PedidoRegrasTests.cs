@@ -79,11 +79,11 @@ namespace GardaRen.Tests
             pager.First.Pedido.ValorDesconto = 0.5m;
             itens[100].ItemPedido.PercDesconto = 10;
             itens[102].ItemPedido.PercDesconto = 10;
-            Assert.Equal((10m, 0.323m), (itens[100].ItemPedido.PercDesconto, itens[102].ItemPedido.PercDesconto));
+            Assert.Equal((10m, 1.666m), (itens[100].ItemPedido.PercDesconto, itens[102].ItemPedido.PercDesconto));
             Assert.Equal(new[]
             {
                 "O estoque seria negativado, a quantidade em estoque disponível é de 2.\nDisponível: 2 - Em pedido: 0.\nA quantidade de pedido para este produto foi zerada.",
-                "O funcionário atual não tem permissão para dar desconto superior ao limite máximo. Limite restante para este produto: 0.323%"
+                "O funcionário atual não tem permissão para dar desconto superior ao limite máximo. Limite restante para este produto: 1.666%"
             }, Alertas());
 
             UserDialogs.Responder(true);

@@ -48,7 +48,7 @@ namespace GardaRen.Core
                     _dialogService.Alert(String.Format("Não é possível aplicar um percentual de desconto acima do seu limite {0}%. Verifique.", Global.Vendedor.LimiteDesconto), "Não permitido");
 
                 }
-                else
+                else if (Global.Vendedor != null)
                 {
                     var valorProduto = _parent.Pedido.ValorProdutos;
                     decimal vlDescTotal = _parent.Pedido.ValorDesconto, vlDescTmp = Global.ItensPedido.Where(w => w.CdProduto != ItemPedido.Produto.CdProdutoExterno).Sum(s => s.ValorDesconto), vlJaDescontado = vlDescTotal + vlDescTmp;
@@ -56,7 +56,7 @@ namespace GardaRen.Core
 
                     if (limiteDisponivel < ItemPedido.ValorDesconto)
                     {
-                        var percentualDisponivel = Math.Round(limiteDisponivel / valorProduto * 100, 3);
+                        var percentualDisponivel = limiteDisponivel > 0 ? Math.Round(Math.Round(limiteDisponivel, 2, MidpointRounding.ToZero) / (ItemPedido.Quantidade * ItemPedido.PrUnitario) * 100, 3, MidpointRounding.ToZero) : 0m;
                         var msg = String.Format("O funcionário atual não tem permissão para dar desconto superior ao limite máximo. Limite restante para este produto: {0}%", percentualDisponivel);
 
                         _dialogService.Alert(msg, "Desconto total superior ao limite máximo", "Ok");
@@ -127,7 +127,7 @@ namespace GardaRen.Core
                 }
             }
 
-            Global.ItensPedido.RemoveAll(r => r.CdProduto == ItemPedido.Produto.CdProdutoExterno);
+            Global.ItensPedido.RemoveAll(r => Global.AdicaoSeparadaTablet ? r.CdItemPedidoInterno == ItemPedido.CdItemPedidoInterno : r.CdProduto == ItemPedido.Produto.CdProdutoExterno);
             _parent.ItemPedidoList.Remove(this);
             _parent.RaisePropertyChanged(() => _parent.Pedido);
             _parent.Pedido.ItemPedidoList = new MvvmCross.ViewModels.MvxObservableCollection<ItemPedido>(Global.ItensPedido);
