@@ -36,13 +36,16 @@ namespace GardaRen.Core
                     return;
                 }
 
+                if (Global.Vendedor == null)
+                    return;
+
                 var valorProduto = _parent.Pedido.ValorProdutos;
                 decimal vlDescTotal = _parent.Pedido.ValorDesconto, vlDescTmp = Global.ItensPedido.Where(w => w.CdProduto != ItemPedido.Produto.CdProdutoExterno).Sum(s => s.ValorDesconto), vlJaDescontado = vlDescTotal + vlDescTmp;
                 var limiteDisponivel = valorProduto * (Global.Vendedor.LimiteDesconto / 100) - vlJaDescontado;
 
                 if (limiteDisponivel < ItemPedido.ValorDesconto)
                 {
-                    var percentualDisponivel = Math.Round(limiteDisponivel / valorProduto * 100, 3);
+                    var percentualDisponivel = limiteDisponivel > 0 ? Math.Round(Math.Round(limiteDisponivel, 2, MidpointRounding.ToZero) / (ItemPedido.Quantidade * ItemPedido.PrUnitario) * 100, 3, MidpointRounding.ToZero) : 0m;
                     var msg = String.Format("O funcionário atual não tem permissão para dar desconto superior ao limite máximo. Limite restante para este produto: {0}%", percentualDisponivel);
 
                     _dialogService.Alert(msg, "Desconto total superior ao limite máximo", "Ok");
