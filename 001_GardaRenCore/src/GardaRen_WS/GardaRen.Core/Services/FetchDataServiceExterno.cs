@@ -28,10 +28,11 @@ namespace GardaRen.Core.Services
                 };
 
 
-                await UpdateData<ItemPedidoDeleteSincronizacao, ItemPedidoRetornoSincronizacao>(itemSinc, url + $"itens_pedido?cd_itens_pedido=eq.{itemSinc.cd_itens_pedido}");
+                var atualizadoSinc = await UpdateData<ItemPedidoDeleteSincronizacao, ItemPedidoRetornoSincronizacao>(itemSinc, url + $"itens_pedido?cd_itens_pedido=eq.{itemSinc.cd_itens_pedido}");
 
                 //deleta o registro local
-                await dsitensPedido.Delete(itemLocal);
+                if (atualizadoSinc.Count > 0)
+                    await dsitensPedido.Delete(itemLocal);
             }
 
             var itensAcompanhamentos = await dsItemAcompanhamento.Get<Models.ItemAcompanhamento>(g => g.CdItemPedidoInterno == 0);
@@ -339,7 +340,7 @@ namespace GardaRen.Core.Services
                 //realiza o insert no servidor
                 var itensPedidoSinc = listaItensPedidos.Count > 0 ? await this.InsertData<List<ItemOrcamentoSincronizacao>, ItemOrcamentoSincronizacao>(itensPedidoListSince, url + "itens_orc") : null;
 
-                if (listaItensPedidos.Count <= 0 || itensPedidoSinc != null)
+                if (listaItensPedidos.Count <= 0 || itensPedidoSinc.Count > 0)
                 {
                     pedido.Situacao = (int)ComandaSituacao.Aberta;
                     await dsPedido.Update(pedido);
@@ -348,6 +349,15 @@ namespace GardaRen.Core.Services
                     if (pDialog != null && output != pDialog.PercentComplete)
                     {
                         pDialog.PercentComplete = (int)output;
+                    }
+                }
+                else
+                {
+                    await this.DeleteData<OrcamentoRetornoSincronizacao>(InserirSinc, url + $"orcamento?cd_orcamento=eq.{InserirSinc.cd_orcamento}");
+                    if (!houveErro)
+                    {
+                        houveErro = true;
+                        _erros += $"\nHouve um erro ao sincronizar um ou mais pedidos do dia {orcamentoSinc.data:d}";
                     }
                 }
                 pos++;
