@@ -133,7 +133,7 @@ namespace GardaRen.Core.Models
                     RaisePropertyChanged(() => this.PrUnitario);
                 }
 
-                if (value > (this.Quantidade * this.PrUnitario) * (decimal.One - (this.PercDesconto / 100)))
+                if (this.Quantidade != decimal.Zero && value > (this.Quantidade * this.PrUnitario) * (decimal.One - (this.PercDesconto / 100)))
                 {
                     this._prUnitario = System.Math.Round(value / this.Quantidade, 4);
                     this._percDesconto = decimal.Zero;
@@ -152,7 +152,10 @@ namespace GardaRen.Core.Models
                     this._vlDesconto = decimal.Zero;
                 }
                 else
+                {
                     this._percDesconto = System.Math.Round((decimal)100 - value / (this.Quantidade * this.PrUnitario) * (decimal)100, 4);
+                    this._vlDesconto = System.Math.Round(this.Quantidade * this.PrUnitario * (this._percDesconto / 100), 2);
+                }
 
                 RaisePropertyChanged(() => this.PercDesconto);
                 RaisePropertyChanged(() => this.VlDescItemPed);
