@@ -90,6 +90,7 @@ namespace GardaRen.Core.ViewModels
             if (_produtoParametro.LeitorGenerico)
             {
                 Finalizar(new Produto { CodigoBarras = codigo });
+                return;
             }
 
             var parametros = new List<object> { codigo };
@@ -237,7 +238,7 @@ namespace GardaRen.Core.ViewModels
                     Produto = new Produto()
                     {
                         Codigo = "Produto Inserido",
-                        Descricao = Produto.CodigoDescricao,
+                        Descricao = p.CodigoDescricao,
                         Encontrado = false
                     };
                     _simpleAudioPlayer.Play();
