@@ -233,8 +233,9 @@ namespace GardaRen.Core.ViewModels
                 Pedido.PropertyChanged -= Pedido_PropertyChanged;
                 Pedido.PropertyChanged += Pedido_PropertyChanged;
             }
-            catch(Exception)
+            catch(Exception e)
             {
+                _dialogService.Alert(e.Message, "Problemas ao carregar o movimento", "OK");
             }
         }
 
@@ -609,7 +610,7 @@ namespace GardaRen.Core.ViewModels
                     {
                         if (Vendedor?.BloqueiaPrecoMaior ?? false)
                         {
-                            item.PrUnitario = item.Produto.PrPraticado;
+                            item.PrUnitario = item.Produto.PrVendaPedidoDefinido ?? item.Produto.PrPraticado;
                             alterado = true;
                         }
                     }
@@ -618,7 +619,7 @@ namespace GardaRen.Core.ViewModels
                     {
                         if (Vendedor?.BloqueiaPrecoMenor ?? false)
                         {
-                            item.PrUnitario = item.Produto.PrPraticado;
+                            item.PrUnitario = item.Produto.PrVendaPedidoDefinido ?? item.Produto.PrPraticado;
                             alterado = true;
                         }
                     }
@@ -1271,7 +1272,7 @@ namespace GardaRen.Core.ViewModels
 
             if (total == null && percentual != null && variavel != null)
             {
-                return percentual.Value * 100 / variavel.Value;
+                return variavel.Value * 100 / percentual.Value;
             }
             else if (percentual == null && total != null && variavel != null)
             {
