@@ -154,6 +154,7 @@ namespace GardaRen.Core.Services
                                     CdFuncionario = itemServidor.cd_funcionario
                                 };
                                 await dsItensPedido.Insert(itemPedidoAdd);
+                                pedido.ItemPedidoList?.Add(itemPedidoAdd);
                                 pedidoAlterado = true;
                                 listaItensAlterados.Add(itemPedidoAdd);
                             }
@@ -203,7 +204,7 @@ namespace GardaRen.Core.Services
                 {
                     foreach (var acpLocal in listaItemAcompanhamentoLocal)
                     {
-                        if (acpLocal.CdItemPedidoExterno == 0)
+                        if (acpLocal.CdItemPedidoExterno == 0 || !listaItensAlterados.Any(a => a.CdItemPedidoExterno == acpLocal.CdItemPedidoExterno))
                         {
                             continue;
                         }
