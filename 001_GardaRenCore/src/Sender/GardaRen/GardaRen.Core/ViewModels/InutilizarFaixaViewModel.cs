@@ -195,6 +195,12 @@ namespace GardaRen.Core.ViewModels
                 return;
             }
 
+            if (Modelo == null)
+            {
+                _dialogService.Alert("É necessário informar o modelo.", "Informe o modelo");
+                return;
+            }
+
             var dto = new InutilizarFaixaDTO
             {
                 Ano = Ano.Value,
