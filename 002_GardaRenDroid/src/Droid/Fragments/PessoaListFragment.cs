@@ -68,7 +68,7 @@ namespace GardaRen.Droid.Fragments
 
 					Task.Run(async () => {
                         return await ViewModel.BuscarDados();
-					}).Wait();
+					});
 					return true;
             }
 
