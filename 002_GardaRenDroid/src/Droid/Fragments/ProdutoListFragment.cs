@@ -103,7 +103,7 @@ namespace GardaRen.Droid.Fragments
 
 					Task.Run(async () => {
 						return await ViewModel.BuscarDados();
-					}).Wait();
+					});
 					return true;
 
 			}
