@@ -58,7 +58,7 @@ namespace GardaRen.Droid.Fragments
 				case Resource.Id.pesquisar:
 					Task.Run(async () => {
 						return await ViewModel.BuscarDados();
-					}).Wait();
+					});
 					return true;
             }
 
