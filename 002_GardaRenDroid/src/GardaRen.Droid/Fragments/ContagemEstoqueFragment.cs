@@ -70,7 +70,6 @@ namespace GardaRen.Droid.Fragments
         protected override int FragmentId => Resource.Layout.ContagemEstoqueFragment;
         public void AplicaFocoCodigo()
         {
-            base.OnResume();
             if (_view != null)
             {
                 var editTextCodigo = _view.FindViewById<Android.Widget.EditText>(Resource.Id.editTextCodigoProduto);
@@ -88,7 +87,6 @@ namespace GardaRen.Droid.Fragments
 
         public void AplicaFocoQuantidade()
         {
-            base.OnResume();
             if (_view != null)
             {
                 var editTextQuantidade = _view.FindViewById<EditTextCustomKeyboard>(Resource.Id.editTextQuantidade);
@@ -108,7 +106,6 @@ namespace GardaRen.Droid.Fragments
 
         public void ScrollToTop()
         {
-            base.OnResume();
             if (_view != null)
             {
                 var listItens = _view.FindViewById<MvxRecyclerView>(Resource.Id.listItens);
