@@ -122,6 +122,13 @@ namespace Android.Support.V4.App
         public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
         public virtual void OnRequestPermissionsResult(int requestCode, string[] permissions, [global::Android.Runtime.GeneratedEnum] Permission[] grantResults) { }
 
+        // As ActivityCompat.RequestPermissions, but the result comes back to this fragment.
+        public void RequestPermissions(string[] permissions, int requestCode)
+        {
+            Application.Atual.PermissoesPedidas.AddRange(permissions);
+            OnRequestPermissionsResult(requestCode, permissions, permissions.Select(p => Content.ContextCompat.CheckSelfPermission(Activity, p)).ToArray());
+        }
+
         // Android's order: attach, create, then the view (placed in the container), activity created, start, resume.
         internal void Criar(FragmentManager manager, ViewGroup container)
         {

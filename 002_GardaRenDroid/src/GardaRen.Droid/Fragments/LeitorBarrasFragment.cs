@@ -48,7 +48,7 @@ namespace GardaRen.Droid.Fragments
                 {
                     if (ContextCompat.CheckSelfPermission(Activity.ApplicationContext, Android.Manifest.Permission.Camera) != Permission.Granted)
                     {
-                        ActivityCompat.RequestPermissions(Activity, new string[] { Android.Manifest.Permission.Camera }, RequestCameraPermisionID);
+                        RequestPermissions(new string[] { Android.Manifest.Permission.Camera }, RequestCameraPermisionID);
                         return;
                     }
                     try
@@ -97,7 +97,7 @@ namespace GardaRen.Droid.Fragments
         {
             if (ContextCompat.CheckSelfPermission(Activity.ApplicationContext, Android.Manifest.Permission.Camera) != Permission.Granted)
             {
-                ActivityCompat.RequestPermissions(Activity, new string[] { Android.Manifest.Permission.Camera }, RequestCameraPermisionID);
+                RequestPermissions(new string[] { Android.Manifest.Permission.Camera }, RequestCameraPermisionID);
                 return;
             }
             try
