@@ -22,7 +22,7 @@ namespace GardaRen.Droid
         public static string Aplica(string texto, string mask)
         {
             var digitos = new string((texto ?? "").Where(char.IsDigit).ToArray());
-            var resultado = new StringBuilder();
+            var resultado = new System.Text.StringBuilder();
             var i = 0;
 
             foreach (var c in mask)
