@@ -68,6 +68,7 @@ namespace Acr.UserDialogs
     public interface IUserDialogs
     {
         IDisposable Alert(string message, string title = null, string okText = null);
+        Task AlertAsync(string message, string title = null, string okText = null, CancellationToken? cancelToken = null);
         Task<bool> ConfirmAsync(ConfirmConfig config, CancellationToken? cancelToken = null);
         Task<PromptResult> PromptAsync(PromptConfig config, CancellationToken? cancelToken = null);
         Task<PromptResult> PromptAsync(string message, string title = null, string okText = null, string cancelText = null,
@@ -177,6 +178,12 @@ namespace Acr.UserDialogs
         {
             UserDialogs.Registrar("Alerta", title, message);
             return new ProgressDialog(null, false);
+        }
+
+        public Task AlertAsync(string message, string title = null, string okText = null, CancellationToken? cancelToken = null)
+        {
+            Alert(message, title, okText);
+            return Task.CompletedTask;
         }
 
         public Task<bool> ConfirmAsync(ConfirmConfig config, CancellationToken? cancelToken = null)

@@ -21,7 +21,7 @@ namespace GardaRen.Droid.Services
         {
             if (cancelBtnText == null)
             {
-                _userDialogs.Alert(message, title, okbtnText ?? "Ok");
+                await _userDialogs.AlertAsync(message, title, okbtnText ?? "Ok");
                 eventoOk?.Invoke(null);
                 return;
             }
