@@ -62,7 +62,7 @@ namespace GardaRen.Droid.Services
         private static async Task VerificaVendedor(IDataServiceFactory dataServiceFactory, string senhaAntiga)
         {
             // Só com um vendedor logado (Settings.CodigoUsuario, que o "sair" apaga)
-            if (Global.IsWeb || Global.Vendedor == null || Settings.CodigoUsuario == null)
+            if (Global.IsWeb || Global.Vendedor == null || Settings.CodigoUsuario == null || senhaAntiga == null)
             {
                 return;
             }
