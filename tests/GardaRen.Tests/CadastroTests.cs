@@ -365,7 +365,7 @@ namespace GardaRen.Tests
             Assert.Equal(0, await app.Banco.Table<Pessoa>().CountAsync(p => p.Nome.EndsWith(" alterado")));
         }
 
-        // Job 78: "encerrar" numa visita que não está pendente só volta à lista, sem cancelá-la.
+        // "encerrar" numa visita que não está pendente só volta à lista, sem cancelá-la.
         [Fact]
         public async Task EncerrarVisitaJaVisitadaSoVoltaALista()
         {

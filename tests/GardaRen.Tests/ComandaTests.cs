@@ -271,7 +271,7 @@ namespace GardaRen.Tests
             Assert.Single(await app.Banco.Table<Pedido>().ToListAsync());
         }
 
-        // Jobs 64 e 65: comanda salva e nunca sincronizada (situação 5), reaberta depois de reiniciar, recebe um item e é
+        // Comanda salva e nunca sincronizada (situação 5), reaberta depois de reiniciar, recebe um item e é
         // salva; depois é excluída com os itens.
         [Fact]
         public async Task ReabreComandaSalvaAntesDeReiniciarSalvaEExclui()

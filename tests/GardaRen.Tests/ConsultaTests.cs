@@ -248,7 +248,7 @@ namespace GardaRen.Tests
             await app.Esperar(() => lista.PosControleList.Count == 1);
             Assert.Equal(new[] { "Caixa 2" }, (await app.Banco.Table<PosCadastrados>().ToListAsync()).Select(p => p.Descricao));
 
-            // Job 86: "Fechar" descarta as edições: a lista fica como estava.
+            // "Fechar" descarta as edições: a lista fica como estava.
             anterior = pos;
             lista.SelecionaPos.Execute(lista.PosControleList[0]);
             pos = await CadastroTests.Nova(app, anterior);

@@ -58,7 +58,7 @@ namespace GardaRen.Tests
             Assert.IsType<LoginViewModel>(app.Topo.ViewModel);
         }
 
-        // Job 1: o título da tela de login traz a empresa, carregada depois de a tela abrir.
+        // O título da tela de login traz a empresa, carregada depois de a tela abrir.
         [Fact]
         public async Task TituloDoLoginTrazAEmpresa()
         {

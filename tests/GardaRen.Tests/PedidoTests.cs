@@ -115,7 +115,7 @@ namespace GardaRen.Tests
 
         public static ProdutoWrapper Produto(ProdutoListaAdicaoViewModel lista, string codigo) => lista.ProdutoList.First(p => p.Produto.Codigo == codigo);
 
-        // Jobs 24, 25, 21, 23: novo pedido pela Home, cliente, condição, forma, tabela, data de entrega, itens do catálogo → salvo "Aberto", lista.
+        // Novo pedido pela Home, cliente, condição, forma, tabela, data de entrega, itens do catálogo → salvo "Aberto", lista.
         [Fact]
         public async Task CriaPedidoComClienteCondicaoFormaTabelaEItensESalvaAberto()
         {
@@ -207,7 +207,7 @@ namespace GardaRen.Tests
             return (PedidoListViewModel)app.Topo.ViewModel;
         }
 
-        // Jobs 23, 33, 35: lista por período e cliente, abrir, finalizar ("A Enviar") com recusas, excluir.
+        // Lista por período e cliente, abrir, finalizar ("A Enviar") com recusas, excluir.
         [Fact]
         public async Task ListaPorPeriodoEClienteFinalizaEExclui()
         {
@@ -249,7 +249,7 @@ namespace GardaRen.Tests
             Assert.False(string.IsNullOrEmpty(finalizado.IdPedidoExterno));
         }
 
-        // Job 24, recusas: cliente com venda bloqueada; vendedor 0.
+        // Recusas: cliente com venda bloqueada; vendedor 0.
         [Fact]
         public async Task RecusaClienteBloqueadoEVendedorZero()
         {
@@ -274,7 +274,7 @@ namespace GardaRen.Tests
             return pager;
         }
 
-        // Job 28: quantidade, preço, desconto, descrição e exclusão de itens; totais recalculados; limites.
+        // Quantidade, preço, desconto, descrição e exclusão de itens; totais recalculados; limites.
         [Fact]
         public async Task AlteraItensRecalculaTotaisERespeitaLimites()
         {
@@ -321,7 +321,7 @@ namespace GardaRen.Tests
             Assert.Equal((100, 1m, 25m, 10m, "ARROZ PARBOILIZADO 5KG"), (item.CdProduto, item.Quantidade, item.PrUnitario, item.PercDesconto, item.DescricaoProdutoAlterada));
         }
 
-        // Job 29: desconto geral acima do limite, acréscimo sem itens ou acima de R$10.000, frete acima de R$10.000.
+        // Desconto geral acima do limite, acréscimo sem itens ou acima de R$10.000, frete acima de R$10.000.
         [Fact]
         public async Task DescontoAcrescimoEFreteGerais()
         {
@@ -345,7 +345,7 @@ namespace GardaRen.Tests
             Assert.Equal("Para inserir o acréscimo é necessário ter algum item no pedido", UserDialogs.Mostrados.Last().Mensagem);
         }
 
-        // Job 30: a aba "Último Pedido" aparece no pedido aberto, o único em que a cópia dos itens funciona.
+        // A aba "Último Pedido" aparece no pedido aberto, o único em que a cópia dos itens funciona.
         [Fact]
         public async Task AbaUltimoPedidoNoPedidoAberto()
         {
@@ -355,7 +355,7 @@ namespace GardaRen.Tests
             Assert.Equal(new[] { "Dados Gerais", "Itens", "Último Pedido" }, abas);
         }
 
-        // Jobs 23 e 29: o filtro por cliente não diferencia maiúsculas, acentuadas também; desconto acima do limite (10% de
+        // O filtro por cliente não diferencia maiúsculas, acentuadas também; desconto acima do limite (10% de
         // 42,79 = 4,279) propõe o teto truncado ao centavo (4,27), com um só alerta, e o pedido é salvo com ele.
         [Fact]
         public async Task FiltroSemMaiusculasEDescontoComTetoTruncado()
@@ -382,7 +382,7 @@ namespace GardaRen.Tests
             Assert.Equal(4.27m, (await app.Banco.Table<Pedido>().ToListAsync()).Single().ValorDesconto);
         }
 
-        // Jobs 27 e 26: código digitado no cabeçalho (leitora com "\n", quantidade, toast) e leitor de código de barras.
+        // Código digitado no cabeçalho (leitora com "\n", quantidade, toast) e leitor de código de barras.
         [Fact]
         public async Task AdicionaPorCodigoNoCabecalhoEPeloLeitor()
         {
@@ -425,7 +425,7 @@ namespace GardaRen.Tests
             return (ProdutoListViewModel)app.Topo.ViewModel;
         }
 
-        // Job 20: catálogo pela Home, busca por texto, código e EAN, filtros de grupo e subgrupo.
+        // Catálogo pela Home, busca por texto, código e EAN, filtros de grupo e subgrupo.
         [Fact]
         public async Task CatalogoBuscaPorTextoCodigoEanGrupoESubgrupo()
         {
@@ -454,7 +454,7 @@ namespace GardaRen.Tests
             Assert.Equal("DETERGENTE 500ML", lista.ProdutoList.Single().Produto.Descricao);
         }
 
-        // Job 22: vendas anteriores do produto ao cliente, a partir da adição de produtos.
+        // Vendas anteriores do produto ao cliente, a partir da adição de produtos.
         [Fact]
         public async Task VendasAnterioresDoProdutoAoCliente()
         {
@@ -478,7 +478,7 @@ namespace GardaRen.Tests
             Assert.Equal((555, 4m, 24m, "Ana"), (linha.NumeroPedido, linha.Quantidade, linha.PrUnitario, linha.Funcionario.Nome));
         }
 
-        // Job 30: copiar os itens do último pedido do cliente (sem os que negativariam o estoque).
+        // Copiar os itens do último pedido do cliente (sem os que negativariam o estoque).
         [Fact]
         public async Task CopiaItensDoUltimoPedido()
         {
@@ -498,7 +498,7 @@ namespace GardaRen.Tests
             Assert.Equal(100, (await app.Banco.Table<ItemPedido>().Where(i => i.CdPedido == novo.CdPedidoInterno).ToListAsync()).Single().CdProduto);
         }
 
-        // Job 31: produtos sugeridos pelo histórico de pedidos (ProdutoSugeridoVenda), adicionados ao pedido.
+        // Produtos sugeridos pelo histórico de pedidos (ProdutoSugeridoVenda), adicionados ao pedido.
         [Fact]
         public async Task AdicionaProdutoSugerido()
         {
@@ -531,7 +531,7 @@ namespace GardaRen.Tests
             new ItemPedido { CdPedido = 13, CdProduto = 102, Quantidade = 1, PrUnitario = 3 }
         });
 
-        // Job 32: contas vencidas do cliente enquanto vende.
+        // Contas vencidas do cliente enquanto vende.
         [Fact]
         public async Task ContasAbertasDoCliente()
         {
@@ -555,7 +555,7 @@ namespace GardaRen.Tests
             Assert.Equal(150m, contas.ValorTotal);
         }
 
-        // Job 38: orçamento pela Home, mesmo fluxo do pedido, listado à parte dos pedidos.
+        // Orçamento pela Home, mesmo fluxo do pedido, listado à parte dos pedidos.
         [Fact]
         public async Task OrcamentoCriadoFinalizadoEListadoAParte()
         {
@@ -578,7 +578,7 @@ namespace GardaRen.Tests
             Assert.True((await app.Banco.Table<Pedido>().Where(p => p.Troca).ToListAsync()).Single().Situacao == 6);
         }
 
-        // Job 39: ordem de compra ao fornecedor, produtos do fornecedor, preço de custo, sem tabela de preço.
+        // Ordem de compra ao fornecedor, produtos do fornecedor, preço de custo, sem tabela de preço.
         [Fact]
         public async Task OrdemDeCompraComProdutosDoFornecedorAPrecoDeCusto()
         {

@@ -281,7 +281,7 @@ namespace GardaRen.Tests
             Assert.Single(Directory.GetFiles(Path.Combine(pastaServidor, "emails")));
         }
 
-        // Modo Web: configura o usuário caixa pelo login, sincroniza e entra; o POS cadastrado como o job 86 o deixa; o
+        // Modo Web: configura o usuário caixa pelo login, sincroniza e entra; o POS cadastrado como o cadastro de terminais o deixa; o
         // e-mail na porta dada.
         private static async Task<Aplicativo> EntrarWeb(WebApplication servidor, int portaSmtp = 0)
         {
@@ -375,7 +375,7 @@ namespace GardaRen.Tests
             Assert.Null(await new CreateRequest().ConsultarPagamento("700002"));
         }
 
-        // Job 44: a NFC-e paga no POS guarda o pedido do POS; cancelada, avisa que o pagamento não foi estornado.
+        // A NFC-e paga no POS guarda o pedido do POS; cancelada, avisa que o pagamento não foi estornado.
         [Fact]
         public async Task NfcePagaNoPosCanceladaAvisaQueOPagamentoNaoFoiEstornado()
         {

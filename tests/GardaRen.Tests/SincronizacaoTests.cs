@@ -196,7 +196,7 @@ namespace GardaRen.Tests
             }
         }
 
-        // Job 34: com DeletarPedidoTablet, a sincronização apaga com os itens os pedidos enviados mais antigos que os meses
+        // Com DeletarPedidoTablet, a sincronização apaga com os itens os pedidos enviados mais antigos que os meses
         // do tablet, e guarda o rascunho nunca enviado.
         [Fact]
         public async Task ApagaPedidosEnviadosAntigosComItensEGuardaORascunho()

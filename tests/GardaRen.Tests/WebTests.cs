@@ -285,7 +285,7 @@ namespace GardaRen.Tests
                 Assert.True(salvo.Nfe);
                 Assert.Equal((5, 2, 2), (salvo.Situacao, salvo.CdTipoMovimento, salvo.CdCondicaoPagamento));
 
-                // Itens (job 49): quantidade e desconto mudam o total da própria NF-e; o limite do desconto vem dela.
+                // Itens: quantidade e desconto mudam o total da própria NF-e; o limite do desconto vem dela.
                 var pager = await AbrirNfe(app, lista, cd);
                 await app.Esperar(() => pager.Second.ItemPedidoList?.Count == 2);
                 var item = pager.Second.ItemPedidoList.First(w => w.ItemPedido.CdProduto == 1).ItemPedido;
@@ -349,7 +349,7 @@ namespace GardaRen.Tests
             }
         }
 
-        // Job 50: a lista de transportadoras da NF-e traz a pessoa que o servidor marca como transportador.
+        // A lista de transportadoras da NF-e traz a pessoa que o servidor marca como transportador.
         [Fact]
         public async Task TransportadoraDaNfeVemDoServidor()
         {
