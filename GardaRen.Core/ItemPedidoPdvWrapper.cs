@@ -61,7 +61,7 @@ namespace GardaRen.Core
                     var percentualParcial = ((valorPedidos * (Global.Vendedor.LimiteDesconto/100)) - valorTotalDesconto);
                     if (percentualParcial < ItemPedido.ValorDesconto)
                     {
-                        var restante = percentualParcial > 0 ? Math.Round(Math.Round(percentualParcial, 2, MidpointRounding.ToZero) / (ItemPedido.Quantidade * ItemPedido.PrUnitario) * 100, 3, MidpointRounding.ToZero) : 0m;
+                        var restante = Commons.PercentualDisponivel(percentualParcial, ItemPedido.Quantidade * ItemPedido.PrUnitario);
                         var message = string.Format("O funcionário atual não tem permissão para dar desconto superior ao limite máximo. Limite restante para este produto: {0}%", restante);
                         _dialogService.Alert(message, "Desconto total superior ao limite máximo", "Ok");
                         ItemPedido.PercDesconto = restante;

@@ -56,7 +56,7 @@ namespace GardaRen.Core
 
                     if (limiteDisponivel < ItemPedido.ValorDesconto)
                     {
-                        var percentualDisponivel = limiteDisponivel > 0 ? Math.Round(Math.Round(limiteDisponivel, 2, MidpointRounding.ToZero) / (ItemPedido.Quantidade * ItemPedido.PrUnitario) * 100, 3, MidpointRounding.ToZero) : 0m;
+                        var percentualDisponivel = Commons.PercentualDisponivel(limiteDisponivel, ItemPedido.Quantidade * ItemPedido.PrUnitario);
                         var msg = String.Format("O funcionário atual não tem permissão para dar desconto superior ao limite máximo. Limite restante para este produto: {0}%", percentualDisponivel);
 
                         _dialogService.Alert(msg, "Desconto total superior ao limite máximo", "Ok");

@@ -34,6 +34,13 @@ namespace GardaRen.Core.Helpers
             return false;
         }
 
+        // Percentual do valor bruto de um item que cabe no limite de desconto restante: o limite truncado ao centavo e o
+        // percentual truncado, para o desconto arredondado do item não passar do limite (zero sem limite restante).
+        public static decimal PercentualDisponivel(decimal limiteRestante, decimal valorBruto)
+        {
+            return limiteRestante > 0 ? Math.Round(Math.Round(limiteRestante, 2, MidpointRounding.ToZero) / valorBruto * 100, 3, MidpointRounding.ToZero) : 0m;
+        }
+
         private static int[] Partes(string versao)
         {
             return (versao ?? string.Empty).Split('.')

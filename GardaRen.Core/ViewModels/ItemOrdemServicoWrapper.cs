@@ -59,7 +59,7 @@ namespace GardaRen.Core.ViewModels
                     decimal descontoDisponivel = (somaTotalProdutos * (Global.Vendedor.LimiteDesconto / 100)) - somaTotalDesconto;
                     if (descontoDisponivel < ItemOrdemServico.ValorDesconto)
                     {
-                        decimal percentualDisponivel = descontoDisponivel > 0 ? Math.Round(Math.Round(descontoDisponivel, 2, MidpointRounding.ToZero) / (ItemOrdemServico.Quantidade * ItemOrdemServico.PrUnitario) * 100, 3, MidpointRounding.ToZero) : 0m;
+                        decimal percentualDisponivel = Commons.PercentualDisponivel(descontoDisponivel, ItemOrdemServico.Quantidade * ItemOrdemServico.PrUnitario);
                         string msgTemp = $"O funcionário atual não tem permissão para dar desconto superior ao limite máximo. Limite restante para este produto: {percentualDisponivel}%";
                         _dialogService.Alert(msgTemp, "Desconto total superior ao limite máximo", "Ok");
                         ItemOrdemServico.PercDesconto = percentualDisponivel;
