@@ -76,10 +76,10 @@ namespace GardaRen.Core.ViewModels
                 var textoPesquisa = TextoPesquisa;
                 List<int> pessoas = null;
 
-                if (!string.IsNullOrWhiteSpace(TextoPesquisa))
+                if (!string.IsNullOrWhiteSpace(textoPesquisa))
                 {
-                    var texto = TextoPesquisa.Trim().ToUpper();
-                    var textoMinusculo = TextoPesquisa.Trim().ToLower();
+                    var texto = textoPesquisa.Trim().ToUpper();
+                    var textoMinusculo = textoPesquisa.Trim().ToLower();
                     pessoas = (await _dataServicePessoa.Get<string>(p => p.Nome.ToUpper().Contains(texto) || p.Nome.ToLower().Contains(textoMinusculo)
                                                                         || p.NomeFantasia.ToUpper().Contains(texto) || p.NomeFantasia.ToLower().Contains(textoMinusculo)))
                         .Select(p => p.CdPessoaInterno).ToList();
