@@ -1,3 +1,5 @@
+using System;
+using System.Security.Cryptography;
 using Plugin.Settings;
 using Plugin.Settings.Abstractions;
 
@@ -19,10 +21,22 @@ namespace GardaRen.Core.Helpers
             set => AppSettings.AddOrUpdateValue(nameof(NomeUsuario), value);
         }
 
+        // Guarda só o resumo da senha (PBKDF2 com sal), conferido por SenhaConfere
         public static string SenhaUsuario
         {
             get => AppSettings.GetValueOrDefault(nameof(SenhaUsuario), string.Empty);
-            set => AppSettings.AddOrUpdateValue(nameof(SenhaUsuario), value);
+            set => AppSettings.AddOrUpdateValue(nameof(SenhaUsuario), value == null ? null : Resumo(value, RandomNumberGenerator.GetBytes(16)));
+        }
+
+        public static bool SenhaConfere(string senha)
+        {
+            var partes = SenhaUsuario.Split(':');
+            return senha != null && partes.Length == 2 && Resumo(senha, Convert.FromBase64String(partes[0])) == SenhaUsuario;
+        }
+
+        private static string Resumo(string senha, byte[] sal)
+        {
+            return Convert.ToBase64String(sal) + ":" + Convert.ToBase64String(Rfc2898DeriveBytes.Pbkdf2(senha, sal, 100000, HashAlgorithmName.SHA256, 32));
         }
 
         public static string TipoPedido

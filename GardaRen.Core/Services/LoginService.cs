@@ -47,9 +47,8 @@ namespace GardaRen.Core.Services
             int cdFunc = 0;
             int.TryParse(Settings.CodigoUsuario, out cdFunc);
 
-            item = await _dataService.Get(w => w.CdFuncionario == cdFunc
-                                               && w.Senha == Settings.SenhaUsuario);
-            if (item == null)
+            item = await _dataService.Get(w => w.CdFuncionario == cdFunc);
+            if (item == null || !Settings.SenhaConfere(item.Senha))
             {
                 IsAuthenticated = false;
                 ErrorMessage = "Usuário ou senha não encontrados";

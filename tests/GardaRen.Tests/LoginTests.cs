@@ -1,9 +1,11 @@
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
 using GardaRen.Core.Helpers;
 using GardaRen.Core.Models;
 using GardaRen.Core.ViewModels;
+using Plugin.Settings;
 using SQLite;
 using Xunit;
 
@@ -33,6 +35,7 @@ namespace GardaRen.Tests
             await app.Entrar();
             Assert.NotNull(app.Tela<MenuViewModel>());
             Assert.Equal("Ana", Global.Vendedor.Nome);
+            Assert.DoesNotContain("ABC1", File.ReadAllText(CrossSettings.Arquivo));
 
             app = await app.Reiniciar();
             await app.Esperar<HomeViewModel>();
