@@ -80,14 +80,7 @@ namespace GardaRen.Core.Services
                     var itensAcpPararRemover = itensLocaisAcp.Where(l => !idsAcpServidor.Contains(l.CdAcompanhamento)).ToList();
                     foreach (var itemAcpParaRemover in itensAcpPararRemover)
                     {
-                        await itemPedido.AdicionarAcompanhamento(
-                            produto: itemAcpParaRemover.Produto,
-                            qtdProduto: (decimal)itemAcpParaRemover.QuantidadeProduto,
-                            obrigatorio: itemAcpParaRemover.Obrigatorio,
-                            quantidadeMaxima: (decimal)itemAcpParaRemover.QuantidadeMaxima,
-                            quantidadeMinima: (decimal)itemAcpParaRemover.QuantidadeMinima,
-                            observacao: itemAcpParaRemover.Observacao,
-                            cdAcompanhamento: itemAcpParaRemover.CdAcompanhamento);
+                        itemPedido.ItemAcompanhamentos.Remove(itemAcpParaRemover);
                     }
 
                 }//FIM: FOR itensServidor
