@@ -285,7 +285,7 @@ namespace GardaRen.Core.Services
                     cd_condicao = pedido.CdCondicaoPagamento,
                     cd_empresa = config.CdEmpresa,
                     cd_funcionario = pedido.CdVendedor,
-                    cd_pessoa = pedido.Pessoa.CdPessoaExterno, //pessoa consumidor no caso de comanda consumo
+                    cd_pessoa = pedido.Pessoa?.CdPessoaExterno ?? 0, //pessoa consumidor no caso de comanda consumo
                     cd_tabela_preco = pedido?.TabelaPreco?.CdTabelaPreco ?? 0,
                     data = pedido.DtPedido == DateTime.MinValue ? dhSincronizacaoAtual : pedido.DtPedido,
                     vl_desconto_geral = pedido.ValorDesconto,
