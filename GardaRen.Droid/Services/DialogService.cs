@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Acr.UserDialogs;
 using Android.App;
 using Android.Content;
+using Android.OS;
 using Android.Widget;
 using GardaRen.Core.Services;
 
@@ -38,7 +39,13 @@ namespace GardaRen.Droid.Services
 
         public bool Notification(string message, string title, int notificationId, long[] padraoVibracao = null)
         {
-            var notificacao = new Notification.Builder(Application.Context).SetContentTitle(title).SetContentText(message)
+            var construtor = new Notification.Builder(Application.Context);
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
+            {
+                Gerenciador.CreateNotificationChannel(new NotificationChannel(CanalNotificacao, "Sincronização", NotificationImportance.Default));
+                construtor = new Notification.Builder(Application.Context, CanalNotificacao);
+            }
+            var notificacao = construtor.SetSmallIcon(Resource.Mipmap.logo_notifica).SetContentTitle(title).SetContentText(message)
                 .SetVibrate(padraoVibracao).SetAutoCancel(true).Build();
             Gerenciador.Notify(notificationId, notificacao);
             return true;
@@ -48,6 +55,8 @@ namespace GardaRen.Droid.Services
         {
             Gerenciador.Cancel(notificationId);
         }
+
+        private const string CanalNotificacao = "sincronizacao";
 
         private static NotificationManager Gerenciador => (NotificationManager)Application.Context.GetSystemService(Context.NotificationService);
 

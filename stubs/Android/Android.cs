@@ -47,6 +47,20 @@ namespace Android.OS
 {
     public class Bundle : Java.Lang.Object { }
 
+    // The device's Android version: 8.0 (API 26), the first with notification channels.
+    public class Build
+    {
+        public static class VERSION
+        {
+            public static BuildVersionCodes SdkInt => BuildVersionCodes.O;
+        }
+    }
+
+    public enum BuildVersionCodes
+    {
+        O = 26
+    }
+
     public static class Process
     {
         public static int MyPid() => System.Environment.ProcessId;

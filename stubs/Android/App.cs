@@ -353,13 +353,26 @@ namespace Android.App
         }
     }
 
-    // Shown notifications, by id (Mostradas); cancelling removes one.
+    // Shown notifications, by id (Mostradas); cancelling removes one. As on Android 8+, one without a small icon is
+    // refused, and one posted to a channel never created is not shown.
     public class NotificationManager : Java.Lang.Object
     {
+        private readonly HashSet<string> _canais = new HashSet<string>();
+
         public Dictionary<int, Notification> Mostradas { get; } = new Dictionary<int, Notification>();
+
+        public void CreateNotificationChannel(NotificationChannel channel) => _canais.Add(channel.Id);
 
         public void Notify(int id, Notification notification)
         {
+            if (notification.Icone == 0)
+            {
+                throw new ArgumentException("Invalid notification (no valid small icon)");
+            }
+            if (notification.Canal == null || !_canais.Contains(notification.Canal))
+            {
+                return;
+            }
             Mostradas[id] = notification;
             Application.Registrar("notificação", notification.Titulo, notification.Texto);
         }
@@ -372,6 +385,8 @@ namespace Android.App
         public string Titulo { get; private set; }
         public string Texto { get; private set; }
         public long[] Vibracao { get; private set; }
+        public int Icone { get; private set; }
+        public string Canal { get; private set; }
 
         public class Builder
         {
@@ -379,10 +394,15 @@ namespace Android.App
 
             public Builder(Context context) { }
 
+            public Builder(Context context, string channelId)
+            {
+                _notificacao.Canal = channelId;
+            }
+
             public Builder SetContentTitle(string title) => Muda(() => _notificacao.Titulo = title);
             public Builder SetContentText(string text) => Muda(() => _notificacao.Texto = text);
             public Builder SetVibrate(long[] pattern) => Muda(() => _notificacao.Vibracao = pattern);
-            public Builder SetSmallIcon(int icon) => this;
+            public Builder SetSmallIcon(int icon) => Muda(() => _notificacao.Icone = icon);
             public Builder SetAutoCancel(bool autoCancel) => this;
             public Notification Build() => _notificacao;
 
@@ -392,6 +412,21 @@ namespace Android.App
                 return this;
             }
         }
+    }
+
+    public enum NotificationImportance
+    {
+        Default = 3
+    }
+
+    public class NotificationChannel : Java.Lang.Object
+    {
+        public NotificationChannel(string id, string name, NotificationImportance importance)
+        {
+            Id = id;
+        }
+
+        public string Id { get; }
     }
 }
 

@@ -196,6 +196,27 @@ namespace GardaRen.Tests
             }
         }
 
+        // A sincronização automática que falha (servidor fora do ar) avisa por uma notificação que o aparelho mostra.
+        [Fact]
+        public async Task SincronizacaoAutomaticaQueFalhaAvisaPorNotificacao()
+        {
+            var servidor = await Servidor();
+            try
+            {
+                var app = await EntrarNoModo(servidor, TipoPedido.PedidoExterno);
+                await servidor.StopAsync();
+
+                Mvx.Resolve<ITaskService>().StartTask(1, Mvx.Resolve<IFetchDataService>(), Mvx.Resolve<IDataServiceFactory>(), Mvx.Resolve<IDialogService>(), Mvx.Resolve<IFileService>(), true);
+
+                var notificacoes = (NotificationManager)Application.Context.GetSystemService(Android.Content.Context.NotificationService);
+                await app.Esperar(() => notificacoes.Mostradas.Values.Any(n => n.Titulo == "Erro na sincronização"), 20);
+            }
+            finally
+            {
+                Mvx.Resolve<ITaskService>().StartTask(0, null, null, null, null, true);
+            }
+        }
+
         // Com DeletarPedidoTablet, a sincronização apaga com os itens os pedidos enviados mais antigos que os meses
         // do tablet, e guarda o rascunho nunca enviado.
         [Fact]
