@@ -30,8 +30,11 @@ namespace GardaRen.Core.Helpers
 
         public static bool SenhaConfere(string senha)
         {
+            // Uma senha gravada antes, sem resumo, não confere: o vendedor entra de novo uma vez
             var partes = SenhaUsuario.Split(':');
-            return senha != null && partes.Length == 2 && Resumo(senha, Convert.FromBase64String(partes[0])) == SenhaUsuario;
+            var sal = new byte[16];
+            return senha != null && partes.Length == 2 && Convert.TryFromBase64String(partes[0], sal, out int tamanho) && tamanho == 16
+                && Resumo(senha, sal) == SenhaUsuario;
         }
 
         private static string Resumo(string senha, byte[] sal)
