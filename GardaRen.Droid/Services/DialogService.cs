@@ -16,6 +16,10 @@ namespace GardaRen.Droid.Services
         public DialogService()
         {
             _userDialogs = UserDialogs.Instance;
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
+            {
+                Gerenciador.CreateNotificationChannel(new NotificationChannel(CanalNotificacao, "Sincronização", NotificationImportance.Default));
+            }
         }
 
         public async void Alert(string message, string title, string okbtnText = null, string cancelBtnText = null, Action<object> eventoOk = null, Action<object> eventoCancel = null, string neutralBtnText = null, bool isLogin = false, bool isSettings = false)
@@ -39,12 +43,8 @@ namespace GardaRen.Droid.Services
 
         public bool Notification(string message, string title, int notificationId, long[] padraoVibracao = null)
         {
-            var construtor = new Notification.Builder(Application.Context);
-            if (Build.VERSION.SdkInt >= BuildVersionCodes.O)
-            {
-                Gerenciador.CreateNotificationChannel(new NotificationChannel(CanalNotificacao, "Sincronização", NotificationImportance.Default));
-                construtor = new Notification.Builder(Application.Context, CanalNotificacao);
-            }
+            var construtor = Build.VERSION.SdkInt >= BuildVersionCodes.O
+                ? new Notification.Builder(Application.Context, CanalNotificacao) : new Notification.Builder(Application.Context);
             var notificacao = construtor.SetSmallIcon(Resource.Mipmap.logo_notifica).SetContentTitle(title).SetContentText(message)
                 .SetVibrate(padraoVibracao).SetAutoCancel(true).Build();
             Gerenciador.Notify(notificationId, notificacao);
